@@ -1,0 +1,33 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace ValtaTo.DataLayer;
+
+/// <summary>
+/// Either constructor may be used; only the string constructor feeds OnConfiguring, and a null
+/// connection string is stored as empty.
+/// </summary>
+public class FoundationsContext : DbContext
+{
+    private string connectionString = string.Empty;
+
+    public FoundationsContext(DbContextOptions<FoundationsContext> options)
+        : base(options) { }
+
+    public FoundationsContext(string connectionString)
+        : base()
+    {
+        this.connectionString = connectionString ?? string.Empty;
+    }
+
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        base.OnModelCreating(modelBuilder);
+    }
+
+    protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
+    {
+        // Runs on every configuration, so options passed to the other constructor are configured
+        // again with this field's value.
+        optionsBuilder.UseSqlServer(connectionString);
+    }
+}

@@ -1,0 +1,895 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using ValtaTo.Utilities;
+using ValtaTo.DataLayer;
+using System.Transactions;
+using static ValtaTo.Utilities.Helper;
+using System.Text.RegularExpressions;
+
+namespace ValtaTo.DataTransferObjects
+{
+    public class DDTO_VisualUnitDetail_CoreQuery : BaseDAL
+    {
+        public DDTO_VisualUnitDetail vudetaildef = null;
+        /// <summary>
+        /// CTOR
+        /// </summary>
+        /// <param name="invudef"></param>
+        public DDTO_VisualUnitDetail_CoreQuery(DDTO_VisualUnitDetail invudef)
+        {
+            vudetaildef = invudef;
+        }
+      
+        public string QrySqlCaseStmt { get; set; }
+        public string QrySqlFilterCaseStmt { get; set; }
+        public string QryInnerTmpName { get; set; }
+        public string QryInnerCTEColName { get; set; }
+        public string QryInnerCTEFieldName { get; set; }
+        public string QryInnerCTEJoinType { get; set; }
+        public string QryDisplayText { get; set; }
+        public string QrySqlFilter { get; set; }
+        public string QrySqlFilter_havingclause { get; set; }
+
+
+        public int InputFilterType { get; set; }
+       
+        #region METHODS
+        public void InitializeComputedMeasures(List<DDTO_VisualUnitDetail_CoreQuery> lstOrganizeBy)
+        {
+
+        }
+
+
+        /// <summary>
+        /// Method to Initialize
+        /// </summary>
+        /// <param name="lstOrganizeBy"></param>
+        public void Initialize(ref List<DDTO_VisualUnitDetail_CoreQuery> lstOrganizeBy, DDTO_VisualUnit_CoreQuery vu_def_forcontext)
+        {
+            string SqlIColumnName = "_" + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldKey.ToString() + (((DTO_VisualUnitDetail)vudetaildef).AxisType == "M" ? "_m" : "_d");
+            string SqlColumn = "", SqlDisplayColumn = "", SqlCaseStmt = "", SqlSubCaseStmt = "", newcolname = "";
+            switch (((DTO_VisualUnitDetail)vudetaildef).AxisType)
+            {
+                case "X":case "Y":case "F":
+                    {
+                        if (((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Id > 0)
+                        {
+                            SqlCaseStmt = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.BinCaseFilter;
+                            SqlSubCaseStmt = SqlCaseStmt.Replace("[ColumnName1]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1);
+                            SqlColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFieldName + "bin" + ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Id.ToString() + SqlIColumnName;
+                            SqlColumn = SqlColumn.Replace("[FieldName]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFieldName).Replace(" ", "").Replace("-", "__");
+                            SqlDisplayColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName + " " + (((DTO_VisualUnitDetail)vudetaildef).MetaDataBin == null ? "" : ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.BinFieldName.Replace("[FieldName]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName));
+                        }
+                        else
+                        {
+                            SqlSubCaseStmt = "[AliasName1]." + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1;
+                            SqlColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFieldName + (((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null ? "bin" + ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Id.ToString() : "") + SqlIColumnName;
+                            SqlColumn = SqlColumn.Replace(" ", "").Replace("-", "__");
+
+                            if (((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Id < 0)
+                            {
+                                SqlDisplayColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Name + " " + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName;
+                            }
+                            else
+                            {
+                                if (((DTO_VisualUnitDetail)vudetaildef).MetaData.DrillThruDefault == "X")
+                                {
+                                    SqlDisplayColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1;
+                                }
+                                else
+                                    SqlDisplayColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName;
+                            }
+
+                            if (IsElasticMetadata(vudetaildef))
+                            {
+                                newcolname = string.Format("{0} as  \"{1}\"", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, SqlDisplayColumn);
+                                SqlSubCaseStmt = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1;
+                                if (!string.IsNullOrEmpty(newcolname))
+                                {
+                                    SqlSubCaseStmt = newcolname;
+                                }
+                            }
+                        }
+
+                        break;
+                    }
+                case "M":
+                    {
+                        SqlColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFieldName + SqlIColumnName;
+                        SqlColumn = SqlColumn.Replace(" ", "").Replace("-", "__");
+                        string SqlFilter = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter;
+                        if (IsElasticMetadata(vudetaildef))
+                        {
+                            string IComputedFn = ValtaTo.DataLayer.ElasticSearchDAL.ComputeElasticFunction(EnumParse<HLAggregateFunction>(((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction));
+
+                            SqlDisplayColumn = (((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction == null ? "" : ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction + " ") + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName;
+
+                            newcolname = string.Format("{0} as  \"{1}\"", IComputedFn, SqlDisplayColumn);
+                            if (!string.IsNullOrEmpty(newcolname))
+                            {
+                                SqlSubCaseStmt = newcolname;
+                            }
+                        }
+                        else
+                        {
+                            if (((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate != null)
+                            {
+                                if (!string.IsNullOrEmpty(SqlFilter))
+                                {
+                                    newcolname = string.Format("{0}({4} case when ({3}) then {1}.{2} else NULL end )"
+                                    , ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction
+                                    , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1
+                                    , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1
+                                    , SqlFilter
+                                    , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1_distinct
+                                    );
+                                }
+                                else
+                                {
+                                    if (string.Equals(((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregationType, "window", StringComparison.OrdinalIgnoreCase) //has potential to change parked aggregation to wtavg
+                                        || ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction.IndexOf("__MEASURENAME__") > 0
+                                        )//has potential to change parked aggregation to wtavg
+                                    {
+                                        newcolname = ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction.Replace("__MEASURENAME__", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1);
+                                        //further change in grammar for WTAVG
+                                        if (newcolname.IndexOf("__WTMEASURENAME__") > 0)
+                                        {
+                                            foreach (DDTO_VisualUnitDetail_CoreQuery qfq in lstOrganizeBy)
+                                            {
+                                                if (((DTO_VisualUnitDetail)qfq.vudetaildef).AxisType == "M")
+                                                {
+                                                    newcolname = newcolname.Replace("__WTMEASURENAME__", ((DTO_VisualUnitDetail)qfq.vudetaildef).MetaData.SqlColumnName1);
+                                                    break;
+                                                }
+                                            }
+                                        }
+                                    }
+                                    else
+                                    {//default, most of the stuff happens here
+                                        if (!((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1.ToLowerInvariant().Contains('('))
+                                        {
+                                            newcolname = string.Format("{0}( {3} {1}.{2} )"
+                                        , ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction
+                                        , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1
+                                        , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1_distinct);
+                                        }
+                                        else
+                                        {
+                                            newcolname = string.Format("{0}( {3} {1}{2} )"
+                                            , ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction
+                                            , ""
+                                            , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1_distinct
+                                            ).Replace("[AliasName1]",((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1);
+                                        }
+                                    }
+                                }
+                                SqlColumn = string.Format("{0}_{1}", ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction, (((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFieldName + SqlIColumnName));
+                                SqlColumn = SqlColumn.Replace(" ", "").Replace("-", "__");
+                                switch (((DTO_VisualUnitDetail)vudetaildef).AxisSubType)
+                                {
+                                    case AxisSubType.BusinessParameter:
+                                        {
+                                            SqlDisplayColumn = string.Format("{0}_{1}", ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName, ((DTO_VisualUnitDetail)vudetaildef).BusinessParameterId);
+                                            break;
+                                        }
+                                    case AxisSubType.SingleValueReport:
+                                        {
+                                            SqlDisplayColumn = string.Format("{0}_{1}", vudetaildef.SVUName.Name, ((DTO_VisualUnitDetail)vudetaildef).SingleValueReportId);
+                                            break;
+                                        }
+                                    default:
+                                        {
+                                            SqlDisplayColumn = (((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction == null ? "" : ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction + " ") + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName;
+                                            break;
+                                        }
+                                }
+                            }
+
+                            if (!string.IsNullOrEmpty(newcolname))
+                            {
+                                SqlSubCaseStmt = newcolname;
+                            }
+                        }
+
+                        break;
+                    }
+                default:
+                    {
+                        break;
+                    }
+            }
+            if (string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName))
+            {
+                ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1;
+                ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName_PK = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1_PK;
+                ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableAliasName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1;
+            }
+
+            if (!string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregationType))
+                QryInnerTmpName = ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregationType + "_tmp_" + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactGroupName;
+            else
+                QryInnerTmpName = "inner__tmp_" + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactGroupName;
+
+            QryInnerCTEJoinType = ((DTO_VisualUnitDetail)vudetaildef).MetaData.IsFactColNonNullable ? "inner" : "left";
+
+            QrySqlCaseStmt = SqlCaseStmt;
+            QryInnerCTEColName = SqlSubCaseStmt
+                .Replace("[AliasName]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1)
+                .Replace("[AliasName1]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1);
+            QryInnerCTEColName = QryInnerCTEColName.Replace("[ColumnName]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1)
+                .Replace("[ColumnName1]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1);
+            //For User Settings
+            if (QryInnerCTEColName.Contains("[asPerUserSetting]") && vudetaildef.MetaDataUserAttribute.Count > 0)
+
+            {
+                string tempName = string.Empty;
+                string datafilter = string.Empty;
+                string newfilter = string.Join(",", vudetaildef.MetaDataUserAttribute.Select(x => "'" + (x.FilterValue ?? "").Replace("'", "''") + "'"));
+                QryInnerCTEColName = QryInnerCTEColName.Replace("[asPerUserSetting]", newfilter);
+
+            }
+            QryInnerCTEFieldName = SqlColumn;
+
+            QryDisplayText = SqlDisplayColumn;
+
+            if (((DTO_VisualUnitDetail)vudetaildef).AxisType != "M" && !string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter))
+            {
+                QrySqlFilterCaseStmt = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter;
+                QryInnerCTEColName = string.Format("{0}(case when {1} then {2} else NULL end)"
+                , ""
+                , QrySqlFilterCaseStmt
+                , QryInnerCTEColName
+                );
+            }
+
+            if ((((DTO_VisualUnitDetail)vudetaildef).AxisType == "X" || ((DTO_VisualUnitDetail)vudetaildef).AxisType == "Y") || ((DTO_VisualUnitDetail)vudetaildef).AxisType == "M")
+            {
+                QrySqlFilter += string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter) ? "" : ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter;
+            }
+
+            //build var from
+            if (((DTO_VisualUnitDetail)vudetaildef).AxisType == "F" && ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType == HLDataType.Measure)
+            {
+                string zsql = "";
+                string var1ssql = string.Empty;
+                string cte2ndhavingclause = string.Empty;
+                InputFilterType = ((DTO_VisualUnitDetail)vudetaildef).InputFilterType;
+                GetFilter(((DTO_VisualUnitDetail)vudetaildef).FilterValue, ref var1ssql, ref zsql, vu_def_forcontext,ref cte2ndhavingclause);
+                QrySqlFilter_havingclause = QryInnerCTEColName + " " + var1ssql;
+            }
+
+
+            //build other related scripts for filter
+            if (((DTO_VisualUnitDetail)vudetaildef).AxisType == "F")
+            {
+                string sqlIntersectStmt = "";
+                string ssql_var1 = string.Empty;
+
+                InputFilterType = ((DTO_VisualUnitDetail)vudetaildef).InputFilterType;
+
+                string cte2ndhavingclause = string.Empty;
+                QrySqlFilter = GetFilter(((DTO_VisualUnitDetail)vudetaildef).FilterValue, ref ssql_var1, ref sqlIntersectStmt, vu_def_forcontext, ref cte2ndhavingclause);
+                QrySqlFilter += string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter) ? "" : " AND " + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter;
+
+                //For User Settings
+                if (QrySqlFilter.Contains("[asPerUserSetting]") && vudetaildef.MetaDataUserAttribute != null)
+
+                {
+                    string tempName = string.Empty;
+                    string datafilter = string.Empty;
+                    string newfilter = string.Join(",", vudetaildef.MetaDataUserAttribute.Select(x => "'" + (x.FilterValue ?? "").Replace("'", "''") + "'"));
+                    QrySqlFilter = QrySqlFilter.Replace("[asPerUserSetting]", newfilter);
+                }
+            }
+
+            //other conditions for filter
+            QrySqlFilter += string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaData.FactFilter) ? "" : string.IsNullOrEmpty(QrySqlFilter) ? " " + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FactFilter : " AND " + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FactFilter;
+        }
+
+        public static bool IsElasticMetadata(DDTO_VisualUnitDetail metadata)
+        {
+            return (metadata != null && ((DTO_VisualUnitDetail)metadata).MetaData.SqlFactGroupName.ToLower().Equals("elastic")) ? true : false;
+        }
+
+        /// <summary>
+        /// get filter
+        /// </summary>
+        /// <param name="filterValue"></param>
+        /// <returns></returns>
+        public string GetFilter(string filterValue, ref string filter_rhs, ref string sqlIntersectStmt, DDTO_VisualUnit_CoreQuery vu_def_forcontext,ref string cte2ndhavingclause)
+        {
+            if (string.IsNullOrEmpty(filterValue)) return filterValue;
+
+            string newfilter = string.Empty;
+            return GetFilter(filterValue, ref filter_rhs, false, "", ref sqlIntersectStmt, ref newfilter, vu_def_forcontext,  ref cte2ndhavingclause);
+        }
+
+        /// <summary>
+        /// Method to Get Filter
+        /// </summary>
+        /// <param name="filterValue"></param>
+        /// <returns></returns>
+        public string GetFilter(string filterValue, ref string filter_rhs, bool isDrillThru, string drillThruAliasName, ref string sqlIntersectStmt, ref string newfilter, DDTO_VisualUnit_CoreQuery vu_def_forcontext,  ref string cte2ndhavinglause, DDTO_VisualUnitDetail ddtVUDetail = null)
+        {
+            filterValue = filterValue.Trim();
+
+            string SqlColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnFunctionText;
+            string SqlFilterValue = "";
+            string CTEAlias = "";
+
+            if (InputFilterType == 1) //business parameter
+            {
+                Regex regex = new Regex("{\\d+}");//business parameter values are captured from meta 
+                var matches = regex.Matches(filterValue);
+                if (matches.Count > 0)
+                {
+                    //get foreach business parameter id
+                    foreach (var item in matches)
+                    {
+                        string businessParameterId = item.ToString().Replace("{", "").Replace("}", "");//extracts id
+                        var businessParameter = GetBusinessParamaterFilterValue(businessParameterId); //get the parameter object from server
+                        if (businessParameter != null)
+                        {
+                            //check for expiration date. Convert business parameter filtervalue to sql value
+                            //selectively computes the businessparameter value based on its type use case "SYSDT" ie. today as system date subtract the value                    
+
+                            if (businessParameter.ValidUntil.HasValue && businessParameter.ValidUntil.HasValue && (businessParameter.ValidUntil.Value.Date < System.DateTime.Now.Date))
+                            {
+                                Exception ex = new Exception();
+                                ex.Data.Add("FilterError", string.Format("Sorry, displaying data failed.Business parameter({0} : [{1}]) has expired.", businessParameter.Name,businessParameter.Guid));
+                                ex.Data.Add("VUId", vu_def_forcontext.Id);
+                                throw ex;
+                            }
+                            else
+                                GetBPComptedValue(ref filterValue, businessParameter);
+                        }
+                        else
+                        {
+                            Exception ex = new Exception();
+                            ex.Data.Add("FilterError", string.Format("Sorry, report failed.Business parameter Id: {0} not found.", businessParameterId));
+                            ex.Data.Add("VUId", vu_def_forcontext.Id);
+                            throw ex;
+                        }
+                    }
+                }
+            }
+            string match_operator = "=";
+            HLDataType column_datatype = HLDataType.MeasureName;
+
+            //Multiuser Settings
+            if ((filterValue.Contains("- personalized via user setting -") || filterValue.Contains("-k36a963-")) && vudetaildef.MetaDataUserAttribute != null)
+            {
+                string userFilter = string.Join("__", vudetaildef.MetaDataUserAttribute.Select(x => x.FilterValue));
+                filterValue = filterValue.Replace("- personalized via user setting -", userFilter);
+                filterValue = filterValue.Replace("-k36a963-", userFilter);
+            }
+            if (filterValue.Contains("'") && ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType != HLDataType.Date)
+            {
+                //system avoids single quote in IN Operator
+                filterValue = filterValue.Replace("'", "''");
+            }
+
+            if (isDrillThru)
+            {
+                CTEAlias = drillThruAliasName;
+            }
+            else
+            {
+                CTEAlias = drillThruAliasName == "" ? ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1 : drillThruAliasName;
+            }
+
+            column_datatype = ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType;
+
+            string columnFilter = (vudetaildef.MetaDataValue != null && vudetaildef.MetaDataValue.SqlFilter != null) ? vudetaildef.MetaDataValue.SqlFilter : "";
+
+            if (IsElasticMetadata(vudetaildef))
+            {
+
+                columnFilter = ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType == HLDataType.String ? columnFilter.Replace("[AliasName1].[[ColumnName1]]", "LCase([ColumnName1])") : columnFilter.Replace("[AliasName1].[[ColumnName1]]", "[ColumnName1]");
+            }
+
+            //asume not a bin by default
+            bool isbin = false;
+            if (((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Id != 0)
+            {
+                column_datatype = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.DataType;
+                isbin = true;
+            }
+            bool isQuotedText = false;
+            switch (column_datatype)
+            {
+                case HLDataType.Date:
+                case HLDataType.String:
+                case HLDataType.CHAR:
+                case HLDataType.NCHAR:
+
+                    isQuotedText = true;
+                    break;
+                default:
+                    isQuotedText = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.SqlDataType == SqlDataType.SQLDateTime;
+                    break;
+            }
+            bool quotedValue;
+            if (isQuotedText)
+            {
+                quotedValue = true;
+            }
+            else
+            {
+                quotedValue = false;
+            }
+
+
+            //see if custom filter is available from meta, if so use it before the default app generated will be used
+            if (isbin)
+            {
+                columnFilter = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.GetSqlFilterForBin(filterValue);
+                if (string.IsNullOrEmpty(columnFilter) && !string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.SqlColumnName))
+                {
+                    if (quotedValue)
+                    {
+                        columnFilter = string.Format("{0} = '[val1]'", ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.SqlColumnName);
+                    }
+                    else
+                    {
+                        columnFilter = string.Format("{0} = [val1]", ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.SqlColumnName);
+                    }
+                    filterValue = "[" + filterValue + "]";
+                }
+            }
+
+            //build final filter for cte qualification
+            string filter_qualification = String.Empty, filterValue2 = string.Empty;
+            string uppercase_filterValue = filterValue.ToUpper();
+            bool bIsIncludeExclude = uppercase_filterValue.Contains("[INCLUDE]") || uppercase_filterValue.Contains("[EXCLUDE]") || filterValue.ToLower().Contains(multipleValueFilterkeyValue.ToLower());
+            bool isNotIn = false;
+            bool isAll = false;
+            int nbrOfNotFilterValues = 0;
+            List<string> filter_value2ex = new List<string>();
+            string[] filter_value3ex = null;
+
+            //group includes and excludes for drilldown
+            if (bIsIncludeExclude)
+            {
+                //handle with [Include] /[Exclude]                
+                if (filterValue.Contains('['))
+                {
+                    //start of processing for "include"
+                    filter_value2ex = BuildIncludeExclude(filterValue);
+
+                    if (filter_value2ex.Count() > 2)
+                    {
+                        var include = filter_value2ex[0].ToUpper();
+                        var all = filter_value2ex[1].ToUpper();
+                        filter_value3ex = filter_value2ex[2].Split(new string[] { "__" }, StringSplitOptions.None);
+                        nbrOfNotFilterValues = filter_value3ex.Count();
+                        if (string.Equals(include.Replace("[", "").Replace("]", ""), "EXCLUDE", StringComparison.OrdinalIgnoreCase))
+                        {
+                            isNotIn = true;
+                        }
+                        if (string.Equals(all.Replace("[", "").Replace("]", ""), "ALL", StringComparison.OrdinalIgnoreCase))
+                        {
+                            isAll = true;
+                        }
+                        filterValue = filter_value2ex[2].Substring(1, filter_value2ex[2].Length - 2);//skip enclosing [ ] removes
+                    }
+                }
+
+                if (isDrillThru && string.Equals(match_operator, "like", StringComparison.OrdinalIgnoreCase) && filter_value3ex != null && isAll)
+                {
+                    foreach (var val in filter_value3ex)
+                    {
+                        filter_qualification += (string.IsNullOrEmpty(filter_qualification) ? "" : " OR ")
+                            + string.Format("{2}[{0}] {3} like '%{1}%'", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, val, CTEAlias != "" ? (CTEAlias + ".") : "", isNotIn ? "NOT" : "");
+                    }
+
+                    filter_qualification = "(" + filter_qualification + ")";
+                }
+                else
+                {
+                    if (quotedValue)
+                    {
+                        filterValue = "'" + filterValue + "'";
+                        filterValue = filterValue.Replace(multipleValueFilterkeyValue, multipleValueFilterkeyValueInj);
+
+                    }
+                    else
+                    {
+                        filterValue = filterValue.Replace(multipleValueFilterkeyValue, ",");
+                    }
+                    if (!isAll)
+                    {
+                        //Normal In/not in clause
+                        filter_qualification = string.Format("{2}[{0}] {3} IN ({1})", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, filterValue, CTEAlias != "" ? (CTEAlias + ".") : "", isNotIn ? "NOT" : "") + ((filterValue2 != "") ? (" OR "+filterValue2) : "");
+                    }
+                    else
+                    {
+                        string[] filssplit = filterValue.Split(',');
+
+                        foreach (string aFilter in filssplit)
+                        {
+                            Match m = System.Text.RegularExpressions.Regex.Match(aFilter, @"(\'%.*?%\')");
+
+                            if (!m.Success)
+                            {
+                                if (filterValue2 != "") filterValue2 += " AND ";
+                                filterValue2 += string.Format("{2}[{0}] {3} like ({1})", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, aFilter, CTEAlias != "" ? CTEAlias + "." : "", isNotIn ? "NOT" : "");
+
+                                filterValue = filterValue.Replace(aFilter + ",", "");
+                                filterValue = filterValue.Replace(aFilter, "");
+                            }
+                        }
+                        if (filterValue != "")
+                        {
+                            filter_qualification = string.Format("{2}[{0}] {3} IN ({1})", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, filterValue, CTEAlias != "" ? (CTEAlias + ".") : "", isNotIn ? "NOT" : "") + ((filterValue2 != "") ? (" AND " + filterValue2) : "");
+                        }
+                        else
+                            filter_qualification = filterValue2;
+
+                    }
+                }
+            }
+            else
+            {
+                if (filterValue.ToLower().Contains(nullValueFilterkeyValue))
+                {
+                    filter_qualification = string.Format("{1}[{0}] is NULL", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, CTEAlias != "" ? CTEAlias + "." : "");
+                }
+                else if (!string.IsNullOrEmpty(columnFilter) && (filterValue.Contains('[') || columnFilter.Contains('[')))
+                {
+                    string pattern = @"\{(.*?)\}";
+                    List<String> columnFilterPlaceHolders = new List<string>();
+                 
+                    if (IsElasticMetadata(vudetaildef))
+                    {
+                        filter_qualification = columnFilter;
+
+                        if (filterValue.Contains("contain") && filterValue.Contains(",") && !filterValue.Contains("not contain"))
+                        {
+                            int i = 1;
+
+                            filterValue = filterValue.Replace("contain", "");
+                            filterValue = filterValue.Trim();
+                            filterValue = filterValue.Substring(1, filterValue.Length - 2);
+
+                            string[] filterValueArray = filterValue.Split(',');
+                            if (filterValueArray != null && filterValueArray.Count() > 0)
+                            {
+                                foreach (var item in filterValueArray)
+                                {
+                                    if (i != 1) //skipping 1st
+                                        filter_qualification = (filter_qualification + " OR " + columnFilter.Replace("val1", "val" + i.ToString()));
+
+                                    filter_value2ex.Add(item);
+                                    i++;
+                                }
+                            }
+                        }
+
+                    }
+                    else
+                        filter_qualification = (SqlColumn != "") ? columnFilter.Replace("[AliasName1].[[ColumnName1]]", string.Format("{0}([AliasName1].[[ColumnName1]])", SqlColumn)) : columnFilter;
+
+                    Match m = Regex.Match(filter_qualification, pattern);
+
+                    while (m.Success)
+                    {
+                        string val1 = m.Value;
+                        val1 = val1.Replace("{", "").Replace("}", "");
+                        columnFilterPlaceHolders.Add(val1);
+
+                        m = m.NextMatch();
+                    }
+                    //create filterValueExceptions array
+
+                    if (filter_value2ex.Count() <= 0)
+                    {
+                        var patternd = @"\[(.*?)\]";
+
+                        Match md = Regex.Match(filterValue, patternd);
+
+                        while (md.Success)
+                        {
+                            var val1 = md.Value;
+                            val1 = val1.Replace("[", "").Replace("]", "");
+                            filter_value2ex.Add(val1);
+                            md = md.NextMatch();
+                        }
+                    }
+
+                    int index = 0, itr = 1;
+                    String placeholder = string.Format("[val{0}]", itr.ToString());
+                    index = filter_qualification.IndexOf(placeholder);
+                    while (index != -1)
+                    {
+                        var val1 = filter_value2ex[itr - 1];
+                        if (string.IsNullOrEmpty(val1))
+                        {
+                            //remove placeholder and keep going
+                            filter_qualification = filter_qualification.Replace(columnFilterPlaceHolders[itr - 1], "");
+                            if (index >= filter_qualification.Length)
+                            {
+                                break;
+                                //no space to continue
+                            }
+                        }
+                        filter_qualification = (((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType == HLDataType.String && filter_qualification.Contains("LCase")) ? filter_qualification.Replace(placeholder, val1.ToLower()) : filter_qualification.Replace(placeholder, val1);
+                        itr++;
+                        placeholder = string.Format("[val{0}]", itr.ToString());
+
+                        index = filter_qualification.IndexOf(placeholder);
+                    }
+
+                    if (!string.IsNullOrEmpty(filter_qualification) && filter_qualification.ToLower().Contains("dbo.") && filter_qualification.ToLower().Contains("now"))
+                    {
+                        if (ConvertToBool(AppSettingDAL.AppSettingValue("EnableTimezone", "No", false)) && !string.IsNullOrEmpty(vu_def_forcontext.user.TimeZone))
+                        {
+                            DateTime todate = DateTime.UtcNow;
+
+                            TimeZoneInfo destinationTimeZone = TimeZoneInfo.FindSystemTimeZoneById(vu_def_forcontext.user.TimeZone+ " Standard Time");
+
+                            DateTime todate2 = TimeZoneInfo.ConvertTimeFromUtc(todate, destinationTimeZone);
+
+                            filter_qualification = filter_qualification.Replace("now", todate2.ToString("yyyy-MM-dd HH:mm:ss"));
+                        }
+                        else
+                        {
+                            filter_qualification = filter_qualification.Replace("now", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                        }
+                    }
+
+                    string filter_qualification2 = filter_qualification;
+                    filter_qualification = SQLScalarToCSharpProcessor.GetProcessedFilter(filter_qualification);
+
+                    if (filter_qualification.ToLower().Contains("result_"))
+                    {
+
+                        filter_qualification = filter_qualification2;
+                    }
+                    //for business parameter
+                    filter_qualification = filter_qualification.Replace("{", "").Replace("}", "").Trim();
+
+                    if (filter_qualification.Trim().StartsWith("and")) filter_qualification = filter_qualification.Substring(3);
+                    if (filter_qualification.Trim().EndsWith("and")) filter_qualification = filter_qualification.Substring(0, filter_qualification.Length - 3);
+
+                }
+                else
+                {
+                    if (quotedValue)
+                    {
+                        
+                        if (isDrillThru)
+                        {
+                            if (string.Equals(match_operator, "like", StringComparison.OrdinalIgnoreCase))
+                            {
+                                filterValue = "'%" + filterValue + "%'";
+                                filterValue = filterValue.Replace("[", "[[]");//escape [ for sql like
+                            }
+                            else if (string.Equals(match_operator, "in", StringComparison.OrdinalIgnoreCase))
+                            {
+                                filterValue = "('" + filterValue + "')";
+                            }
+                            else
+                            {
+                                filterValue = "'" + filterValue + "'";
+                            }
+                        }
+                        else
+                        {
+                            filterValue = "'" + filterValue + "'";
+                        }
+                    }
+
+                    filter_qualification = string.Format("{0}[{1}] {2} {3}", CTEAlias != "" ? CTEAlias + "." : "", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, match_operator, filterValue);
+                }
+            }
+
+            filter_rhs = filterValue;
+
+            //prepare filter|having clause in cte qualification
+            string having_cte_qual = filter_qualification;            
+            filter_qualification = filter_qualification.Replace("[ColumnName1]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1);
+            filter_qualification = filter_qualification.Replace("[AliasName1]", CTEAlias);
+            having_cte_qual = having_cte_qual.Replace("[AliasName1].[[ColumnName1]]", "CTEColName");
+            having_cte_qual = having_cte_qual.Replace("[AliasName1].[ColumnName1]", "CTEColName");
+
+            string filter_qualificationCase = filter_qualification;
+
+            filter_qualificationCase = !string.IsNullOrEmpty(QrySqlFilterCaseStmt) ? " and " + QrySqlFilterCaseStmt : "";
+
+                //build customized joins for fact tables having cube reference
+            string SqlFactTableJoinKey = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableJoinKey;
+            string mSqlTableName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1;
+            string mSqlAliasName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1;
+            string SqlFactTableName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName;
+            string SqlFactTableName_PK = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName_PK;
+            string SqlFactTableAliasName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableAliasName;
+
+            string SqlTableColumn = mSqlAliasName + "." + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1;
+
+            if (!string.IsNullOrEmpty(filter_qualification))
+            {
+                if (isAll)
+                {
+                    var SqlFactTableJoinKey_dim = SqlFactTableAliasName + "." + SqlFactTableName_PK;
+                    string filter_qualification_dim = SqlFactTableJoinKey_dim;
+
+                    if (!string.IsNullOrEmpty(filterValue) && !filterValue.ToLower().Contains(nullValueFilterkeyValue))
+                    {
+                        int loopcount = 0;
+
+                        string[] filList;
+                        filList = filterValue.Split(',');
+
+                        string aggregationmeasurekeyvalue = string.Empty;
+
+                        var fkrel = MetaDataDAL.GetMetadataTableRelation(((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName, ((DTO_VisualUnitDetail)vu_def_forcontext.NewQ_MeasureList[0].vudetaildef).MetaData.SqlTableName1);
+                        string aggregationkeyname2 = fkrel == null ? "" : fkrel.FK_Name;
+                        if (string.IsNullOrEmpty(aggregationkeyname2)) throw new System.Exception("Internal configuration error, tables unrelated " + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName + " " + ((DTO_VisualUnitDetail)vu_def_forcontext.NewQ_MeasureList[0].vudetaildef).MetaData.SqlFactTableName);
+                        string aggregationkeyname = aggregationkeyname2;
+                        filter_qualification = SqlFactTableAliasName + "." + aggregationkeyname + " in (" + ie_all_innerprepare(aggregationkeyname, loopcount, SqlFactTableName, SqlFactTableJoinKey, filList[loopcount], filList.Count(), isNotIn, match_operator, columnFilter, ref filList) + " ) ";
+
+                        newfilter = filter_qualification;
+                    }
+                    else
+                        newfilter = "(" + CTEAlias + "." + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableJoinKey + " is " + (isNotIn ? " NOT " : "") + " null ";
+                }
+            }
+
+            if (isDrillThru)
+            {
+                var zdatetype = ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType;
+                var singlevaluedatatype = ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType;
+                switch (singlevaluedatatype)
+                {
+                    case (HLDataType.CHAR):case (HLDataType.NCHAR):
+                        {
+                            if (isAll)
+                            {
+                                newfilter = filter_qualification;
+                            }
+                            else
+                            {
+                                if (columnFilter != "")
+                                {
+                                    columnFilter = columnFilter.Replace("AliasName1", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1).Replace("[ColumnName1]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1);
+                                }
+
+                                if (!filterValue.ToLower().Contains(nullValueFilterkeyValue))
+                                {
+                                    
+                                    var mfilterValue = MetaDataDAL.GetDimension_KeySet(((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1,
+                                        ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1_PK, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, match_operator, filterValue, columnFilter);
+                                    
+                                    var newFilterList = string.Join(",", mfilterValue.ToArray().Select(n => n.ToString()));
+                                    newfilter = "(" + CTEAlias + "." + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableJoinKey + (isNotIn ? " NOT " : "") + " in (" + (newFilterList) + ") )";
+                                }
+                                else
+                                    newfilter = "(" + CTEAlias + "." + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableJoinKey + " is " + (isNotIn ? " NOT " : "") + " null  )";
+                            }
+                            break;
+                        }
+                    default:
+                        newfilter = filter_qualification;
+                        break;
+                }
+            }
+
+            cte2ndhavinglause = having_cte_qual;
+            return filter_qualification;
+        }
+
+        private static List<String> BuildIncludeExclude(string input)
+        {
+            List<string> values = new List<string>();
+
+            var pattern = @"\[(.*?)\]";
+
+            MatchCollection m = new Regex(pattern).Matches(input);
+
+            if (m.Count > 0)
+            {
+                string tmp1 = m[0].Value + " " + m[1].Value;
+
+                values.Add(m[0].Value.Trim());
+                values.Add(m[1].Value.Trim());
+
+                tmp1 = input.Substring(tmp1.Length + 1);
+                values.Add(tmp1.Trim());
+            }
+
+            return values;
+
+        }
+
+        /// <summary>
+        /// Method to get BusinessParamater value
+        /// </summary>
+        /// <param name="businessParameterId"></param>
+        /// <returns></returns>
+        private static DTO_BusinessParameter GetBusinessParamaterFilterValue(string businessParameterId)
+        {
+            string filterValue = "0";
+            string partss_q = @"SELECT
+                            [Scope] AS [_Scope], 
+                            [Name] AS [Name], 
+                            [CreatedBy] AS [_CreatedBy], 
+                            [CreatedOn] AS [_createdOnDate], 
+                            [LastUpdatedOn] AS [_lastUpdatedOnDate], 
+                            [Available] AS [Available], 
+                            [DataType] AS [_dataTypeString], 
+                            [DataTypeLength] AS [DataTypeLength], 
+                            [Description] AS [Description], 
+                            [ForDepartmentId] AS [ForDepartmentId], 
+                            [ForUserId] AS [ForUserId], 
+                            [BPValue] AS [BPValue], 
+                            [ValidUntil] AS [_validUntilDate], 
+                            [IsSecured] AS [IsSecured]
+                            FROM BusinessParameters 
+
+							WHERE Available = 'Y'  
+							AND Id = @Id ";
+            Dictionary<string, object> dctparams = new Dictionary<string, object>() { { "Id", ConvertToInt32(businessParameterId) } };
+
+            DTO_BusinessParameter dto = Query<DTO_BusinessParameter>(partss_q, dctparams).FirstOrDefault();
+            return dto;
+        }
+
+        /// <summary>
+        /// Method to compute businessparameter filtervalue selectively.
+        /// - today as system date combination
+        /// </summary>
+        /// <param name="businessParameter"></param>
+        /// <returns></returns>
+        private static void GetBPComptedValue(ref string filterValue, DTO_BusinessParameter businessParameter)
+        {
+            string Value = "0";
+            HLDataType DataType = EnumParse<HLDataType>(businessParameter.DataType);
+
+            switch (DataType)
+            {
+                case HLDataType.Time:
+                    {
+                        //Just the date or time component
+                        var m = System.Text.RegularExpressions.Regex.Match(businessParameter.BPValue, @"(\d{1,2}):(\d{1,2}):(\d{1,2})", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                        if (m.Success)
+                        {
+                            Value = (ConvertToInt32(m.Groups[1].Value) * 60 * 60 * 24 + ConvertToInt32(m.Groups[2].Value) * 60 * 60 + ConvertToInt32(m.Groups[3].Value) * 60).ToString();
+                        }
+                        break;
+                    }
+            }
+        
+            filterValue = filterValue.Replace("{" + businessParameter.Id.ToString() + "}", Value);
+        }
+
+        const string multipleValueFilterkeyValue = "__";
+        const string multipleValueFilterkeyValueInj = "','";
+        const string nullValueFilterkeyValue = "(unknown)";
+
+        String ie_all_innerprepare(string aggregationkeyname, int loopcount, string facttablename, string facttablejoinkey,
+           string keyvalue, int numberofitems, bool exclude, string matchOperator, string filterCondition, ref string[] filList)
+        {
+            string looptableName = "loop" + loopcount.ToString();
+            string is_query = "";
+            var filterValue = MetaDataDAL.GetDimension_KeySet(((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1,
+                           ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1_PK, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, matchOperator, keyvalue, filterCondition);
+            var newFilterList = string.Join(",", filterValue.ToArray().Select(n => n.ToString()));
+
+            if (loopcount < numberofitems)
+            {
+                is_query = " select distinct " + looptableName + "." + aggregationkeyname + " from " + facttablename + " " + looptableName + " where "
+                + (loopcount == 0 ? " (1=1) " : looptableName + "." + facttablejoinkey + " in (" + (newFilterList) + ") ") + "  and "
+                + looptableName + "." + aggregationkeyname + ((loopcount == 0) && exclude ? " NOT " : "") + " in ( "
+                + ie_all_innerprepare(aggregationkeyname, loopcount + 1, facttablename, facttablejoinkey, filList[loopcount], numberofitems, exclude, matchOperator, filterCondition, ref filList) + " ) ";
+            }
+            else
+                is_query = " select distinct " + looptableName + "." + aggregationkeyname + " from " + facttablename + " " + looptableName + " where "
+               + looptableName + "." + facttablejoinkey + " in (" + (newFilterList) + ") ";
+
+            return is_query;
+        }
+        #endregion
+    }
+}
