@@ -8,7 +8,6 @@ using ValtaTo.Utilities;
 using Microsoft.Data.SqlClient;
 using Microsoft.Extensions.Configuration;
 using System.Collections.Concurrent;
-using ValtaTo.DataTransferObjects.Interfaces;
 using System.Threading;
 
 namespace ValtaTo.DataLayer

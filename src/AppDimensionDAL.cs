@@ -643,7 +643,7 @@ namespace ValtaTo.DataLayer
 					var searchStringComponents = string.Empty;
 					foreach (var searchString in searchStrings)
 					{
-						searchStringComponents += Helper.SuffixString(searchStringComponents, " OR ");
+						searchStringComponents += HelperDAL.SuffixString(searchStringComponents, " OR ");
 
 						searchStringComponents += " ( " + fieldInfo.Name + " ";
 

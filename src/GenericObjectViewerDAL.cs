@@ -1,6 +1,5 @@
 using System.Data;
 using System.Net;
-using ValtaTo.DataLayer.Models;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
 using Microsoft.Data.SqlClient;

@@ -94,13 +94,13 @@ namespace ValtaTo.DataLayer
             return value;
         }
 
-        public static bool UseQuotes(Helper.SqlDataType sqlDataType)
+        public static bool UseQuotes(SqlDataType sqlDataType)
         {
             bool useQuotes = false;
 
-            if ((sqlDataType == Helper.SqlDataType.Text) || 
-                (sqlDataType == Helper.SqlDataType.Time) ||
-                (sqlDataType == Helper.SqlDataType.Date))
+            if ((sqlDataType == SqlDataType.Text) || 
+                (sqlDataType == SqlDataType.Time) ||
+                (sqlDataType == SqlDataType.Date))
             {
                 useQuotes = true;
             }

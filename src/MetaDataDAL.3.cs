@@ -1,6 +1,5 @@
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
-using ValtaTo.Utilities.Exceptions;
 using System;
 using System.Collections.Generic;
 using static ValtaTo.Utilities.Helper;

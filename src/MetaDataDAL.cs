@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using Microsoft.Data.SqlClient;
-using ValtaToUtilities.Utilities;
 using ValtaTo.DataTransferObjects;
 using Microsoft.Extensions.Configuration;
 using ValtaTo.DataTransferObjects;
-using ValtaToUtilities.Cryptography;
 using System.Linq;
 
 

@@ -4,7 +4,6 @@ using ValtaTo.DataTransferObjects;
 using System.Linq;
 using ValtaTo.Utilities;
 using Newtonsoft.Json;
-using ValtaTo.DataLayer.Schema;
 using System.Collections.Concurrent;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Data.SqlClient;

@@ -15,7 +15,7 @@ namespace ValtaTo.DataLayer
     {
         public static void Initialize(string moreinfo)
         {
-            ValtaTo.DataLayer.Schema.SchemaInitDAL.Initialize_PipelineProceduresSchema();
+            ValtaTo.DataLayer.SchemaInitDAL.Initialize_PipelineProceduresSchema();
         }
 
        

@@ -6,7 +6,6 @@ using System.Data.SqlTypes;
 using System.Linq;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
-using ValtaTo.DataLayer.utility;
 
 namespace ValtaTo.DataLayer
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using ValtaTo.DataTransferObjects;
-using ValtaTo.DataTransferObjects.dto_request;
-using ValtaTo.DataTransferObjects.dto_response;
 
 namespace ValtaTo.DataLayer
 {

@@ -13,7 +13,7 @@ namespace ValtaTo.DataLayer
     /// <summary>
     /// Schema setup for the help-request feature, built on the query helpers of BaseDAL.
     /// </summary>
-    public class SchemaInitDAL : BaseDAL
+    public partial class SchemaInitDAL : BaseDAL
     {
 
         /// <summary>

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace ValtaTo.DataLayer
 {
-    public class SchemaInitDAL : BaseDAL
+    public partial class SchemaInitDAL : BaseDAL
     {
         /// <summary>
         /// Installs the ReportDetailsObjectFetcher search procedure, which finds reports by partial

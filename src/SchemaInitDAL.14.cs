@@ -3,7 +3,6 @@ using Microsoft.Data.SqlClient;
 using ValtaTo.Utilities;
 using ValtaTo.DataTransferObjects;
 using System.Collections.Generic;
-using ValtaTo.DataLayer.HLTransactionManager;
 
 namespace ValtaTo.DataLayer
 {

@@ -1,4 +1,3 @@
-using ValtaToDataTransferObjects;
 
 namespace ValtaTo.DataLayer
 {

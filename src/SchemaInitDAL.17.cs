@@ -6,7 +6,7 @@ namespace ValtaTo.DataLayer;
 /// Startup schema setup. Each step either checks for the object first or is an update that gives
 /// the same result when repeated.
 /// </summary>
-public class SchemaInitDAL : BaseDAL
+public partial class SchemaInitDAL : BaseDAL
 {
     #region dim Schema
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ValtaTo.Audits;
 using ValtaTo.DataTransferObjects;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.Data.SqlClient;

@@ -1,6 +1,6 @@
 namespace ValtaTo.DataLayer
 {
-    public class SchemaInitDAL: BaseDAL
+    public partial class SchemaInitDAL : BaseDAL
     {
         /// <summary>
         /// This function is invoked to Initialize the Schema with tables,Data,views that are required for automated test runs

@@ -2,7 +2,6 @@ using ValtaTo.Utilities;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Security.Cryptography;
-using static ValtaTo.DataLayer.EntityFrameworkDAL.ValtaToContext;
 
 namespace ValtaTo.DataLayer
 {

@@ -3,7 +3,7 @@ using System;
 
 namespace ValtaTo.DataLayer
 {
-    public class SchemaInitDAL : BaseDAL
+    public partial class SchemaInitDAL : BaseDAL
     {
       
         /// <summary>

@@ -1,13 +1,10 @@
 using System;
-using ValtaTo.DataTransferObjects.Constants;
-using ValtaTo.DataTransferObjects.DTOs;
 using ValtaTo.Utilities;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.Design;
 using System.Data.Common;
 using System.Security.Cryptography;
-using static ValtaTo.DataTransferObjects.Enums.GenericEnums;
 
 namespace ValtaTo.DataLayer
 {
@@ -20,7 +17,7 @@ namespace ValtaTo.DataLayer
     /// them. If one of them is missing, the matching fk_ columns simply stay unresolved and no
     /// error is raised.
     /// </summary>
-    public class SchemaInitDAL : BaseDAL
+    public partial class SchemaInitDAL : BaseDAL
     {
         /// <summary>
         /// Creates the required procedure on every bootstraping on the server and then runs it

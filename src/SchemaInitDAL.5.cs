@@ -183,7 +183,7 @@ namespace ValtaTo.DataLayer
                 // If the column already existed, a default is added only when the column has no
                 // user-defined constraint. This prevents a second default, which SQL Server would
                 // reject.
-                List<string> l = BaseDAL.check_userdefined_constraint_exists("UserPreferences", "UserFavWorkspace");
+                List<string> l = check_userdefined_constraint_exists("UserPreferences", "UserFavWorkspace");
                 if (l.Count == 0)
                 {
                     string sql = @"ALTER TABLE UserPreferences ADD CONSTRAINT df_UserFavWorkspace DEFAULT 'home' FOR UserFavWorkspace;";
@@ -237,7 +237,7 @@ namespace ValtaTo.DataLayer
                         BaseDAL.Execute(sql);
 
                         // drop the constraints
-                        List<string> l = BaseDAL.check_userdefined_constraint_exists("MetaData", "Available");
+                        List<string> l = check_userdefined_constraint_exists("MetaData", "Available");
                         if (l != null && l.Count > 0)
                         {
                             l.ForEach(x => {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Amazon.Runtime.Internal.Util;
-using ValtaTo.DataTransferObjects.UserPreferences;
 
 namespace ValtaTo.DataLayer
 {

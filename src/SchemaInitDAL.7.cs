@@ -1,8 +1,7 @@
 using System;
 using Microsoft.Data.SqlClient;
 using System.Collections.Generic;
-using ValtaTo.Utilities.Helper;
-using ValtaTo.Utilities.Error;
+using static ValtaTo.Utilities.Helper;
 
 
 namespace ValtaTo.DataLayer

@@ -4,7 +4,6 @@ using System.Net.Http;
 using ValtaTo.DataTransferObjects;
 using ValtaTo.Utilities;
 using Microsoft.Data.SqlClient;
-using ValtaTo.DataTransferObjects.Mobile;
 
 namespace ValtaTo.DataLayer
 {

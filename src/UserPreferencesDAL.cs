@@ -1,5 +1,5 @@
 using ValtaTo.DataTransferObjects;
-using ValtaTo.Utilities.Helper;
+using static ValtaTo.Utilities.Helper;
 
 
 namespace ValtaTo.DataLayer

@@ -715,7 +715,7 @@ namespace ValtaTo.DataLayer
                         foreach (var visual in lstSelectClause)
                         {
                             var ctename = lstSqlFilters.Where(item => String.Equals(item.colname, visual, StringComparison.OrdinalIgnoreCase)).Select(item => item.cte).FirstOrDefault();
-                            query_columns += Helper.SuffixComma(query_columns) + (ctename + "." + visual);
+                            query_columns += HelperDAL.SuffixComma(query_columns) + (ctename + "." + visual);
                         }
 
                         sqlCTE += (sqlCTE == "" ? " with " : " , ") + String.Format(" {0} as ( select {1} from  {2} ) {3} {4}  ",

@@ -9,7 +9,6 @@ using System.Data;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using ValtaTo.Utilities;
-using ValtaTo.DataLayer.BaseClasses;
 
 namespace ValtaTo.DataLayer
 {

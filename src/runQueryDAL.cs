@@ -5,7 +5,6 @@ using System.Data;
 using System.Diagnostics.Metrics;
 using System.Threading;
 using ValtaTo.Utilities;
-using ValtaTo.DataLayer.utility;
 
 namespace ValtaTo.DataLayer
 {
