@@ -1,0 +1,563 @@
+// The SQLite side: one in-memory database shared by every client connection, the catalog views
+// (sysobjects, sys.*, INFORMATION_SCHEMA.*), the SQL Server functions, and the small interpreter
+// that carries IF/ELSE, BEGIN..END, DECLARE/SET variables, transactions and the routine table.
+using System.Globalization;
+using System.Text.RegularExpressions;
+using Microsoft.Data.Sqlite;
+using SQLitePCL;
+
+namespace SqlServerStandIn;
+
+sealed class EngineSession
+{
+    static int lastId;
+    public readonly int Id = Interlocked.Increment(ref lastId);
+    public string Database = "master";
+    public int TranDepth, TransactionSerial;
+    public void Reset() => Engine.Rollback(this);
+    public void Close() => Engine.Rollback(this);
+}
+
+sealed class Result
+{
+    public List<string> Names, DeclTypes;
+    public List<object[]> Rows;
+    public long Count;
+    public bool HasCount;
+    public ushort CurCmd;
+}
+
+sealed class BatchOutcome
+{
+    public readonly List<Result> Results = new();
+    public string Error;
+}
+
+sealed class StandInError(string message) : Exception(message);
+sealed class ReturnSignal : Exception;
+
+static class Engine
+{
+    static SqliteConnection connection;
+    static sqlite3 db;
+    static readonly object gate = new();
+    static EngineSession owner;
+    public static string CurrentDatabase = "master";
+
+    public static void Init()
+    {
+        connection = new SqliteConnection("Data Source=standin;Mode=Memory;Cache=Shared");
+        connection.Open();
+        db = connection.Handle;
+        Functions.Register(connection);
+        foreach (var sql in Catalog.Setup) Exec(sql);
+    }
+
+    static readonly EngineSession system = new();
+
+    public static void NoteDatabase(string name)
+    {
+        Acquire(system);
+        try { Query("INSERT OR IGNORE INTO standin_databases(name) VALUES (@n)", new() { ["n"] = name }); }
+        finally { Release(system); }
+    }
+
+    // ---- one session at a time; a session inside a transaction keeps the database until it ends ----
+
+    static void Acquire(EngineSession s)
+    {
+        lock (gate)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(30);
+            while (owner != null && owner != s)
+                if (!Monitor.Wait(gate, deadline - DateTime.UtcNow < TimeSpan.Zero ? TimeSpan.Zero : deadline - DateTime.UtcNow))
+                    throw new StandInError("Lock request time out period exceeded (another connection holds an open transaction).");
+            owner = s;
+            CurrentDatabase = s.Database;
+        }
+    }
+
+    static void Release(EngineSession s)
+    {
+        lock (gate)
+        {
+            if (owner == s && s.TranDepth == 0) { owner = null; Monitor.PulseAll(gate); }
+        }
+    }
+
+    public static void Begin(EngineSession s)
+    {
+        Acquire(s);
+        if (s.TranDepth++ == 0) { Exec("BEGIN"); s.TransactionSerial++; }
+    }
+
+    // release=false inside a batch: the batch itself gives the database back when it ends.
+    public static void Commit(EngineSession s, bool release = true)
+    {
+        if (s.TranDepth > 0 && --s.TranDepth == 0 && raw.sqlite3_get_autocommit(db) == 0) Exec("COMMIT");
+        if (release) Release(s);
+    }
+
+    public static void Rollback(EngineSession s, bool release = true)
+    {
+        if (s.TranDepth == 0) return;
+        s.TranDepth = 0;
+        if (raw.sqlite3_get_autocommit(db) == 0) Exec("ROLLBACK");
+        if (release) Release(s);
+    }
+
+    public static BatchOutcome Execute(EngineSession s, string sql, Dictionary<string, object> args)
+    {
+        var ctx = new Interpreter(s, args);
+        try
+        {
+            Acquire(s);
+            foreach (var part in Script.SplitGo(sql))
+            {
+                try { ctx.Run(new Script(part)); }
+                catch (ReturnSignal) { }
+            }
+        }
+        catch (Exception e)
+        {
+            ctx.Outcome.Error = e.Message;
+            if (trace) Console.Error.WriteLine("[standin] error: " + e.Message);
+        }
+        finally { Release(s); }
+        return ctx.Outcome;
+    }
+
+    /// <summary>The object name without brackets, schema or database: [db].[dbo].[X] -> X.</summary>
+    public static string BareName(string name)
+    {
+        var parts = Regex.Matches(name ?? "", @"\[([^\]]*)\]|""([^""]*)""|([^.\s\[\]""]+)");
+        if (parts.Count == 0) return name ?? "";
+        var last = parts[^1];
+        return last.Groups[1].Success ? last.Groups[1].Value : last.Groups[2].Success ? last.Groups[2].Value : last.Groups[3].Value;
+    }
+
+    // ---- running SQL in SQLite ----
+
+    public static void Exec(string sql) => Query(sql, new());
+
+    /// <summary>Runs every statement in sql; a statement returning columns gives a result set.</summary>
+    static readonly bool trace = Environment.GetEnvironmentVariable("STANDIN_TRACE") == "1";
+
+    public static List<Result> Query(string sql, Dictionary<string, object> vars)
+    {
+        if (trace) Console.Error.WriteLine("[standin] " + sql);
+        var results = new List<Result>();
+        string rest = sql;
+        while (!string.IsNullOrWhiteSpace(rest))
+        {
+            if (raw.sqlite3_prepare_v2(db, rest, out sqlite3_stmt stmt, out string tail) != raw.SQLITE_OK)
+                throw new StandInError(raw.sqlite3_errmsg(db).utf8_to_string());
+            rest = tail;
+            if (stmt == null || stmt.IsInvalid) continue;
+            using (stmt)
+            {
+                for (int p = 1; p <= raw.sqlite3_bind_parameter_count(stmt); p++)
+                {
+                    string name = raw.sqlite3_bind_parameter_name(stmt, p).utf8_to_string();
+                    if (name == null || !vars.TryGetValue(name[1..], out var value))
+                        throw new StandInError($"Must declare the scalar variable \"{name}\".");
+                    Bind(stmt, p, value);
+                }
+                int cols = raw.sqlite3_column_count(stmt);
+                var r = new Result { Rows = new() };
+                if (cols > 0)
+                {
+                    r.Names = new(); r.DeclTypes = new();
+                    for (int c = 0; c < cols; c++)
+                    {
+                        r.Names.Add(raw.sqlite3_column_name(stmt, c).utf8_to_string());
+                        r.DeclTypes.Add(raw.sqlite3_column_decltype(stmt, c).utf8_to_string());
+                    }
+                }
+                int rc;
+                while ((rc = raw.sqlite3_step(stmt)) == raw.SQLITE_ROW)
+                {
+                    if (cols == 0) continue;
+                    var row = new object[cols];
+                    for (int c = 0; c < cols; c++) row[c] = Column(stmt, c);
+                    r.Rows.Add(row);
+                }
+                if (rc != raw.SQLITE_DONE) throw new StandInError(raw.sqlite3_errmsg(db).utf8_to_string());
+                string verb = Regex.Match(raw.sqlite3_sql(stmt).utf8_to_string() ?? "", @"^\s*(\w+)").Groups[1].Value.ToUpperInvariant();
+                if (cols > 0) { r.Count = r.Rows.Count; r.HasCount = true; r.CurCmd = 0xC1; }
+                else if (verb is "INSERT" or "UPDATE" or "DELETE" or "REPLACE" or "WITH")
+                {
+                    r.Count = raw.sqlite3_changes(db); // direct changes only, not those of triggers
+                    r.HasCount = true;
+                    r.CurCmd = verb switch { "INSERT" => 0xC3, "UPDATE" => 0xC5, "DELETE" => 0xC4, _ => 0xC3 };
+                }
+                else continue; // DDL and the like: no DONE of their own
+                results.Add(r);
+            }
+        }
+        return results;
+    }
+
+    static void Bind(sqlite3_stmt stmt, int p, object v)
+    {
+        switch (v)
+        {
+            case null: case DBNull: raw.sqlite3_bind_null(stmt, p); break;
+            case long l: raw.sqlite3_bind_int64(stmt, p, l); break;
+            case int i: raw.sqlite3_bind_int64(stmt, p, i); break;
+            case bool b: raw.sqlite3_bind_int64(stmt, p, b ? 1 : 0); break;
+            case double d: raw.sqlite3_bind_double(stmt, p, d); break;
+            case float f: raw.sqlite3_bind_double(stmt, p, f); break;
+            case decimal m: raw.sqlite3_bind_double(stmt, p, (double)m); break;
+            case byte[] bytes: raw.sqlite3_bind_blob(stmt, p, bytes); break;
+            case DateTime dt: raw.sqlite3_bind_text(stmt, p, Values.FormatDate(dt)); break;
+            default: raw.sqlite3_bind_text(stmt, p, Convert.ToString(v, CultureInfo.InvariantCulture)); break;
+        }
+    }
+
+    static object Column(sqlite3_stmt stmt, int c) => raw.sqlite3_column_type(stmt, c) switch
+    {
+        raw.SQLITE_INTEGER => raw.sqlite3_column_int64(stmt, c),
+        raw.SQLITE_FLOAT => raw.sqlite3_column_double(stmt, c),
+        raw.SQLITE_TEXT => raw.sqlite3_column_text(stmt, c).utf8_to_string(),
+        raw.SQLITE_BLOB => raw.sqlite3_column_blob(stmt, c).ToArray(),
+        _ => null,
+    };
+}
+
+/// <summary>Runs one batch: statements, IF/ELSE, blocks, variables, and the T-SQL-only statements.</summary>
+sealed class Interpreter
+{
+    readonly EngineSession session;
+    public readonly BatchOutcome Outcome = new();
+    readonly Dictionary<string, object> vars = new(StringComparer.OrdinalIgnoreCase);
+    readonly Dictionary<string, string> types = new(StringComparer.OrdinalIgnoreCase);
+    long rowcount;
+    Script sc;
+    const RegexOptions Opt = RegexOptions.IgnoreCase | RegexOptions.Singleline;
+
+    public Interpreter(EngineSession session, Dictionary<string, object> args)
+    {
+        this.session = session;
+        if (args != null) foreach (var kv in args) vars[kv.Key] = kv.Value;
+    }
+
+    public void Run(Script script)
+    {
+        var saved = sc;
+        sc = script;
+        try { foreach (var n in script.Nodes) Run(n); }
+        finally { sc = saved; }
+    }
+
+    void Run(Node node)
+    {
+        switch (node)
+        {
+            case BlockNode b:
+                if (!b.IsCatch) foreach (var n in b.Items) Run(n);
+                break;
+            case IfNode f:
+                if (Values.ToLong(Scalar($"SELECT CASE WHEN {sc.Text(f.CondFrom, f.CondTo)} THEN 1 ELSE 0 END")) == 1) Run(f.Then);
+                else if (f.Else != null) Run(f.Else);
+                break;
+            case StmtNode st:
+                Statement(st.From, st.To);
+                break;
+        }
+    }
+
+    List<Result> Sql(string masked)
+    {
+        vars["__rowcount"] = rowcount;
+        vars["__trancount"] = (long)session.TranDepth;
+        vars["__spid"] = (long)session.Id + 50;
+        vars["__version"] = "Microsoft SQL Server stand-in (SQLite " + raw.sqlite3_libversion().utf8_to_string() + ")";
+        return Engine.Query(sc.Unmask(Rewriter.Rewrite(masked)), vars);
+    }
+
+    /// <summary>Runs SQL whose results go to the client; @@ROWCOUNT follows the last statement.</summary>
+    void Emit(string masked)
+    {
+        foreach (var r in Sql(masked)) { Outcome.Results.Add(r); rowcount = r.Count; }
+    }
+
+    object Scalar(string masked)
+    {
+        var rs = Sql(masked);
+        return rs.Count > 0 && rs[0].Rows.Count > 0 ? rs[0].Rows[0][0] : null;
+    }
+
+    void Statement(int from, int to)
+    {
+        var t = sc.Toks;
+        string text = sc.Text(from, to);
+        string w = sc.Up(from);
+        switch (w)
+        {
+            case "SET":
+                if (to - from > 3 && t[from + 1].Kind == TokKind.Var && !t[from + 1].Text.StartsWith("@@") && t[from + 2].Text is "=" or "+=" or "-=")
+                {
+                    string name = t[from + 1].Text[1..], expr = sc.Text(from + 3, to);
+                    if (t[from + 2].Text != "=") expr = $"@{name} {t[from + 2].Text[0]} ({expr})";
+                    Assign(name, expr);
+                    rowcount = 1;
+                }
+                return; // SET NOCOUNT / ANSI_NULLS / QUOTED_IDENTIFIER / XACT_ABORT ...: ignored
+            case "DECLARE": Declare(from + 1, to); return;
+            case "PRINT": case "GRANT": case "DENY": case "REVOKE": case "USE": return;
+            case "RETURN": throw new ReturnSignal();
+            case "BEGIN": Engine.Begin(session); return; // BEGIN TRAN[SACTION]
+            case "COMMIT": Engine.Commit(session, release: false); return;
+            case "ROLLBACK": Engine.Rollback(session, release: false); return;
+            case "RAISERROR":
+            case "THROW":
+                var args = sc.SplitCommas(from + (sc.Up(from + 1) == "" && t[from + 1].Text == "(" ? 2 : 1), to);
+                var msgArg = w == "THROW" ? (args.Count > 1 ? args[1] : args[0]) : args[0];
+                string msg = Convert.ToString(Scalar("SELECT " + sc.Text(msgArg.From, msgArg.To).TrimEnd(')')), CultureInfo.InvariantCulture);
+                if (w == "RAISERROR" && args.Count > 1 && Values.ToLong(Scalar("SELECT " + sc.Text(args[1].From, args[1].To))) < 11) return;
+                throw new StandInError(msg);
+            case "EXEC":
+            case "EXECUTE":
+                if (from + 1 < to && t[from + 1].Text == "(")
+                {
+                    var dynamicSql = Convert.ToString(Scalar("SELECT " + sc.Text(from + 1, to)), CultureInfo.InvariantCulture);
+                    Run(new Script(dynamicSql ?? ""));
+                    return;
+                }
+                int k = from + 1;
+                if (k + 1 < to && t[k].Kind == TokKind.Var && t[k + 1].Text == "=") k += 2;
+                string proc = k < to ? Engine.BareName(sc.Unmask(sc.Text(k, Math.Min(to, k + 5)).Split(' ', ',')[0])) : "";
+                throw new StandInError($"stored procedure '{proc}' is not supported by the SQL Server stand-in");
+            case "TRUNCATE":
+                string table = sc.Text(from + 2, to);
+                Sql($"DELETE FROM {table}");
+                if (Engine.Query("SELECT 1 FROM main.sqlite_master WHERE name = 'sqlite_sequence'", new()).Single().Rows.Count > 0)
+                    Engine.Query("DELETE FROM sqlite_sequence WHERE name = @n COLLATE NOCASE", new() { ["n"] = Engine.BareName(table) });
+                return;
+            case "CREATE": case "ALTER": case "DROP":
+                if (Ddl(text)) return;
+                break;
+            case "UPDATE":
+                if (UpdateFrom(from, to) is string update) { Emit(update); return; }
+                break;
+            case "SELECT":
+                if (to - from > 2 && t[from + 1].Kind == TokKind.Var && t[from + 2].Text == "=") { SelectAssign(from, to); return; }
+                int into = sc.FindWord(from + 1, to, "INTO");
+                if (into > 0)
+                {
+                    // SELECT ... INTO target FROM ...: CREATE TABLE target AS SELECT ...
+                    int at = sc.FindWord(into, to, "FROM");
+                    Emit($"CREATE TABLE {sc.Text(into + 1, at < 0 ? to : at)} AS SELECT {sc.Text(from + 1, into)} {(at < 0 ? "" : sc.Text(at, to))}");
+                    return;
+                }
+                break;
+        }
+        Emit(text);
+    }
+
+    void Assign(string name, string expr)
+    {
+        if (types.TryGetValue(name, out var type)) expr = Rewriter.Cast(expr, type);
+        vars[name] = Scalar("SELECT " + expr);
+    }
+
+    void Declare(int from, int to)
+    {
+        foreach (var (f, e) in sc.SplitCommas(from, to))
+        {
+            if (f >= e || sc.Toks[f].Kind != TokKind.Var) throw new StandInError("Incorrect syntax near 'DECLARE'.");
+            string name = sc.Toks[f].Text[1..];
+            int typeFrom = sc.Up(f + 1) == "AS" ? f + 2 : f + 1;
+            int eq = typeFrom;
+            while (eq < e && sc.Toks[eq].Text != "=") eq++;
+            string type = sc.Text(typeFrom, eq);
+            if (sc.Up(typeFrom) is "TABLE" or "CURSOR")
+                throw new StandInError($"DECLARE ... {sc.Up(typeFrom)} is not supported by the SQL Server stand-in");
+            types[name] = type;
+            vars[name] = null;
+            if (eq < e) Assign(name, sc.Text(eq + 1, e));
+        }
+    }
+
+    /// <summary>SELECT @a = expr, @b = expr FROM ...: the last row's values go to the variables.</summary>
+    void SelectAssign(int from, int to)
+    {
+        int fromKw = sc.FindWord(from + 1, to, "FROM");
+        int listEnd = fromKw < 0 ? to : fromKw;
+        var names = new List<string>();
+        var exprs = new List<string>();
+        foreach (var (f, e) in sc.SplitCommas(from + 1, listEnd))
+        {
+            if (e - f < 3 || sc.Toks[f].Kind != TokKind.Var || sc.Toks[f + 1].Text != "=")
+                throw new StandInError("A SELECT statement that assigns a value to a variable must not be combined with data-retrieval operations.");
+            names.Add(sc.Toks[f].Text[1..]);
+            exprs.Add(sc.Text(f + 2, e));
+        }
+        var rs = Sql("SELECT " + string.Join(", ", exprs) + " " + sc.Text(listEnd, to));
+        var rows = rs.Count > 0 ? rs[0].Rows : new List<object[]>();
+        if (rows.Count > 0) for (int i = 0; i < names.Count; i++) vars[names[i]] = rows[^1][i];
+        rowcount = rows.Count;
+    }
+
+    static readonly Regex Routine = new(@"^(CREATE|ALTER)\s+(OR\s+ALTER\s+)?(PROC|PROCEDURE|FUNCTION|TRIGGER|VIEW|TYPE)\s+((?:\[[^\]]+\]|[\w#$]+)(?:\s*\.\s*(?:\[[^\]]+\]|[\w#$]+))*)", Opt);
+    static readonly Regex DropRoutine = new(@"^DROP\s+(PROC|PROCEDURE|FUNCTION|TRIGGER|TYPE)\s+(IF\s+EXISTS\s+)?(.*)$", Opt);
+    static readonly Regex AlterTable = new(@"^ALTER\s+TABLE\s*((?:\[[^\]]+\]|[\w#$]+)(?:\s*\.\s*(?:\[[^\]]+\]|[\w#$]+))*)\s+(?:WITH\s+(?:NO)?CHECK\s+)?(.*)$", Opt);
+
+    /// <summary>The DDL that SQLite cannot take as is. Returns false to let SQLite run the text.</summary>
+    bool Ddl(string text)
+    {
+        var m = Routine.Match(text);
+        if (m.Success)
+        {
+            string kind = m.Groups[3].Value.ToUpperInvariant(), name = Engine.BareName(m.Groups[4].Value);
+            bool replace = m.Groups[1].Value.Equals("ALTER", StringComparison.OrdinalIgnoreCase) || m.Groups[2].Success;
+            if (kind == "VIEW")
+            {
+                if (replace) Sql($"DROP VIEW IF EXISTS [{name}]");
+                Emit(Regex.Replace(text, @"^(CREATE\s+OR\s+ALTER|ALTER|CREATE)\s+VIEW", "CREATE VIEW", Opt));
+                try { Engine.Query($"SELECT * FROM [{name}] LIMIT 0", new()); }
+                catch (StandInError e)
+                {
+                    // SQL Server refuses a view over missing objects; SQLite would keep it and then
+                    // fail every catalog query that lists columns.
+                    Engine.Exec($"DROP VIEW IF EXISTS [{name}]");
+                    throw new StandInError(Regex.Replace(e.Message, @"^error in view \S+: ", ""));
+                }
+                return true;
+            }
+            string type = kind switch
+            {
+                "TRIGGER" => "TR",
+                "TYPE" => "TT",
+                "FUNCTION" => Regex.IsMatch(text, @"\bRETURNS\s+TABLE\b", Opt) ? "IF" : Regex.IsMatch(text, @"\bRETURNS\s+@\w+\s+TABLE\b", Opt) ? "TF" : "FN",
+                _ => "P",
+            };
+            Engine.Query("INSERT OR REPLACE INTO standin_routines(name, type, definition, created) VALUES (@n, @t, @d, @c)",
+                new() { ["n"] = name, ["t"] = type, ["d"] = sc.Unmask(text), ["c"] = Values.FormatDate(DateTime.Now) });
+            return true;
+        }
+        m = DropRoutine.Match(text);
+        if (m.Success)
+        {
+            foreach (var part in m.Groups[3].Value.Split(','))
+            {
+                string name = Engine.BareName(part.Trim());
+                long before = Engine.Query("SELECT count(*) FROM standin_routines WHERE name = @n", new() { ["n"] = name })[0].Rows[0][0] is long c ? c : 0;
+                if (before == 0 && !m.Groups[2].Success)
+                    throw new StandInError($"Cannot drop the {m.Groups[1].Value.ToLowerInvariant()} '{name}', because it does not exist or you do not have permission.");
+                Engine.Query("DELETE FROM standin_routines WHERE name = @n", new() { ["n"] = name });
+            }
+            return true;
+        }
+        if (Regex.IsMatch(text, @"^(CREATE|DROP)\s+(SCHEMA|DATABASE|LOGIN|USER|ROLE|STATISTICS|SYNONYM)\b|^ALTER\s+(DATABASE|INDEX|SCHEMA|AUTHORIZATION|LOGIN|USER|ROLE)\b", Opt))
+            return true; // nothing to do in SQLite
+        var di = Regex.Match(text, @"^DROP\s+INDEX\s+(IF\s+EXISTS\s+)?(\S+)\s+ON\s+\S+\s*$", Opt);
+        if (di.Success) { Emit($"DROP INDEX {di.Groups[1].Value}{di.Groups[2].Value}"); return true; }
+
+        m = AlterTable.Match(text);
+        if (!m.Success) return false;
+        string tbl = m.Groups[1].Value, rest = m.Groups[2].Value.Trim();
+        var df = Regex.Match(rest, @"^ADD\s+(?:CONSTRAINT\s*(?:\[[^\]]+\]|\w+)\s+)?DEFAULT\s+(.+?)\s+FOR\s+(\S+)\s*$", Opt);
+        if (df.Success)
+        {
+            SetDefault(Engine.BareName(tbl), Engine.BareName(df.Groups[2].Value), sc.Unmask(Rewriter.Rewrite(df.Groups[1].Value)));
+            return true;
+        }
+        if (Regex.IsMatch(rest, @"^(ADD\s+(CONSTRAINT|PRIMARY|FOREIGN|UNIQUE|CHECK|DEFAULT|INDEX)\b|(NO)?CHECK\s+CONSTRAINT|DROP\s+CONSTRAINT|ALTER\s+COLUMN|(ENABLE|DISABLE)\s+TRIGGER|SET\s*\()", Opt))
+            return true; // constraints and column type changes: SQLite keeps what it has
+        var add = Regex.Match(rest, @"^ADD\s+(?!COLUMN\b)(.*)$", Opt);
+        var drop = Regex.Match(rest, @"^DROP\s+COLUMN\s+(?:IF\s+EXISTS\s+)?(.*)$", Opt);
+        if (!add.Success && !drop.Success) return false;
+        foreach (var piece in SplitTopLevel(add.Success ? add.Groups[1].Value : drop.Groups[1].Value))
+        {
+            string def = piece.Trim();
+            if (def.Length == 0 || Regex.IsMatch(def, @"^(CONSTRAINT|PRIMARY|FOREIGN|UNIQUE|CHECK|INDEX)\b", Opt)) continue;
+            if (drop.Success) { Emit($"ALTER TABLE {tbl} DROP COLUMN {def}"); continue; }
+            if (!Regex.IsMatch(def, @"\bDEFAULT\b", Opt)) def = Regex.Replace(def, @"\bNOT\s+NULL\b", "", Opt);
+            Emit($"ALTER TABLE {tbl} ADD COLUMN {def}");
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Gives a column a default by editing the table's stored CREATE TABLE text, the way SQLite's
+    /// documentation describes for changes that leave the stored rows as they are.
+    /// </summary>
+    static void SetDefault(string table, string column, string expr)
+    {
+        var rows = Engine.Query("SELECT sql FROM main.sqlite_master WHERE type = 'table' AND name = @n COLLATE NOCASE", new() { ["n"] = table })[0].Rows;
+        if (rows.Count == 0) throw new StandInError($"Cannot find the object \"{table}\" because it does not exist or you do not have permissions.");
+        string sql = (string)rows[0][0];
+        int open = sql.IndexOf('('), close = sql.LastIndexOf(')');
+        var defs = SplitTopLevel(sql[(open + 1)..close]).ToList();
+        int at = defs.FindIndex(d => Engine.BareName(Regex.Match(d, @"^\s*(\[[^\]]+\]|""[^""]+""|\w+)").Value).Equals(column, StringComparison.OrdinalIgnoreCase));
+        if (at < 0) throw new StandInError($"Invalid column name '{column}'.");
+        if (Regex.IsMatch(defs[at], @"\bDEFAULT\b", Opt)) return;
+        defs[at] = defs[at].TrimEnd() + $" DEFAULT ({expr})";
+        string changed = sql[..(open + 1)] + string.Join(",", defs) + sql[close..];
+        long version = (long)Engine.Query("PRAGMA main.schema_version", new())[0].Rows[0][0];
+        Engine.Exec("PRAGMA writable_schema = ON");
+        try
+        {
+            Engine.Query("UPDATE main.sqlite_master SET sql = @s WHERE type = 'table' AND name = @n COLLATE NOCASE", new() { ["s"] = changed, ["n"] = table });
+            Engine.Exec($"PRAGMA main.schema_version = {version + 1}");
+        }
+        finally { Engine.Exec("PRAGMA writable_schema = OFF"); }
+    }
+
+    /// <summary>
+    /// UPDATE a SET a.x = ... FROM T a [JOIN U b ON ...] WHERE ...  becomes SQLite's
+    /// UPDATE T AS a SET x = ... [FROM U b] WHERE (join condition) AND (...).
+    /// </summary>
+    string UpdateFrom(int from, int to)
+    {
+        int set = sc.FindWord(from + 1, to, "SET");
+        if (set < 0) return null;
+        int fromKw = sc.FindWord(set, to, "FROM"), where = sc.FindWord(set, to, "WHERE");
+        int setEnd = fromKw > 0 ? fromKw : where > 0 ? where : to;
+        string target = Engine.BareName(sc.Unmask(sc.Text(from + 1, set)));
+        var items = sc.SplitCommas(set + 1, setEnd).Select(p =>
+            p.To - p.From > 3 && sc.Toks[p.From + 1].Text == "." && sc.Toks[p.From + 3].Text == "=" ? sc.Text(p.From + 2, p.To) : sc.Text(p.From, p.To));
+        string sets = string.Join(", ", items);
+        if (fromKw < 0) return $"UPDATE {sc.Text(from + 1, set)} SET {sets} {sc.Text(setEnd, to)}";
+
+        int k = fromKw + 1, srcEnd = k;
+        while (srcEnd < to && sc.Toks[srcEnd].Text != "," && sc.Up(srcEnd) is not ("JOIN" or "INNER" or "LEFT" or "WHERE" or "CROSS")) srcEnd++;
+        int aliasAt = srcEnd - 1;
+        string table = sc.Text(k, k + 1 + (k + 2 < srcEnd && sc.Toks[k + 1].Text == "." ? 2 : 0));
+        string alias = srcEnd - k >= 2 ? Engine.BareName(sc.Toks[aliasAt].Text) : Engine.BareName(table);
+        if (!target.Equals(alias, StringComparison.OrdinalIgnoreCase) && !target.Equals(Engine.BareName(table), StringComparison.OrdinalIgnoreCase)) return null;
+        string head = $"UPDATE {table} AS [{alias}] SET {sets}";
+        if (srcEnd >= to || sc.Up(srcEnd) == "WHERE") return $"{head} {sc.Text(srcEnd, to)}";
+        if (sc.Toks[srcEnd].Text == ",") return $"{head} FROM {sc.Text(srcEnd + 1, to)}";
+        if (sc.Up(srcEnd) == "LEFT" || sc.Up(srcEnd) == "CROSS") return null;
+        int join = sc.Up(srcEnd) == "INNER" ? srcEnd + 1 : srcEnd;
+        int on = sc.FindWord(join, to, "ON");
+        if (on < 0) return null;
+        int condEnd = on + 1;
+        while (condEnd < to && sc.Up(condEnd) is not ("JOIN" or "INNER" or "LEFT" or "WHERE" or "CROSS")) condEnd++;
+        string cond = sc.Text(on + 1, condEnd);
+        string tail = where > 0 ? sc.Text(condEnd, where) + $" WHERE ({cond}) AND ({sc.Text(where + 1, to)})" : sc.Text(condEnd, to) + $" WHERE {cond}";
+        return $"{head} FROM {sc.Text(join + 1, on)} {tail}";
+    }
+
+    static IEnumerable<string> SplitTopLevel(string s)
+    {
+        int depth = 0, start = 0;
+        for (int i = 0; i < s.Length; i++)
+        {
+            if (s[i] is '\'' or '[' or '"')
+            {
+                char close = s[i] == '[' ? ']' : s[i];
+                int end = s.IndexOf(close, i + 1);
+                i = end < 0 ? s.Length - 1 : end;
+                continue;
+            }
+            if (s[i] == '(') depth++;
+            else if (s[i] == ')') depth--;
+            else if (s[i] == ',' && depth == 0) { yield return s[start..i]; start = i + 1; }
+        }
+        yield return s[start..];
+    }
+}
