@@ -1,6 +1,5 @@
 namespace ValtaTo.DataLayer
 {
-    using CommonPlatform;
     using DataTransferObjects;
     using Microsoft.Data.SqlClient;
     using System;
