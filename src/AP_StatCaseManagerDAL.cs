@@ -581,7 +581,7 @@ namespace ValtaTo.DataLayer
                     string sqlup = string.Empty;
                     // The update is built only when InboundQueueName is configured.
                     if (inboundqueuename != string.Empty)
-                        sqlup = " update " + inboundqueuename + " set processed=@now\u00A0" +
+                        sqlup = " update " + inboundqueuename + " set processed=@now " +
                                         " where Id in " + qitemids.Substring(0, qitemids.Length - 1) + ")";
                     Dictionary<string, object> sqlParams = new Dictionary<string, object>
                 {
@@ -609,7 +609,7 @@ namespace ValtaTo.DataLayer
 
             string fromclause_section = string.Empty;
             string activecasewhere = " AND ( wkl.claimedbyuserid = @claimedbyuserid ) ";
-            string authorizedsitewhere = " AND ( wkl.fk_location in (\u00A0  @submittingsite_key1  ) ) ";
+            string authorizedsitewhere = " AND ( wkl.fk_location in (   @submittingsite_key1  ) ) ";
             string orderby = " ORDER BY priority desc, submitteddatetime, state ";
 
             DateTime lookbackfrom = DateTime.Now.AddHours(-lookbackhours);

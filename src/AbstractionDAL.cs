@@ -47,7 +47,7 @@ namespace ValtaTo.DataLayer
             Dictionary<string, object> paramList = new Dictionary<string, object>() { { "Filename", filename }, { "DeletedOn", DateTime.Now } };
             // This is a soft delete that updates every row with this Filename and overwrites
             // DeletedOn even when the row is already deleted.
-            return Execute(sql, paramList,(int)MasterDB.dbIndex.Clinical);
+            return Execute(sql, paramList);
         }
 
         public static int DeleteObjectsBySourceFilename(string fromFilename)
@@ -58,7 +58,7 @@ namespace ValtaTo.DataLayer
             WHERE FromFile = @fromFilename AND DeletedOn IS NULL";
 
             Dictionary<string, object> paramList = new Dictionary<string, object>() { { "fromFilename", fromFilename }, { "DeletedOn", DateTime.Now } };
-            return Execute(sql, paramList, (int)MasterDB.dbIndex.Clinical);
+            return Execute(sql, paramList);
         }
 
         public static int DeleteObjectsOlderThanDays(int olderThanDays, Helper.FunctionalModule functionalModule = Helper.FunctionalModule.None)
@@ -84,7 +84,7 @@ namespace ValtaTo.DataLayer
                 paramList["functionalModule"] = functionalModule.ToString();
             }
 
-            return Execute(sql, paramList, (int)MasterDB.dbIndex.Clinical);
+            return Execute(sql, paramList);
         }
 
         public static string ReadObject(string filename)
@@ -104,7 +104,7 @@ namespace ValtaTo.DataLayer
         // Reads the object from the table using the filename as the key
         public static DTO_ObjectStorageAbstraction? ReadALObjectFromDBUsingFileName(string filename)
         {
-            string sql = "SELECT CAST(FunctionalModule AS CHAR) AS functionalmodulestring,Id,Filename, FromFile, OriginalFileSize FROM ALObjects  where Filename=@Filename";
+            string sql = "SELECT CAST(FunctionalModule AS NVARCHAR(50)) AS functionalmodulestring,Id,Filename, FromFile, OriginalFileSize FROM ALObjects  where Filename=@Filename";
 
             var param = new Dictionary<string, object> { { "Filename", filename } };
             DTO_ObjectStorageAbstraction res = new DTO_ObjectStorageAbstraction();
@@ -122,8 +122,7 @@ namespace ValtaTo.DataLayer
                     // name with no '.' throws here.
                     res.guid = Guid.Parse(res.filename.Substring(0, res.filename.LastIndexOf('.')));
                     res.Id = Helper.ConvertToInt32(dtoRes.Id);
-                    // CAST AS CHAR without a length gives one character, so Enum.Parse sees only
-                    // the first character of the stored module.
+                    // Enum.Parse reads the stored module name.
                     res.functionalmodule = (Helper.FunctionalModule)Enum.Parse(typeof(Helper.FunctionalModule), Helper.ConvertToString(dtoRes.functionalmodulestring));
                 }
                
@@ -152,7 +151,7 @@ namespace ValtaTo.DataLayer
         // Reads the object from the table using the object Id as the key
         public static DTO_ObjectStorageAbstraction? ReadALObjectFromDBUsingId(int objectId)
         {
-            string sql = "SELECT CAST(FunctionalModule AS CHAR) AS functionalmodulestring,Filename, FromFile, OriginalFileSize FROM ALObjects where Id=@objectId";
+            string sql = "SELECT CAST(FunctionalModule AS NVARCHAR(50)) AS functionalmodulestring,Filename, FromFile, OriginalFileSize FROM ALObjects where Id=@objectId";
 
             var param = new Dictionary<string, object> { { "objectId", objectId } };
             DTO_ObjectStorageAbstraction res = new DTO_ObjectStorageAbstraction();
@@ -193,7 +192,7 @@ namespace ValtaTo.DataLayer
 							WHERE Filename = @Filename";
 
             Dictionary<string, object> paramList = new Dictionary<string, object>() { { "Filename", filename }, { "OnCloud", status } };
-            return Execute(sql, paramList, (int)MasterDB.dbIndex.Clinical);
+            return Execute(sql, paramList);
         }
 
         public static Dictionary<string, ArrayList> Cleanup()
@@ -203,16 +202,15 @@ namespace ValtaTo.DataLayer
             {
                 // Returns files that were soft-deleted more than 30 days ago, grouped by
                 // functional module, so they can be removed for good.
-                string sql = "SELECT CAST(FunctionalModule AS CHAR) AS functionalmodulestring, Filename FROM ALObjects where DeletedOn < DATEADD(day, -30, GETDATE()) and Deleted='Y'";
+                string sql = "SELECT CAST(FunctionalModule AS NVARCHAR(50)) AS functionalmodulestring, Filename FROM ALObjects where DeletedOn < DATEADD(day, -30, GETDATE()) and Deleted='Y'";
                 List<DTO_ObjectStorageAbstraction> result = Query<DTO_ObjectStorageAbstraction>(sql);
 
                 if (result.Count > 0 )
                 {
                     foreach (DTO_ObjectStorageAbstraction dtoRes in result)
                     {
-                        // The grouping key is the functionalmodule property as a string; this
-                        // query fills only functionalmodulestring.
-                        string functionalmodule = dtoRes.functionalmodule.ToString();
+                        // The grouping key is the stored module name.
+                        string functionalmodule = dtoRes.functionalmodulestring;
                         string filename = dtoRes.filename.ToString();
                         ArrayList deleteList = new ArrayList();
                         if ( toDelete.ContainsKey( functionalmodule ))

@@ -32,21 +32,21 @@ namespace ValtaTo.DataLayer
             List<DTO_AdminTool> tools = new List<DTO_AdminTool>();
 
             // With neither feature the method returns an empty list without querying the database.
-            if (userContext != null && (userContext.IsFeatureAllowed(Helper.HLOperation.AdminTool_Access) || 
-                userContext.IsFeatureAllowed(Helper.HLOperation.AdminTool_IgnorePermissions)))
+            if (userContext != null && (userContext.IsFeatureAllowed(Helper.HLOperation.AdminTools_NonRestricted) || 
+                userContext.IsFeatureAllowed(Helper.HLOperation.AdminTools_All)))
             {
                 string query = "";
                 
-                // Users without IgnorePermissions see only tools whose AccessType is above 1;
-                // IgnorePermissions shows all available tools.
-                if(userContext.IsFeatureAllowed(Helper.HLOperation.AdminTool_Access) && !userContext.IsFeatureAllowed(Helper.HLOperation.AdminTool_IgnorePermissions))
+                // Users without AdminTools_All see only tools whose AccessType is above 1;
+                // AdminTools_All shows all available tools.
+                if(userContext.IsFeatureAllowed(Helper.HLOperation.AdminTools_NonRestricted) && !userContext.IsFeatureAllowed(Helper.HLOperation.AdminTools_All))
                 {
                     query = " AND AccessType>1 ";
                 }
 
                 // The filter text is a fixed literal, never user input, so building it with
                 // string.Format puts nothing external into the SQL.
-                string sql = string.Format( @"SELECT CAST(Id AS int), Guid, ToolSPName, ToolDescription, Available, CAST(AccessType AS int), DiscoverHelpText, DisplayName FROM AdminTools
+                string sql = string.Format( @"SELECT CAST(Id AS int) AS Id, Guid, ToolSPName, ToolDescription, Available, CAST(AccessType AS int) AS AccessType, DiscoverHelpText, DisplayName FROM AdminTools
 							WHERE Available = 1
                             {0}
                             ORDER BY DisplayName ", query);
@@ -60,12 +60,12 @@ namespace ValtaTo.DataLayer
             DTO_AdminTool tool = new DTO_AdminTool();
             // Without permission an empty DTO comes back, not null; if the query finds no tool,
             // null comes back.
-            if (userContext != null && (userContext.IsFeatureAllowed(Helper.HLOperation.AdminTool_Access) || 
-                userContext.IsFeatureAllowed(Helper.HLOperation.AdminTool_IgnorePermissions)))
+            if (userContext != null && (userContext.IsFeatureAllowed(Helper.HLOperation.AdminTools_NonRestricted) || 
+                userContext.IsFeatureAllowed(Helper.HLOperation.AdminTools_All)))
             {
                 string query = "";
 
-                if (userContext.IsFeatureAllowed(Helper.HLOperation.AdminTool_Access) && !userContext.IsFeatureAllowed(Helper.HLOperation.AdminTool_IgnorePermissions))
+                if (userContext.IsFeatureAllowed(Helper.HLOperation.AdminTools_NonRestricted) && !userContext.IsFeatureAllowed(Helper.HLOperation.AdminTools_All))
                 {
                     query = " AND AccessType>1 ";
                 }

@@ -59,9 +59,9 @@ namespace ValtaTo.DataLayer
                                  ,[Description]
                                  ,[TableName]
                                  ,[Available]
-                                 ,CAST(AccessType AS INT)
-                                 ,CAST(CreatedOn AS datetime)
-                                 ,CAST(LastUpdatedOn AS datetime)
+                                 ,CAST(AccessType AS INT) AS AccessType
+                                 ,CAST(CreatedOn AS datetime) AS CreatedOn
+                                 ,CAST(LastUpdatedOn AS datetime) AS LastUpdatedOn
                                  ,[FilterSQL]
                                  ,[SortBySQL]
                                  ,[DisplayRows]  FROM App_DimensionList 
@@ -209,8 +209,8 @@ namespace ValtaTo.DataLayer
                           ,[AppDimensionId]
                           ,[FieldName]
                           ,[FieldDescription]
-                          ,CAST(FieldOrder AS INT)
-                          ,CAST( FieldType AS VARCHAR)
+                          ,CAST(FieldOrder AS INT) AS FieldOrder
+                          ,CAST( FieldType AS VARCHAR) AS [_FieldType]
                           ,[Available]
                           ,[PrimaryKey]
                           ,[ViewableInUI]
@@ -223,7 +223,7 @@ namespace ValtaTo.DataLayer
                           ,[ComputeSQL]
                           ,[ComputeSQLExt]
                           ,[UpdateFilters]
-                          ,CAST( CreatedOn as DATETIME)
+                          ,CAST( CreatedOn as DATETIME) AS CreatedOn
                           ,[LastUpdatedOn]
                           ,[FetchSQL] FROM App_DimensionFields 
                             WHERE Id = @FieldId ";
@@ -334,11 +334,11 @@ namespace ValtaTo.DataLayer
             {
                 foreach (DataRow rw in GetDataSetRows(tableDefs))
                 {
-                    var bIsIdentity = ConvertToBool(GetDataRowFieldValue(rw, "is_identity"));
-                    var bIsComputed = ConvertToBool(GetDataRowFieldValue(rw, "is_computed"));
+                    var bIsIdentity = ConvertToBool(Helper.GetDataRowFieldValue(rw, "is_identity"));
+                    var bIsComputed = ConvertToBool(Helper.GetDataRowFieldValue(rw, "is_computed"));
                     if (!(bIsIdentity || bIsComputed))
                     {
-                        var columnName = GetDataRowFieldValue(rw, "column_name");
+                        var columnName = ConvertToString(Helper.GetDataRowFieldValue(rw, "column_name"));
                         var dbType = DbType.String;
                         var valueToDefault = string.Empty;
                         var columnInfo = appDimFields.Where(f => f.Name == columnName).FirstOrDefault();
@@ -346,7 +346,7 @@ namespace ValtaTo.DataLayer
                         {
                             valueToDefault = columnInfo.Value;
                         }
-                        string dbValue = GetDataRowFieldValue(rw, "system_data_type");
+                        string dbValue = ConvertToString(Helper.GetDataRowFieldValue(rw, "system_data_type"));
                         switch (dbValue)
                         {
                             case "bit":
@@ -367,7 +367,7 @@ namespace ValtaTo.DataLayer
                                 dbType = DbType.String;
                                 break;
                         }
-                        if (ConvertToBool(GetDataRowFieldValue(rw, "is_nullable")) || !string.IsNullOrEmpty(valueToDefault))
+                        if (ConvertToBool(Helper.GetDataRowFieldValue(rw, "is_nullable")) || !string.IsNullOrEmpty(valueToDefault))
                             columnList.Add(new Tuple<string, DbType, string>(columnName, dbType, valueToDefault));
                     }
                 }
@@ -710,7 +710,7 @@ namespace ValtaTo.DataLayer
                 string sqlStatement = @"UPDATE VisualUnitDetail
             SET
             FilterDisplayText = REPLACE(REPLACE(REPLACE(REPLACE(FilterDisplayText, '[' + @oldstring + ']', '[' + @newstring + ']'), '[' + @oldstring + ';', '[' + @newstring + ';'), '; ' + @oldstring + ']', '; ' + @newstring + ']'), '; ' + @oldstring + ';', '; ' + @newstring + ';'),
-			FilterValue = REPLACE(REPLACE(REPLACE(REPLACE(FilterValue, '[' + @oldstring + ']', '[' + @newstring + ']'), '[' + @oldstring + ';', '[' + @newstring + '__'), '__' + @oldstring + ']', '__' + @newstring + ']'), '__' + @oldstring + '__', '__' + @newstring + '__')
+			FilterValue = REPLACE(REPLACE(REPLACE(REPLACE(FilterValue, '[' + @oldstring + ']', '[' + @newstring + ']'), '[' + @oldstring + '__', '[' + @newstring + '__'), '__' + @oldstring + ']', '__' + @newstring + ']'), '__' + @oldstring + '__', '__' + @newstring + '__')
 			WHERE MetadataId IN
 			(
 			    SELECT FieldKey

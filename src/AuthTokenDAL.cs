@@ -8,6 +8,19 @@ namespace ValtaTo.DataLayer
     public class AuthTokenDAL : BaseDAL
     {
         /// <summary>
+        /// Creates the AuthToken table, one token per user and device, if needed.
+        /// </summary>
+        public static void Initialize()
+        {
+            SchemaInitDAL.check_create_table("AuthToken", @"CREATE TABLE [dbo].[AuthToken](
+	                [Id] [int] IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	                [UserId] [int] NOT NULL,
+	                [DeviceId] [int] NOT NULL,
+	                [AuthToken] [nvarchar](4000) NOT NULL
+                ) ON [PRIMARY]");
+        }
+
+        /// <summary>
         /// Upsert: the existing token for this user and device is replaced, otherwise a new row is
         /// inserted. The result comes from ExecuteAndReturnIdentity, and the SQL itself selects no
         /// identity.

@@ -88,7 +88,8 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// Runs the statement, then SCOPE_IDENTITY() in the same batch, and returns the new row's id.
+        /// Runs the statement, then SCOPE_IDENTITY() in the same batch, and returns the first value that
+        /// the batch selects: the new row's id, or what the statement itself selects first.
         /// </summary>
         public static int ExecuteAndReturnIdentity(string query, Dictionary<string, object> parameters = null, int commandTimeout = DefaultCommandTimeout)
         {
@@ -102,7 +103,7 @@ namespace ValtaTo.DataLayer
         {
             string sql = query + ";\n" + HelperDAL.ScopeIdentitySql;
             return Helper.ConvertToInt(SqlQuery<object>(context, sql, parameters, commandTimeout).toDataSet().Tables.Cast<DataTable>()
-                .Last(t => t.Columns.Count > 0).Rows[0][0]);
+                .First(t => t.Columns.Count > 0).Rows[0][0]);
         }
 
         #endregion

@@ -294,7 +294,7 @@ namespace ValtaTo.DataLayer
 
         /// <summary>
         /// The NOT EXISTS guard makes a repeat of the same workspace and report a no-op. The
-        /// identity is then null, the method returns 0, and the cached count is left alone.
+        /// identity is then 0, the method returns 0, and the cached count is left alone.
         /// </summary>
         public static int AddVisualUnitToDashBoard(int DashBoardId, int VisualUnitId, int DisplayOrder)
         {   //added to address duplicate entries
@@ -308,7 +308,7 @@ namespace ValtaTo.DataLayer
                 {"VisualUnitId", VisualUnitId },
                 { "DisplayOrder", DisplayOrder }
             };
-            int? identity = ExecuteReturnIdentityOrNull(sql, parms);
+            int? identity = ExecuteAndReturnIdentity(sql, parms);
             if (identity != null && identity > 0)
             {
                 DTO_DashBoard dashboard = null;

@@ -1,4 +1,3 @@
-using Foundations.CommonPlatform.DataLayer;
 using ValtaTo.DataTransferObjects;
 using System.Collections.Generic;
 

@@ -113,7 +113,7 @@ namespace ValtaTo.DataLayer
          
         public static void Initialize(string moreinfo) {
 
-            bool bSecurityTableExist = SchemaInitDAL.check_table_exist(table_name:"AppSecurityCodes");
+            bool bSecurityTableExist = SchemaInitDAL.check_table_exist(tname:"AppSecurityCodes");
 
             string q_createSecurityTable = @"   SET ANSI_NULLS ON                          
                         SET QUOTED_IDENTIFIER ON 
@@ -130,11 +130,11 @@ namespace ValtaTo.DataLayer
 
             // The CREATE statement runs only when the table is missing. Its key is an identity
             // column that starts at 0, and new rows default to Available=1 and Restricted=0.
-            bool bCreateTable = SchemaInitDAL.check_create_table(table_name:"AppSecurityCodes", sql:q_createSecurityTable);
+            bool bCreateTable = SchemaInitDAL.check_create_table(tname:"AppSecurityCodes", createtablesql:q_createSecurityTable);
             // Tables created before the Restricted column existed get it added here, with existing
             // rows defaulting to 0 (not restricted). This has to run before the seed and load
             // steps, which read and write Restricted.
-            SchemaInitDAL.check_add_column(table_name: "AppSecurityCodes", columnName: "Restricted",columSetupSql:
+            SchemaInitDAL.check_add_column(tname: "AppSecurityCodes", cname: "Restricted",sql:
                                                 " Alter table AppSecurityCodes Add  [Restricted] [bit] NOT NULL DEFAULT ((0)) ");
 
             //Changes for UpdateSecurity
@@ -287,13 +287,13 @@ namespace ValtaTo.DataLayer
                 // This existence check must run before the insert below, or every code would
                 // already exist and none would be reported as new. Restricted codes are left out
                 // of the new-code list.
-                if (!SchemaInitDAL.check_row_exist(table_name:"AppSecurityCodes", field_name_condition:"securitycode", field_value_condition: msec.SecCode) && !msec.Restricted)
+                if (!SchemaInitDAL.check_row_exist(tname:"AppSecurityCodes", cname:"securitycode", value: msec.SecCode) && !msec.Restricted)
                     newSecCodes.Add(msec);
                
                 // Inserts only when no row with this code exists, so rerunning Initialize leaves
                 // existing rows and their settings untouched.
-                SchemaInitDAL.check_insert_row_exist(tablename:"AppSecurityCodes", condition_field_name:"securitycode",
-                                                      condition_field_value: msec.SecCode, insertstring: q + sVal);
+                SchemaInitDAL.check_insert_row_exist(tname:"AppSecurityCodes", cname:"securitycode",
+                                                      value: msec.SecCode, sql: q + sVal);
 
                 // Modify the availability flags sent from code
                 if (securityCodesToBeUpdated.Contains(msec.SecCode))

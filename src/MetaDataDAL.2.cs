@@ -273,7 +273,7 @@ namespace ValtaTo.DataLayer
             }
             catch (Exception ex)
             {
-                ErrorHandler.AppHandleError(ex, "error creating MetaDataFactGroup table and inserting rows");
+                ErrorHandler.AppHandleError(ex, "error creating MetaDataDrillThruType table and inserting rows");
             }
         }
 

@@ -144,7 +144,7 @@ namespace ValtaTo.DataLayer
                         int phraseNumber = 0;
                         foreach (string currentSearchPhrase in searchphrases)
                         {
-                            inWhereClause += SuffixString(inWhereClause, " OR ");
+                            inWhereClause += HelperDAL.SuffixString(inWhereClause, " OR ");
                             inWhereClause += " (CHARINDEX(@Phrase" + phraseNumber.ToString() + ", " + (aliasname == "" ? "dm" : aliasname) + "." + sqlSourceColumn + ") > 0) ";
                             phraseNumber++;
                         }

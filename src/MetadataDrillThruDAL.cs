@@ -329,7 +329,7 @@ namespace ValtaTo.DataLayer
 
         public static List<DTO_MetadataDrillThruColumn> GetMetadataDrillThruColumnsForMetaDataId(int fieldKey)
         {
-            string sqlTxt = sqlSelectMetadataDrillThruSetColumns + @" WHERE [MetaDataId] = @fieldKey AND DeletedOn is null";
+            string sqlTxt = sqlSelectMetadataDrillThruSetColumns + @" WHERE [MetaDataId] = @fieldKey AND MDS.DeletedOn is null";
 
             var parms2 = new Dictionary<string, object>
             {

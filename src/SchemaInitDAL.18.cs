@@ -21,7 +21,7 @@ namespace ValtaTo.DataLayer
                                     ) ON [PRIMARY]
                                     ";
 
-            check_create_table(probeTable: "PipelineConfig", createStatement: query);
+            check_create_table("PipelineConfig", query);
 
 
             string breakoutFunc = AppSettingDAL.AppSettingValue("WorklistSyncBackgroundTask", "LoadDataFromStaging", false);
@@ -42,8 +42,8 @@ namespace ValtaTo.DataLayer
 
             // The row is inserted only when no row already has this ProcedureName, so a changed
             // setting adds a second row instead of replacing the first.
-            check_insert_row_exist(tableName: "PipelineConfig", colNameForCheck: "ProcedureName", valueForCheck: breakoutFuncParam,
-                                        insertStatementRaw: PK);
+            check_insert_row_exist("PipelineConfig", "ProcedureName", breakoutFuncParam,
+                                        PK);
         }
         public static void Initialize_GenericObjectViewer()
         {
@@ -53,13 +53,13 @@ namespace ValtaTo.DataLayer
             // initialize_metadatadrillthruMetaData writes to both columns, so this has to run
             // first.
             query = "ALTER TABLE MetaDataDrillThruSetColumn ADD hideInDrillThru BIT";
-            check_add_column(tableName: "MetaDataDrillThruSetColumn", columnName: "hideInDrillThru", query);
+            check_add_column("MetaDataDrillThruSetColumn", "hideInDrillThru", query);
             query = "ALTER TABLE MetaDataDrillThruSetColumn ADD storedProcedureToFetchTargetObject varchar(50)";
-            check_add_column(tableName: "MetaDataDrillThruSetColumn", columnName: "storedProcedureToFetchTargetObject", query);
+            check_add_column("MetaDataDrillThruSetColumn", "storedProcedureToFetchTargetObject", query);
         }
         public static void Initialize_URLLookupSettings()
         {
-            check_create_table(probeTable: "URLLookupSettings", createStatement: @"SET ANSI_NULLS ON
+            check_create_table("URLLookupSettings", @"SET ANSI_NULLS ON
                                             SET QUOTED_IDENTIFIER ON
                                             CREATE TABLE [dbo].[URLLookupSettings](
 	                                            [Id] [int] IDENTITY(1,1) NOT NULL,
@@ -72,17 +72,17 @@ namespace ValtaTo.DataLayer
             // The first four seeds are checked by identity Id, so each one is skipped whenever a
             // row with that Id exists, whatever its contents are. This depends on the table having
             // been freshly created, with Ids starting at 1 and following insert order.
-            check_insert_row_exist(tableName: "URLLookupSettings", colNameForCheck: "Id", valueForCheck: "1", insertStatementRaw: query);
+            check_insert_row_exist("URLLookupSettings", "Id", "1", query);
             query = @"INSERT INTO URLLookupSettings (LookupKey, LookupContext, URL) VALUES ('com.innovacarehealth.innovamd.mmm', 'MobileAppBaseURL', 'https://qa.portal.example/cm/')";
-            check_insert_row_exist(tableName: "URLLookupSettings", colNameForCheck: "Id", valueForCheck: "2", insertStatementRaw: query);
+            check_insert_row_exist("URLLookupSettings", "Id", "2", query);
             query = @"INSERT INTO URLLookupSettings (LookupKey, LookupContext, URL) VALUES ('com.innovacarehealth.innovamd.mmm', 'MobileAppBaseURL', 'https://f.portal.example/pp/')";
-            check_insert_row_exist(tableName: "URLLookupSettings", colNameForCheck: "Id", valueForCheck: "3", insertStatementRaw: query);
+            check_insert_row_exist("URLLookupSettings", "Id", "3", query);
             query = @"INSERT INTO URLLookupSettings (LookupKey, LookupContext, URL) VALUES ('com.innovacarehealth.innovamd.mmmProviderApp', 'MobileAppBaseURL', 'https://f.portal.example/pp/')";
-            check_insert_row_exist(tableName: "URLLookupSettings", colNameForCheck: "Id", valueForCheck: "4", insertStatementRaw: query);
+            check_insert_row_exist("URLLookupSettings", "Id", "4", query);
             query = @"INSERT INTO URLLookupSettings (LookupKey, LookupContext, URL) VALUES ('com.innovacarehealth.innovamd.mmm.florida', 'MobileAppBaseURL', 'https://foundations.portal.example/flpp/')";
             // The last seed is checked by LookupKey instead, so it is added once even when the
             // table already held rows with other Ids.
-            check_insert_row_exist(tableName: "URLLookupSettings", colNameForCheck: "LookupKey", valueForCheck: "com.innovacarehealth.innovamd.mmm.florida", insertStatementRaw: query);
+            check_insert_row_exist("URLLookupSettings", "LookupKey", "com.innovacarehealth.innovamd.mmm.florida", query);
         }
 
         public static void Initialize_ContentGuideSchema()
@@ -109,8 +109,8 @@ namespace ValtaTo.DataLayer
                     query = @"Insert into MetadataTable (TableName, PrimaryKeyName, AliasName, TableType)
                                 Values  ('MetaData', 'FieldKey', 'md', 'Fact')";
 
-                    check_insert_row_exist(tableName: "MetaDataTable", colNameForCheck: "TableName", valueForCheck: "MetaData",
-                                        insertStatementRaw: query);
+                    check_insert_row_exist("MetaDataTable", "TableName", "MetaData",
+                                        query);
 
                     // The metadata rows take new keys starting after the current maximum, with a
                     // floor of 50000. If the maximum is 50010, the first key is 50011; if it is
@@ -375,8 +375,8 @@ namespace ValtaTo.DataLayer
             query = @"Insert into MetadataTable (TableName, PrimaryKeyName, AliasName, TableType)
                                 Values  ('Users', 'Id', 'usr', 'Dimension')";
 
-            check_insert_row_exist(tableName: "MetaDataTable", colNameForCheck: "TableName", valueForCheck: "Users",
-                                        insertStatementRaw: query);
+            check_insert_row_exist("MetaDataTable", "TableName", "Users",
+                                        query);
 
             query = "SELECT MAX(Id) FROM [dbo].[MetaDataDrillThruSet]";
 

@@ -43,6 +43,22 @@ namespace ValtaTo.DataLayer
         }
 
 
+        public static void Initialize_OpenIDSSOSchema()
+        {
+            check_create_table("OpenIDSSOConfig", @"CREATE TABLE [dbo].[OpenIDSSOConfig](
+                [_key] [int] IDENTITY(1,1) NOT NULL,
+                [OpenIdLoginURL] [nvarchar](1024) NULL,
+                [OpenIdScope] [nvarchar](1024) NULL,
+                [OpenIdClientId] [nvarchar](1024) NULL,
+                [OpenIdClientSecret] [nvarchar](1024) NULL,
+                [OpenIdRedirectURL] [nvarchar](1024) NULL,
+                [OpenIdProfileURL] [nvarchar](1024) NULL,
+                [OpenIdTokenURL] [nvarchar](1024) NULL,
+                [OpenIDProvider] [nvarchar](256) NULL,
+                [OpenIDISS] [nvarchar](1024) NULL,
+                [Available] [bit] NOT NULL DEFAULT ((1)))");
+        }
+
         public static void Initialize_TokenVendorSchema()
         {
             // token log table

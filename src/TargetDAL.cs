@@ -45,8 +45,8 @@ namespace ValtaTo.DataLayer
                 dtoTarget.TargetType = Helper.EnumParse<TargetType>(targetInfo.TargetType, false);
                 dtoTarget.TargetValue = Helper.ConvertToFloat(targetInfo.TargetValue);
                 dtoTarget.CreatedOn = Helper.ConvertToDateTime(targetInfo.CreatedOn);
-                // This reads from the new, empty object rather than targetInfo.
-                dtoTarget.LastUpdatedOn = Helper.ConvertToDateTime(dtoTarget.LastUpdatedOn);
+                // Read from targetInfo, like the other fields.
+                dtoTarget.LastUpdatedOn = Helper.ConvertToDateTime(targetInfo.LastUpdatedOn);
                 dtoTarget.TargetInputType = Helper.ConvertToInt32(targetInfo.TargetInputType);
                 dtoTarget.TargetValue = dtoTarget.TargetValue;
 

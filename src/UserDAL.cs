@@ -435,7 +435,7 @@ namespace ValtaTo.DataLayer
             Stopwatch stopwatch = new Stopwatch();
             stopwatch.Start();
 
-            string sql = @" SELECT DISTINCT ua.MetaDataId as MetaDataId, ua.KeyValue as KeyValue, m.FieldName as FieldName, m.ShowInManagerUserSettings as ShowInManagerUserSettingsBool,m.ShowInUserSettings as ShowInUserSettingsBool
+            string sql = @" SELECT DISTINCT ua.MetaDataId as MetaDataId, ua.KeyValue as KeyValue, m.FieldName as FieldName, m.ShowInManagerUserSettings as ShowInManagerUserSettings_bool,m.ShowInUserSettings as ShowInUserSettingsBool
                                         FROM UserAttributes ua
                                         inner join Metadata m on m.Fieldkey = ua.MetaDataId
 			WHERE UserId = @Id";
@@ -513,7 +513,7 @@ namespace ValtaTo.DataLayer
             if (specificmetadataid == 0)
             {
                 stopwatch.Stop();
-                TracerHelper.Info($"Force GET UserAttributes TimeTaken-stop clock {stopwatch.Elapsed.ToString()}:UserId {userId.ToString()}:MetadataId {specificmetadataid.ToString()}", userId.ToString());
+                TracerHelper.Info($"Force GET UserAttributes TimeTaken-stop clock {stopwatch.Elapsed.ToString()}:UserId {userId.ToString()}:MetadataId {specificmetadataid.ToString()}", "Platform", "ForceGetUserAttributes");
                 list = attributeList;
             }
             else list = attributeList.Where(attr => attr.MetaDataId == specificmetadataid).ToList();
@@ -581,7 +581,7 @@ namespace ValtaTo.DataLayer
                 foreach (HLOperation code in list)
                 {
                     // Backward compatibility patch 
-                    if (!hsSet.Contains(code) && code != HLOperation.Search_UserProxy)
+                    if (!hsSet.Contains(code) && code != HLOperation.Proxy)
                         hsSet.Add(code);
                 }
             }
@@ -599,8 +599,8 @@ namespace ValtaTo.DataLayer
 
                     }
                 }
-                if (!hsSet.Contains(HLOperation.Reports_Dashboard))
-                    hsSet.Contains(HLOperation.Reports_Dashboard);
+                if (!hsSet.Contains(HLOperation.Dashboard_Customize))
+                    hsSet.Add(HLOperation.Dashboard_Customize);
             }
 
             DTO_UserAttribute includeAttribute = GetUserAttributes(usercontext.Id, ConvertToInt32(AppSettingDAL.AppSettingValue("IncludeSecurityMetadata", "73", false)))
@@ -717,7 +717,7 @@ namespace ValtaTo.DataLayer
                 listOfUsers.Add(SetUserInfo(userInfo));
             }
             stopwatch.Stop();
-            TracerHelper.Info($"GetAllUsers:TimeTaken-{stopwatch.Elapsed.ToString()}");
+            TracerHelper.Info($"GetAllUsers:TimeTaken-{stopwatch.Elapsed.ToString()}", "Platform", "GetAllUsers");
             return listOfUsers;
         }
         public static DataSet GetAllUsersDataset()
@@ -729,7 +729,7 @@ namespace ValtaTo.DataLayer
 						 ORDER BY FirstName, LastName ";
             DataSet ds = Query(sql, null);
             stopwatch.Stop();
-            TracerHelper.Info($"GetAllUsersDataSet:TimeTaken-{stopwatch.Elapsed.ToString()}");
+            TracerHelper.Info($"GetAllUsersDataSet:TimeTaken-{stopwatch.Elapsed.ToString()}", "Platform", "GetAllUsersDataset");
             return ds;
         }
 
@@ -1658,7 +1658,7 @@ namespace ValtaTo.DataLayer
         {
             try
             {
-                TracerHelper.Info($"Leaving proxy ({masterUser.FullName}) for {proxyUser.FullName}");
+                TracerHelper.Info($"Leaving proxy ({masterUser.FullName}) for {proxyUser.FullName}", "Platform", "ClearProxy");
                 proxyUser.proxyMasterUserName = "";
                 DTO_User junk;
                 user_cache.TryRemove(proxyUser.Id, out junk);

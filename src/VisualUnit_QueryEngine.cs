@@ -32,7 +32,7 @@ namespace ValtaTo.DataLayer
                         "                                     Left join MetadataTable mt_t_inr on MTR_inr.fk_TableName=mt_t_inr.Id "+ (string.IsNullOrEmpty(tablenames) ? "" : " where  LTRIM(RTRIM(mt_r_inr.TableName))" + " in  (" + tablenames + " ) group by mt_t_inr.TableName having count(*) > 1) and mtt.TableType = 'Map'");
 
             DataSet results = Query(sqlQuery);
-            DataRow[] rows = Helper.GetDataSetRows(results);
+            DataRow[] rows = Helper.GetDataSetRows(results).ToArray();
 
             List<DDTO_MetadataTableRelation_CoreQuery> response = new List<DDTO_MetadataTableRelation_CoreQuery>();
 
@@ -63,7 +63,7 @@ namespace ValtaTo.DataLayer
                         "                                     Left join MetadataTable mt_t_inr on MTR_inr.fk_TableName=mt_t_inr.Id " + (string.IsNullOrEmpty(tablenames) ? "" : " where  LTRIM(RTRIM(mt_r_inr.TableName))" + " in  (" + tablenames + " ) group by mt_t_inr.TableName having count(*) > 1)"); ;
 
             DataSet results = Query(sqlQuery);
-            DataRow[] rows = Helper.GetDataSetRows(results);
+            DataRow[] rows = Helper.GetDataSetRows(results).ToArray();
 
             List<DDTO_MetadataTableRelation_CoreQuery> response = new List<DDTO_MetadataTableRelation_CoreQuery>();
 

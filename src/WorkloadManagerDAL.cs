@@ -155,7 +155,7 @@ namespace ValtaTo.DataLayer
             }
             if (statusCode >= 0 && siteIds != null)
             {
-                sql += "wl.requestStatus= " + statusCode.ToString() + "AND wl.siteId IN ({0}) AND wl.isDeleted=0 order by startingDateTime " + ordering;
+                sql += "wl.requestStatus= " + statusCode.ToString() + " AND wl.siteId IN ({0}) AND wl.isDeleted=0 order by startingDateTime " + ordering;
             }
             else
             {
