@@ -334,11 +334,11 @@ namespace ValtaTo.DataLayer
             {
                 foreach (DataRow rw in GetDataSetRows(tableDefs))
                 {
-                    var bIsIdentity = ConvertToBool(Helper.GetDataRowFieldValue(rw, "is_identity"));
-                    var bIsComputed = ConvertToBool(Helper.GetDataRowFieldValue(rw, "is_computed"));
+                    var bIsIdentity = ConvertToBool(GetDataRowFieldValue(rw, "is_identity"));
+                    var bIsComputed = ConvertToBool(GetDataRowFieldValue(rw, "is_computed"));
                     if (!(bIsIdentity || bIsComputed))
                     {
-                        var columnName = ConvertToString(Helper.GetDataRowFieldValue(rw, "column_name"));
+                        var columnName = GetDataRowFieldValue(rw, "column_name");
                         var dbType = DbType.String;
                         var valueToDefault = string.Empty;
                         var columnInfo = appDimFields.Where(f => f.Name == columnName).FirstOrDefault();
@@ -346,7 +346,7 @@ namespace ValtaTo.DataLayer
                         {
                             valueToDefault = columnInfo.Value;
                         }
-                        string dbValue = ConvertToString(Helper.GetDataRowFieldValue(rw, "system_data_type"));
+                        string dbValue = GetDataRowFieldValue(rw, "system_data_type");
                         switch (dbValue)
                         {
                             case "bit":
@@ -367,7 +367,7 @@ namespace ValtaTo.DataLayer
                                 dbType = DbType.String;
                                 break;
                         }
-                        if (ConvertToBool(Helper.GetDataRowFieldValue(rw, "is_nullable")) || !string.IsNullOrEmpty(valueToDefault))
+                        if (ConvertToBool(GetDataRowFieldValue(rw, "is_nullable")) || !string.IsNullOrEmpty(valueToDefault))
                             columnList.Add(new Tuple<string, DbType, string>(columnName, dbType, valueToDefault));
                     }
                 }

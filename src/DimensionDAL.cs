@@ -118,7 +118,7 @@ namespace ValtaTo.DataLayer
 					var rows = dt.Select(filter);
 					if (rows.Count() > 0)
 					{
-						attributeValue = Helper.ConvertToString(Helper.GetDataRowFieldValue(rows[0], attributename));
+						attributeValue = Helper.GetDataRowFieldValue(rows[0], attributename);
 					}
 				}
 			}
@@ -147,7 +147,7 @@ namespace ValtaTo.DataLayer
 
 						foreach (var row in rows)
 						{
-							temp = Helper.ConvertToString(Helper.GetDataRowFieldValue(row, attributename));
+							temp = Helper.GetDataRowFieldValue(row, attributename);
 							attributeValue.Add(temp);
 						}
 					}

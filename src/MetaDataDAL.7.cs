@@ -54,7 +54,7 @@ public partial class MetaDataDAL : BaseDAL
         if (hlDataType == HLDataType.HLUnicodeStringValue.ToString() || hlDataType == HLDataType.HLStringValue.ToString())
         {
             tablenameSql = "select  '" + hlDataType + "' as DataType ," + colname + " as DisplayText , 0 as DisplayOrder ," + SqlTableNameFinal + " as KeyValue" +
-                " " + " from " + tablename + " " + (Helper.IsNullOrEmpty(aliasname) ? "dm" : aliasname) + "  where Available=1 " + (sqlfilter != string.Empty ? "AND " + sqlfilter : "") + AdditionalCondition;
+                " " + " from " + tablename + " " + (IsNullOrEmpty(aliasname) ? "dm" : aliasname) + "  where Available=1 " + (sqlfilter != string.Empty ? "AND " + sqlfilter : "") + AdditionalCondition;
         }
         else
         {
@@ -79,7 +79,7 @@ public partial class MetaDataDAL : BaseDAL
                     var filterParam = "filterValue" + filterIndex++;
                     orderArgs[filterParam] = "%" + filterValue.Trim() + "%";
                     tufiltercon += HelperDAL.SuffixString(tufiltercon, " OR ");
-                    tufiltercon += " ( " + (Helper.IsNullOrEmpty(aliasname) ? "dm." : (aliasname + ".")) + colname;
+                    tufiltercon += " ( " + (IsNullOrEmpty(aliasname) ? "dm." : (aliasname + ".")) + colname;
                     tufiltercon += " LIKE @" + filterParam + " ";
                     tufiltercon += " ) ";
                 };
@@ -92,7 +92,7 @@ public partial class MetaDataDAL : BaseDAL
                     var filterParam = "filterValue" + filterIndex++;
                     orderArgs[filterParam] = "%" + filterValue.Trim() + "%";
                     tufiltercon += HelperDAL.SuffixString(tufiltercon, " OR ");
-                    tufiltercon += " ( " + (Helper.IsNullOrEmpty(aliasname) ? "dm." : (aliasname + ".")) + colname;
+                    tufiltercon += " ( " + (IsNullOrEmpty(aliasname) ? "dm." : (aliasname + ".")) + colname;
                     tufiltercon += " LIKE @" + filterParam + " ";
                     tufiltercon += " ) ";
                 };

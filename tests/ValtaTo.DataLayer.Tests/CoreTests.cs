@@ -21,7 +21,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal(1, BaseDAL.Execute("UPDATE CoreItem SET Size = @Size WHERE Id = @Id", new Dictionary<string, object> { { "Size", 7 }, { "Id", second } }));
             Assert.Equal(new List<int> { 3, 7 }, BaseDAL.Query<int>("SELECT Size FROM CoreItem ORDER BY Id"));
 
-            DataSet ds = BaseDAL.Query("SELECT Name FROM CoreItem WHERE Id = @Id; SELECT COUNT(*) AS Total FROM CoreItem", new Dictionary<string, object> { { "Id", first } });
+            DataSet ds = runQueryDAL.GetQuery("SELECT Name FROM CoreItem WHERE Id = " + first + "; SELECT COUNT(*) AS Total FROM CoreItem");
             Assert.Equal(2, ds.Tables.Count);
             Assert.Equal("alpha", ds.Tables[0].Rows[0]["Name"]);
             Assert.Equal(2, System.Convert.ToInt32(ds.Tables[1].Rows[0]["Total"]));

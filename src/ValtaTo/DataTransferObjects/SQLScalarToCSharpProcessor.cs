@@ -116,7 +116,7 @@ namespace ValtaTo.DataTransferObjects
                     // The runtime type of the column value decides the quoting; for a NULL result
                     // this is DBNull, which falls into the default case.
                     Type InitialDataType = ds.Tables[0].Rows[0][FuncKey].GetType();
-                    string result = Helper.ConvertToString(Helper.GetDataSetFieldValue(ds, FuncKey));
+                    string result = Helper.GetDataSetFieldValue(ds, FuncKey);
                     //convert dates/strings back to format mentioned in out DAL Query
                     bool isQuotationReq = CheckDataType(InitialDataType.FullName, ref result);
                     if (isQuotationReq)

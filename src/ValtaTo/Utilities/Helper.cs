@@ -402,7 +402,7 @@ namespace ValtaTo.Utilities
 
         #region Conversions
 
-        public static bool IsNullOrEmpty(this object value)
+        public static bool IsNullOrEmpty(object value)
         {
             return value == null || value == DBNull.Value || string.IsNullOrEmpty(value.ToString());
         }
@@ -475,11 +475,6 @@ namespace ValtaTo.Utilities
             return Guid.TryParse(ConvertToString(value), out Guid result) ? result : Guid.Empty;
         }
 
-        public static T EnumParse<T>(this string value) where T : struct
-        {
-            return Enum.TryParse(value, true, out T result) ? result : default(T);
-        }
-
         public static T EnumParse<T>(object value, bool ignoreCase = true) where T : struct
         {
             return Enum.TryParse(ConvertToString(value), ignoreCase, out T result) ? result : default(T);
@@ -489,23 +484,23 @@ namespace ValtaTo.Utilities
 
         #region Data sets
 
-        public static object GetDataRowFieldValue(this DataRow row, string fieldName)
+        public static string GetDataRowFieldValue(DataRow row, string fieldName)
         {
-            return row != null && row.Table.Columns.Contains(fieldName) ? row[fieldName] : null;
+            return row != null && row.Table.Columns.Contains(fieldName) ? ConvertToString(row[fieldName]) : null;
         }
 
-        public static object GetDataRowFieldValue(DataSet ds, string fieldName)
+        public static string GetDataRowFieldValue(DataSet ds, string fieldName)
         {
             return GetDataRowFieldValue(GetDataSetRows(ds).FirstOrDefault(), fieldName);
         }
 
         public static string SafeGetDataRowFieldValue(DataRow row, string fieldName, string defaultValue)
         {
-            object value = GetDataRowFieldValue(row, fieldName);
-            return IsNullOrEmpty(value) ? defaultValue : value.ToString();
+            string value = GetDataRowFieldValue(row, fieldName);
+            return IsNullOrEmpty(value) ? defaultValue : value;
         }
 
-        public static object GetDataSetFieldValue(DataSet ds, string fieldName)
+        public static string GetDataSetFieldValue(DataSet ds, string fieldName)
         {
             return GetDataRowFieldValue(ds, fieldName);
         }
@@ -541,6 +536,8 @@ namespace ValtaTo.Utilities
     /// </summary>
     public static class HelperExtensions
     {
+        public static bool IsNullOrEmpty(this object value) { return Helper.IsNullOrEmpty(value); }
+        public static string GetDataRowFieldValue(this DataRow row, string fieldName) { return Helper.GetDataRowFieldValue(row, fieldName); }
         public static string ConvertToString(this object value) { return Helper.ConvertToString(value); }
         public static bool ConvertToBool(this object value) { return Helper.ConvertToBool(value); }
         public static int ConvertToInt32(this object value) { return Helper.ConvertToInt32(value); }
