@@ -1,0 +1,75 @@
+using ValtaTo.DataLayer;
+using ValtaTo.DataTransferObjects;
+using ValtaTo.Utilities;
+using static ValtaTo.Utilities.Helper;
+
+// Does the host's part: reads the library's settings, calls the Initialize of each DAL class (each
+// makes its tables), then runs a few jobs on values it makes and prints what came back.
+string connectionName = Helper.GetNodeConfigurationAppSetting(AppSetting.FoundationsDatabaseConnectionString);
+string database = new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(BaseDAL.ConnectionString).InitialCatalog;
+Console.WriteLine($"Connection string '{connectionName}', database {database}");
+
+var steps = new List<(string, Action)>
+{
+    ("AppSettingDAL", () => AppSettingDAL.Initialize()),
+    ("UserDAL", () => UserDAL.Initialize("")),
+    ("RoleDAL", () => RoleDAL.Initialize("")),
+    ("FeatureSecurityDAL", () => FeatureSecurityDAL.Initialize("")),
+    ("AuthTokenDAL", () => AuthTokenDAL.Initialize()),
+    ("DeviceDAL", () => DeviceDAL.Initialize()),
+    ("ExternalAuthenticationDAL", () => ExternalAuthenticationDAL.Initialize()),
+    ("AuditDAL", () => AuditDAL.Initialize()),
+    ("MetaDataDAL", () => MetaDataDAL.Initialize("", database)),
+    ("MetadataDrillThruDAL", () => MetadataDrillThruDAL.Initialize()),
+    ("MetadataDrillThruColumnDAL", () => MetadataDrillThruColumnDAL.Initialize()),
+    ("AppDimensionDAL", () => AppDimensionDAL.Initialize(database)),
+    ("DimensionDAL", () => { DimensionDAL.Initialize(""); }),
+    ("UtilityDAL", () => UtilityDAL.Initialize(database)),
+    ("BusinessParameterDAL", () => BusinessParameterDAL.Initialize(database)),
+    ("OCVSettingsDAL", () => OCVSettingsDAL.Initialize(database)),
+    ("VisualUnitDAL", () => VisualUnitDAL.Initialize("", database)),
+    ("UserVisualUnitDAL", () => UserVisualUnitDAL.Initialize()),
+    ("DashBoardDAL", () => { DashBoardDAL.Initialize(""); }),
+    ("SnapshotDAL", () => SnapshotDAL.Initialize()),
+    ("TargetDAL", () => TargetDAL.Initialize()),
+    ("RubricDAL", () => RubricDAL.Initialize()),
+    ("NotificationDAL_New", () => NotificationDAL_New.Initialize()),
+    ("FormsGen2DAL", () => FormsGen2DAL.Initialize()),
+    ("GenericObjectViewerDAL", () => GenericObjectViewerDAL.Initialize()),
+    ("WorkloadManagerDAL", () => WorkloadManagerDAL.Initialize("")),
+    ("LeaveManagerDAL", () => LeaveManagerDAL.Initialize()),
+    ("AP_StatCaseManagerDAL", () => { AP_StatCaseManagerDAL.Initialize(""); }),
+    ("AbstractionDAL", () => AbstractionDAL.Initialize()),
+    ("LocksDAL", () => LocksDAL.Initialize()),
+    ("TokenVendorDAL", () => TokenVendorDAL.Initialize()),
+    ("AutoTestDAL", () => AutoTestDAL.Initialize()),
+    ("DFXDAL", () => DFXDAL.Initialize()),
+    ("URLLookupSettingsDAL", () => URLLookupSettingsDAL.Initialize()),
+    ("CleanUpDAL", () => CleanUpDAL.Initialize()),
+    ("AdminToolDAL", () => AdminToolDAL.Initialize()),
+    ("PipelineDAL", () => PipelineDAL.Initialize("")),
+    ("HelpRequestDAL", () => HelpRequestDAL.Initialize()),
+    ("ContactSupportDAL", () => ContactSupportDAL.Initialize()),
+    ("ContentGuideAuditDAL", () => ContentGuideAuditDAL.Initialize()),
+    ("FoundationsGuideDAL", () => FoundationsGuideDAL.Initialize(database)),
+};
+foreach (var (name, initialize) in steps)
+{
+    try
+    {
+        initialize();
+        Console.WriteLine($"Initialize {name}: ok");
+    }
+    catch (Exception ex)
+    {
+        Console.WriteLine($"Initialize {name}: failed: {ex.GetBaseException().Message.Split('\n')[0]}");
+    }
+}
+
+int userId = 4242;
+UserPreferencesDAL.GetUserPreferenceObject(userId);
+UserPreferencesDAL.SetUserPreference(userId, UserPreference.UserFavWorkspace, "reports");
+Console.WriteLine($"User {userId} favourite workspace: {UserPreferencesDAL.GetPreference(userId, UserPreference.UserFavWorkspace)}");
+
+AuthTokenDAL.AddAuthToken(new DTO_AuthToken { UserId = userId, DeviceId = 7, AuthTokenString = "token-" + Guid.NewGuid().ToString("N") });
+Console.WriteLine($"User {userId} device 7 auth token: {AuthTokenDAL.GetAuthToken(userId, 7)?.AuthTokenString}");
