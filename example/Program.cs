@@ -8,62 +8,9 @@ using static ValtaTo.Utilities.Helper;
 string connectionName = Helper.GetNodeConfigurationAppSetting(AppSetting.FoundationsDatabaseConnectionString);
 string database = new Microsoft.Data.SqlClient.SqlConnectionStringBuilder(BaseDAL.ConnectionString).InitialCatalog;
 Console.WriteLine($"Connection string '{connectionName}', database {database}");
-
-var steps = new List<(string, Action)>
+foreach (var failure in Host.Initialize(database))
 {
-    ("AppSettingDAL", () => AppSettingDAL.Initialize()),
-    ("UserDAL", () => UserDAL.Initialize("")),
-    ("RoleDAL", () => RoleDAL.Initialize("")),
-    ("FeatureSecurityDAL", () => FeatureSecurityDAL.Initialize("")),
-    ("AuthTokenDAL", () => AuthTokenDAL.Initialize()),
-    ("DeviceDAL", () => DeviceDAL.Initialize()),
-    ("ExternalAuthenticationDAL", () => ExternalAuthenticationDAL.Initialize()),
-    ("AuditDAL", () => AuditDAL.Initialize()),
-    ("MetaDataDAL", () => MetaDataDAL.Initialize("", database)),
-    ("MetadataDrillThruDAL", () => MetadataDrillThruDAL.Initialize()),
-    ("MetadataDrillThruColumnDAL", () => MetadataDrillThruColumnDAL.Initialize()),
-    ("AppDimensionDAL", () => AppDimensionDAL.Initialize(database)),
-    ("DimensionDAL", () => { DimensionDAL.Initialize(""); }),
-    ("UtilityDAL", () => UtilityDAL.Initialize(database)),
-    ("BusinessParameterDAL", () => BusinessParameterDAL.Initialize(database)),
-    ("OCVSettingsDAL", () => OCVSettingsDAL.Initialize(database)),
-    ("VisualUnitDAL", () => VisualUnitDAL.Initialize("", database)),
-    ("UserVisualUnitDAL", () => UserVisualUnitDAL.Initialize()),
-    ("DashBoardDAL", () => { DashBoardDAL.Initialize(""); }),
-    ("SnapshotDAL", () => SnapshotDAL.Initialize()),
-    ("TargetDAL", () => TargetDAL.Initialize()),
-    ("RubricDAL", () => RubricDAL.Initialize()),
-    ("NotificationDAL_New", () => NotificationDAL_New.Initialize()),
-    ("FormsGen2DAL", () => FormsGen2DAL.Initialize()),
-    ("GenericObjectViewerDAL", () => GenericObjectViewerDAL.Initialize()),
-    ("WorkloadManagerDAL", () => WorkloadManagerDAL.Initialize("")),
-    ("LeaveManagerDAL", () => LeaveManagerDAL.Initialize()),
-    ("AP_StatCaseManagerDAL", () => { AP_StatCaseManagerDAL.Initialize(""); }),
-    ("AbstractionDAL", () => AbstractionDAL.Initialize()),
-    ("LocksDAL", () => LocksDAL.Initialize()),
-    ("TokenVendorDAL", () => TokenVendorDAL.Initialize()),
-    ("AutoTestDAL", () => AutoTestDAL.Initialize()),
-    ("DFXDAL", () => DFXDAL.Initialize()),
-    ("URLLookupSettingsDAL", () => URLLookupSettingsDAL.Initialize()),
-    ("CleanUpDAL", () => CleanUpDAL.Initialize()),
-    ("AdminToolDAL", () => AdminToolDAL.Initialize()),
-    ("PipelineDAL", () => PipelineDAL.Initialize("")),
-    ("HelpRequestDAL", () => HelpRequestDAL.Initialize()),
-    ("ContactSupportDAL", () => ContactSupportDAL.Initialize()),
-    ("ContentGuideAuditDAL", () => ContentGuideAuditDAL.Initialize()),
-    ("FoundationsGuideDAL", () => FoundationsGuideDAL.Initialize(database)),
-};
-foreach (var (name, initialize) in steps)
-{
-    try
-    {
-        initialize();
-        Console.WriteLine($"Initialize {name}: ok");
-    }
-    catch (Exception ex)
-    {
-        Console.WriteLine($"Initialize {name}: failed: {ex.GetBaseException().Message.Split('\n')[0]}");
-    }
+    Console.WriteLine($"Initialize {failure.Key} failed: {failure.Value}");
 }
 
 int userId = 4242;
@@ -73,3 +20,75 @@ Console.WriteLine($"User {userId} favourite workspace: {UserPreferencesDAL.GetPr
 
 AuthTokenDAL.AddAuthToken(new DTO_AuthToken { UserId = userId, DeviceId = 7, AuthTokenString = "token-" + Guid.NewGuid().ToString("N") });
 Console.WriteLine($"User {userId} device 7 auth token: {AuthTokenDAL.GetAuthToken(userId, 7)?.AuthTokenString}");
+
+/// <summary>
+/// The host's start: the Initialize of each DAL class, and the schema steps that the host runs
+/// itself, in order. Gives the steps that failed, with their errors.
+/// </summary>
+public static class Host
+{
+    public static Dictionary<string, string> Initialize(string database)
+    {
+        var steps = new List<(string, Action)>
+        {
+            ("SchemaInitDAL metadata tables", () => SchemaInitDAL.Initialize_MetaDataAndSupportingTablesSchema()),
+            ("SchemaInitDAL content guide", () => SchemaInitDAL.Initialize_ContentGuideSchema()),
+            ("AppSettingDAL", () => AppSettingDAL.Initialize()),
+            ("UserDAL", () => UserDAL.Initialize("")),
+            ("MetaDataDAL", () => MetaDataDAL.Initialize("", database)),
+            ("RoleDAL", () => RoleDAL.Initialize("")),
+            ("FeatureSecurityDAL", () => FeatureSecurityDAL.Initialize("")),
+            ("AuthTokenDAL", () => AuthTokenDAL.Initialize()),
+            ("DeviceDAL", () => DeviceDAL.Initialize()),
+            ("ExternalAuthenticationDAL", () => ExternalAuthenticationDAL.Initialize()),
+            ("AuditDAL", () => AuditDAL.Initialize()),
+            ("MetadataDrillThruDAL", () => MetadataDrillThruDAL.Initialize()),
+            ("MetadataDrillThruColumnDAL", () => MetadataDrillThruColumnDAL.Initialize()),
+            ("AppDimensionDAL", () => AppDimensionDAL.Initialize(database)),
+            ("DimensionDAL", () => { DimensionDAL.Initialize(""); }),
+            ("UtilityDAL", () => UtilityDAL.Initialize(database)),
+            ("BusinessParameterDAL", () => BusinessParameterDAL.Initialize(database)),
+            ("OCVSettingsDAL", () => OCVSettingsDAL.Initialize(database)),
+            ("VisualUnitDAL", () => VisualUnitDAL.Initialize("", database)),
+            ("UserVisualUnitDAL", () => UserVisualUnitDAL.Initialize()),
+            ("DashBoardDAL", () => { DashBoardDAL.Initialize(""); }),
+            ("SnapshotDAL", () => SnapshotDAL.Initialize()),
+            ("TargetDAL", () => TargetDAL.Initialize()),
+            ("RubricDAL", () => RubricDAL.Initialize()),
+            ("NotificationDAL_New", () => NotificationDAL_New.Initialize()),
+            ("FormsGen2DAL", () => FormsGen2DAL.Initialize()),
+            ("GenericObjectViewerDAL", () => GenericObjectViewerDAL.Initialize()),
+            ("WorkloadManagerDAL", () => WorkloadManagerDAL.Initialize("")),
+            ("LeaveManagerDAL", () => LeaveManagerDAL.Initialize()),
+            ("AP_StatCaseManagerDAL", () => { AP_StatCaseManagerDAL.Initialize(""); }),
+            ("AbstractionDAL", () => AbstractionDAL.Initialize()),
+            ("LocksDAL", () => LocksDAL.Initialize()),
+            ("TokenVendorDAL", () => TokenVendorDAL.Initialize()),
+            ("AutoTestDAL", () => AutoTestDAL.Initialize()),
+            ("DFXDAL", () => DFXDAL.Initialize()),
+            ("URLLookupSettingsDAL", () => URLLookupSettingsDAL.Initialize()),
+            ("CleanUpDAL", () => CleanUpDAL.Initialize()),
+            ("AdminToolDAL", () => AdminToolDAL.Initialize()),
+            ("PipelineDAL", () => PipelineDAL.Initialize("")),
+            ("HelpRequestDAL", () => HelpRequestDAL.Initialize()),
+            ("ContactSupportDAL", () => ContactSupportDAL.Initialize()),
+            ("ContentGuideAuditDAL", () => ContentGuideAuditDAL.Initialize()),
+            ("FoundationsGuideDAL", () => FoundationsGuideDAL.Initialize(database)),
+            ("SchemaInitDAL platform metadata", () => SchemaInitDAL.InitPlatformMetadata()),
+        };
+        var failures = new Dictionary<string, string>();
+        foreach (var (name, initialize) in steps)
+        {
+            try
+            {
+                initialize();
+            }
+            catch (Exception ex)
+            {
+                failures[name] = ex.GetBaseException().Message.Split('\n')[0];
+            }
+        }
+        return failures;
+    }
+}
+
