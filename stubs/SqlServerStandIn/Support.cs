@@ -89,6 +89,7 @@ static class Functions
         c.CreateFunction("getutcdate", () => Values.FormatDate(DateTime.UtcNow));
         c.CreateFunction("newid", () => Guid.NewGuid().ToString("D").ToUpperInvariant());
         c.CreateFunction("standin_dbname", () => Engine.CurrentDatabase, isDeterministic: false);
+        c.CreateFunction("schema_id", (object name) => Null(name) == null || Values.ToText(name).Equals("dbo", StringComparison.OrdinalIgnoreCase) ? 1 : (int?)null, isDeterministic: true);
         c.CreateFunction("len", (object s) => Null(s) is object v ? Values.ToText(v).TrimEnd().Length : (int?)null, isDeterministic: true);
         c.CreateFunction("charindex", (object n, object h) => CharIndex(n, h, 1), isDeterministic: true);
         c.CreateFunction("charindex", (object n, object h, object start) => CharIndex(n, h, Values.ToLong(Null(start) ?? 1L)), isDeterministic: true);
@@ -211,7 +212,7 @@ static class Functions
 static class Catalog
 {
     const string UserObjects = "main.sqlite_master m WHERE m.type IN ('table','view') AND m.name NOT LIKE 'sqlite%'";
-    const string ColumnsOf = "main.sqlite_master m JOIN pragma_table_info(m.name, 'main') p WHERE m.type IN ('table','view') AND m.name NOT LIKE 'sqlite%'";
+    const string ColumnsOf = "main.sqlite_master m JOIN pragma_table_xinfo(m.name, 'main') p WHERE m.type IN ('table','view') AND m.name NOT LIKE 'sqlite%'";
 
     public static readonly string[] Setup =
     {

@@ -301,6 +301,9 @@ static class Rewriter
         (R(@"\bINCLUDE\s*\([^)]*\)"), ""),
         (R(@"\bOFFSET\s+(\S+)\s+ROWS?\s+FETCH\s+(?:NEXT|FIRST)\s+(\S+)\s+ROWS?\s+ONLY\b"), "LIMIT $2 OFFSET $1"),
         (R(@"\bOFFSET\s+(\S+)\s+ROWS?\b"), "LIMIT -1 OFFSET $1"),
+        (R("(\u0001\\d+\u0001)\\s*\\+(?!=)"), "$1 ||"),                                  // 'a' + x -> 'a' || x
+        (R("(?<![+=])\\+\\s*(\u0001\\d+\u0001)"), "|| $1"),                              // x + 'a' -> x || 'a'
+        (R($@"^(\s*ALTER\s+TABLE\s+{Name}\s+ADD\s+(?:COLUMN\s+)?{Name})\s+AS\s+(?!\()(.+)$"), "$1 AS ($2)"), // computed column
     };
 
     static readonly Regex Identity = R($@"({Name})(?:\s+|(?<=\])(?=\[))(\[?\w+\]?(?:\s*\(\s*\d+(?:\s*,\s*\d+)?\s*\))?)\s+IDENTITY\b(?:\s*\(\s*-?\d+\s*,\s*-?\d+\s*\))?");
