@@ -201,7 +201,7 @@ namespace ValtaTo.DataLayer
 						, userworkspace.CountUsersShared as SharedUsersCount,
 						case 
 							when rworkspace.CountRolesAssigned > 0 then 2
-							when userworkspace.CountUsersShared > 0 and rworkspace.CountRolesAssigned <=0 then 3
+							when userworkspace.CountUsersShared > 0 and isnull(rworkspace.CountRolesAssigned,0) <=0 then 3
 							else 1
 						end as ShareTypeToEnum
                         FROM DashBoard d

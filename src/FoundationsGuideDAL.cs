@@ -25,7 +25,7 @@ public class FoundationsGuideDAL : BaseDAL
                                 , cgceavd.[value]
                                 from ContentGuideChapter cgc
                                     inner join ContentGuideChapterEAVData cgceavd
-                                    on cgc.id = cgceavd.EAVId
+                                    on cgc.id = cgceavd.EntityId
                                     where cgceavd.EntityId = @chapterID
                                     and(cgceavd.translation_key is null)";
 
@@ -51,7 +51,7 @@ public class FoundationsGuideDAL : BaseDAL
                                 , cgceavd.[value]
                                 from ContentGuideChapter cgc
                                     inner join ContentGuideChapterEAVData cgceavd
-                                    on cgc.id = cgceavd.EAVId
+                                    on cgc.id = cgceavd.EntityId
                                     where cgceavd.EntityId = @chapterID
                                     and(cgceavd.translation_key is not null)";
 

@@ -72,9 +72,10 @@ namespace ValtaTo.DataLayer
 
         public int DeleteSnapshotAllNotes(Guid snapshotGuid)
         {
-            // UPDATE ... FROM form: the join on Snapshots picks notes by snapshot guid, and the
-            // count returned is the number of notes flagged.
-            string sql = "UPDATE SnapshotNotes\r\n                            SET Deleted = 'Y',\r\n                                LastUpdatedOn = @LastUpdatedOn\r\n                            FROM Snapshots S, SnapshotNotes SN\r\n                            WHERE S.Id = SN.SnapshotId\r\n                            AND S.SnapshotGuid = @SnapshotGuid ";
+            // UPDATE ... FROM form: the updated table itself is joined to Snapshots (a second alias
+            // of SnapshotNotes would flag every note), picking notes by snapshot guid; the count
+            // returned is the number of notes flagged.
+            string sql = "UPDATE SnapshotNotes\r\n                            SET Deleted = 'Y',\r\n                                LastUpdatedOn = @LastUpdatedOn\r\n                            FROM Snapshots S\r\n                            WHERE S.Id = SnapshotNotes.SnapshotId\r\n                            AND S.SnapshotGuid = @SnapshotGuid ";
 
             //Build the parameters
             Dictionary<string, object> parms = new Dictionary<string, object>()

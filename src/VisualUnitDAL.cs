@@ -37,7 +37,7 @@ namespace ValtaTo.DataLayer
         /// and a fixed filter row (AxisType F) on metadata 76003 with a preset include list.
         /// </summary>
         private static readonly string Create_VUDetail_M_F_sql = @"INSERT [dbo].[VisualUnitDetail] ([VisualUnitId], [MetaDataId], [AxisType], [MetaDataFilterId], [FilterValue], 
-                                                 [FilterValueType], [FilterValueListId], [DisplayOrder], [DELETE_AggregateFunction], [MetaDataBinId], [RubricId], 
+                                                 [FilterValueType], [FilterValueListId], [DisplayOrder], [AggregateFunction_], [MetaDataBinId], [RubricId], 
                                                 [FilterDisplayText], [DrillThruSetId], [DefaultTargetId], [AxisSubType], [BusinessParameterId], [SingleValueReportId], [AggregateFunction], [MeasureSetId]) 
                                                 VALUES (@vuID, @metadataId, N'M', 0, NULL, N'IGNORE', 0, 0, NULL, 0, 0, NULL, -1, 0, 0, 0, 0, N'Total', -1),    
                                                 (@vuID, 76003, N'F', -1, N'[INCLUDE] [ANY] [Amended__Signed__Unknown__Unsigned]', N'IGNORE', 0, 0, NULL, 0, 0, N'Include any of [Amended; Signed; Unknown; Unsigned]', -1, 0, 0, 0, 0, N'None', -1)";
@@ -287,7 +287,7 @@ namespace ValtaTo.DataLayer
             // again.
             if (PerfLogger == null)
             {
-                PerfLogger = new Thread(PerfLogger_Thread);
+                PerfLogger = new Thread(PerfLogger_Thread) { IsBackground = true };
                 PerfLogger.Start();
             }
         }

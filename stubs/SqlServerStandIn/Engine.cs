@@ -450,6 +450,8 @@ sealed class Interpreter
             }
             return true;
         }
+        var syn = Regex.Match(text, @"^CREATE\s+SYNONYM\s+(\S+)\s+FOR\s+(\S+)\s*$", Opt); // a synonym is a view over its object
+        if (syn.Success) { Emit($"CREATE VIEW {syn.Groups[1].Value} AS SELECT * FROM {syn.Groups[2].Value}"); return true; }
         if (Regex.IsMatch(text, @"^(CREATE|DROP)\s+(SCHEMA|DATABASE|LOGIN|USER|ROLE|STATISTICS|SYNONYM)\b|^ALTER\s+(DATABASE|INDEX|SCHEMA|AUTHORIZATION|LOGIN|USER|ROLE)\b", Opt))
             return true; // nothing to do in SQLite
         var di = Regex.Match(text, @"^DROP\s+INDEX\s+(IF\s+EXISTS\s+)?(\S+)\s+ON\s+\S+\s*$", Opt);

@@ -280,7 +280,7 @@ static class Rewriter
         (R(@"@@ERROR\b"), "0"),
         (R(@"@@VERSION\b"), "@__version"),
         (R(@"@@SPID\b"), "@__spid"),
-        (R(@"\bSCOPE_IDENTITY\s*\(\s*\)"), "last_insert_rowid()"),
+        (R(@"\bSCOPE_IDENTITY\s*\(\s*\)"), "(CASE WHEN changes() > 0 THEN last_insert_rowid() END)"), // NULL after an insert of no rows
         (R(@"\b(?:GETDATE|SYSDATETIME)\s*\(\s*\)|\bCURRENT_TIMESTAMP\b"), Now),
         (R(@"\b(?:GETUTCDATE|SYSUTCDATETIME)\s*\(\s*\)"), "strftime('%Y-%m-%d %H:%M:%f','now')"),
         (R(@"\bNEWSEQUENTIALID\s*\(\s*\)"), "newid()"),
@@ -299,8 +299,12 @@ static class Rewriter
         (R(@"\bWITH\s*\(\s*(?:NOLOCK|ROWLOCK|UPDLOCK|HOLDLOCK|READPAST|READUNCOMMITTED|TABLOCKX?|PAGLOCK|XLOCK)(?:\s*,\s*\w+)*\s*\)|\(\s*NOLOCK\s*\)"), ""),
         (R(@"\bOPTION\s*\(\s*(?:RECOMPILE|MAXDOP|OPTIMIZE|FAST)[^)]*\)"), ""),
         (R(@"\bINCLUDE\s*\([^)]*\)"), ""),
+        (R(@"\bOFFSET\s+(\([^()]*\))\s+ROWS?\s+FETCH\s+(?:NEXT|FIRST)\s+(\S+)\s+ROWS?\s+ONLY\b"), "LIMIT $2 OFFSET $1"), // OFFSET (@a * @b) ROWS
         (R(@"\bOFFSET\s+(\S+)\s+ROWS?\s+FETCH\s+(?:NEXT|FIRST)\s+(\S+)\s+ROWS?\s+ONLY\b"), "LIMIT $2 OFFSET $1"),
         (R(@"\bOFFSET\s+(\S+)\s+ROWS?\b"), "LIMIT -1 OFFSET $1"),
+        (R($@"^(\s*DELETE)\s+(?!FROM\b)(?={Name}(?:\s+WHERE\b|\s*$))"), "$1 FROM "),     // DELETE t WHERE -> DELETE FROM t WHERE
+        (R(@"(?s)\bOUTPUT\s+(?:deleted|inserted)\.(\[?\w+\]?)\s+(WHERE\b.*)$"), "$2 RETURNING $1"),  // UPDATE .. OUTPUT deleted.x WHERE .. (x unchanged)
+        (R(@"(?s)\bOUTPUT\s+inserted\.(\[?\w+\]?)\s+(VALUES\s*\(.*\))"), "$2 RETURNING $1"),              // INSERT .. OUTPUT inserted.x VALUES (..)
         (R("(\u0001\\d+\u0001)\\s*\\+(?!=)"), "$1 ||"),                                  // 'a' + x -> 'a' || x
         (R("(?<![+=])\\+\\s*(\u0001\\d+\u0001)"), "|| $1"),                              // x + 'a' -> x || 'a'
         (R($@"^(\s*ALTER\s+TABLE\s+{Name}\s+ADD\s+(?:COLUMN\s+)?{Name})\s+AS\s+(?!\()(.+)$"), "$1 AS ($2)"), // computed column

@@ -1,0 +1,385 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Data.SqlClient;
+using Newtonsoft.Json.Linq;
+using ValtaTo.DataLayer;
+using ValtaTo.DataTransferObjects;
+using Xunit;
+
+namespace ValtaTo.DataLayer.Tests
+{
+    [Collection("database")]
+    public class ServicesTests
+    {
+        private readonly StandInFixture fixture;
+
+        public ServicesTests(StandInFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        // Tables of the other databases (customer, load, stat portal, leave manager) that the
+        // library reads but does not create.
+        private static void MakeTable(string name, string columns)
+        {
+            SchemaInitDAL.check_create_table(name, "CREATE TABLE [dbo].[" + name + "](" + columns + ")");
+        }
+
+        [Fact]
+        public void FormsEngineListsFormsTogglesReadOnlyAndReadsAuditMessages()
+        {
+            Assert.DoesNotContain("FormsGen2DAL", fixture.Failures.Keys);
+            BaseDAL.Execute("INSERT INTO MetaDataForms (_FormConfigId, FormName, TableName, IsGlobal) VALUES (40001, 'form40001', 'z_form40001', 0)");
+            BaseDAL.Execute("INSERT INTO MetaDataFormsLayout (fk_FormConfigId, Template, TitleBgColor) VALUES (40001, 'tpl', 'red')");
+            BaseDAL.Execute("INSERT INTO z_dim_audit_message (Id, TrueMessage, FalseMessage, UnknownMessage) VALUES (40001, 'yes', 'no', 'n/a')");
+            MakeTable("z_form40001", "[formId] INT NOT NULL, [flag_readonly] BIT NOT NULL");
+            BaseDAL.Execute("INSERT INTO z_form40001 (formId, flag_readonly) VALUES (40002, 0)");
+
+            DTO_FormsEngineForm form = new FormsGen2DAL().GetForms().Single(f => f.FormConfigId == 40001);
+            Assert.Equal("z_form40001", form.TableName);
+            Assert.Equal("tpl", form.Template);
+            Assert.False(form.IsSingleton);
+
+            var status = new DTO_FormsEngineFormStatus { dataObjectId = 40002, isReadOnly = true };
+            Assert.False(FormsGen2DAL.isReadOnly(status, form.TableName, "formId"));
+            Assert.Equal(1, FormsGen2DAL.ToggleReadOnly(status, form, "formId"));
+            Assert.True(FormsGen2DAL.isReadOnly(status, form.TableName, "formId"));
+
+            Assert.Equal("no", FormsGen2DAL.GetAuditMessages()["40001"].FalseMessage);
+        }
+
+        [Fact]
+        public void GenericObjectViewerFindsTheColumnsSettingAndCallsItsProcedure()
+        {
+            Assert.DoesNotContain("GenericObjectViewerDAL", fixture.Failures.Keys);
+            Assert.Null(GenericObjectViewerDAL.getObject(44999, "1"));
+
+            int ocvId = OCVSettingsDAL.InsertOCV("OCV_Proc40001", "");
+            BaseDAL.Execute("INSERT INTO MetaDataDrillThruSetColumn (MetaDataDrillThruSetId, FieldName, DisplayOrder, fk_ocvId) VALUES (40001, 'f40001', 1, @ocv)",
+                new Dictionary<string, object> { { "ocv", ocvId } });
+            int columnId = BaseDAL.Query<int>("SELECT Id FROM MetaDataDrillThruSetColumn WHERE FieldName = 'f40001'").Single();
+
+            // The setting's stored procedure is what answers; the stand-in has no procedure bodies.
+            Assert.Throws<SqlException>(() => GenericObjectViewerDAL.getObject(columnId, "42|str"));
+        }
+
+        [Fact]
+        public void WorkloadRequestIsCreatedUpdatedListedAndCommented()
+        {
+            Assert.DoesNotContain("WorkloadManagerDAL", fixture.Failures.Keys);
+            var request = new DTO_WorkloadRequest
+            {
+                actualRequesterId = 40001, siteId = 40001, priority = 1, requestType = 2, examTypeCode = 3, requestStatus = 1,
+                startingDateTime = DateTime.Now, endingDateTime = DateTime.Now.AddDays(1), ts_creationDateTime = DateTime.Now,
+                ts_modificationDateTime = DateTime.Now, modifiedByUserId = 40001, approverUserId = 40002, requestSummary = "summary",
+                reqMon = true, CT_Count = 4
+            };
+            WorkloadManagerDAL.UpdateWlmRecord(request);
+            Assert.True(request.id > 0);
+
+            DTO_WorkloadRequest stored = WorkloadManagerDAL.GetWlmRecord(request.id);
+            Assert.Equal(3, stored.examTypeCode);
+            Assert.True(stored.reqMon);
+            Assert.Equal(4, stored.CT_Count);
+
+            request.requestStatus = 2;
+            request.comment = "looked at";
+            WorkloadManagerDAL.UpdateWlmRecord(request);
+            DTO_WorkloadRequest listed = WorkloadManagerDAL.GetWlmList(new List<int> { 40001 }, 2).Single();
+            Assert.Equal(request.id, listed.id);
+            Assert.Equal("STAT", listed.priorityName);
+            Assert.Equal("looked at", listed.comment);
+
+            WorkloadManagerDAL.AddComment(request.id, 40001, "first comment");
+            DTO_wlmComment comment = WorkloadManagerDAL.GetWlmComments(request.id).Single();
+            Assert.Equal("first comment", comment.Comment);
+            Assert.Equal(40001, comment.postedById);
+        }
+
+        [Fact]
+        public void LeaveRequestIsCreatedFoundUpdatedWithItsComments()
+        {
+            Assert.DoesNotContain("LeaveManagerDAL", fixture.Failures.Keys);
+            MakeTable("LMS_Request", "[Id] INT IDENTITY(1,1) NOT NULL, [RequesterId] INT, [fk_VacationType] INT, [fk_RequestStatus] INT, [ts_StartingDateTime] DATETIME, [ts_EndingDateTime] DATETIME, [ts_CreationDateTime] DATETIME, [ts_ModificationDateTime] DATETIME, [ModifiedByUserId] INT, [ApproverUserId] INT, [UserId] INT, [fk_dutyLocation] INT");
+            MakeTable("LMS_RequestComments", "[Id] INT IDENTITY(1,1) NOT NULL, [fk_RequestId] INT, [ts_CreationDateTime] DATETIME, [PostedById] INT, [Comment] VARCHAR(500), [UserId] INT");
+            DateTime start = new DateTime(2030, 1, 2, 8, 0, 0);
+            var leave = new DTO_LeaveApplication
+            {
+                RequesterId = 40001, UserId = 40001, fk_VacationType = 2, fk_RequestStatus = (int)LeaveRequestStatus.submitted,
+                ts_StartingDateTime = start, ts_EndingDateTime = start.AddDays(2), ApproverUserId = 40002, ModifiedByUserId = 40001,
+                Comments = new List<DTO_LeaveComments> { new DTO_LeaveComments { Comment = "holiday", PostedById = 40001, UserId = 40001 } }
+            };
+            LeaveManagerDAL.CreateLeaveRequest(leave);
+            Assert.True(leave.Id > 0);
+            Assert.True(LeaveManagerDAL.CheckifLeaveExists(leave));
+
+            DTO_LeaveApplication read = LeaveManagerDAL.GetLeaveDetails(leave.Id);
+            Assert.Equal(2, read.fk_VacationType);
+            Assert.Equal("holiday", read.Comments.Single().Comment);
+
+            read.fk_VacationType = 3;
+            read.lastReadByCurrentUser = DateTime.Now.AddMinutes(1);
+            read.Comments = new List<DTO_LeaveComments> { new DTO_LeaveComments { Comment = "changed", PostedById = 40002, UserId = 40001 } };
+            Assert.Equal(1, LeaveManagerDAL.UpdateLeaveRequest(read));
+            DTO_LeaveApplication updated = LeaveManagerDAL.GetLeaveDetails(leave.Id);
+            Assert.Equal(3, updated.fk_VacationType);
+            Assert.Equal(2, updated.Comments.Count);
+            Assert.Null(LeaveManagerDAL.GetLeaveDetails(44999));
+        }
+
+        [Fact]
+        public void StatCaseIsStoredThenItsNoteNeedsTheReportingFunctions()
+        {
+            Assert.DoesNotContain("AP_StatCaseManagerDAL", fixture.Failures.Keys);
+            MakeTable("tmp_Worklist", "[Id] INT IDENTITY(1,1) NOT NULL, [accessionnumber] VARCHAR(50), [studyinfo] VARCHAR(100), [imagecount] INT, [priorscount] INT, [doctorsname] VARCHAR(50), [doctorsphone] VARCHAR(50), [doctorspager] VARCHAR(50), [technotes] VARCHAR(500), [priority] INT, [superstat] BIT, [submitteddatetime] DATETIME, [lastupdateddatetime] DATETIME, [recordageminutes] INT, [submittedbyuserid] INT, [claimedbyuserid] INT, [state] INT, [submittingsitecode] VARCHAR(10), [fk_location] INT, [PatientLocation] VARCHAR(50), [RadTechPhone] VARCHAR(50), [hl7sent] BIT");
+            BaseDAL.Execute("INSERT INTO dim_SiteCode (Code, FriendlyName, VistaSitePrefix, available, val_hours_from_UTC, val_hours_from_Pacific, IsCerner) VALUES ('S40001', 'Site 40001', 'X', 1, 0, 0, 0)");
+            int siteKey = BaseDAL.Query<int>("SELECT Id FROM dim_SiteCode WHERE Code = 'S40001'").Single();
+            var user = new DTO_User { Id = 40001, FirstName = "Stat", LastName = "Reader" };
+            var newCase = new DTO_AP_StatCase
+            {
+                accessionnumber = "ABCD40001", studyinfo = "chest", technotes = "urgent", priority = 2, state = 0,
+                submittedbyuserid = 40002, submittingsitecode = "S40001", submittingsite_key = siteKey,
+                submitteddatetime = DateTime.Now, lastupdatedtime = DateTime.Now
+            };
+
+            // The case row is written; the case note then calls the reporting database's
+            // fnGetDateKey, which only a real SQL Server with that database has.
+            Assert.Throws<SqlException>(() => AP_StatCaseManagerDAL.CreateStatCase(newCase, user, false));
+            DTO_AP_StatCase stored = AP_StatCaseManagerDAL.GetStatCase(new DTO_AP_StatCase { accessionnumber = "ABCD40001" });
+            Assert.Equal("X-40001", stored.anumber_external);
+            Assert.Equal("Site 40001", stored.submittingsitefriendlyname);
+            Assert.Equal(siteKey, stored.submittingsite_key);
+
+            AP_StatCaseManagerDAL.UpdateStatCaseState(stored, 1, user);
+            DTO_AP_StatCase claimed = AP_StatCaseManagerDAL.GetStatCaseList(new DTO_AP_StatCase { state = 1, claimedbyuserid = 40001 }, user)
+                .Single(c => c.accessionnumber == "ABCD40001");
+            Assert.Equal(40001, claimed.claimedbyuserid);
+        }
+
+        [Fact]
+        public void PatientLookupRunsTheLookupProcedure()
+        {
+            // Every patient call runs a stored procedure of the reporting database.
+            var patients = new PatientDAL();
+            var ex = Assert.Throws<SqlException>(() => patients.PatientLookup("MRN40001", null, 40001, 0));
+            Assert.Contains("LookupPatientAndFillerOrder", ex.Message);
+            Assert.Throws<SqlException>(() => patients.PatientTimeline(40001, null, null));
+        }
+
+        [Fact]
+        public void AbstractionObjectIsCreatedReadAndSoftDeleted()
+        {
+            Assert.DoesNotContain("AbstractionDAL", fixture.Failures.Keys);
+            string guid = Guid.NewGuid().ToString();
+            int id = AbstractionDAL.CreateObject(guid + ".pdf", "N", "None", true, "secret40001", "source40001.zip", 40001);
+            Assert.True(id > 0);
+
+            Assert.Equal("secret40001", AbstractionDAL.ReadObject(guid + ".pdf"));
+            DTO_ObjectStorageAbstraction byName = AbstractionDAL.ReadALObjectFromDBUsingFileName(guid + ".pdf");
+            Assert.Equal(id, byName.Id);
+            Assert.Equal(Guid.Parse(guid), byName.guid);
+            Assert.Equal(40001, byName.originalFileSize);
+            Assert.Equal("source40001.zip", AbstractionDAL.ReadALObjectFromDBUsingId(id).fromFile);
+            Assert.Equal(id, AbstractionDAL.ReadALObjectWithoutFileType(guid).Id);
+
+            Assert.Equal(1, AbstractionDAL.UpdateOnCloudStatus(guid + ".pdf", "Y"));
+            Assert.Equal(1, AbstractionDAL.DeleteObjectsBySourceFilename("source40001.zip"));
+            Assert.Equal(0, AbstractionDAL.DeleteObjectsBySourceFilename("source40001.zip"));
+        }
+
+        [Fact]
+        public void FormLockIsAcquiredFoundRefreshedAndReleased()
+        {
+            Assert.DoesNotContain("LocksDAL", fixture.Failures.Keys);
+            var formLock = new DTO_Locks { LockGuid = "lock40001", Fk_TableName = "z_form40001", Fk_ObjectLocatorId = "40001", LockedById = 40001, LockedAt = DateTime.Now };
+            LocksDAL.AcquireNewLock(formLock);
+
+            var find = new Dictionary<string, object> { { "tableName", "z_form40001" }, { "rowId", "40001" } };
+            DTO_Locks found = LocksDAL.GetLockDetails(find);
+            Assert.Equal("lock40001", found.LockGuid);
+            Assert.Equal(40001, found.LockedById);
+            Assert.Equal("z_form40001", found.Fk_TableName);
+            find["userId"] = 40002;
+            Assert.Null(LocksDAL.GetLockDetails(find));
+
+            formLock.LockedAt = DateTime.Now.AddHours(-2);
+            LocksDAL.UpdateLockDetails(formLock);
+            LocksDAL.DeleteExpiredLocks(30);
+            find.Remove("userId");
+            Assert.Null(LocksDAL.GetLockDetails(find));
+        }
+
+        [Fact]
+        public void TokenVendorChecksCustomerAndListenersAndLogsTheRequest()
+        {
+            Assert.DoesNotContain("TokenVendorDAL", fixture.Failures.Keys);
+            MakeTable("Customer", "[Id] INT IDENTITY(1,1) NOT NULL, [Guid] VARCHAR(50), [Available] CHAR(1), [BucketName] VARCHAR(50), [IAMUserName] VARCHAR(50)");
+            MakeTable("Listener", "[Id] INT IDENTITY(1,1) NOT NULL, [Guid] VARCHAR(50), [Name] VARCHAR(50), [CustomerGuid] VARCHAR(50), [Available] CHAR(1), [CreatedOn] DATETIME, [Crypto] BIT");
+            MakeTable("DataLoadListener", "[Id] INT IDENTITY(1,1) NOT NULL, [Guid] VARCHAR(50), [Available] CHAR(1)");
+            MakeTable("DataLoadListenerProgram", "[Id] INT IDENTITY(1,1) NOT NULL, [ListenerId] INT, [IsDefault] CHAR(1), [Available] CHAR(1), [LoadProgramPath] VARCHAR(100), [LoadFileDownloadPath] VARCHAR(100), [LoadFileSourcePath] VARCHAR(100), [LoadLogFileDownloadPath] VARCHAR(100), [LoadLogFileSourcePath] VARCHAR(100), [LoadTempExtractPath] VARCHAR(100)");
+            BaseDAL.Execute("INSERT INTO Customer (Guid, Available, BucketName, IAMUserName) VALUES ('cust40001', 'Y', 'bucket40001', 'iam40001')");
+            BaseDAL.Execute("INSERT INTO Listener (Guid, Name, CustomerGuid, Available, CreatedOn, Crypto) VALUES ('lis40001', 'Listener 40001', 'cust40001', 'Y', GETDATE(), 1)");
+            BaseDAL.Execute("INSERT INTO DataLoadListener (Guid, Available) VALUES ('lis40001', 'Y')");
+            int loadId = BaseDAL.Query<int>("SELECT Id FROM DataLoadListener WHERE Guid = 'lis40001'").Single();
+            BaseDAL.Execute("INSERT INTO DataLoadListenerProgram (ListenerId, IsDefault, Available, LoadProgramPath, LoadFileDownloadPath, LoadFileSourcePath) VALUES (@id, 'Y', 'Y', '/load40001', 'in', '/abs/src')",
+                new Dictionary<string, object> { { "id", loadId } });
+
+            DTO_TokenHelper token = TokenVendorDAL.getTemporaryToken(new DTO_HLClientInfo { CustomerGuid = "cust40001", ListenerGuid = "lis40001", IPAddress = "10.0.40.1" });
+            Assert.Equal(1, token.statuscode);
+            Assert.Equal("bucket40001", token.bucket);
+            Assert.Equal("iam40001", token.username);
+            Assert.True(token.crypto);
+            Assert.Equal(1, BaseDAL.Query<int>("SELECT COUNT(*) FROM TokenLog WHERE IPAddress = '10.0.40.1' AND RequestStatus = 'STARTED'").Single());
+            Assert.Equal(0, TokenVendorDAL.getTemporaryToken(new DTO_HLClientInfo { CustomerGuid = "cust40001", ListenerGuid = "lis44999" }).statuscode);
+
+            DTO_TokenHelper download = TokenVendorDAL.getDownloadTemporaryToken(new DtoSend { customerGuid = "cust40001", ip = "10.0.40.2" });
+            DTO_Listener listener = download.listenerinfo.Single();
+            Assert.Equal("Listener 40001", listener.ListenerGuid);
+            Assert.Equal("/load40001\\", listener.LoadFileBasePath);
+            Assert.Equal(System.IO.Path.Combine("/load40001\\", "in"), listener.LoadFileDownloadPath);
+            Assert.Equal("/abs/src", listener.LoadFileSourcePath);
+
+            var customers = new CustomerDAL();
+            Assert.True(customers.IsValidCustomer("cust40001") > 0);
+            Assert.Equal(-1, customers.IsValidCustomer("cust44999"));
+            Assert.True(customers.IsValidListener("lis40001", 0, "cust40001") > 0);
+            Assert.Equal("lis40001", customers.GetListeners("cust40001", "Y").Single().Guid);
+            Assert.Empty(customers.GetListeners("cust40001", "N"));
+        }
+
+        [Fact]
+        public void ListenerProgramsAndUploadedFilesAreRead()
+        {
+            MakeTable("DataLoadListener", "[Id] INT IDENTITY(1,1) NOT NULL, [Guid] VARCHAR(50), [Available] CHAR(1)");
+            MakeTable("DataLoadListenerProgram", "[Id] INT IDENTITY(1,1) NOT NULL, [ListenerId] INT, [IsDefault] CHAR(1), [Available] CHAR(1), [LoadProgramPath] VARCHAR(100), [LoadFileDownloadPath] VARCHAR(100), [LoadFileSourcePath] VARCHAR(100), [LoadLogFileDownloadPath] VARCHAR(100), [LoadLogFileSourcePath] VARCHAR(100), [LoadTempExtractPath] VARCHAR(100)");
+            MakeTable("DataLoadProcess", "[Id] INT IDENTITY(1,1) NOT NULL, [ListenerId] INT, [StartedOn] DATETIME");
+            MakeTable("DataLoadUploadFile", "[Id] INT IDENTITY(1,1) NOT NULL, [UserId] INT, [ListenerId] INT, [UploadedOn] DATETIME, [OriginalFileName] VARCHAR(100), [OriginalFileModifiedDate] DATETIME, [LoadFileName] VARCHAR(100), [ProcessId] INT, [FileNumber] INT, [Status] VARCHAR(20)");
+            MakeTable("DataLoadFile", "[Id] INT IDENTITY(1,1) NOT NULL, [ProcessId] INT, [FileNumber] INT, [StartedOn] DATETIME, [EndedOn] DATETIME, [Status] VARCHAR(20), [LoadFileName] VARCHAR(100)");
+            BaseDAL.Execute("INSERT INTO DataLoadListener (Guid, Available) VALUES ('lis40002', 'Y')");
+            int listenerId = BaseDAL.Query<int>("SELECT Id FROM DataLoadListener WHERE Guid = 'lis40002'").Single();
+            var p = new Dictionary<string, object> { { "id", listenerId } };
+            BaseDAL.Execute("INSERT INTO DataLoadListenerProgram (ListenerId, IsDefault, Available, LoadProgramPath) VALUES (@id, 'N', 'Y', '/first'), (@id, 'Y', 'Y', '/default')", p);
+            BaseDAL.Execute("INSERT INTO DataLoadProcess (ListenerId, StartedOn) VALUES (@id, '2020-01-01'), (@id, '2021-01-01')", p);
+
+            var listeners = new ListenerDAL();
+            Assert.Equal("lis40002", listeners.GetListener(listenerId).Guid);
+            Assert.Equal("/default", listeners.GetDefaultListenerProgram(listenerId).LoadFileBasePath);
+            Assert.Equal("/first", listeners.GetListenerPrograms(listenerId).LoadFileBasePath);
+            Assert.Null(listeners.GetLatestProcessInfo(44999));
+
+            int fileId = listeners.AddNewUploadFile(new DTO_UploadFile { UserId = 40001, ListenerId = listenerId, OriginalFileName = "a.csv", OriginalFileModifiedDate = DateTime.Now, LoadFileName = "load40001.csv", ProcessId = 1, FileNumber = 1, Status = "NEW" });
+            Assert.True(fileId > 0);
+            DTO_UploadedFile uploaded = listeners.GetUploadedFiles(listenerId).Single();
+            Assert.Equal(fileId, uploaded.UploadFileId);
+            Assert.Equal("a.csv", uploaded.OriginalFileName);
+            Assert.Null(uploaded.ProcessId);
+        }
+            [Fact]
+        public void WorkloadListKeepsRecentApprovedRequestsOrdersSubmittedOnesAndKeepsAnUnsentComment()
+        {
+            DTO_WorkloadRequest Make(int site, int status, DateTime start, DateTime end) => new DTO_WorkloadRequest
+            {
+                actualRequesterId = 40003, siteId = site, requestStatus = status, startingDateTime = start, endingDateTime = end,
+                ts_creationDateTime = DateTime.Now, ts_modificationDateTime = DateTime.Now, modifiedByUserId = 40003, approverUserId = 40003, comment = "kept"
+            };
+            var old = Make(40003, 3, DateTime.Now.AddDays(-9), DateTime.Now.AddDays(-5));
+            var recent = Make(40003, 3, DateTime.Now.AddDays(-2), DateTime.Now.AddDays(-1));
+            var later = Make(40004, 1, DateTime.Now.AddDays(2), DateTime.Now.AddDays(3));
+            var sooner = Make(40004, 1, DateTime.Now.AddDays(1), DateTime.Now.AddDays(3));
+            foreach (var r in new[] { old, recent, later, sooner }) WorkloadManagerDAL.UpdateWlmRecord(r);
+
+            Assert.Equal(new[] { recent.id }, WorkloadManagerDAL.GetWlmList(new List<int> { 40003 }, 3).Select(r => r.id));
+            Assert.Equal(new[] { sooner.id, later.id }, WorkloadManagerDAL.GetWlmList(new List<int> { 40004 }, 1).Select(r => r.id));
+            Assert.Contains(WorkloadManagerDAL.GetWlmList(null, -1), r => r.id == old.id);
+
+            sooner.comment = null;
+            WorkloadManagerDAL.UpdateWlmRecord(sooner);
+            Assert.Equal("kept", WorkloadManagerDAL.GetWlmRecord(sooner.id).comment);
+            Assert.Null(WorkloadManagerDAL.GetWlmRecord(44999));
+
+            DTO_PermittedSite first = WorkloadManagerDAL.GetPermittedSites(new DTO_User { Id = 40003 }, 0, true)[0];
+            Assert.Equal(0, first.Id);
+            Assert.Equal("NoSite", first.TzCode);
+        }
+
+        [Fact]
+        public void LeaveUpdateIsRefusedWhenTheRequestChangedAfterItWasRead()
+        {
+            MakeTable("LMS_Request", "[Id] INT IDENTITY(1,1) NOT NULL, [RequesterId] INT, [fk_VacationType] INT, [fk_RequestStatus] INT, [ts_StartingDateTime] DATETIME, [ts_EndingDateTime] DATETIME, [ts_CreationDateTime] DATETIME, [ts_ModificationDateTime] DATETIME, [ModifiedByUserId] INT, [ApproverUserId] INT, [UserId] INT, [fk_dutyLocation] INT");
+            MakeTable("LMS_RequestComments", "[Id] INT IDENTITY(1,1) NOT NULL, [fk_RequestId] INT, [ts_CreationDateTime] DATETIME, [PostedById] INT, [Comment] VARCHAR(500), [UserId] INT");
+            DateTime start = new DateTime(2031, 3, 4, 8, 0, 0);
+            var leave = LeaveManagerDAL.CreateLeaveRequest(new DTO_LeaveApplication { RequesterId = 40005, UserId = 40005, ts_StartingDateTime = start, ts_EndingDateTime = start.AddDays(1) });
+            Assert.Empty(LeaveManagerDAL.GetLeaveDetails(leave.Id).Comments);
+            Assert.False(LeaveManagerDAL.CheckifLeaveExists(new DTO_LeaveApplication { UserId = 40005, ts_StartingDateTime = start, ts_EndingDateTime = start.AddDays(2) }));
+
+            DTO_LeaveApplication read = LeaveManagerDAL.GetLeaveDetails(leave.Id);
+            read.lastReadByCurrentUser = DateTime.Now.AddHours(-1);
+            read.fk_VacationType = 9;
+            read.Comments = new List<DTO_LeaveComments> { new DTO_LeaveComments { Comment = "stale" } };
+            Assert.Equal(0, LeaveManagerDAL.UpdateLeaveRequest(read));
+            DTO_LeaveApplication stored = LeaveManagerDAL.GetLeaveDetails(leave.Id);
+            Assert.Equal(0, stored.fk_VacationType);
+            Assert.Empty(stored.Comments);
+        }
+
+        [Fact]
+        public void AbstractionObjectsAgeIntoDeletionAndCleanup()
+        {
+            string oldName = Guid.NewGuid() + ".txt", newName = Guid.NewGuid() + ".txt";
+            AbstractionDAL.CreateObject(oldName, "Y", "None");
+            AbstractionDAL.CreateObject(newName, "Y", "None");
+            Assert.Equal("", AbstractionDAL.ReadObject(oldName));
+            BaseDAL.Execute("UPDATE ALObjects SET CreatedOn = DATEADD(day, -40, GETDATE()) WHERE Filename = @f", new Dictionary<string, object> { { "f", oldName } });
+
+            Assert.True(AbstractionDAL.DeleteObjectsOlderThanDays(30) >= 1);
+            string Deleted(string f) => BaseDAL.Query<string>("SELECT Deleted FROM ALObjects WHERE Filename = @f", new Dictionary<string, object> { { "f", f } }).Single();
+            Assert.Equal("Y", Deleted(oldName));
+            Assert.Equal("N", Deleted(newName));
+
+            Assert.DoesNotContain(oldName, AbstractionDAL.Cleanup().Values.SelectMany(v => v.Cast<string>()));
+            BaseDAL.Execute("UPDATE ALObjects SET DeletedOn = DATEADD(day, -31, GETDATE()) WHERE Filename = @f", new Dictionary<string, object> { { "f", oldName } });
+            AbstractionDAL.DeleteObject(newName);
+            var toDelete = AbstractionDAL.Cleanup()["None"].Cast<string>().ToList();
+            Assert.Contains(oldName, toDelete);
+            Assert.DoesNotContain(newName, toDelete);
+        }
+
+        [Fact]
+        public void TokenLogRowIsCompletedByTheLaterUpdateAndOldRowsAreCleanedUp()
+        {
+            TokenVendorDAL.CreateTokenLog(new DTO_HLClientInfo { CustomerGuid = "cust40009", IPAddress = "10.0.40.9" });
+            TokenVendorDAL.updateTokenLog(new Amazon.SecurityToken.Model.Credentials { AccessKeyId = "key40009abcdefghij", SecretAccessKey = "s", SessionToken = "t", Expiration = DateTime.Now.AddHours(1) });
+            Assert.Equal("SUCCESS", BaseDAL.Query<string>("SELECT RequestStatus FROM TokenLog WHERE AWSAccessKeyId = 'key40009abcdefghij' AND IPAddress = '10.0.40.9'").Single());
+
+            BaseDAL.Execute("UPDATE TokenLog SET RequestedOn = DATEADD(day, -21, GETDATE()) WHERE IPAddress = '10.0.40.9'");
+            Assert.True(TokenVendorDAL.Cleanup());
+            Assert.Equal(0, BaseDAL.Query<int>("SELECT COUNT(*) FROM TokenLog WHERE IPAddress = '10.0.40.9'").Single());
+        }
+
+        [Fact]
+        public void StatCaseClaimIsNotTakenOverAndSiteMailSettingsGetDefaults()
+        {
+            MakeTable("tmp_Worklist", "[Id] INT IDENTITY(1,1) NOT NULL, [accessionnumber] VARCHAR(50), [studyinfo] VARCHAR(100), [imagecount] INT, [priorscount] INT, [doctorsname] VARCHAR(50), [doctorsphone] VARCHAR(50), [doctorspager] VARCHAR(50), [technotes] VARCHAR(500), [priority] INT, [superstat] BIT, [submitteddatetime] DATETIME, [lastupdateddatetime] DATETIME, [recordageminutes] INT, [submittedbyuserid] INT, [claimedbyuserid] INT, [state] INT, [submittingsitecode] VARCHAR(10), [fk_location] INT, [PatientLocation] VARCHAR(50), [RadTechPhone] VARCHAR(50), [hl7sent] BIT");
+            BaseDAL.Execute("INSERT INTO dim_SiteCode (Code, FriendlyName, VistaSitePrefix, available, val_hours_from_UTC, val_hours_from_Pacific, IsCerner) VALUES ('S40006', 'Site 40006', 'Y', 1, 0, 0, 0)");
+            int siteKey = BaseDAL.Query<int>("SELECT Id FROM dim_SiteCode WHERE Code = 'S40006'").Single();
+            var statCase = new DTO_AP_StatCase { accessionnumber = "ABCD40006", studyinfo = new string('s', 130), technotes = "", submittingsitecode = "S40006", submittingsite_key = siteKey, submitteddatetime = DateTime.Now, lastupdatedtime = DateTime.Now };
+            Assert.Throws<SqlException>(() => AP_StatCaseManagerDAL.CreateStatCase(statCase, new DTO_User(), false));
+            Assert.Equal(100, AP_StatCaseManagerDAL.GetStatCase(statCase).studyinfo.Length);
+            Assert.Null(AP_StatCaseManagerDAL.GetStatCase(new DTO_AP_StatCase { accessionnumber = "ABCD44999" }));
+
+            AP_StatCaseManagerDAL.UpdateStatCaseState(statCase, 1, new DTO_User { Id = 40006 });
+            AP_StatCaseManagerDAL.UpdateStatCaseState(statCase, 1, new DTO_User { Id = 40007 });
+            Assert.Equal(40006, AP_StatCaseManagerDAL.GetStatCase(statCase).claimedbyuserid);
+            AP_StatCaseManagerDAL.UpdateStatCaseState(statCase, 0, new DTO_User { Id = 40006 });
+            Assert.Equal(0, AP_StatCaseManagerDAL.GetStatCase(statCase).claimedbyuserid);
+
+            AppSettingDAL.CheckAndUpdateAppSetting("LocationTableName", "dim_SiteCode");
+            string fromAddress = null, fromLabel = null, toAddress = null, toLabel = null;
+            Assert.Equal(1, AP_StatCaseManagerDAL.GetSiteCodeConfiguration(statCase, ref fromAddress, ref fromLabel, ref toAddress, ref toLabel));
+            Assert.Equal("Site 40006 NTP TEAM", toLabel);
+            Assert.Equal("Stat Portal Support", fromLabel);
+            Assert.Equal(0, AP_StatCaseManagerDAL.GetSiteCodeConfiguration(new DTO_AP_StatCase { submittingsite_key = 44999 }, ref fromAddress, ref fromLabel, ref toAddress, ref toLabel));
+        }
+    }
+}
