@@ -25,7 +25,9 @@ namespace ValtaTo.DataLayer
             Decimal = 2,
             Text = 3,
             Date = 4,
-            Time = 5
+            Time = 5,
+            Attribute = 6,
+            SQLDateTime = 7
         }
         
         public const string ScopeIdentitySql = "SELECT CAST(scope_identity() AS INT)";

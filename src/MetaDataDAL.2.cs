@@ -299,7 +299,7 @@ namespace ValtaTo.DataLayer
                 if (SchemaInitDAL.check_create_table(tableName, sql))
                 {
                     string tableDefinition = "_key int, Category varchar, Available bit, DisplayOrder int, ";
-                    string existingTableDefintion = SchemaInitDAL.GetTableStructure(tableName).Replace("\r\n", ", ");
+                    string existingTableDefintion = SchemaInitDAL.GetTableStructure(tableName).Replace(Environment.NewLine, ", ");
                     if (existingTableDefintion.Equals(tableDefinition, StringComparison.OrdinalIgnoreCase) == false)
                     {
                         // On a mismatch the table is dropped and rebuilt, and all its rows are

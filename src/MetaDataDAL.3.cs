@@ -19,7 +19,7 @@ namespace ValtaTo.DataLayer
             // Default, Description, SortOrder) carries into every later entry until it is
             // reassigned.
             DTO_MetaDataBin dto = new();
-            dto.SqlDataType = SqlDataType.Attribute;
+            dto.SqlDataType = HelperDAL.SqlDataType.Attribute;
 
             
             dto.SqlColumnText = "";
@@ -159,7 +159,7 @@ namespace ValtaTo.DataLayer
             dto.DataType = HLDataType.Age;
             // Reassigned for each section even where it has not changed, so moving a section does
             // not change its SqlDataType.
-            dto.SqlDataType = SqlDataType.Attribute;
+            dto.SqlDataType = HelperDAL.SqlDataType.Attribute;
             /* Not used by search results, has SqlMatchType manually written in AdhocDAL */
             dto.SqlColumnText = "";
 
@@ -194,7 +194,7 @@ namespace ValtaTo.DataLayer
             /* Date */
             dto.DataType = HLDataType.Date;
 
-            dto.SqlDataType = SqlDataType.Attribute;
+            dto.SqlDataType = HelperDAL.SqlDataType.Attribute;
             /* Not used by search results, has SqlMatchType manually written in AdhocDAL */
             dto.SqlColumnText = "";
 

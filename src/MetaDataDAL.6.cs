@@ -385,7 +385,7 @@ namespace ValtaTo.DataLayer
                 metaDataBin.SqlColumnName = newBin.SqlColumnName.ConvertToString().Trim();
                 metaDataBin.SqlColumnText = newBin.SqlColumnText.ConvertToString().Trim();
                 metaDataBin.SqlGroupNumber = newBin.SqlGroupNumber.ConvertToString().Trim();                
-                metaDataBin.SqlDataType = newBin.SqlDataType.EnumParse<SqlDataType>();
+                metaDataBin.SqlDataType = newBin.SqlDataType.EnumParse<HelperDAL.SqlDataType>();
                 metaDataBin.Default = newBin.DefaultBin.ConvertToBool();
                 // The suffix is SqlColumnText with the '[FieldName]' placeholder removed. For
                 // example, '[FieldName]X' gives 'X'.

@@ -407,7 +407,7 @@ namespace ValtaTo.DataTransferObjects
                     isQuotedText = true;
                     break;
                 default:
-                    isQuotedText = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.SqlDataType == SqlDataType.SQLDateTime;
+                    isQuotedText = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.SqlDataType == HelperDAL.SqlDataType.SQLDateTime;
                     break;
             }
             bool quotedValue;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValtaTo.Utilities;
+using ValtaTo.DataLayer;
 
 namespace ValtaTo.DataTransferObjects
 {
@@ -20,8 +21,8 @@ namespace ValtaTo.DataTransferObjects
         public int RankOrganizer { get; set; }
         public Helper.HLDataType DataType { get; set; }
         public string DataTypetoEnum { get { return DataType.ToString(); } set { DataType = value.EnumParse<Helper.HLDataType>(); } }
-        public Helper.SqlDataType SqlDataType { get; set; }
-        public string SqlDataTypetoEnum { get { return SqlDataType.ToString(); } set { SqlDataType = value.EnumParse<Helper.SqlDataType>(); } }
+        public HelperDAL.SqlDataType SqlDataType { get; set; }
+        public string SqlDataTypetoEnum { get { return SqlDataType.ToString(); } set { SqlDataType = value.EnumParse<HelperDAL.SqlDataType>(); } }
         public Helper.BinType BinType { get; set; }
         public string BinTypetoEnum { get { return BinType.ToString(); } set { BinType = value.EnumParse<Helper.BinType>(); } }
         public Helper.SortOrder SortOrder { get; set; }

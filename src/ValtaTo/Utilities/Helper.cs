@@ -369,14 +369,6 @@ namespace ValtaTo.Utilities
         }
 
         /// <summary>
-        /// The SQL type of a bin's values; stored by name in MetaDataBin.SqlDataType.
-        /// </summary>
-        public enum SqlDataType
-        {
-            Attribute, SQLDateTime, Text, Date, Int
-        }
-
-        /// <summary>
         /// How a bin's groups are sorted; stored by name in MetaDataBin.SortOrder.
         /// </summary>
         public enum SortOrder
