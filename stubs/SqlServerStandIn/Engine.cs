@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in for the tests and the example (see Program.cs).
 // The SQLite side: one in-memory database shared by every client connection, the catalog views
 // (sysobjects, sys.*, INFORMATION_SCHEMA.*), the SQL Server functions, and the small interpreter
 // that carries IF/ELSE, BEGIN..END, DECLARE/SET variables, transactions and the routine table.

@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in for the tests and the example (see Program.cs).
 // Value conversions, the SQL Server functions registered in SQLite, and the catalog views.
 using System.Globalization;
 using System.Text;

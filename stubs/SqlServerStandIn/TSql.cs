@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in for the tests and the example (see Program.cs).
 // The T-SQL front end: a tokenizer, a splitter that turns a batch into statements, IF/ELSE and
 // BEGIN..END blocks, and the table of rewrites that turns SQL Server spellings into SQLite's.
 using System.Text;

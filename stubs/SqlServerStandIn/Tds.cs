@@ -1,3 +1,4 @@
+// Part of the SQL Server stand-in for the tests and the example (see Program.cs).
 // The TDS 7.4 side: packets, PRELOGIN, LOGIN7, SQL batches, RPC (sp_executesql), transaction
 // manager requests and attention; and the token stream written back (COLMETADATA, ROW, DONE...).
 using System.Globalization;
