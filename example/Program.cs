@@ -41,6 +41,7 @@ public static class Host
             ("AuthTokenDAL", () => AuthTokenDAL.Initialize()),
             ("DeviceDAL", () => DeviceDAL.Initialize()),
             ("ExternalAuthenticationDAL", () => ExternalAuthenticationDAL.Initialize()),
+            ("UserActivityDAL", () => { UserActivityDAL.Initialize_UserBrowserDetailsSchema(); UserActivityDAL.UpdateBrowserDetailsTWithAvailable(); }),
             ("AuditDAL", () => AuditDAL.Initialize()),
             ("MetadataDrillThruDAL", () => MetadataDrillThruDAL.Initialize()),
             ("MetadataDrillThruColumnDAL", () => MetadataDrillThruColumnDAL.Initialize()),

@@ -308,6 +308,7 @@ static class Rewriter
         (R(@"(?s)\bOUTPUT\s+inserted\.(\[?\w+\]?)\s+(VALUES\s*\(.*\))"), "$2 RETURNING $1"),              // INSERT .. OUTPUT inserted.x VALUES (..)
         (R("(\u0001\\d+\u0001)\\s*\\+(?!=)"), "$1 ||"),                                  // 'a' + x -> 'a' || x
         (R("(?<![+=])\\+\\s*(\u0001\\d+\u0001)"), "|| $1"),                              // x + 'a' -> x || 'a'
+        (R("(\\|\\|\\s*\u0001\\d+\u0001\\s*\\))\\s*\\+(?!=)"), "$1 ||"),                      // (x || 'a') + y -> (x || 'a') || y
         (R($@"^(\s*ALTER\s+TABLE\s+{Name}\s+ADD\s+(?:COLUMN\s+)?{Name})\s+AS\s+(?!\()(.+)$"), "$1 AS ($2)"), // computed column
     };
 

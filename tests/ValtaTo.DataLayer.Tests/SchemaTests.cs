@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Data.SqlClient;
+using ValtaTo.DataLayer;
+using Xunit;
+
+namespace ValtaTo.DataLayer.Tests
+{
+    [Collection("database")]
+    public class SchemaTests
+    {
+        private readonly StandInFixture fixture;
+
+        public SchemaTests(StandInFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        [Fact]
+        public void SchemaStepsCreateTableColumnAndRowOnlyWhenMissing()
+        {
+            Assert.DoesNotContain("SchemaInitDAL metadata tables", fixture.Failures.Keys);
+            Assert.True(SchemaInitDAL.check_create_table("J5Schema10001", "CREATE TABLE [dbo].[J5Schema10001]([_key] [int] IDENTITY(1,1) NOT NULL, [Name] [varchar](50) NOT NULL)"));
+            Assert.True(SchemaInitDAL.check_create_table("J5Schema10001", "CREATE TABLE [dbo].[J5Schema10001]([Other] [int] NULL)"));
+
+            Assert.False(SchemaInitDAL.check_column_exist("J5Schema10001", "Size"));
+            Assert.True(SchemaInitDAL.check_add_column("J5Schema10001", "Size", "ALTER TABLE [dbo].[J5Schema10001] ADD [Size] [int] NULL"));
+            Assert.True(SchemaInitDAL.check_add_column("J5Schema10001", "Size", "ALTER TABLE [dbo].[J5Schema10001] ADD [Size] [int] NULL"));
+
+            string insert = "INSERT INTO J5Schema10001 (Name, Size) VALUES ('alpha', 10001)";
+            Assert.True(SchemaInitDAL.check_insert_row_exist("J5Schema10001", "Name", "alpha", insert));
+            Assert.True(SchemaInitDAL.check_insert_row_exist("J5Schema10001", "Name", "alpha", insert));
+            Assert.Equal(1, SchemaInitDAL.runsql_returnValue("SELECT COUNT(*) FROM J5Schema10001"));
+            Assert.True(SchemaInitDAL.check_row_combo_exist("J5Schema10001", "Name", "alpha", "Size", "10001"));
+            Assert.False(SchemaInitDAL.check_row_exist("J5Schema10001", "Name", "beta"));
+
+            string structure = SchemaInitDAL.GetTableStructure("J5Schema10001");
+            Assert.Equal(new[] { "_key", "Name", "Size" }, structure.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(' ')[0]));
+            Assert.Contains(SchemaInitDAL.SanityCheck(), t => t.TableName == "j5schema10001");
+        }
+
+        [Fact]
+        public void PlatformMetadataProcedureIsDefinedButRunningItNeedsRealSqlServer()
+        {
+            SchemaInitDAL.InitPlatformMetadata();
+            Assert.True(SchemaInitDAL.check_procedure_exist("SP_PlatformMetadata"));
+            var ex = Assert.Throws<SqlException>(() => BaseDAL.RunStoredProcedure("SP_PlatformMetadata"));
+            Assert.Contains("not supported by the SQL Server stand-in", ex.Message);
+        }
+
+        [Fact]
+        public void SchemaChecksReportWhatTheGivenSqlFailedToDo()
+        {
+            var ex = Assert.Throws<Exception>(() => SchemaInitDAL.check_create_table("J5Schema10002", "CREATE TABLE [dbo].[J5Schema10003]([Id] [int] NULL)"));
+            Assert.StartsWith("BOOTSTRAP ERROR STOP STOP - Cannot Create Table J5Schema10002", ex.Message);
+            Assert.False(SchemaInitDAL.check_add_column("J5Schema10003", "Size", "ALTER TABLE [dbo].[J5Schema10003] ADD [Size2] [int] NULL"));
+            Assert.False(SchemaInitDAL.check_insert_row_exist("J5Schema10003", "Id", "10003", "INSERT INTO J5Schema10003 (Id) VALUES (10004)"));
+            Assert.True(SchemaInitDAL.check_Delete_column("J5Schema10003", "Size2", "ALTER TABLE J5Schema10003 DROP COLUMN Size2"));
+            Assert.False(SchemaInitDAL.check_column_exist("J5Schema10003", "Size2"));
+        }
+    }
+}
