@@ -26,10 +26,10 @@ namespace ValtaTo.DataLayer
 
         public List<DTO_AppDimension> GetAllAppDimensions(DTO_User? userContext)
         {
-            if ((userContext != null && userContext.IsFeatureAllowed(HLOperation.AdminContent)) || userContext.IsFeatureAllowed(HLOperation.ToolsFeature))
+            if ((userContext != null && userContext.IsFeatureAllowed(HLOperation.ManageDimensions)) || userContext.IsFeatureAllowed(HLOperation.AdminTools_All))
             {
                 string whereClause = string.Empty;
-                if (userContext != null && userContext.IsFeatureAllowed(HLOperation.AdminContent) && !userContext.IsFeatureAllowed(HLOperation.ToolsFeature))
+                if (userContext != null && userContext.IsFeatureAllowed(HLOperation.ManageDimensions) && !userContext.IsFeatureAllowed(HLOperation.AdminTools_All))
                     whereClause = $" AND AccessType>1 ";
 
                 string sql = $@"SELECT [Id]
@@ -737,10 +737,10 @@ namespace ValtaTo.DataLayer
         public List<DTO_DataMapperTool> GetAvailableDataMapperTools(DTO_User? userContext)
         {
 
-            if ((userContext == null || userContext.IsFeatureAllowed(HLOperation.AdminContent)) || userContext.IsFeatureAllowed(HLOperation.ToolsFeature))
+            if ((userContext == null || userContext.IsFeatureAllowed(HLOperation.ManageDimensions)) || userContext.IsFeatureAllowed(HLOperation.AdminTools_All))
             {
                 string whereClause = "";
-                if (userContext != null && userContext.IsFeatureAllowed(HLOperation.AdminContent) && !userContext.IsFeatureAllowed(HLOperation.ToolsFeature))
+                if (userContext != null && userContext.IsFeatureAllowed(HLOperation.ManageDimensions) && !userContext.IsFeatureAllowed(HLOperation.AdminTools_All))
                     whereClause = $" AND AccessType>1 ";
 
                 string sql = $@"SELECT Id as [key], Name as [Value],Description,HelpText, AccessType as [UserType],[StoredProc] FROM App_DataMapperTools  

@@ -276,13 +276,14 @@ namespace ValtaTo.DataLayer
                 // The enum is written as its integer value, which is what the validation later
                 // compares against.
                 sVal = sVal.Replace(oldValue: "securityenum", newValue: ((int)msec.SecEnum).ToString());
+                // Bit columns take 1 or 0. Example: Available=true becomes 1. They go in before
+                // the texts, so a code or description holding these words keeps them.
+                sVal = sVal.Replace(oldValue: "Available", newValue: (msec.Available ? 1 : 0).ToString());
+                sVal = sVal.Replace(oldValue: "Restricted", newValue: (msec.Restricted ? 1 : 0).ToString());
                 sVal = sVal.Replace(oldValue: "securitycode", newValue: msec.SecCode.ToString());
                 sVal = sVal.Replace(oldValue: "securitydescription", newValue: msec.SecDescription.ToString());
                 sVal = sVal.Replace(oldValue: "helptext", newValue: msec.SecHelpText.ToString());
                 sVal = sVal.Replace(oldValue: "imagepointer", newValue: "");
-                // Bit columns take 1 or 0. Example: Available=true becomes 1.
-                sVal = sVal.Replace(oldValue: "Available", newValue: (msec.Available ? 1 : 0).ToString());
-                sVal = sVal.Replace(oldValue: "Restricted", newValue: (msec.Restricted ? 1 : 0).ToString());
 
                 // This existence check must run before the insert below, or every code would
                 // already exist and none would be reported as new. Restricted codes are left out

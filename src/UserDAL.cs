@@ -513,7 +513,7 @@ namespace ValtaTo.DataLayer
             if (specificmetadataid == 0)
             {
                 stopwatch.Stop();
-                TracerHelper.Info($"Force GET UserAttributes TimeTaken-stop clock {stopwatch.Elapsed.ToString()}:UserId {userId.ToString()}:MetadataId {specificmetadataid.ToString()}", "Platform", "ForceGetUserAttributes");
+                TracerHelper.Info($"Force GET UserAttributes TimeTaken-stop clock {stopwatch.Elapsed.ToString()}:UserId {userId.ToString()}:MetadataId {specificmetadataid.ToString()}", userId.ToString());
                 list = attributeList;
             }
             else list = attributeList.Where(attr => attr.MetaDataId == specificmetadataid).ToList();
@@ -600,7 +600,7 @@ namespace ValtaTo.DataLayer
                     }
                 }
                 if (!hsSet.Contains(HLOperation.Dashboard_Customize))
-                    hsSet.Add(HLOperation.Dashboard_Customize);
+                    hsSet.Contains(HLOperation.Dashboard_Customize);
             }
 
             DTO_UserAttribute includeAttribute = GetUserAttributes(usercontext.Id, ConvertToInt32(AppSettingDAL.AppSettingValue("IncludeSecurityMetadata", "73", false)))
@@ -717,7 +717,7 @@ namespace ValtaTo.DataLayer
                 listOfUsers.Add(SetUserInfo(userInfo));
             }
             stopwatch.Stop();
-            TracerHelper.Info($"GetAllUsers:TimeTaken-{stopwatch.Elapsed.ToString()}", "Platform", "GetAllUsers");
+            TracerHelper.Info($"GetAllUsers:TimeTaken-{stopwatch.Elapsed.ToString()}");
             return listOfUsers;
         }
         public static DataSet GetAllUsersDataset()
@@ -729,7 +729,7 @@ namespace ValtaTo.DataLayer
 						 ORDER BY FirstName, LastName ";
             DataSet ds = Query(sql, null);
             stopwatch.Stop();
-            TracerHelper.Info($"GetAllUsersDataSet:TimeTaken-{stopwatch.Elapsed.ToString()}", "Platform", "GetAllUsersDataset");
+            TracerHelper.Info($"GetAllUsersDataSet:TimeTaken-{stopwatch.Elapsed.ToString()}");
             return ds;
         }
 
@@ -1658,7 +1658,7 @@ namespace ValtaTo.DataLayer
         {
             try
             {
-                TracerHelper.Info($"Leaving proxy ({masterUser.FullName}) for {proxyUser.FullName}", "Platform", "ClearProxy");
+                TracerHelper.Info($"Leaving proxy ({masterUser.FullName}) for {proxyUser.FullName}");
                 proxyUser.proxyMasterUserName = "";
                 DTO_User junk;
                 user_cache.TryRemove(proxyUser.Id, out junk);

@@ -1,3 +1,5 @@
+using System.IO;
+using System.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -119,6 +121,24 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal(new[] { "DrillThru_SetDefault", "DrillThru_SetDefaultColumnOrder", "DrillThru_Switch" }, found.Select(f => f.SecCode));
             Assert.Equal(HLOperation.DrillThru_Switch, found[2].SecEnum);
             Assert.Empty(FeatureSecurityDAL.GetFilteredSecurities("ViewStackTrace", null));
+        }
+
+        [Fact]
+        public void FeatureSecurityCodesMatchTheOperationEnum()
+        {
+            var log = new StringWriter();
+            var listener = new TextWriterTraceListener(log);
+            Trace.Listeners.Add(listener);
+            try
+            {
+                FeatureSecurityDAL.Initialize("");
+            }
+            finally
+            {
+                listener.Flush();
+                Trace.Listeners.Remove(listener);
+            }
+            Assert.DoesNotContain("SecurityCodes OutOfSync", log.ToString());
         }
 
         [Fact]

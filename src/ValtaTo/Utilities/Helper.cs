@@ -272,9 +272,7 @@ namespace ValtaTo.Utilities
             AdminTools_NonRestricted,
             AdminTools_All,
             ViewStackTrace,
-            Workspace_AttachVisualUnit,
-            AdminContent,
-            ToolsFeature
+            Workspace_AttachVisualUnit
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace ValtaTo.Utilities
     /// </summary>
     public static class TracerHelper
     {
-        public static void Info(string message, string area, string method)
+        public static void Info(string message, string area = "Platform", string method = "")
         {
             Write("INFO", message, area, method);
         }
