@@ -300,12 +300,10 @@ static class Rewriter
         (R(@"\bWITH\s*\(\s*(?:NOLOCK|ROWLOCK|UPDLOCK|HOLDLOCK|READPAST|READUNCOMMITTED|TABLOCKX?|PAGLOCK|XLOCK)(?:\s*,\s*\w+)*\s*\)|\(\s*NOLOCK\s*\)"), ""),
         (R(@"\bOPTION\s*\(\s*(?:RECOMPILE|MAXDOP|OPTIMIZE|FAST)[^)]*\)"), ""),
         (R(@"\bINCLUDE\s*\([^)]*\)"), ""),
-        (R(@"\bOFFSET\s+(\([^()]*\))\s+ROWS?\s+FETCH\s+(?:NEXT|FIRST)\s+(\S+)\s+ROWS?\s+ONLY\b"), "LIMIT $2 OFFSET $1"), // OFFSET (@a * @b) ROWS
-        (R(@"\bOFFSET\s+(\S+)\s+ROWS?\s+FETCH\s+(?:NEXT|FIRST)\s+(\S+)\s+ROWS?\s+ONLY\b"), "LIMIT $2 OFFSET $1"),
+        (R(@"\bOFFSET\s+(\([^()]*\)|\S+)\s+ROWS?\s+FETCH\s+(?:NEXT|FIRST)\s+(\S+)\s+ROWS?\s+ONLY\b"), "LIMIT $2 OFFSET $1"), // also OFFSET (@a * @b) ROWS
         (R(@"\bOFFSET\s+(\S+)\s+ROWS?\b"), "LIMIT -1 OFFSET $1"),
         (R($@"^(\s*DELETE)\s+(?!FROM\b)(?={Name}(?:\s+WHERE\b|\s*$))"), "$1 FROM "),     // DELETE t WHERE -> DELETE FROM t WHERE
-        (R(@"(?s)\bOUTPUT\s+(?:deleted|inserted)\.(\[?\w+\]?)\s+(WHERE\b.*)$"), "$2 RETURNING $1"),  // UPDATE .. OUTPUT deleted.x WHERE .. (x unchanged)
-        (R(@"(?s)\bOUTPUT\s+inserted\.(\[?\w+\]?)\s+(VALUES\s*\(.*\))"), "$2 RETURNING $1"),              // INSERT .. OUTPUT inserted.x VALUES (..)
+        (R(@"(?s)\bOUTPUT\s+(?:deleted|inserted)\.(\[?\w+\]?)\s+(WHERE\b.*|VALUES\s*\(.*\))$"), "$2 RETURNING $1"), // UPDATE .. OUTPUT deleted.x WHERE .. (x unchanged), INSERT .. OUTPUT inserted.x VALUES (..)
         (R("(\u0001\\d+\u0001)\\s*\\+(?!=)"), "$1 ||"),                                  // 'a' + x -> 'a' || x
         (R("(?<![+=])\\+\\s*(\u0001\\d+\u0001)"), "|| $1"),                              // x + 'a' -> x || 'a'
         (R("(\\|\\|\\s*\u0001\\d+\u0001\\s*\\))\\s*\\+(?!=)"), "$1 ||"),                      // (x || 'a') + y -> (x || 'a') || y
