@@ -23,6 +23,16 @@ namespace ValtaTo.DataLayer
 	                [Description] [nvarchar](max) NULL,
 	                [IsRestricted] [bit] NOT NULL DEFAULT 0
                 ) ON [PRIMARY]");
+
+            // The metadata fields whose user attributes grant (include) or take away (exclude) a
+            // security code; UserDAL reads them with these values as defaults, and its SQL needs
+            // the rows.
+            foreach (var setting in new Dictionary<string, string> { { "IncludeSecurityMetadata", "73" }, { "ExcludeSecurityMetadata", "74" } })
+            {
+                Execute(@"IF NOT EXISTS (SELECT 1 FROM AppSettings WHERE Name = @Name)
+                        INSERT INTO AppSettings (Name, Value, DefaultValue) VALUES (@Name, @Value, @Value)",
+                    new Dictionary<string, object> { { "Name", setting.Key }, { "Value", setting.Value } });
+            }
         }
 
         /// <summary>

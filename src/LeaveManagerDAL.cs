@@ -14,10 +14,36 @@ namespace ValtaTo.DataLayer
     public class LeaveManagerDAL : BaseDAL
     {
         /// <summary>
-        /// This is intentionally empty. Setup is split into the InitializeLMS methods below.
+        /// Creates the leave requests and their comments. The shift tables, drill-throughs and
+        /// stored procedures are set up by the InitializeLMS methods below.
         /// </summary>
         public static void Initialize()
         {
+            SchemaInitDAL.check_create_table("LMS_Request", @"
+                                   CREATE TABLE [dbo].[LMS_Request](
+	                                [Id] [int] IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	                                [RequesterId] [int] NOT NULL,
+	                                [fk_VacationType] [int] NOT NULL,
+	                                [fk_RequestStatus] [int] NOT NULL,
+	                                [ts_StartingDateTime] [datetime] NOT NULL,
+	                                [ts_EndingDateTime] [datetime] NOT NULL,
+	                                [ts_CreationDateTime] [datetime] NOT NULL,
+	                                [ts_ModificationDateTime] [datetime] NOT NULL,
+	                                [ModifiedByUserId] [int] NULL,
+	                                [ApproverUserId] [int] NULL,
+	                                [UserId] [int] NOT NULL,
+	                                [fk_dutyLocation] [int] NULL
+                                ) ON [PRIMARY]");
+
+            SchemaInitDAL.check_create_table("LMS_RequestComments", @"
+                                   CREATE TABLE [dbo].[LMS_RequestComments](
+	                                [Id] [int] IDENTITY(1,1) NOT NULL PRIMARY KEY,
+	                                [fk_RequestId] [int] NOT NULL,
+	                                [ts_CreationDateTime] [datetime] NOT NULL,
+	                                [PostedById] [int] NULL,
+	                                [Comment] [nvarchar](max) NULL,
+	                                [UserId] [int] NULL
+                                ) ON [PRIMARY]");
         }
         public static void InitializeLMSShiftsSchema()
         {

@@ -220,7 +220,7 @@ namespace ValtaTo.DataLayer
 
                     int metadatadrillThruKey = runsql_returnValue(query);
 
-                    int metadataDrillThruKeyBase = metadatadrillThruKey > 50000 ? metadatadrillThruKey + 1 : 50000;
+                    int metadataDrillThruKeyBase = metadatadrillThruKey >= 50000 ? metadatadrillThruKey + 1 : 50000;
 
                     query = @"Insert into MetaDataDrillThruSet (Id, HLSysType, Name, FactGroupName, FromTableQuery, DrillThruType, DefaultAliasName, isDefault, SortColumns, RenderMode)
                         Values (" + metadataDrillThruKeyBase.ToString() + ", 'DTMetadata', 'Metadata List', 'MetaData', 'MetaData', 'Metadata', NULL, 1, NULL, 1);";
@@ -384,7 +384,7 @@ namespace ValtaTo.DataLayer
 
             // The drill-through set Id follows the same rule as above: one past the current
             // maximum, with a floor of 50000.
-            int metadataDrillThruKeyBase = metadatadrillThruKey > 50000 ? metadatadrillThruKey + 1 : 50000;
+            int metadataDrillThruKeyBase = metadatadrillThruKey >= 50000 ? metadatadrillThruKey + 1 : 50000;
 
             query = @"Insert into MetaDataDrillThruSet (Id, HLSysType, Name, FactGroupName, FromTableQuery, DrillThruType, DefaultAliasName, isDefault, SortColumns, RenderMode,
                     IsSearchAllowed,isColumnSearchAllowed) Values (" + metadataDrillThruKeyBase.ToString() + ", 'DTUsers', 'Users Drill', 'Users', 'Users', 'Users', NULL, 1, NULL, 1,1,1);";

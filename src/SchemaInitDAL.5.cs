@@ -330,6 +330,7 @@ namespace ValtaTo.DataLayer
             CreateMetadataFilterTable();
             CreateMetadataTableTable();
             CreateMetadataTableRelation();
+            CreateMetadataMeasureSet();
             CreateMetadataBinTableSet();
 
         }

@@ -323,6 +323,23 @@ namespace ValtaTo.DataLayer
             check_create_table("MetadataTableRelation", sSQL);
         }
 
+        /// <summary>
+        /// The measure sets that MetaDataDAL.GetMeasureSets lists; only Available ones are listed.
+        /// </summary>
+        private static void CreateMetadataMeasureSet()
+        {
+            string sSQL = @"
+                                    CREATE TABLE [dbo].[MetaDataMeasureSet](
+	                                    [MeasureSetKey] [int] IDENTITY(1,1) NOT NULL,
+	                                    [Name] [varchar](150) NOT NULL,
+	                                    [Description] [varchar](1024) NULL,
+	                                    [Guid] [uniqueidentifier] NOT NULL DEFAULT (newid()),
+	                                    [CreatedOn] [datetime] NOT NULL DEFAULT (getdate()),
+	                                    [Available] [bit] NOT NULL DEFAULT ((1))
+                                    ) ON [PRIMARY]";
+            check_create_table("MetaDataMeasureSet", sSQL);
+        }
+
         private static void CreateMetadataBinTableSet()
         {
             // The existence test must run before the create. Otherwise the table would always

@@ -241,6 +241,10 @@ namespace ValtaTo.DataLayer
             sql = @"ALTER TABLE [dbo].[MetaDataDrillThruSetColumn]
                                       ADD IsSortable  [bit] NOT NULL DEFAULT((0));";
             check_add_column("MetaDataDrillThruSetColumn", "IsSortable", sql); 
+
+            sql = @"ALTER TABLE [dbo].[MetaDataDrillThruSetColumn]
+                                      ADD IsNavigationAllowed  [bit] NOT NULL DEFAULT((0));";
+            check_add_column("MetaDataDrillThruSetColumn", "IsNavigationAllowed", sql);
         }
 
 

@@ -82,8 +82,6 @@ namespace ValtaTo.DataLayer.Tests
         [Fact]
         public void MatchBinsForAFieldIncludeTheInternalBinsOfItsDataType()
         {
-            MetaDataDAL.Initialize_DefaultFiltersSchema();
-            MetaDataDAL.PrePopulateDefaultMatchBin();
             Assert.NotNull(MetaDataDAL.create_metadataEntry(new DTO_MetaDataPaletteConfiguration { FieldKey = 20030, CategoryName = "J6 Bins", FieldName = "J6 Common", DataType = Helper.HLDataType.Common, Available = true }));
             MetaDataDAL.create_metadataField(new DTO_MetaDataField { FieldKey = 20030, ColumnName = "FriendlyName", TableName = "j6_bins20030" });
             List<DTO_MetaDataBin> bins = MetaDataDAL.GetMetaDataBinList(20030);
@@ -108,6 +106,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.NotNull(MetadataDrillThruDAL.InsertMetadataDrillThruSetColumn(new DTO_MetadataDrillThruColumn { MetaDataDrillThruSetId = 20020, MetaDataId = 20099, FieldName = "Color", DisplayOrder = 4, ColumnName = "FriendlyName", fk_ocvid = -1, JavascriptTarget = "FoundationsJSTargetGenericObjectViewer" }));
             DTO_MetadataDrillThruColumn column = Assert.Single(MetadataDrillThruDAL.GetMetadataDrillThruColumns(20020));
             Assert.Equal("Color", column.FieldName);
+            Assert.False(Assert.Single(MetadataDrillThruDAL.newGetMetadataDrillThruColumns(20020)).IsNavigationAllowed);
             Assert.Equal(4, MetadataDrillThruColumnDAL.GetMDSDisplayOrder(20020));
             Assert.Equal(0, MetadataDrillThruColumnDAL.GetMDSDisplayOrder(20021));
         }
@@ -159,6 +158,16 @@ namespace ValtaTo.DataLayer.Tests
             int searchable = OCVSettingsDAL.InsertOCV(new DTO_OCVSettings { Name = "J6 Search", StoredProcedure = "J6_Search", IsSearchable = true });
             Assert.Contains(OCVSettingsDAL.GetAllOCVSettings(true), o => o.Id == searchable);
             Assert.DoesNotContain(OCVSettingsDAL.GetAllOCVSettings(true), o => o.Id == id);
+        }
+
+        [Fact]
+        public void OnlyAvailableMeasureSetsAreListedByName()
+        {
+            BaseDAL.Execute("INSERT INTO MetaDataMeasureSet (Name, Description, Available) VALUES ('J6 Zeta', 'z', 1), ('J6 Alpha', 'a', 1), ('J6 Hidden', 'h', 0)");
+            List<DTO_MeasureSet> sets = MetaDataDAL.GetMeasureSets(null).Where(m => m.Name.StartsWith("J6 ")).ToList();
+            Assert.Equal(new[] { "J6 Alpha", "J6 Zeta" }, sets.Select(m => m.Name));
+            Assert.True(sets[0].Id > 0);
+            Assert.NotEqual(System.Guid.Empty, sets[0].Guid);
         }
 
         [Fact]

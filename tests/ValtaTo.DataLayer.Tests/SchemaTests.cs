@@ -41,6 +41,17 @@ namespace ValtaTo.DataLayer.Tests
         }
 
         [Fact]
+        public void MetadataDrillThruSeedFetchesMetadataThroughItsProcedure()
+        {
+            Assert.DoesNotContain("SchemaInitDAL metadata drill-through", fixture.Failures.Keys);
+            int metadataList = SchemaInitDAL.check_Id_DrillThruSet("DTMetadata");
+            Assert.True(metadataList >= 50000);
+            Assert.Contains(MetadataDrillThruDAL.GetMetadataDrillThruColumns(metadataList), c => c.storedProcedureToFetchTargetObject == "MetaDataObjectFetcher");
+
+            Assert.True(SchemaInitDAL.check_procedure_exist("MetaDataObjectFetcher"));
+        }
+
+        [Fact]
         public void PlatformMetadataProcedureIsDefinedButRunningItNeedsRealSqlServer()
         {
             SchemaInitDAL.InitPlatformMetadata();

@@ -47,6 +47,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.True(FormsGen2DAL.isReadOnly(status, form.TableName, "formId"));
 
             Assert.Equal("no", FormsGen2DAL.GetAuditMessages()["40001"].FalseMessage);
+            Assert.Contains(new AppDimensionDAL().GetAvailableDataMapperTools(null), t => t.StoredProc == "DataMapperTools_GetFormsData");
         }
 
         [Fact]
@@ -101,8 +102,7 @@ namespace ValtaTo.DataLayer.Tests
         public void LeaveRequestIsCreatedFoundUpdatedWithItsComments()
         {
             Assert.DoesNotContain("LeaveManagerDAL", fixture.Failures.Keys);
-            MakeTable("LMS_Request", "[Id] INT IDENTITY(1,1) NOT NULL, [RequesterId] INT, [fk_VacationType] INT, [fk_RequestStatus] INT, [ts_StartingDateTime] DATETIME, [ts_EndingDateTime] DATETIME, [ts_CreationDateTime] DATETIME, [ts_ModificationDateTime] DATETIME, [ModifiedByUserId] INT, [ApproverUserId] INT, [UserId] INT, [fk_dutyLocation] INT");
-            MakeTable("LMS_RequestComments", "[Id] INT IDENTITY(1,1) NOT NULL, [fk_RequestId] INT, [ts_CreationDateTime] DATETIME, [PostedById] INT, [Comment] VARCHAR(500), [UserId] INT");
+            Assert.NotEqual(0, LeaveManagerDAL.GetShiftStoredProc());
             DateTime start = new DateTime(2030, 1, 2, 8, 0, 0);
             var leave = new DTO_LeaveApplication
             {
@@ -306,8 +306,6 @@ namespace ValtaTo.DataLayer.Tests
         [Fact]
         public void LeaveUpdateIsRefusedWhenTheRequestChangedAfterItWasRead()
         {
-            MakeTable("LMS_Request", "[Id] INT IDENTITY(1,1) NOT NULL, [RequesterId] INT, [fk_VacationType] INT, [fk_RequestStatus] INT, [ts_StartingDateTime] DATETIME, [ts_EndingDateTime] DATETIME, [ts_CreationDateTime] DATETIME, [ts_ModificationDateTime] DATETIME, [ModifiedByUserId] INT, [ApproverUserId] INT, [UserId] INT, [fk_dutyLocation] INT");
-            MakeTable("LMS_RequestComments", "[Id] INT IDENTITY(1,1) NOT NULL, [fk_RequestId] INT, [ts_CreationDateTime] DATETIME, [PostedById] INT, [Comment] VARCHAR(500), [UserId] INT");
             DateTime start = new DateTime(2031, 3, 4, 8, 0, 0);
             var leave = LeaveManagerDAL.CreateLeaveRequest(new DTO_LeaveApplication { RequesterId = 40005, UserId = 40005, ts_StartingDateTime = start, ts_EndingDateTime = start.AddDays(1) });
             Assert.Empty(LeaveManagerDAL.GetLeaveDetails(leave.Id).Comments);

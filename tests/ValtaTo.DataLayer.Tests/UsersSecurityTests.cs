@@ -101,6 +101,26 @@ namespace ValtaTo.DataLayer.Tests
         }
 
         [Fact]
+        public void SecurityCodeHoldersAreFoundByRoleAndIncludeAttributeLessExcluded()
+        {
+            int plainRole = RoleDAL.CreateRole(new DTO_Role { Name = "J5Role10060" });
+            int findRole = RoleDAL.CreateRole(new DTO_Role { Name = "J5Role10061" });
+            RoleDAL.AddPrivilege_Role(findRole, FeatureSecurityDAL.GetFeatureSecurityObject(HLOperation.Find));
+            int codeKey = BaseDAL.Query<int>("SELECT _key FROM AppSecurityCodes WHERE securityenum = @e", new Dictionary<string, object> { { "e", (int)HLOperation.Find } }).Single();
+            int included = UserDAL.CreateNewUser(NewUser(10060, plainRole), "pw");
+            int byRole = UserDAL.CreateNewUser(NewUser(10061, findRole), "pw");
+            int excluded = UserDAL.CreateNewUser(NewUser(10062, findRole), "pw");
+            UserDAL.SetUserAttributeTable(73, included, codeKey);
+            UserDAL.SetUserAttributeTable(10061, byRole, 1);
+            UserDAL.SetUserAttributeTable(74, excluded, codeKey);
+
+            List<int> holders = UserDAL.GetUsers_SecurityCode(HLOperation.Find).Select(u => u.Id).ToList();
+            Assert.Contains(included, holders);
+            Assert.Contains(byRole, holders);
+            Assert.DoesNotContain(excluded, holders);
+        }
+
+        [Fact]
         public void RoleLookupsGiveTheirNotFoundAnswers()
         {
             var ex = Assert.Throws<Exception>(() => RoleDAL.GetRole(19998));
