@@ -339,6 +339,7 @@ sealed class Interpreter
             case "CREATE": case "ALTER": case "DROP":
                 if (Ddl(text)) return;
                 break;
+            case "MERGE": Emit(Merge(from, to)); return;
             case "UPDATE":
                 if (UpdateFrom(from, to) is string update) { Emit(update); return; }
                 break;
@@ -452,7 +453,12 @@ sealed class Interpreter
             return true;
         }
         var syn = Regex.Match(text, @"^CREATE\s+SYNONYM\s+(\S+)\s+FOR\s+(\S+)\s*$", Opt); // a synonym is a view over its object
-        if (syn.Success) { Emit($"CREATE VIEW {syn.Groups[1].Value} AS SELECT * FROM {syn.Groups[2].Value}"); return true; }
+        if (syn.Success)
+        {
+            Emit($"CREATE VIEW {syn.Groups[1].Value} AS SELECT * FROM {syn.Groups[2].Value}");
+            Engine.Query("INSERT INTO standin_synonyms VALUES (@n, @b)", new() { ["n"] = Engine.BareName(syn.Groups[1].Value), ["b"] = Regex.Replace(syn.Groups[2].Value, @"\[[^\]]*\]|[^.\s]+", p => p.Value[0] == '[' ? p.Value : $"[{p.Value}]") });
+            return true;
+        }
         if (Regex.IsMatch(text, @"^(CREATE|DROP)\s+(SCHEMA|DATABASE|LOGIN|USER|ROLE|STATISTICS|SYNONYM)\b|^ALTER\s+(DATABASE|INDEX|SCHEMA|AUTHORIZATION|LOGIN|USER|ROLE)\b", Opt))
             return true; // nothing to do in SQLite
         var di = Regex.Match(text, @"^DROP\s+INDEX\s+(IF\s+EXISTS\s+)?(\S+)\s+ON\s+\S+\s*$", Opt);
@@ -534,7 +540,18 @@ sealed class Interpreter
         string head = $"UPDATE {table} AS [{alias}] SET {sets}";
         if (srcEnd >= to || sc.Up(srcEnd) == "WHERE") return $"{head} {sc.Text(srcEnd, to)}";
         if (sc.Toks[srcEnd].Text == ",") return $"{head} FROM {sc.Text(srcEnd + 1, to)}";
-        if (sc.Up(srcEnd) == "LEFT" || sc.Up(srcEnd) == "CROSS") return null;
+        if (sc.Up(srcEnd) == "LEFT" || sc.Up(srcEnd) == "CROSS")
+        {
+            // SQLite's UPDATE .. FROM cannot join the target again: each value and the WHERE become subqueries over the joins
+            string src = $"(SELECT 1) AS standin_one {sc.Text(srcEnd, where > 0 ? where : to)}";
+            var values = sc.SplitCommas(set + 1, setEnd).Select(p =>
+            {
+                int eq = p.From;
+                while (sc.Toks[eq].Text != "=") eq++;
+                return $"{sc.Text(eq - 1, eq)} = (SELECT {sc.Text(eq + 1, p.To)} FROM {src})";
+            });
+            return $"UPDATE {table} AS [{alias}] SET {string.Join(", ", values)} WHERE EXISTS (SELECT 1 FROM {src}{(where > 0 ? " WHERE " + sc.Text(where + 1, to) : "")})";
+        }
         int join = sc.Up(srcEnd) == "INNER" ? srcEnd + 1 : srcEnd;
         int on = sc.FindWord(join, to, "ON");
         if (on < 0) return null;
@@ -543,6 +560,23 @@ sealed class Interpreter
         string cond = sc.Text(on + 1, condEnd);
         string tail = where > 0 ? sc.Text(condEnd, where) + $" WHERE ({cond}) AND ({sc.Text(where + 1, to)})" : sc.Text(condEnd, to) + $" WHERE {cond}";
         return $"{head} FROM {sc.Text(join + 1, on)} {tail}";
+    }
+
+    /// <summary>
+    /// MERGE [INTO] T [AS] t USING source ON cond WHEN NOT MATCHED THEN INSERT (cols) VALUES (vals) becomes
+    /// INSERT INTO T (cols) SELECT vals FROM source WHERE NOT EXISTS (SELECT 1 FROM T AS t WHERE cond).
+    /// </summary>
+    string Merge(int from, int to)
+    {
+        int k = sc.Up(from + 1) == "INTO" ? from + 2 : from + 1;
+        int usingAt = sc.FindWord(k, to, "USING"), on = sc.FindWord(usingAt + 1, to, "ON"), when = sc.FindWord(on + 1, to, "WHEN");
+        int insert = sc.FindWord(when + 1, to, "INSERT"), values = sc.FindWord(insert + 1, to, "VALUES");
+        if (usingAt < 0 || on < 0 || when < 0 || sc.Up(when + 1) != "NOT" || insert < 0 || values < 0 || sc.FindWord(values, to, "WHEN") > 0)
+            throw new StandInError("MERGE other than WHEN NOT MATCHED THEN INSERT is not supported by the SQL Server stand-in");
+        var target = sc.Text(k, usingAt).Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        string vals = sc.Text(values + 1, to).Trim();
+        return $"INSERT INTO {target[0]} {sc.Text(insert + 1, values)} SELECT {vals[1..^1]} FROM {sc.Text(usingAt + 1, on)} "
+            + $"WHERE NOT EXISTS (SELECT 1 FROM {target[0]} AS {target[^1]} WHERE {sc.Text(on + 1, when)})";
     }
 
     static IEnumerable<string> SplitTopLevel(string s)

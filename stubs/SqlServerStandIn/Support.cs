@@ -266,7 +266,8 @@ static class Catalog
         "CREATE TEMP VIEW sys_foreign_keys AS SELECT '' AS name, 0 AS object_id, 0 AS parent_object_id, 0 AS referenced_object_id WHERE 0",
         "CREATE TEMP VIEW sys_foreign_key_columns AS SELECT 0 AS constraint_object_id, 0 AS parent_object_id, 0 AS parent_column_id, 0 AS referenced_object_id, 0 AS referenced_column_id WHERE 0",
         "CREATE TEMP VIEW sys_index_columns AS SELECT 0 AS object_id, 0 AS index_id, 0 AS column_id, 0 AS key_ordinal WHERE 0",
-        "CREATE TEMP VIEW sys_synonyms AS SELECT '' AS name, 0 AS object_id, '' AS base_object_name WHERE 0",
+        "CREATE TEMP TABLE standin_synonyms(name TEXT PRIMARY KEY COLLATE NOCASE, base_object_name TEXT)",
+        "CREATE TEMP VIEW sys_synonyms AS SELECT name, 3000000 + rowid AS object_id, base_object_name FROM standin_synonyms",
         $@"CREATE TEMP VIEW INFORMATION_SCHEMA_TABLES AS
            SELECT standin_dbname() AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME,
                   CASE m.type WHEN 'view' THEN 'VIEW' ELSE 'BASE TABLE' END AS TABLE_TYPE

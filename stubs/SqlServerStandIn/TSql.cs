@@ -237,7 +237,7 @@ sealed class Script
                 if (prev is "UNION" or "ALL" or "EXCEPT" or "INTERSECT") return false;
                 return !(first is "INSERT" or "WITH" && !sawBody);
             case "INSERT": case "UPDATE": case "DELETE":
-                if (prev == "ON" || first is "GRANT" or "DENY" or "REVOKE") return false;
+                if ((prev == "ON" && first != "SET") || prev == "THEN" || first is "GRANT" or "DENY" or "REVOKE") return false; // THEN INSERT: MERGE's
                 return !(first == "WITH" && !sawBody);
             case "SET":
                 if (first == "UPDATE" && !sawSet) return false;
@@ -344,6 +344,7 @@ static class Rewriter
         }
         s = TempTable.Replace(s, "temp.\"#$1\"");
         s = Regex.Replace(s, @"^\s*INSERT\s+(?!INTO\b)", "INSERT INTO ", Opt);
+        s = DerivedValues(s);
         s = SelectAliases(s);
         if (createTable || Regex.IsMatch(s, @"^\s*ALTER\s+TABLE\b.*\bADD\s+COLUMN\b", Opt | RegexOptions.Singleline))
             s = TextColumn.Replace(s, "$1 COLLATE NOCASE"); // SQL Server's default collation is case-insensitive
@@ -411,6 +412,26 @@ static class Rewriter
             if (close < 0) continue;
             string to = replace(args);
             if (to != null) s = s[..m.Index] + to + s[(close + 1)..];
+        }
+        return s;
+    }
+
+    static readonly Regex ValuesOpen = R(@"\(\s*VALUES\b");
+    static readonly Regex ColumnList = R($@"^\s*(?:AS\s+)?(?!(?:WHERE|ON|JOIN|UNION|ORDER|GROUP)\b)({Name})\s*\(([^()]*)\)");
+
+    /// <summary>A derived table with a column list, (VALUES ...) [AS] t (a, b), becomes (SELECT column1 AS a, column2 AS b FROM (VALUES ...)) AS t.</summary>
+    static string DerivedValues(string s)
+    {
+        for (Match m = ValuesOpen.Match(s); m.Success; m = ValuesOpen.Match(s, m.Index + 1))
+        {
+            int depth = 0, close = -1;
+            for (int j = m.Index; j < s.Length && close < 0; j++)
+                if (s[j] == '(') depth++;
+                else if (s[j] == ')' && --depth == 0) close = j;
+            var named = close < 0 ? Match.Empty : ColumnList.Match(s[(close + 1)..]);
+            if (!named.Success) continue;
+            var cols = named.Groups[2].Value.Split(',').Select((c, i) => $"column{i + 1} AS {c.Trim()}");
+            s = s[..m.Index] + $"(SELECT {string.Join(", ", cols)} FROM {s[m.Index..(close + 1)]}) AS {named.Groups[1].Value}" + s[(close + 1 + named.Length)..];
         }
         return s;
     }

@@ -142,8 +142,9 @@ namespace ValtaTo.DataLayer.Tests
         [Fact]
         public void HelpRequestIsFiledUpdatedWatchedAndCommented()
         {
-            // Its last statement (UPDATE ... FROM the updated table with LEFT JOINs) needs a real SQL Server.
-            Assert.Contains("HelpRequestDAL", fixture.Failures.Keys);
+            Assert.DoesNotContain("HelpRequestDAL", fixture.Failures.Keys);
+            // Its last statement keys fields 807, 811 and 815-817 to their tables through UPDATE .. FROM with LEFT JOINs.
+            Assert.Equal(0, BaseDAL.Query<int>("SELECT COUNT(*) FROM MetaDataField WHERE FieldKey IN (807, 811, 815, 816, 817) AND (fk_TableName IS NULL OR fk_facttable IS NULL)").Single());
             int userId = NewUser("help45010@example.org");
             var creator = new DTO_User { Id = userId };
             int id = HelpRequestDAL.AddHelpRequest(new DTO_HelpRequest { CreatorId = userId, Subject = "s45010", Description = "d", CurrTime = DateTime.Now, status = 1, functionalArea = 3, helpRequestGuid = Guid.NewGuid().ToString(), priority = 2, typeOfRequest = 1 }, creator);

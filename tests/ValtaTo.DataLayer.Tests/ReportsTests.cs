@@ -162,9 +162,15 @@ namespace ValtaTo.DataLayer.Tests
         [Fact]
         public void UserVisualUnitSettingsAndFavouritesAreKeptPerUser()
         {
-            // Its start stops at MERGE INTO UserVisualUnit, which needs a real SQL Server; the tables come before it.
-            Assert.Contains("MERGE", fixture.Failures["UserVisualUnitDAL"]);
+            Assert.DoesNotContain("UserVisualUnitDAL", fixture.Failures.Keys);
             int vu = NewReport("J7A favourite", 30004);
+            // The start's MERGE back-fills a row for each user and unit whose detail rows name a rubric.
+            int rubric = new RubricDAL().AddNewRubric(new DTO_Rubric { UserId = 30008, MetaDataId = 30101, _AggregateFunction = HLAggregateFunction.Total, TargetId = 30009 });
+            int rubricVu = NewReport("J7A back-fill", 30004);
+            new UserVisualUnitDAL().InsertUserVisualUnitDetail(new DTO_UserVisualUnitDetail { UserId = 30008, VisualUnitId = rubricVu, MetaDataId = 30101, AxisType = "M", RubricId = rubric, AggregateFunction = "Total" });
+            UserVisualUnitDAL.Initialize();
+            UserVisualUnitDAL.Initialize();
+            Assert.Equal(1, BaseDAL.Query<int>($"SELECT COUNT(*) FROM UserVisualUnit WHERE UserId = 30008 AND VisualUnitId = {rubricVu} AND CategoryMetaDataBinId = -1").Single());
 
             Assert.Equal(1, UserVisualUnitDAL.AddToFavVisualUnit(30004, vu));
             Assert.Contains(vu, UserVisualUnitDAL.GetBriefUVUIdList(30004, (int)DashBoards.MY_STUFF));
