@@ -268,13 +268,21 @@ sealed class Interpreter
         }
     }
 
+    // x = 'true' / 'false' in a condition: SQL Server turns the text into a bit when x is one
+    static readonly Regex BitText = new("\\b(WHERE|AND|OR|ON|WHEN|HAVING|NOT)(\\s+[\\w.\\[\\]]+\\s*)(=|<>|!=)\\s*\u0001(\\d+)\u0001", Opt);
+
     List<Result> Sql(string masked)
     {
+        masked = BitText.Replace(masked, m => sc.Toks[int.Parse(m.Groups[4].Value)].Text is var lit && Regex.IsMatch(lit, "^N?'(true|false)'$", Opt)
+            ? $"{m.Groups[1].Value}{m.Groups[2].Value}{(m.Groups[3].Value == "=" ? "" : "NOT ")}IN (\u0001{m.Groups[4].Value}\u0001, {(lit.EndsWith("true'", StringComparison.OrdinalIgnoreCase) ? 1 : 0)})" : m.Value);
         vars["__rowcount"] = rowcount;
         vars["__trancount"] = (long)session.TranDepth;
         vars["__spid"] = (long)session.Id + 50;
         vars["__version"] = "Microsoft SQL Server stand-in (SQLite " + raw.sqlite3_libversion().utf8_to_string() + ")";
-        return Engine.Query(sc.Unmask(Rewriter.Rewrite(masked)), vars);
+        vars.TryAdd("__scopeid", null);
+        var rs = Engine.Query(sc.Unmask(Rewriter.Rewrite(masked)), vars);
+        if (Regex.IsMatch(masked, @"^\s*INSERT\b", Opt) && rs.Count > 0 && rs[^1].Count > 0) vars["__scopeid"] = Engine.Query("SELECT last_insert_rowid()", new())[0].Rows[0][0];
+        return rs;
     }
 
     /// <summary>Runs SQL whose results go to the client; @@ROWCOUNT follows the last statement.</summary>
@@ -340,6 +348,9 @@ sealed class Interpreter
                 if (Ddl(text)) return;
                 break;
             case "MERGE": Emit(Merge(from, to)); return;
+            case "INSERT":
+                if (SeededInsert(from, to)) return;
+                break;
             case "UPDATE":
                 if (UpdateFrom(from, to) is string update) { Emit(update); return; }
                 break;
@@ -464,6 +475,15 @@ sealed class Interpreter
         var di = Regex.Match(text, @"^DROP\s+INDEX\s+(IF\s+EXISTS\s+)?(\S+)\s+ON\s+\S+\s*$", Opt);
         if (di.Success) { Emit($"DROP INDEX {di.Groups[1].Value}{di.Groups[2].Value}"); return true; }
 
+        var seed = Regex.Match(text, @"^CREATE\s+TABLE\s+([^#\s(]+?)\s*\(.*?(\[[^\]]+\]|\w+)\s*\[?\w+\]?\s+IDENTITY\s*\(\s*(-?\d+)", Opt);
+        if (seed.Success && long.Parse(seed.Groups[3].Value, CultureInfo.InvariantCulture) is var first && first != 1)
+        {
+            // IDENTITY(seed, 1): SQLite numbers from past sqlite_sequence, and never below 1 (see SeededInsert)
+            Emit(text);
+            var names = new Dictionary<string, object> { ["n"] = Engine.BareName(seed.Groups[1].Value), ["c"] = Engine.BareName(seed.Groups[2].Value), ["s"] = first };
+            Engine.Query(first > 1 ? "INSERT INTO sqlite_sequence(name, seq) VALUES (@n, @s - 1)" : "INSERT OR REPLACE INTO standin_identity VALUES (@n, @c, @s)", names);
+            return true;
+        }
         m = AlterTable.Match(text);
         if (!m.Success) return false;
         string tbl = m.Groups[1].Value, rest = m.Groups[2].Value.Trim();
@@ -473,6 +493,8 @@ sealed class Interpreter
             SetDefault(Engine.BareName(tbl), Engine.BareName(df.Groups[2].Value), sc.Unmask(Rewriter.Rewrite(df.Groups[1].Value)));
             return true;
         }
+        var uq = Regex.Match(rest, @"^ADD\s+CONSTRAINT\s*(\[[^\]]+\]|\w+)\s+UNIQUE\b[^(]*(\([^)]*\))", Opt);
+        if (uq.Success) { Emit($"CREATE UNIQUE INDEX {uq.Groups[1].Value} ON {tbl} {uq.Groups[2].Value} /* UNIQUE constraint */"); return true; }
         if (Regex.IsMatch(rest, @"^(ADD\s+(CONSTRAINT|PRIMARY|FOREIGN|UNIQUE|CHECK|DEFAULT|INDEX)\b|(NO)?CHECK\s+CONSTRAINT|DROP\s+CONSTRAINT|ALTER\s+COLUMN|(ENABLE|DISABLE)\s+TRIGGER|SET\s*\()", Opt))
             return true; // constraints and column type changes: SQLite keeps what it has
         var add = Regex.Match(rest, @"^ADD\s+(?!COLUMN\b)(.*)$", Opt);
@@ -560,6 +582,29 @@ sealed class Interpreter
         string cond = sc.Text(on + 1, condEnd);
         string tail = where > 0 ? sc.Text(condEnd, where) + $" WHERE ({cond}) AND ({sc.Text(where + 1, to)})" : sc.Text(condEnd, to) + $" WHERE {cond}";
         return $"{head} FROM {sc.Text(join + 1, on)} {tail}";
+    }
+
+    /// <summary>
+    /// INSERT into a table whose identity starts below 1, naming its columns but not the identity: the
+    /// rows get their keys from the next one SQL Server would give, until the keys pass 0.
+    /// </summary>
+    bool SeededInsert(int from, int to)
+    {
+        int k = sc.Up(from + 1) == "INTO" ? from + 2 : from + 1, open = k + 1;
+        while (open < to && sc.Toks[open].Text == ".") open += 2;
+        if (open >= to || sc.Toks[open].Text != "(") return false;
+        int close = open;
+        var id = Engine.Query("SELECT col, next FROM standin_identity WHERE name = @n AND next <= 0", new() { ["n"] = Engine.BareName(sc.Text(k, open)) })[0].Rows;
+        for (int depth = 0; close < to && (depth += sc.Toks[close].Text == "(" ? 1 : sc.Toks[close].Text == ")" ? -1 : 0) > 0; close++) { }
+        if (id.Count == 0 || close >= to || sc.Up(close + 1) is "OUTPUT" or "DEFAULT"
+            || sc.SplitCommas(open + 1, close).Any(c => Engine.BareName(sc.Text(c.From, c.To)).Equals((string)id[0][0], StringComparison.OrdinalIgnoreCase)))
+            return false;
+        string table = sc.Text(k, open), col = $"[{id[0][0]}]";
+        vars["__idseed"] = Engine.Query($"SELECT max(@s, coalesce(max({col}) + 1, @s)) FROM {Rewriter.Rewrite(table)}", new() { ["s"] = id[0][1] })[0].Rows[0][0];
+        Emit($"INSERT INTO {table} ({col}, {sc.Text(open + 1, close)}) SELECT @__idseed + row_number() OVER () - 1, * FROM ({sc.Text(close + 1, to)})");
+        Engine.Query("UPDATE standin_identity SET next = @s + @r WHERE col = @c AND name = @n",
+            new() { ["s"] = vars["__idseed"], ["r"] = rowcount, ["c"] = id[0][0], ["n"] = Engine.BareName(table) });
+        return true;
     }
 
     /// <summary>

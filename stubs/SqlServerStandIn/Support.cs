@@ -14,7 +14,7 @@ static class Values
     static readonly string[] Formats =
     {
         "yyyy-MM-dd HH:mm:ss.FFFFFFF", "yyyy-MM-dd'T'HH:mm:ss.FFFFFFF", "yyyy-MM-dd HH:mm", "yyyy-MM-dd", "yyyyMMdd",
-        "yyyy-MM-dd'T'HH:mm:ss.FFFFFFFK", "HH:mm:ss.FFFFFFF",
+        "yyyy-MM-dd'T'HH:mm:ss.FFFFFFFK", "HH:mm:ss.FFFFFFF", "yyyyMMdd HH:mm:ss.FFFFFFF", "yyyyMMdd HH:mm",
     };
 
     public static string FormatDate(DateTime dt) => dt.ToString("yyyy-MM-dd HH:mm:ss.fff", Inv);
@@ -123,6 +123,9 @@ static class Functions
             : null, isDeterministic: true);
         c.CreateFunction("standin_typename", (object t) => TypeName(Values.ToText(Null(t))), isDeterministic: true);
         c.CreateFunction("standin_charlen", (object t) => CharLength(Values.ToText(Null(t))), isDeterministic: true);
+        c.CreateFunction("standin_typeid", (object t) => Array.IndexOf(TypeIds, Values.ToText(Null(t))) is int i && i >= 0 ? i + 1 : (int?)null, isDeterministic: true);
+        c.CreateFunction("standin_precision", (object t, long scale) => Precision(Values.ToText(Null(t)), scale == 1), isDeterministic: true);
+        c.CreateFunction("quotename", (object s) => Null(s) == null ? null : "[" + Values.ToText(s).Replace("]", "]]") + "]", isDeterministic: true);
     }
 
     static long? CharIndex(object needle, object hay, long start)
@@ -200,6 +203,22 @@ static class Functions
         return t == "integer" ? "int" : t;
     }
 
+    static readonly string[] TypeIds =
+    {
+        "int", "bigint", "smallint", "tinyint", "bit", "float", "real", "decimal", "numeric", "money", "datetime", "datetime2",
+        "date", "time", "char", "varchar", "nchar", "nvarchar", "text", "ntext", "varbinary", "uniqueidentifier", "xml", "sql_variant",
+    };
+
+    static long Precision(string decl, bool scale)
+    {
+        string t = TypeName(decl);
+        var m = Regex.Match(decl ?? "", @"\(\s*(\d+)\s*(?:,\s*(\d+))?");
+        if (t is "decimal" or "numeric")
+            return scale ? (m.Groups[2].Success ? long.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture) : 0) : m.Success ? long.Parse(m.Groups[1].Value, CultureInfo.InvariantCulture) : 18;
+        if (scale) return t is "money" ? 4 : t is "datetime" ? 3 : 0;
+        return t switch { "tinyint" => 3, "smallint" => 5, "int" => 10, "bigint" => 19, "bit" => 1, "float" => 53, "real" => 24, "money" => 19, "datetime" => 23, _ => 0 };
+    }
+
     static long? CharLength(string decl)
     {
         if (string.IsNullOrWhiteSpace(decl)) return null;
@@ -219,6 +238,7 @@ static class Catalog
     {
         "CREATE TEMP TABLE standin_routines(name TEXT PRIMARY KEY COLLATE NOCASE, type TEXT, definition TEXT, created TEXT)",
         "CREATE TEMP TABLE standin_databases(name TEXT PRIMARY KEY COLLATE NOCASE)",
+        "CREATE TEMP TABLE standin_identity(name TEXT PRIMARY KEY COLLATE NOCASE, col TEXT, next INTEGER)",
         "INSERT INTO standin_databases VALUES ('master'), ('tempdb'), ('model'), ('msdb')",
         @"CREATE TEMP VIEW sys_objects AS
           SELECT m.name COLLATE NOCASE AS name, m.rowid AS object_id,
@@ -231,7 +251,14 @@ static class Catalog
                  CASE type WHEN 'P' THEN 'SQL_STORED_PROCEDURE' WHEN 'TR' THEN 'SQL_TRIGGER' WHEN 'TT' THEN 'TYPE_TABLE'
                            WHEN 'IF' THEN 'SQL_INLINE_TABLE_VALUED_FUNCTION' WHEN 'TF' THEN 'SQL_TABLE_VALUED_FUNCTION'
                            ELSE 'SQL_SCALAR_FUNCTION' END,
-                 1, 0, 0, created, created FROM standin_routines",
+                 1, 0, 0, created, created FROM standin_routines
+          UNION ALL
+          SELECT 'PK_' || m.name, 2000000 + m.rowid, 'PK', 'PRIMARY_KEY_CONSTRAINT', 1, m.rowid, 0, NULL, NULL
+          FROM main.sqlite_master m WHERE m.type = 'table' AND EXISTS (SELECT 1 FROM pragma_table_info(m.name, 'main') WHERE pk > 0)
+          UNION ALL
+          SELECT i.name, i.rowid, 'UQ', 'UNIQUE_CONSTRAINT', 1, t.rowid, 0, NULL, NULL
+          FROM main.sqlite_master i JOIN main.sqlite_master t ON t.type = 'table' AND t.name = i.tbl_name
+          WHERE i.type = 'index' AND i.sql LIKE '%/* UNIQUE constraint */'",
         "CREATE TEMP VIEW sysobjects AS SELECT name, object_id AS id, type AS xtype, type, 0 AS parent_obj, 1 AS uid, create_date AS crdate FROM sys_objects",
         "CREATE TEMP VIEW sys_tables AS SELECT * FROM sys_objects WHERE type = 'U'",
         "CREATE TEMP VIEW sys_views AS SELECT * FROM sys_objects WHERE type = 'V'",
@@ -241,7 +268,10 @@ static class Catalog
            SELECT m.rowid AS object_id, p.name COLLATE NOCASE AS name, p.cid + 1 AS column_id,
                   standin_typename(p.type) AS type_name, standin_charlen(p.type) AS max_length,
                   CASE WHEN p.""notnull"" THEN 0 ELSE 1 END AS is_nullable,
-                  CASE WHEN p.pk = 1 AND upper(p.type) = 'INTEGER' THEN 1 ELSE 0 END AS is_identity
+                  CASE WHEN p.pk = 1 AND upper(p.type) = 'INTEGER' THEN 1 ELSE 0 END AS is_identity,
+                  standin_typeid(standin_typename(p.type)) AS system_type_id, standin_typeid(standin_typename(p.type)) AS user_type_id,
+                  standin_precision(p.type, 0) AS precision, standin_precision(p.type, 1) AS scale,
+                  CASE WHEN p.hidden IN (2, 3) THEN 1 ELSE 0 END AS is_computed, standin_charlen(p.type) IS NOT NULL AS is_ansi_padded
            FROM {ColumnsOf}",
         "CREATE TEMP VIEW sys_all_columns AS SELECT * FROM sys_columns",
         "CREATE TEMP VIEW sys_identity_columns AS SELECT * FROM sys_columns WHERE is_identity = 1",
@@ -254,11 +284,12 @@ static class Catalog
         "CREATE TEMP VIEW sys_schemas AS SELECT 'dbo' AS name, 1 AS schema_id",
         "CREATE TEMP VIEW sys_databases AS SELECT name, rowid AS database_id FROM standin_databases",
         @"CREATE TEMP VIEW sys_types AS
-          SELECT column1 AS name, 0 AS is_table_type, 0 AS is_user_defined FROM (VALUES ('int'), ('bigint'), ('smallint'),
+          SELECT column1 AS name, 0 AS is_table_type, 0 AS is_user_defined, standin_typeid(column1) AS system_type_id,
+                 standin_typeid(column1) AS user_type_id FROM (VALUES ('int'), ('bigint'), ('smallint'),
                  ('tinyint'), ('bit'), ('float'), ('real'), ('decimal'), ('numeric'), ('money'), ('datetime'), ('datetime2'),
                  ('date'), ('time'), ('char'), ('varchar'), ('nchar'), ('nvarchar'), ('text'), ('ntext'), ('varbinary'),
-                 ('uniqueidentifier'), ('xml'))
-          UNION ALL SELECT name, 1, 1 FROM standin_routines WHERE type = 'TT'",
+                 ('uniqueidentifier'), ('xml'), ('sql_variant'))
+          UNION ALL SELECT name, 1, 1, 0, 1000 + rowid FROM standin_routines WHERE type = 'TT'",
         // Constraints are not kept by the stand-in: these views exist so the checks run, and find nothing.
         "CREATE TEMP VIEW sysconstraints AS SELECT 0 AS constid, 0 AS id, 0 AS colid, 0 AS status WHERE 0",
         "CREATE TEMP VIEW sys_default_constraints AS SELECT '' AS name, 0 AS object_id, 0 AS parent_object_id, 0 AS parent_column_id, '' AS definition WHERE 0",
@@ -291,7 +322,7 @@ static class Catalog
                   'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME, 'PRIMARY KEY' AS CONSTRAINT_TYPE
            FROM {ColumnsOf} AND p.pk > 0",
         $@"CREATE TEMP VIEW INFORMATION_SCHEMA_KEY_COLUMN_USAGE AS
-           SELECT 'PK_' || m.name AS CONSTRAINT_NAME, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME,
+           SELECT 'PK_' || m.name AS CONSTRAINT_NAME, 'dbo' AS CONSTRAINT_SCHEMA, 'dbo' AS TABLE_SCHEMA, m.name COLLATE NOCASE AS TABLE_NAME,
                   p.name COLLATE NOCASE AS COLUMN_NAME, p.pk AS ORDINAL_POSITION
            FROM {ColumnsOf} AND p.pk > 0",
         "CREATE TEMP VIEW INFORMATION_SCHEMA_CONSTRAINT_COLUMN_USAGE AS SELECT * FROM INFORMATION_SCHEMA_KEY_COLUMN_USAGE",

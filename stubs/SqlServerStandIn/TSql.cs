@@ -281,7 +281,7 @@ static class Rewriter
         (R(@"@@ERROR\b"), "0"),
         (R(@"@@VERSION\b"), "@__version"),
         (R(@"@@SPID\b"), "@__spid"),
-        (R(@"\bSCOPE_IDENTITY\s*\(\s*\)"), "(CASE WHEN changes() > 0 THEN last_insert_rowid() END)"), // NULL after an insert of no rows
+        (R(@"\bSCOPE_IDENTITY\s*\(\s*\)"), "@__scopeid"), // the batch's last inserted id: NULL until it inserts a row
         (R(@"\b(?:GETDATE|SYSDATETIME)\s*\(\s*\)|\bCURRENT_TIMESTAMP\b"), Now),
         (R(@"\b(?:GETUTCDATE|SYSUTCDATETIME)\s*\(\s*\)"), "strftime('%Y-%m-%d %H:%M:%f','now')"),
         (R(@"\bNEWSEQUENTIALID\s*\(\s*\)"), "newid()"),
@@ -354,6 +354,10 @@ static class Rewriter
         s = Calls(s, "TRY_CONVERT", a => a.Count >= 2 ? Cast(a[1], a[0]) : null);
         s = Calls(s, "OBJECT_ID", a => $"(SELECT id FROM sysobjects WHERE name = standin_objname({a[0]})" + (a.Count > 1 ? $" AND xtype = trim({a[1]}))" : ")"));
         s = Calls(s, "OBJECT_NAME", a => $"(SELECT name FROM sysobjects WHERE id = {a[0]})");
+        s = Calls(s, "OBJECT_SCHEMA_NAME", a => $"(SELECT 'dbo' FROM sys_objects WHERE object_id = {a[0]})");
+        s = Calls(s, "DB_ID", a => $"(SELECT database_id FROM sys_databases WHERE name = {(a[0] == "" ? "standin_dbname()" : a[0])})");
+        s = Calls(s, "OBJECTPROPERTY", a => a.Count < 2 ? null : $"(SELECT CASE lower({a[1]}) WHEN 'isprimarykey' THEN type = 'PK' WHEN 'isuniquecnst' THEN type = 'UQ' "
+            + $"WHEN 'isusertable' THEN type = 'U' WHEN 'istable' THEN type = 'U' WHEN 'isview' THEN type = 'V' WHEN 'isprocedure' THEN type = 'P' END FROM sys_objects WHERE object_id = {a[0]})");
         s = Calls(s, "COL_LENGTH", a => a.Count < 2 ? null :
             $"(SELECT coalesce(CHARACTER_MAXIMUM_LENGTH, 8) FROM INFORMATION_SCHEMA_COLUMNS WHERE TABLE_NAME = standin_objname({a[0]}) AND COLUMN_NAME = {a[1]})");
         s = Calls(s, "IDENT_CURRENT", a => $"(SELECT seq FROM sqlite_sequence WHERE name = standin_objname({a[0]}))");

@@ -31,7 +31,7 @@ sealed class TdsSession
                 TdsWriter answer;
                 try
                 {
-                    if ((status & 0x18) != 0) session.Reset(); // RESETCONNECTION / RESETCONNECTIONSKIPTRAN
+                    if ((status & 0x08) != 0) session.Reset(); // RESETCONNECTION; RESETCONNECTIONSKIPTRAN (0x10) keeps the transaction
                     switch (type)
                     {
                         case 18: answer = Prelogin(); break;

@@ -30,13 +30,16 @@ namespace ValtaTo.DataLayer.Tests
         public void FormsEngineListsFormsTogglesReadOnlyAndReadsAuditMessages()
         {
             Assert.DoesNotContain("FormsGen2DAL", fixture.Failures.Keys);
+            Assert.DoesNotContain("FormsGen2DAL widgets", fixture.Failures.Keys);
             BaseDAL.Execute("INSERT INTO MetaDataForms (_FormConfigId, FormName, TableName, IsGlobal) VALUES (40001, 'form40001', 'z_form40001', 0)");
             BaseDAL.Execute("INSERT INTO MetaDataFormsLayout (fk_FormConfigId, Template, TitleBgColor) VALUES (40001, 'tpl', 'red')");
             BaseDAL.Execute("INSERT INTO z_dim_audit_message (Id, TrueMessage, FalseMessage, UnknownMessage) VALUES (40001, 'yes', 'no', 'n/a')");
             MakeTable("z_form40001", "[formId] INT NOT NULL, [flag_readonly] BIT NOT NULL");
             BaseDAL.Execute("INSERT INTO z_form40001 (formId, flag_readonly) VALUES (40002, 0)");
 
-            DTO_FormsEngineForm form = new FormsGen2DAL().GetForms().Single(f => f.FormConfigId == 40001);
+            List<DTO_FormsEngineForm> forms = new FormsGen2DAL().GetForms();
+            Assert.Equal("z_sys_bootstrap_tester", forms.Single(f => f.FormConfigId == 1).TableName); // the widgets seed's test form
+            DTO_FormsEngineForm form = forms.Single(f => f.FormConfigId == 40001);
             Assert.Equal("z_form40001", form.TableName);
             Assert.Equal("tpl", form.Template);
             Assert.False(form.IsSingleton);
@@ -194,6 +197,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.DoesNotContain("LocksDAL", fixture.Failures.Keys);
             var formLock = new DTO_Locks { LockGuid = "lock40001", Fk_TableName = "z_form40001", Fk_ObjectLocatorId = "40001", LockedById = 40001, LockedAt = DateTime.Now };
             LocksDAL.AcquireNewLock(formLock);
+            Assert.ThrowsAny<Exception>(() => LocksDAL.AcquireNewLock(new DTO_Locks { LockGuid = "lock40002", Fk_TableName = "z_form40001", Fk_ObjectLocatorId = "40001", LockedById = 40002, LockedAt = DateTime.Now }));
 
             var find = new Dictionary<string, object> { { "tableName", "z_form40001" }, { "rowId", "40001" } };
             DTO_Locks found = LocksDAL.GetLockDetails(find);

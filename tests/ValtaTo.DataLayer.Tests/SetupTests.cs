@@ -35,8 +35,8 @@ namespace ValtaTo.DataLayer.Tests
         [Fact]
         public void DeviceAuthTokenIsAddedThenReplaced()
         {
-            AuthTokenDAL.AddAuthToken(new DTO_AuthToken { UserId = 601, DeviceId = 3, AuthTokenString = "first" });
-            AuthTokenDAL.AddAuthToken(new DTO_AuthToken { UserId = 601, DeviceId = 3, AuthTokenString = "second" });
+            Assert.True(AuthTokenDAL.AddAuthToken(new DTO_AuthToken { UserId = 601, DeviceId = 3, AuthTokenString = "first" }) > 0);
+            Assert.Equal(0, AuthTokenDAL.AddAuthToken(new DTO_AuthToken { UserId = 601, DeviceId = 3, AuthTokenString = "second" }));
 
             DTO_AuthToken token = AuthTokenDAL.GetAuthToken(601, 3);
             Assert.Equal("second", token.AuthTokenString);

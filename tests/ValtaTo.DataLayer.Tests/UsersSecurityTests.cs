@@ -33,6 +33,9 @@ namespace ValtaTo.DataLayer.Tests
             Assert.DoesNotContain("UserDAL", fixture.Failures.Keys);
             int roleId = RoleDAL.CreateRole(new DTO_Role { Name = "J5Role10010" });
             int userId = UserDAL.CreateNewUser(NewUser(10010, roleId), "pw10010");
+            AppSettingDAL.CheckAndUpdateAppSetting("IncludeSecurityMetadata", "73");
+            UserDAL.SetUserAttributeTable(73, userId, (int)HLOperation.RunSQLQuery);
+            Assert.Contains(UserDAL.GetUsers_SecurityCode(HLOperation.RunSQLQuery), u => u.Id == userId);
 
             DTO_User user = UserDAL.GetUserInfo(userId, forcerefreshCache: true);
             Assert.Equal(("j5user10010@example.org", roleId, "J5Role10010", UserStatus.Approved), (user.EmailAddress, user.RoleId, user.PrimaryRole.Name, user.UserStatusId));
@@ -84,6 +87,7 @@ namespace ValtaTo.DataLayer.Tests
             int roleId = RoleDAL.CreateRole(new DTO_Role { Name = "J5Role10030", AutoApprove = true });
             Assert.Equal(roleId, RoleDAL.GetRoleInfo("J5Role10030"));
             Assert.Equal("J5Role10030", RoleDAL.GetRoleName(roleId));
+            Assert.Equal(("FoundationsSystemAdmin", 4), (RoleDAL.GetRoleName(0), RoleDAL.GetRoleInfo("Nurse")));
 
             RoleDAL.AddPrivilege_Role(roleId, FeatureSecurityDAL.GetFeatureSecurityObject(HLOperation.ManageUsers));
             Assert.Equal(2, RoleDAL.AddPrivileges_Role(roleId, new List<DTO_FeatureSecurity> { FeatureSecurityDAL.GetFeatureSecurityObject(HLOperation.DrillThru), FeatureSecurityDAL.GetFeatureSecurityObject(HLOperation.Find) }));
@@ -94,7 +98,10 @@ namespace ValtaTo.DataLayer.Tests
 
             RoleDAL.AddAttribute_Role(10031, roleId, isImplicitFilter: true);
             Assert.Equal(new[] { 10031 }, RoleDAL.GetRoleAttributes(roleId).Select(a => a.MetadataId));
+            Assert.Equal(new[] { 10031 }, RoleDAL.GetRoleAttributesWithImplicitFilter(roleId));
+            Assert.Equal(new[] { 110 }, RoleDAL.GetFilteredAttributes("Locat").Select(a => a.FieldKey));
             Assert.Equal(1, RoleDAL.UpdateAttribute_Role(10031, roleId, false));
+            Assert.Empty(RoleDAL.GetRoleAttributesWithImplicitFilter(roleId));
             Assert.False(new RoleDashBoardDAL().GetRoleAttribute(roleId).Single().ImplicitFilter);
             Assert.Equal(1, RoleDAL.DeleteAllAttributes_Role(roleId));
             Assert.Empty(RoleDAL.GetRoleAttributes(roleId));
