@@ -281,7 +281,10 @@ sealed class Interpreter
         vars["__version"] = "Microsoft SQL Server stand-in (SQLite " + raw.sqlite3_libversion().utf8_to_string() + ")";
         vars.TryAdd("__scopeid", null);
         var rs = Engine.Query(sc.Unmask(Rewriter.Rewrite(masked)), vars);
-        if (Regex.IsMatch(masked, @"^\s*INSERT\b", Opt) && rs.Count > 0 && rs[^1].Count > 0) vars["__scopeid"] = Engine.Query("SELECT last_insert_rowid()", new())[0].Rows[0][0];
+        var into = Regex.Match(masked, @"^\s*INSERT\s+(?:INTO\s+)?([^\s(]+)", Opt); // a table with an identity: its INTEGER PRIMARY KEY
+        if (into.Success && rs.Count > 0 && rs[^1].Count > 0 && Engine.Query("SELECT 1 FROM pragma_table_info(@t) WHERE pk = 1 AND upper(type) = 'INTEGER'",
+                new() { ["t"] = Engine.BareName(into.Groups[1].Value) })[0].Rows.Count > 0)
+            vars["__scopeid"] = Engine.Query("SELECT last_insert_rowid()", new())[0].Rows[0][0];
         return rs;
     }
 

@@ -41,6 +41,8 @@ namespace ValtaTo.DataLayer.Tests
             Assert.True(field.DrillThruDefault);
             Assert.Equal(table.Id, MetaDataDAL.GetMetaDataTable("j6_dim20001").Id);
             Assert.Equal("_key", MetaDataDAL.getPrimaryKey("j6_dim20001"));
+            Assert.Equal("_idkey", MetaDataDAL.GetPrimaryKeyOfTable("MetaDataField", "dbo"));
+            Assert.Equal("[MetaDataPaletteConfiguration]", MetaDataDAL.CheckIfTableNameIsSynonym("MetaData"));
 
             DTO_MetaData forTable = Assert.Single(MetaDataDAL.GetMetaDataForTable("j6_dim20001"));
             Assert.Equal("FriendlyName", forTable.SqlColumnName1);
@@ -77,6 +79,12 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal(new[] { "Green", "Red" }, texts.Select(t => t.DisplayText));
             DTO_FilterValue key = Assert.Single(MetaDataDAL.GetKeySetFromDisplayText(20010, "'Gr%'"));
             Assert.Equal("20012", key.KeyValue);
+
+            Assert.NotNull(MetaDataDAL.create_metadataEntry(new DTO_MetaDataPaletteConfiguration { FieldKey = 20015, CategoryName = "J6 Colors", FieldName = "J6 Count", DataType = Helper.HLDataType.Integer, Available = true }));
+            MetaDataDAL.create_metadataField(new DTO_MetaDataField { FieldKey = 20015, ColumnName = "FriendlyName", TableName = "j6_color_20010" });
+            var found = new List<DTO_FilterValue>();
+            new MetaDataDAL().GetFilterSearchListMetaDataValue(20015, "ee,R", new List<string>(), -1, ref found);
+            Assert.Equal(new[] { "Red", "Green" }, found.Select(f => f.DisplayText)); // nearest match first
         }
 
         [Fact]
@@ -110,6 +118,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal("Color", column.FieldName);
             Assert.Equal(4, MetadataDrillThruColumnDAL.GetMDSDisplayOrder(20020));
             Assert.Equal(0, MetadataDrillThruColumnDAL.GetMDSDisplayOrder(20021));
+            Assert.Equal(new System.DateTime(2016, 4, 28, 15, 22, 37, 170), MetadataDrillThruDAL.GetAllMds().Single(m => m.Id == 101).CreatedOn);
         }
 
         [Fact]
@@ -121,6 +130,9 @@ namespace ValtaTo.DataLayer.Tests
             Assert.True(AppDimensionDAL.CreateAppDimension(dimension) > 0);
             Assert.Equal(0, AppDimensionDAL.CreateAppDimension(dimension));
             Assert.Equal("Green", DimensionDAL.GetAttributeValue("J6Colors20040", "_key", "20042", "FriendlyName"));
+            var row = new List<DDTO_AppDimensionField> { new() { Name = "_key", Value = "20044" }, new() { Name = "FriendlyName", Value = "Pink" }, new() { Name = "Available", Value = "1" } };
+            Assert.Equal(0, new AppDimensionDAL().AddAppDimensionRow(table, row, "_key", null)); // no identity column: SCOPE_IDENTITY() is NULL
+            Assert.Equal("Pink", BaseDAL.Query<string>("SELECT FriendlyName FROM " + table + " WHERE _key = 20044 AND Available = 1").Single());
         }
 
         [Fact]
