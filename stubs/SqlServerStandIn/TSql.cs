@@ -237,7 +237,7 @@ sealed class Script
                 if (prev is "UNION" or "ALL" or "EXCEPT" or "INTERSECT") return false;
                 return !(first is "INSERT" or "WITH" && !sawBody);
             case "INSERT": case "UPDATE": case "DELETE":
-                if (prev == "ON" || first is "GRANT" or "DENY" or "REVOKE") return false;
+                if ((prev == "ON" && first != "SET") || prev == "THEN" || first is "GRANT" or "DENY" or "REVOKE") return false; // THEN INSERT: MERGE's
                 return !(first == "WITH" && !sawBody);
             case "SET":
                 if (first == "UPDATE" && !sawSet) return false;
@@ -281,7 +281,7 @@ static class Rewriter
         (R(@"@@ERROR\b"), "0"),
         (R(@"@@VERSION\b"), "@__version"),
         (R(@"@@SPID\b"), "@__spid"),
-        (R(@"\bSCOPE_IDENTITY\s*\(\s*\)"), "(CASE WHEN changes() > 0 THEN last_insert_rowid() END)"), // NULL after an insert of no rows
+        (R(@"\bSCOPE_IDENTITY\s*\(\s*\)"), "@__scopeid"), // the batch's last inserted id: NULL until it inserts a row
         (R(@"\b(?:GETDATE|SYSDATETIME)\s*\(\s*\)|\bCURRENT_TIMESTAMP\b"), Now),
         (R(@"\b(?:GETUTCDATE|SYSUTCDATETIME)\s*\(\s*\)"), "strftime('%Y-%m-%d %H:%M:%f','now')"),
         (R(@"\bNEWSEQUENTIALID\s*\(\s*\)"), "newid()"),
@@ -344,6 +344,7 @@ static class Rewriter
         }
         s = TempTable.Replace(s, "temp.\"#$1\"");
         s = Regex.Replace(s, @"^\s*INSERT\s+(?!INTO\b)", "INSERT INTO ", Opt);
+        s = DerivedValues(s);
         s = SelectAliases(s);
         if (createTable || Regex.IsMatch(s, @"^\s*ALTER\s+TABLE\b.*\bADD\s+COLUMN\b", Opt | RegexOptions.Singleline))
             s = TextColumn.Replace(s, "$1 COLLATE NOCASE"); // SQL Server's default collation is case-insensitive
@@ -353,6 +354,10 @@ static class Rewriter
         s = Calls(s, "TRY_CONVERT", a => a.Count >= 2 ? Cast(a[1], a[0]) : null);
         s = Calls(s, "OBJECT_ID", a => $"(SELECT id FROM sysobjects WHERE name = standin_objname({a[0]})" + (a.Count > 1 ? $" AND xtype = trim({a[1]}))" : ")"));
         s = Calls(s, "OBJECT_NAME", a => $"(SELECT name FROM sysobjects WHERE id = {a[0]})");
+        s = Calls(s, "OBJECT_SCHEMA_NAME", a => $"(SELECT 'dbo' FROM sys_objects WHERE object_id = {a[0]})");
+        s = Calls(s, "DB_ID", a => $"(SELECT database_id FROM sys_databases WHERE name = {(a[0] == "" ? "standin_dbname()" : a[0])})");
+        s = Calls(s, "OBJECTPROPERTY", a => a.Count < 2 ? null : $"(SELECT CASE lower({a[1]}) WHEN 'isprimarykey' THEN type = 'PK' WHEN 'isuniquecnst' THEN type = 'UQ' "
+            + $"WHEN 'isusertable' THEN type = 'U' WHEN 'istable' THEN type = 'U' WHEN 'isview' THEN type = 'V' WHEN 'isprocedure' THEN type = 'P' END FROM sys_objects WHERE object_id = {a[0]})");
         s = Calls(s, "COL_LENGTH", a => a.Count < 2 ? null :
             $"(SELECT coalesce(CHARACTER_MAXIMUM_LENGTH, 8) FROM INFORMATION_SCHEMA_COLUMNS WHERE TABLE_NAME = standin_objname({a[0]}) AND COLUMN_NAME = {a[1]})");
         s = Calls(s, "IDENT_CURRENT", a => $"(SELECT seq FROM sqlite_sequence WHERE name = standin_objname({a[0]}))");
@@ -411,6 +416,26 @@ static class Rewriter
             if (close < 0) continue;
             string to = replace(args);
             if (to != null) s = s[..m.Index] + to + s[(close + 1)..];
+        }
+        return s;
+    }
+
+    static readonly Regex ValuesOpen = R(@"\(\s*VALUES\b");
+    static readonly Regex ColumnList = R($@"^\s*(?:AS\s+)?(?!(?:WHERE|ON|JOIN|UNION|ORDER|GROUP)\b)({Name})\s*\(([^()]*)\)");
+
+    /// <summary>A derived table with a column list, (VALUES ...) [AS] t (a, b), becomes (SELECT column1 AS a, column2 AS b FROM (VALUES ...)) AS t.</summary>
+    static string DerivedValues(string s)
+    {
+        for (Match m = ValuesOpen.Match(s); m.Success; m = ValuesOpen.Match(s, m.Index + 1))
+        {
+            int depth = 0, close = -1;
+            for (int j = m.Index; j < s.Length && close < 0; j++)
+                if (s[j] == '(') depth++;
+                else if (s[j] == ')' && --depth == 0) close = j;
+            var named = close < 0 ? Match.Empty : ColumnList.Match(s[(close + 1)..]);
+            if (!named.Success) continue;
+            var cols = named.Groups[2].Value.Split(',').Select((c, i) => $"column{i + 1} AS {c.Trim()}");
+            s = s[..m.Index] + $"(SELECT {string.Join(", ", cols)} FROM {s[m.Index..(close + 1)]}) AS {named.Groups[1].Value}" + s[(close + 1 + named.Length)..];
         }
         return s;
     }
