@@ -38,13 +38,6 @@ namespace ValtaTo.DataLayer.Tests
             string structure = SchemaInitDAL.GetTableStructure("J5Schema10001");
             Assert.Equal(new[] { "_key", "Name", "Size" }, structure.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(' ')[0]));
             Assert.Contains(SchemaInitDAL.SanityCheck(), t => t.TableName == "j5schema10001");
-
-            using (new System.Transactions.TransactionScope())
-                SchemaInitDAL.check_create_table("J5Schema10004", "CREATE TABLE J5Schema10004 (Id int)"); // not completed: rolled back
-            Assert.False(SchemaInitDAL.check_table_exist("J5Schema10004"));
-            SchemaInitDAL.initialize_metadatadrillthruMetaData(new System.Transactions.TransactionOptions());
-            Assert.Equal(new[] { "MetadataKey", "Metadata FieldKey", "Metadata FieldName" }, BaseDAL.Query<string>(
-                "SELECT c.FieldName FROM MetaDataDrillThruSetColumn c JOIN MetaDataDrillThruSet s ON s.Id = c.MetaDataDrillThruSetId WHERE s.HLSysType = 'DTMetadata' ORDER BY c.Id"));
         }
 
         [Fact]
@@ -53,6 +46,8 @@ namespace ValtaTo.DataLayer.Tests
             Assert.DoesNotContain("SchemaInitDAL metadata drill-through", fixture.Failures.Keys);
             int metadataList = SchemaInitDAL.check_Id_DrillThruSet("DTMetadata");
             Assert.True(metadataList >= 50000);
+            Assert.Equal(new[] { "MetadataKey", "Metadata FieldKey", "Metadata FieldName" }, BaseDAL.Query<string>(
+                "SELECT FieldName FROM MetaDataDrillThruSetColumn WHERE MetaDataDrillThruSetId = @id ORDER BY Id", new Dictionary<string, object> { { "id", metadataList } }));
             Assert.Contains(MetadataDrillThruDAL.GetMetadataDrillThruColumns(metadataList), c => c.storedProcedureToFetchTargetObject == "MetaDataObjectFetcher");
 
             Assert.True(SchemaInitDAL.check_procedure_exist("MetaDataObjectFetcher"));

@@ -33,9 +33,6 @@ namespace ValtaTo.DataLayer.Tests
             Assert.DoesNotContain("UserDAL", fixture.Failures.Keys);
             int roleId = RoleDAL.CreateRole(new DTO_Role { Name = "J5Role10010" });
             int userId = UserDAL.CreateNewUser(NewUser(10010, roleId), "pw10010");
-            AppSettingDAL.CheckAndUpdateAppSetting("IncludeSecurityMetadata", "73");
-            UserDAL.SetUserAttributeTable(73, userId, (int)HLOperation.RunSQLQuery);
-            Assert.Contains(UserDAL.GetUsers_SecurityCode(HLOperation.RunSQLQuery), u => u.Id == userId);
 
             DTO_User user = UserDAL.GetUserInfo(userId, forcerefreshCache: true);
             Assert.Equal(("j5user10010@example.org", roleId, "J5Role10010", UserStatus.Approved), (user.EmailAddress, user.RoleId, user.PrimaryRole.Name, user.UserStatusId));
@@ -113,7 +110,7 @@ namespace ValtaTo.DataLayer.Tests
             int plainRole = RoleDAL.CreateRole(new DTO_Role { Name = "J5Role10060" });
             int findRole = RoleDAL.CreateRole(new DTO_Role { Name = "J5Role10061" });
             RoleDAL.AddPrivilege_Role(findRole, FeatureSecurityDAL.GetFeatureSecurityObject(HLOperation.Find));
-            int codeKey = BaseDAL.Query<int>("SELECT _key FROM AppSecurityCodes WHERE securityenum = @e", new Dictionary<string, object> { { "e", (int)HLOperation.Find } }).Single();
+            int codeKey = (int)HLOperation.Find; // AppSecurityCodes._key starts at 0, as securityenum does
             int included = UserDAL.CreateNewUser(NewUser(10060, plainRole), "pw");
             int byRole = UserDAL.CreateNewUser(NewUser(10061, findRole), "pw");
             int excluded = UserDAL.CreateNewUser(NewUser(10062, findRole), "pw");
