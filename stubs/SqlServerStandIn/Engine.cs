@@ -128,6 +128,10 @@ static class Engine
         return ctx.Outcome;
     }
 
+    /// <summary>A recorded scalar function becomes a SQLite function of its name that runs its body.</summary>
+    public static void RegisterFunction(string name) =>
+        connection.CreateFunction<object>(name, args => new Interpreter(owner, null).CallFunction(name, args), isDeterministic: false);
+
     /// <summary>The object name without brackets, schema or database: [db].[dbo].[X] -> X.</summary>
     public static string BareName(string name)
     {
@@ -307,7 +311,9 @@ sealed class Interpreter
                 return; // SET NOCOUNT / ANSI_NULLS / QUOTED_IDENTIFIER / XACT_ABORT ...: ignored
             case "DECLARE": Declare(from + 1, to); return;
             case "PRINT": case "GRANT": case "DENY": case "REVOKE": case "USE": return;
-            case "RETURN": throw new ReturnSignal();
+            case "RETURN":
+                if (returnType != null && from + 1 < to) returned = Scalar("SELECT " + Rewriter.Cast(sc.Text(from + 1, to), returnType));
+                throw new ReturnSignal();
             case "BEGIN": Engine.Begin(session); return; // BEGIN TRAN[SACTION]
             case "COMMIT": Engine.Commit(session, release: false); return;
             case "ROLLBACK": Engine.Rollback(session, release: false); return;
@@ -328,8 +334,8 @@ sealed class Interpreter
                 }
                 int k = from + 1;
                 if (k + 1 < to && t[k].Kind == TokKind.Var && t[k + 1].Text == "=") k += 2;
-                string proc = k < to ? Engine.BareName(sc.Unmask(sc.Text(k, Math.Min(to, k + 5)).Split(' ', ',')[0])) : "";
-                throw new StandInError($"stored procedure '{proc}' is not supported by the SQL Server stand-in");
+                CallProcedure(k, to);
+                return;
             case "TRUNCATE":
                 string table = sc.Text(from + 2, to);
                 Sql($"DELETE FROM {table}");
@@ -436,6 +442,7 @@ sealed class Interpreter
             };
             Engine.Query("INSERT OR REPLACE INTO standin_routines(name, type, definition, created) VALUES (@n, @t, @d, @c)",
                 new() { ["n"] = name, ["t"] = type, ["d"] = sc.Unmask(text), ["c"] = Values.FormatDate(DateTime.Now) });
+            Recorded(name, type, sc.Unmask(text));
             return true;
         }
         m = DropRoutine.Match(text);
@@ -481,6 +488,140 @@ sealed class Interpreter
             Emit($"ALTER TABLE {tbl} ADD COLUMN {def}");
         }
         return true;
+    }
+
+    // ---- calling the recorded procedures and scalar functions ----
+
+    sealed record Param(string Name, string Type, string Default);
+    sealed record RoutineDef(List<Param> Params, string Returns, string Body);
+
+    string returnType;
+    object returned;
+
+    /// <summary>After CREATE/ALTER of a routine: a function becomes callable, and sys.parameters lists the parameters.</summary>
+    static void Recorded(string name, string type, string definition)
+    {
+        if (type is not ("P" or "FN")) return;
+        if (type == "FN") Engine.RegisterFunction(name);
+        Engine.Query("DELETE FROM standin_parameters WHERE routine = @n", new() { ["n"] = name });
+        var ps = Parse(definition).Params;
+        for (int i = 0; i < ps.Count; i++)
+            Engine.Query("INSERT INTO standin_parameters VALUES (@n, @i, @p, @t)", new() { ["n"] = name, ["i"] = i + 1, ["p"] = "@" + ps[i].Name, ["t"] = ps[i].Type });
+    }
+
+    static RoutineDef Find(string name, string type)
+    {
+        var rows = Engine.Query("SELECT definition FROM standin_routines WHERE name = @n AND type = @t", new() { ["n"] = name, ["t"] = type })[0].Rows;
+        return rows.Count == 0 ? null : Parse((string)rows[0][0]);
+    }
+
+    /// <summary>A routine's header (parameters with their types and defaults, the return type) and body, from its CREATE text.</summary>
+    static RoutineDef Parse(string def)
+    {
+        var s = new Script(def);
+        var t = s.Toks;
+        int n = t.Count, k = 0;
+        while (k < n && t[k].Up is not ("PROC" or "PROCEDURE" or "FUNCTION")) k++;
+        bool fn = k < n && t[k].Up == "FUNCTION";
+        k += 2;
+        while (k < n && t[k].Text == ".") k += k + 1 < n && t[k + 1].Text != "." ? 2 : 1;
+        int from = k, to = k, depth = 0, body;
+        for (; to < n; to++)
+        {
+            if (t[to].Text == "(") depth++;
+            else if (t[to].Text == ")" && --depth == 0 && fn) break;
+            else if (depth == 0 && !fn && t[to].Up is "AS" or "WITH") break;
+        }
+        string returns = null;
+        if (fn)
+        {
+            from++;
+            body = to + 2; // past ") RETURNS"
+            while (body < n && t[body].Up is not ("AS" or "BEGIN")) body++;
+            returns = body > to + 2 ? def[t[to + 2].Start..t[body - 1].End] : null;
+            if (body < n && t[body].Up == "AS") body++;
+        }
+        else
+        {
+            body = to;
+            if (body < n && t[body].Up == "WITH") while (body < n && !(t[body].Up == "AS" && t[body - 1].Up != "EXECUTE")) body++;
+            body++;
+            if (from < to && t[from].Text == "(" && t[to - 1].Text == ")") { from++; to--; }
+        }
+        var ps = new List<Param>();
+        foreach (var (f, e) in from < to ? s.SplitCommas(from, to) : new())
+        {
+            if (f >= e || t[f].Kind != TokKind.Var) continue;
+            int j = t[f + 1].Up == "AS" ? f + 2 : f + 1, end = e, eq = j;
+            while (end > j && t[end - 1].Up is "OUTPUT" or "OUT" or "READONLY") end--;
+            while (eq < end && t[eq].Text != "=") eq++;
+            ps.Add(new Param(t[f].Text[1..], def[t[j].Start..t[eq - 1].End], eq + 1 < end ? def[t[eq + 1].Start..t[end - 1].End] : null));
+        }
+        return new RoutineDef(ps, returns, body < n ? def[t[body].Start..] : "");
+    }
+
+    /// <summary>EXEC name args / EXEC @variable args (the variable holds the name): the procedure's body runs in a scope of its own.</summary>
+    void CallProcedure(int k, int to)
+    {
+        var t = sc.Toks;
+        string proc;
+        int e = k + 1;
+        if (k < to && t[k].Kind == TokKind.Var)
+            proc = vars.TryGetValue(t[k].Text[1..], out var held) ? Values.ToText(held) ?? "" : throw new StandInError($"Must declare the scalar variable \"{t[k].Text}\".");
+        else
+        {
+            while (e < to && t[e].Text == ".") e += e + 1 < to && t[e + 1].Text != "." ? 2 : 1;
+            proc = sc.Unmask(sc.Text(k, e));
+        }
+        string name = Engine.BareName(proc);
+        var r = Find(name, "P") ?? throw new StandInError($"Could not find stored procedure '{proc.Replace("[", "").Replace("]", "")}'.");
+        var given = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        var pieces = e < to ? sc.SplitCommas(e, to) : new();
+        for (int i = 0; i < pieces.Count; i++)
+        {
+            var (f, pe) = pieces[i];
+            string pname = i < r.Params.Count ? r.Params[i].Name : throw new StandInError($"Procedure or function {name} has too many arguments specified.");
+            if (pe - f >= 3 && t[f].Kind == TokKind.Var && t[f + 1].Text == "=")
+            {
+                pname = t[f].Text[1..];
+                f += 2;
+                if (!r.Params.Any(p => p.Name.Equals(pname, StringComparison.OrdinalIgnoreCase)))
+                    throw new StandInError($"@{pname} is not a parameter for procedure {name}.");
+            }
+            if (pe - f == 1 && sc.Up(f) == "DEFAULT") continue;
+            given[pname] = Scalar("SELECT " + sc.Text(f, pe));
+        }
+        var callee = new Interpreter(session, null);
+        try { callee.RunRoutine(name, r, given); }
+        finally { foreach (var res in callee.Outcome.Results) { Outcome.Results.Add(res); rowcount = res.Count; } }
+    }
+
+    /// <summary>A call of a recorded scalar function from SQLite: the value of its RETURN.</summary>
+    public object CallFunction(string name, object[] args)
+    {
+        var r = Find(name, "FN") ?? throw new StandInError($"Cannot find either column \"dbo\" or the user-defined function or aggregate \"dbo.{name}\", or the name is ambiguous.");
+        if (args.Length != r.Params.Count)
+            throw new StandInError($"An insufficient number of arguments were supplied for the procedure or function dbo.{name}.");
+        var given = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        for (int i = 0; i < args.Length; i++) given[r.Params[i].Name] = args[i] is DBNull ? null : args[i];
+        return RunRoutine(name, r, given);
+    }
+
+    /// <summary>Declares the routine's parameters (given value, else default), runs its body; RETURN ends it.</summary>
+    object RunRoutine(string name, RoutineDef r, Dictionary<string, object> given)
+    {
+        sc = new Script(r.Body);
+        returnType = r.Returns;
+        foreach (var p in r.Params)
+        {
+            types[p.Name] = p.Type;
+            if (given.TryGetValue(p.Name, out var v)) { vars[p.Name] = v; Assign(p.Name, "@" + p.Name); }
+            else if (p.Default != null) Run(new Script($"SET @{p.Name} = {p.Default}"));
+            else throw new StandInError($"Procedure or function '{name}' expects parameter '@{p.Name}', which was not supplied.");
+        }
+        try { Run(sc); }
+        catch (ReturnSignal) { }
+        return returned;
     }
 
     /// <summary>

@@ -237,6 +237,15 @@ static class Catalog
         "CREATE TEMP VIEW sys_views AS SELECT * FROM sys_objects WHERE type = 'V'",
         "CREATE TEMP VIEW sys_procedures AS SELECT * FROM sys_objects WHERE type = 'P'",
         "CREATE TEMP VIEW sys_triggers AS SELECT * FROM sys_objects WHERE type = 'TR'",
+        "CREATE TEMP TABLE standin_parameters(routine TEXT COLLATE NOCASE, parameter_id INTEGER, name TEXT, type TEXT)",
+        @"CREATE TEMP VIEW sys_parameters AS
+          SELECT 1000000 + r.rowid AS object_id, p.name, p.parameter_id, coalesce(t.column2, 0) AS system_type_id,
+                 coalesce(t.column2, 0) AS user_type_id, standin_charlen(p.type) AS max_length
+          FROM standin_parameters p JOIN standin_routines r ON r.name = p.routine
+          LEFT JOIN (VALUES ('bit', 104), ('tinyint', 48), ('smallint', 52), ('int', 56), ('bigint', 127), ('real', 59), ('float', 62),
+                 ('decimal', 106), ('numeric', 108), ('money', 60), ('date', 40), ('time', 41), ('datetime2', 42), ('datetime', 61),
+                 ('smalldatetime', 58), ('char', 175), ('varchar', 167), ('nchar', 239), ('nvarchar', 231), ('sysname', 231),
+                 ('text', 35), ('ntext', 99), ('varbinary', 165), ('uniqueidentifier', 36), ('xml', 241)) t ON t.column1 = standin_typename(p.type)",
         $@"CREATE TEMP VIEW sys_columns AS
            SELECT m.rowid AS object_id, p.name COLLATE NOCASE AS name, p.cid + 1 AS column_id,
                   standin_typename(p.type) AS type_name, standin_charlen(p.type) AS max_length,

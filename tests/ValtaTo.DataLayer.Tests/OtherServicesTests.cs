@@ -92,12 +92,17 @@ namespace ValtaTo.DataLayer.Tests
         }
 
         [Fact]
-        public void MaintenanceProcedureIsCreatedAndItsFailureIsOnlyLogged()
+        public void MaintenanceProcedureIsCreatedAndRuns()
         {
             Assert.DoesNotContain("CleanUpDAL", fixture.Failures.Keys);
             Assert.True(SchemaInitDAL.check_sub_procedure_exist("SP_HLMaintenance"));
-            // The stand-in records procedure bodies but answers an error when one is called.
-            CleanUpDAL.ExecuteHLMaintenance();
+            // A failure would only be logged through Trace.
+            var log = new System.IO.StringWriter();
+            var listener = new System.Diagnostics.TextWriterTraceListener(log);
+            System.Diagnostics.Trace.Listeners.Add(listener);
+            try { CleanUpDAL.ExecuteHLMaintenance(); }
+            finally { System.Diagnostics.Trace.Listeners.Remove(listener); }
+            Assert.DoesNotContain("HLMaintenance", log.ToString());
         }
 
         [Fact]
@@ -121,10 +126,13 @@ namespace ValtaTo.DataLayer.Tests
 
             Assert.Null(tools.GetAdminToolByGuid(Guid.NewGuid(), all));
             Assert.Null(tools.GetAdminToolByGuid(Guid.Parse(generate.Guid), none).ToolSPName);
-            // The procedure's parameters come from sys.parameters, which the stand-in does not have.
-            Assert.Contains("sys_parameters", Assert.Throws<SqlException>(() => tools.GetAdminToolByGuid(Guid.Parse(generate.Guid), all)).Message);
-            Assert.Contains("not supported", Assert.Throws<SqlException>(() => tools.RunAdminProcedure("AdminTools_GeneratePatientRecord", new List<DTO_AdminToolParam>
-                { new DTO_AdminToolParam { _DataType = "bit", Value = "1" }, new DTO_AdminToolParam { IsNull = true } })).Message);
+            // The procedure's parameters come from sys.parameters.
+            Assert.Equal(new[] { "1 @MarkPatientNcdrQualified bit", "2 @PatientId varchar" },
+                tools.GetAdminToolByGuid(Guid.Parse(generate.Guid), all).ParamList.Select(p => p.Position + " " + p.Name + " " + p._DataType));
+            DataSet run = tools.RunAdminProcedure("AdminTools_InvalidateAllLoggedInSession", new List<DTO_AdminToolParam>());
+            Assert.Equal(true, run.Tables[0].Rows[0]["InvalidationSuccess"]);
+            Assert.Equal("Invalidation Succesfull", run.Tables[1].Rows[0]["Success"]);
+            Assert.Equal(0, BaseDAL.Query<int>("SELECT COUNT(*) FROM UserAuthTokens WHERE Available = 1").Single());
         }
 
         [Fact]
@@ -136,7 +144,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Contains(PipelineDAL.GetPipelineProcedures(), p => p.ProcedureName == "Pipe45009" && !p.Available);
             Assert.Equal(45008, PipelineDAL.GetPipelineProcedure("Pipe45008").ThreadDelay);
             Assert.Null(PipelineDAL.GetPipelineProcedure("Pipe45009"));
-            Assert.Contains("not supported", Assert.Throws<SqlException>(() => PipelineDAL.RunPipelineStoredProcedure("Pipe45008")).Message);
+            Assert.Equal("Could not find stored procedure 'Pipe45008'.", Assert.Throws<SqlException>(() => PipelineDAL.RunPipelineStoredProcedure("Pipe45008")).Message);
         }
 
         [Fact]

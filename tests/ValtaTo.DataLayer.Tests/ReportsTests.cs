@@ -39,9 +39,9 @@ namespace ValtaTo.DataLayer.Tests
                 BaseDAL.Execute("INSERT INTO MetadataTableRelation (TableName, FK_Name, RelatedTableName, fk_TableName, fk_RelatedTableName) VALUES ('J7AVisit', 'ClinicId', 'J7AClinic', @v, @c)", new Dictionary<string, object> { { "v", visit }, { "c", clinic } });
                 drillThruTypeKey = BaseDAL.ExecuteAndReturnIdentity("INSERT INTO MetaDataDrillThruType (DrillThruType) VALUES ('J7AVisitList')");
                 BaseDAL.Execute(@"INSERT INTO MetaDataPaletteConfiguration (FieldKey, CategoryName, FieldName, DataType) VALUES
-                    (30101, 'J7A', 'J7A Charges', 'HLNumber'), (30102, 'J7A', 'J7A Clinic', 'String'), (30103, 'J7A', 'J7A Status', 'String')");
+                    (30101, 'J7A', 'J7A Charges', 'HLNumber'), (30102, 'J7A', 'J7A Clinic', 'String'), (30103, 'J7A', 'J7A Status', 'String'), (30104, 'J7A', 'J7A Visit Date', 'HLDate')");
                 BaseDAL.Execute(@"INSERT INTO MetaDataField (FieldKey, ColumnName, TableName, FactTableJoinKey, fk_FactTable, fk_DrillThruTypeId) VALUES
-                    (30101, 'Charges', 'J7AVisit', NULL, @v, @t), (30102, 'ClinicName', 'J7AClinic', 'ClinicId', @v, NULL), (30103, 'Status', 'J7AVisit', NULL, @v, NULL)",
+                    (30101, 'Charges', 'J7AVisit', NULL, @v, @t), (30102, 'ClinicName', 'J7AClinic', 'ClinicId', @v, NULL), (30103, 'Status', 'J7AVisit', NULL, @v, NULL), (30104, 'VisitDate', 'J7AVisit', NULL, @v, NULL)",
                     new Dictionary<string, object> { { "v", visit }, { "t", drillThruTypeKey } });
                 BaseDAL.Execute(@"INSERT INTO MetaDataDrillThruSet (Id, HLSysType, Name, FactGroupName, FromTableQuery, isDefault, Visible, SortColumns, fk_DrillThruType) VALUES
                     (30201, 'HLSysType', 'J7A visits', 'J7AVisits', 'J7AVisit', 1, 0, 'JV.VisitId', @t), (30202, 'HLSysType', 'J7A hidden', 'J7AVisits', 'J7AVisit', 0, 0, NULL, @t)",
@@ -51,9 +51,9 @@ namespace ValtaTo.DataLayer.Tests
                 BaseDAL.Execute("INSERT INTO MetaDataPaletteConfiguration (FieldKey, CategoryName, FieldName, DataType) VALUES (30111, 'J7A', 'J7A Index Charges', 'HLNumber'), (30112, 'J7A', 'J7A Index Status', 'String')");
                 BaseDAL.Execute("INSERT INTO MetaDataField (FieldKey, ColumnName, TableName, fk_FactTable) VALUES (30111, 'charges', 'j7a-visits', @i), (30112, 'status', 'j7a-visits', @i)", new Dictionary<string, object> { { "i", index } });
                 BaseDAL.Execute("CREATE TABLE J7AClinic (ClinicId int NOT NULL, ClinicName varchar(20) NOT NULL)");
-                BaseDAL.Execute("CREATE TABLE J7AVisit (VisitId int NOT NULL, ClinicId int NOT NULL, Charges int NOT NULL, Status varchar(10) NOT NULL)");
+                BaseDAL.Execute("CREATE TABLE J7AVisit (VisitId int NOT NULL, ClinicId int NOT NULL, Charges int NOT NULL, Status varchar(10) NOT NULL, VisitDate datetime NULL)");
                 BaseDAL.Execute("INSERT INTO J7AClinic VALUES (1, 'North'), (2, 'South')");
-                BaseDAL.Execute("INSERT INTO J7AVisit VALUES (1, 1, 10, 'Done'), (2, 1, 15, 'Done'), (3, 2, 7, 'Done'), (4, 2, 100, 'Open')");
+                BaseDAL.Execute("INSERT INTO J7AVisit VALUES (1, 1, 10, 'Done', GETDATE()), (2, 1, 15, 'Done', DATEADD(day, -30, GETDATE())), (3, 2, 7, 'Done', DATEADD(day, -2, GETDATE())), (4, 2, 100, 'Open', GETDATE())");
                 metadataStored = true;
             }
         }
@@ -203,6 +203,15 @@ namespace ValtaTo.DataLayer.Tests
             DataTable table = result.VisualUnitData.Tables[0];
             Assert.Equal(new[] { "J7A Clinic", "Total J7A Charges" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(new[] { "North:25", "South:7" }, table.Rows.Cast<DataRow>().Select(r => r[0] + ":" + Convert.ToInt32(r[1])).OrderBy(r => r));
+
+            // "Last 7 days": the filter's SQL calls the library's dbo.fnDateTimeGetBoundary_Back.
+            DDTO_VisualUnit lastWeek = ChargesByClinic(vu);
+            DDTO_VisualUnitDetail date = Detail(30104, "F", "[7]");
+            date.MetaDataValue = new DTO_MetaDataValue { SqlFilter = "([AliasName1].[[ColumnName1]] >= dbo.fnDateTimeGetBoundary_Back('today', [val1], 'days', 'now'))" };
+            lastWeek.FilterableList.Add(date);
+            result = new VisualUnitDAL().RunVisualUnitWithParams(new DTO_User { Id = 30006 }, lastWeek, -1, false);
+            Assert.Contains("dbo.fnDateTimeGetBoundary_Back('today', 7, 'days', '", result.SqlString);
+            Assert.Equal(new[] { "North:10", "South:7" }, result.VisualUnitData.Tables[0].Rows.Cast<DataRow>().Select(r => r[0] + ":" + Convert.ToInt32(r[1])).OrderBy(r => r));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Data.SqlClient;
 using ValtaTo.DataLayer;
+using ValtaTo.DataTransferObjects;
 using Xunit;
 
 namespace ValtaTo.DataLayer.Tests
@@ -41,12 +42,19 @@ namespace ValtaTo.DataLayer.Tests
         }
 
         [Fact]
-        public void PlatformMetadataProcedureIsDefinedButRunningItNeedsRealSqlServer()
+        public void PlatformMetadataLinksTheTablesOfFieldsAndRelationsMadeThroughTheDal()
         {
+            MetaDataDAL.create_metadataTableEntry(new DTO_MetaDataTable { TableName = "j4_visit", PrimaryKeyName = "Id", AliasName = "j4v", TableType = "Fact" });
+            MetaDataDAL.create_metadataTableEntry(new DTO_MetaDataTable { TableName = "j4_ward", PrimaryKeyName = "Id", AliasName = "j4w", TableType = "Dimension" });
+            BaseDAL.Execute("INSERT INTO MetaDataFactGroup (FactGroupName) VALUES ('J4Visits')");
+            MetaDataDAL.create_metadataField(10010, "Name", "j4_ward", null, null, "j4_visit", "WardId", "J4Visits", "N", "", "Id", null, null);
+            MetaDataDAL.create_metadataTableRelation(new DTO_MetaDataTableRelation { TableName = "j4_visit", FK_Name = "WardId", RelatedTableName = "j4_ward" });
+
             SchemaInitDAL.InitPlatformMetadata();
-            Assert.True(SchemaInitDAL.check_procedure_exist("SP_PlatformMetadata"));
-            var ex = Assert.Throws<SqlException>(() => BaseDAL.RunStoredProcedure("SP_PlatformMetadata"));
-            Assert.Contains("not supported by the SQL Server stand-in", ex.Message);
+            Assert.Equal("j4_ward", Assert.Single(MetaDataDAL.GetMetaDataTableRelation("j4_visit")).RelatedTableName);
+            DTO_MetaDataField field = MetaDataDAL.GetMetaDataFields().Single(f => f.FieldKey == 10010);
+            Assert.Equal("j4_visit", field.FactTableName);
+            Assert.Equal("J4Visits", field.FactGroupName);
         }
 
         [Fact]

@@ -30,10 +30,12 @@ namespace ValtaTo.DataLayer.Tests
         public void FormsEngineListsFormsTogglesReadOnlyAndReadsAuditMessages()
         {
             Assert.DoesNotContain("FormsGen2DAL", fixture.Failures.Keys);
-            BaseDAL.Execute("INSERT INTO MetaDataForms (_FormConfigId, FormName, TableName, IsGlobal) VALUES (40001, 'form40001', 'z_form40001', 0)");
+            BaseDAL.Execute("INSERT INTO MetaDataForms (_FormConfigId, FormName, TableName, IsGlobal, WorkFlowTable, StatusTable_fk) VALUES (40001, 'form40001', 'z_form40001', 0, 'z_wf40001', 'fk_status')");
+            BaseDAL.Execute("INSERT INTO MetaDataFormsFields (fk_FormConfigId, fk_MetaDataField, fk_Widget, FieldName, Required, fk_formsection) VALUES (40001, 7, 1, 'f7', 0, 3), (40001, 8, 1, 'f8', 0, NULL)");
             BaseDAL.Execute("INSERT INTO MetaDataFormsLayout (fk_FormConfigId, Template, TitleBgColor) VALUES (40001, 'tpl', 'red')");
             BaseDAL.Execute("INSERT INTO z_dim_audit_message (Id, TrueMessage, FalseMessage, UnknownMessage) VALUES (40001, 'yes', 'no', 'n/a')");
-            MakeTable("z_form40001", "[formId] INT NOT NULL, [flag_readonly] BIT NOT NULL");
+            MakeTable("z_form40001", "[formId] INT NOT NULL, [flag_readonly] BIT NOT NULL, [fk_status] INT, [ts_last_modified] DATETIME, [fk_lastupdatedby] INT, [fk_latest_comment] INT");
+            MakeTable("z_wf40001", "[fk_form] INT, [fk_workflow] INT, [fk_user] INT, [fk_comment] INT, [ts_when] DATETIME");
             BaseDAL.Execute("INSERT INTO z_form40001 (formId, flag_readonly) VALUES (40002, 0)");
 
             DTO_FormsEngineForm form = new FormsGen2DAL().GetForms().Single(f => f.FormConfigId == 40001);
@@ -47,6 +49,13 @@ namespace ValtaTo.DataLayer.Tests
             Assert.True(FormsGen2DAL.isReadOnly(status, form.TableName, "formId"));
 
             Assert.Equal("no", FormsGen2DAL.GetAuditMessages()["40001"].FalseMessage);
+
+            Assert.Equal("{'id':'7', 'parent':'s3', 'condx': 'YES'}", FormsGen2DAL.GetFormValidators(form).Replace("\"\"", "'"));
+            var step = new DTO_FormsEngineFormStatus { workflowProcName = "Forms_WorkFlow_Default", formStatus = 5, dataObjectId = 40002, formUser = new DTO_User { Id = 40003 }, formComment = "it's ok" };
+            FormsGen2DAL.updateWorkflowStatus(step, form, "formId", "fk_form");
+            int comment = BaseDAL.Query<int>("SELECT _key FROM z_dim_comments WHERE FriendlyName = 'it`s ok'").Single();
+            Assert.Equal(comment, BaseDAL.Query<int>("SELECT fk_latest_comment FROM z_form40001 WHERE formId = 40002 AND fk_status = 5 AND fk_lastupdatedby = 40003").Single());
+            Assert.Equal(5, BaseDAL.Query<int>("SELECT fk_workflow FROM z_wf40001 WHERE fk_form = 40002 AND fk_user = 40003 AND fk_comment = @c", new Dictionary<string, object> { { "c", comment } }).Single());
         }
 
         [Fact]
@@ -55,13 +64,20 @@ namespace ValtaTo.DataLayer.Tests
             Assert.DoesNotContain("GenericObjectViewerDAL", fixture.Failures.Keys);
             Assert.Null(GenericObjectViewerDAL.getObject(44999, "1"));
 
-            int ocvId = OCVSettingsDAL.InsertOCV("OCV_Proc40001", "");
+            // The library's report-details column calls ReportInfoObjectFetcher with the report id.
+            VisualUnitDAL.SaveVUPerf(new DDTO_VUPerf { QueryString = "select 40010", VUId = 40010, UserId = 40010, dur_runtime = 12 });
+            int reportColumn = BaseDAL.Query<int>("SELECT Id FROM MetaDataDrillThruSetColumn WHERE MetaDataDrillThruSetId = 101 AND MetaDataId = 105").Single();
+            var report = GenericObjectViewerDAL.getObject(reportColumn, "40010")["Report Details"];
+            Assert.Equal(new List<string> { "querystring", "ts_end", "dur_runtime" }, report.Item1);
+            Assert.Equal("select 40010", Assert.Single(report.Item2)[0]);
+
+            int ocvId = OCVSettingsDAL.InsertOCV("HelpRequestHistoryObjectFetcher", "");
             BaseDAL.Execute("INSERT INTO MetaDataDrillThruSetColumn (MetaDataDrillThruSetId, FieldName, DisplayOrder, fk_ocvId) VALUES (40001, 'f40001', 1, @ocv)",
                 new Dictionary<string, object> { { "ocv", ocvId } });
             int columnId = BaseDAL.Query<int>("SELECT Id FROM MetaDataDrillThruSetColumn WHERE FieldName = 'f40001'").Single();
-
-            // The setting's stored procedure is what answers; the stand-in has no procedure bodies.
-            Assert.Throws<SqlException>(() => GenericObjectViewerDAL.getObject(columnId, "42|str"));
+            int help = HelpRequestDAL.AddHelpRequest(new DTO_HelpRequest { CreatorId = 40011, Subject = "s40011", Description = "d", CurrTime = DateTime.Now, status = 1, functionalArea = 3, helpRequestGuid = Guid.NewGuid().ToString(), priority = 2, typeOfRequest = 1 }, new DTO_User { Id = 40011 });
+            var history = GenericObjectViewerDAL.getObject(columnId, help + "|str")["Ticket History"];
+            Assert.StartsWith(" created a help Request on ", Assert.Single(history.Item2)[0].ToString());
         }
 
         [Fact]
