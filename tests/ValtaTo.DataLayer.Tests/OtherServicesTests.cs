@@ -130,7 +130,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal(new[] { "1 @MarkPatientNcdrQualified bit", "2 @PatientId varchar" },
                 tools.GetAdminToolByGuid(Guid.Parse(generate.Guid), all).ParamList.Select(p => p.Position + " " + p.Name + " " + p._DataType));
             DataSet run = tools.RunAdminProcedure("AdminTools_InvalidateAllLoggedInSession", new List<DTO_AdminToolParam>());
-            Assert.Equal(true, run.Tables[0].Rows[0]["InvalidationSuccess"]);
+            Assert.True(Convert.ToBoolean(run.Tables[0].Rows[0]["InvalidationSuccess"]));
             Assert.Equal("Invalidation Succesfull", run.Tables[1].Rows[0]["Success"]);
             Assert.Equal(0, BaseDAL.Query<int>("SELECT COUNT(*) FROM UserAuthTokens WHERE Available = 1").Single());
         }

@@ -221,8 +221,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal("dbo.fnConvertDuration(JV.Charges) > 3", SQLScalarToCSharpProcessor.GetProcessedFilter("dbo.fnConvertDuration(JV.Charges) > 3"));
             Assert.Equal("dbo.fnJ7A()", SQLScalarToCSharpProcessor.GetBalancedString(0, 9, "dbo.fnJ7A() > 1"));
             Assert.Equal("", SQLScalarToCSharpProcessor.GetBalancedString(0, 9, "dbo.fnJ7A(( > 1"));
-            // The user's scalar functions live only on a real SQL Server: the evaluating SELECT fails here
-            // and the call's key stays in the filter.
+            // dbo.fnJ7ANow was never created: the evaluating SELECT fails and the call's key stays in the filter.
             Assert.Equal("JV.VisitDate >  result_0 ", SQLScalarToCSharpProcessor.GetProcessedFilter("JV.VisitDate > dbo.fnJ7ANow()"));
         }
 
