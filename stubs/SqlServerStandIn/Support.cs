@@ -264,6 +264,11 @@ static class Catalog
         "CREATE TEMP VIEW sys_views AS SELECT * FROM sys_objects WHERE type = 'V'",
         "CREATE TEMP VIEW sys_procedures AS SELECT * FROM sys_objects WHERE type = 'P'",
         "CREATE TEMP VIEW sys_triggers AS SELECT * FROM sys_objects WHERE type = 'TR'",
+        "CREATE TEMP TABLE standin_parameters(routine TEXT COLLATE NOCASE, parameter_id INTEGER, name TEXT, type TEXT)",
+        @"CREATE TEMP VIEW sys_parameters AS
+          SELECT 1000000 + r.rowid AS object_id, p.name, p.parameter_id, standin_typeid(standin_typename(p.type)) AS system_type_id,
+                 standin_typeid(standin_typename(p.type)) AS user_type_id, standin_charlen(p.type) AS max_length
+          FROM standin_parameters p JOIN standin_routines r ON r.name = p.routine",
         $@"CREATE TEMP VIEW sys_columns AS
            SELECT m.rowid AS object_id, p.name COLLATE NOCASE AS name, p.cid + 1 AS column_id,
                   standin_typename(p.type) AS type_name, standin_charlen(p.type) AS max_length,

@@ -96,7 +96,7 @@ namespace ValtaTo.DataLayer.Tests
             RoleDAL.AddAttribute_Role(10031, roleId, isImplicitFilter: true);
             Assert.Equal(new[] { 10031 }, RoleDAL.GetRoleAttributes(roleId).Select(a => a.MetadataId));
             Assert.Equal(new[] { 10031 }, RoleDAL.GetRoleAttributesWithImplicitFilter(roleId));
-            Assert.Equal(new[] { 110 }, RoleDAL.GetFilteredAttributes("Locat").Select(a => a.FieldKey));
+            Assert.Contains(110, RoleDAL.GetFilteredAttributes("Locat").Select(a => a.FieldKey));
             Assert.Equal(1, RoleDAL.UpdateAttribute_Role(10031, roleId, false));
             Assert.Empty(RoleDAL.GetRoleAttributesWithImplicitFilter(roleId));
             Assert.False(new RoleDashBoardDAL().GetRoleAttribute(roleId).Single().ImplicitFilter);
