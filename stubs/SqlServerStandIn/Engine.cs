@@ -736,13 +736,13 @@ sealed class Interpreter
     string JoinedTarget(string target, string sets, int fromKw, int where, int to)
     {
         int end = where > 0 ? where : to;
+        if (sc.FindWord(fromKw, end, "LEFT") >= 0 || sc.FindWord(fromKw, end, "CROSS") >= 0) return null;
         for (int j = fromKw + 1; j < end; j++)
         {
             int on = sc.Up(j) == "JOIN" ? sc.FindWord(j, end, "ON") : -1;
             if (on < 0 || !Engine.BareName(sc.Toks[on - 1].Text).Equals(target, StringComparison.OrdinalIgnoreCase)) continue;
             int condEnd = on + 1, start = sc.Up(j - 1) == "INNER" ? j - 1 : j;
             while (condEnd < end && sc.Up(condEnd) is not ("JOIN" or "INNER" or "LEFT" or "CROSS")) condEnd++;
-            if (sc.FindWord(fromKw, end, "LEFT") >= 0 || sc.FindWord(fromKw, end, "CROSS") >= 0) return null;
             bool aliased = on - j > 2 && sc.Toks[on - 2].Text != ".";
             string table = sc.Text(j + 1, aliased ? (sc.Up(on - 2) == "AS" ? on - 2 : on - 1) : on);
             return $"UPDATE {table} AS [{target}] SET {sets} FROM {sc.Text(fromKw + 1, start)} {sc.Text(condEnd, end)} WHERE ({sc.Text(on + 1, condEnd)})"
