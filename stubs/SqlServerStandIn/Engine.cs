@@ -15,6 +15,8 @@ sealed class EngineSession
     public readonly int Id = Interlocked.Increment(ref lastId);
     public string Database = "master";
     public int TranDepth, TransactionSerial;
+    public long FetchStatus = -1;
+    public StandInError Error; // the error a CATCH block is handling
     public void Reset() => Engine.Rollback(this);
     public void Close() => Engine.Rollback(this);
 }
@@ -34,7 +36,12 @@ sealed class BatchOutcome
     public string Error;
 }
 
-sealed class StandInError(string message) : Exception(message);
+sealed class StandInError(string message, int number = 50000) : Exception(message)
+{
+    public readonly int Number = number;
+    public string Procedure;
+    public int? Line;
+}
 sealed class ReturnSignal : Exception;
 
 static class Engine
@@ -124,7 +131,11 @@ static class Engine
             ctx.Outcome.Error = e.Message;
             if (trace) Console.Error.WriteLine("[standin] error: " + e.Message);
         }
-        finally { Release(s); }
+        finally
+        {
+            ctx.DropTableVariables();
+            Release(s);
+        }
         return ctx.Outcome;
     }
 
@@ -251,8 +262,30 @@ sealed class Interpreter
     {
         var saved = sc;
         sc = script;
-        try { foreach (var n in script.Nodes) Run(n); }
+        try { RunList(script.Nodes); }
         finally { sc = saved; }
+    }
+
+    /// <summary>Runs the statements in order; a TRY block's error runs the CATCH block that follows it.</summary>
+    void RunList(List<Node> nodes)
+    {
+        for (int k = 0; k < nodes.Count; k++)
+        {
+            if (nodes[k] is not BlockNode { IsTry: true } tryBlock || k + 1 >= nodes.Count || nodes[k + 1] is not BlockNode { IsCatch: true } catchBlock)
+            {
+                Run(nodes[k]);
+                continue;
+            }
+            k++;
+            try { Run(tryBlock); }
+            catch (StandInError e)
+            {
+                var saved = session.Error;
+                session.Error = e;
+                try { RunList(catchBlock.Items); }
+                finally { session.Error = saved; }
+            }
+        }
     }
 
     void Run(Node node)
@@ -260,14 +293,22 @@ sealed class Interpreter
         switch (node)
         {
             case BlockNode b:
-                if (!b.IsCatch) foreach (var n in b.Items) Run(n);
+                if (!b.IsCatch) RunList(b.Items);
+                break;
+            case WhileNode wh:
+                while (Values.ToLong(Scalar($"SELECT CASE WHEN {sc.Text(wh.CondFrom, wh.CondTo)} THEN 1 ELSE 0 END")) == 1) Run(wh.Body);
                 break;
             case IfNode f:
                 if (Values.ToLong(Scalar($"SELECT CASE WHEN {sc.Text(f.CondFrom, f.CondTo)} THEN 1 ELSE 0 END")) == 1) Run(f.Then);
                 else if (f.Else != null) Run(f.Else);
                 break;
             case StmtNode st:
-                Statement(st.From, st.To);
+                try { Statement(st.From, st.To); }
+                catch (StandInError e) when (e.Line == null)
+                {
+                    e.Line = 1 + sc.Source[..sc.Toks[st.From].Start].Count(c => c == '\n');
+                    throw;
+                }
                 break;
         }
     }
@@ -284,6 +325,18 @@ sealed class Interpreter
         vars["__spid"] = (long)session.Id + 50;
         vars["__version"] = "Microsoft SQL Server stand-in (SQLite " + raw.sqlite3_libversion().utf8_to_string() + ")";
         vars.TryAdd("__scopeid", null);
+        vars["__fetchstatus"] = session.FetchStatus;
+        var err = session.Error;
+        vars["__error_number"] = err?.Number;
+        vars["__error_message"] = err?.Message;
+        vars["__error_severity"] = err == null ? null : 16;
+        vars["__error_state"] = err == null ? null : 1;
+        vars["__error_procedure"] = err?.Procedure;
+        vars["__error_line"] = err?.Line;
+        // a table variable is a temp table of this scope; + next to a text variable joins text
+        masked = Regex.Replace(masked, @"(?<![@\w])@(\w+)\b(\s*\+(?!=))?", m => tableVars.TryGetValue(m.Groups[1].Value, out var tv) ? $"temp.[{tv}]{m.Groups[2].Value}"
+            : m.Groups[2].Success && IsText(m.Groups[1].Value) ? $"@{m.Groups[1].Value} ||" : m.Value);
+        masked = Regex.Replace(masked, @"(?<![+=|])\+\s*@(\w+)\b", m => IsText(m.Groups[1].Value) ? $"|| @{m.Groups[1].Value}" : m.Value);
         var rs = Engine.Query(sc.Unmask(Rewriter.Rewrite(masked)), vars);
         var into = Regex.Match(masked, @"^\s*INSERT\s+(?:INTO\s+)?([^\s(]+)", Opt); // a table with an identity: its INTEGER PRIMARY KEY
         if (into.Success && rs.Count > 0 && rs[^1].Count > 0 && Engine.Query("SELECT 1 FROM pragma_table_info(@t) WHERE pk = 1 AND upper(type) = 'INTEGER'",
@@ -291,6 +344,8 @@ sealed class Interpreter
             vars["__scopeid"] = Engine.Query("SELECT last_insert_rowid()", new())[0].Rows[0][0];
         return rs;
     }
+
+    bool IsText(string name) => types.TryGetValue(name, out var type) ? Regex.IsMatch(type, "char|text|sysname", Opt) : vars.TryGetValue(name, out var v) && v is string;
 
     /// <summary>Runs SQL whose results go to the client; @@ROWCOUNT follows the last statement.</summary>
     void Emit(string masked)
@@ -320,7 +375,21 @@ sealed class Interpreter
                     rowcount = 1;
                 }
                 return; // SET NOCOUNT / ANSI_NULLS / QUOTED_IDENTIFIER / XACT_ABORT ...: ignored
-            case "DECLARE": Declare(from + 1, to); return;
+            case "DECLARE":
+                if (t[from + 1].Kind != TokKind.Var && sc.Up(from + 2) == "CURSOR")
+                {
+                    int query = sc.FindWord(from + 3, to, "FOR") + 1;
+                    cursors[t[from + 1].Text] = (sc, query, to, null);
+                    return;
+                }
+                Declare(from + 1, to);
+                return;
+            case "OPEN":
+            case "FETCH":
+            case "CLOSE":
+            case "DEALLOCATE":
+                Cursor(w, from, to);
+                return;
             case "PRINT": case "GRANT": case "DENY": case "REVOKE": case "USE": return;
             case "RETURN":
                 if (returnType != null && from + 1 < to) returned = Scalar("SELECT " + Rewriter.Cast(sc.Text(from + 1, to), returnType));
@@ -358,13 +427,26 @@ sealed class Interpreter
                 break;
             case "MERGE": Emit(Merge(from, to)); return;
             case "INSERT":
+                int exec = Math.Max(sc.FindWord(from + 1, to, "EXEC"), sc.FindWord(from + 1, to, "EXECUTE"));
+                if (exec > 0) { InsertExec(sc.Text(sc.Up(from + 1) == "INTO" ? from + 2 : from + 1, exec), exec, to); return; }
                 if (SeededInsert(from, to)) return;
+                break;
+            case "WITH":
+                int select = sc.FindWord(from + 1, to, "SELECT"), intoCte = select < 0 ? -1 : sc.FindWord(select + 1, to, "INTO");
+                if (intoCte > 0)
+                {
+                    // WITH cte AS (...) SELECT ... INTO target FROM ...: CREATE TABLE target AS WITH ... SELECT ...
+                    int at = sc.FindWord(intoCte, to, "FROM");
+                    Emit($"CREATE TABLE {sc.Text(intoCte + 1, at < 0 ? to : at)} AS {sc.Text(from, intoCte)} {(at < 0 ? "" : sc.Text(at, to))}");
+                    return;
+                }
                 break;
             case "UPDATE":
                 if (UpdateFrom(from, to) is string update) { Emit(update); return; }
                 break;
             case "SELECT":
-                if (to - from > 2 && t[from + 1].Kind == TokKind.Var && t[from + 2].Text == "=") { SelectAssign(from, to); return; }
+                int first = sc.Up(from + 1) == "DISTINCT" ? from + 2 : from + 1;
+                if (to - first > 1 && t[first].Kind == TokKind.Var && t[first + 1].Text is "=" or "+=") { SelectAssign(first - 1, to, first > from + 1); return; }
                 int into = sc.FindWord(from + 1, to, "INTO");
                 if (into > 0)
                 {
@@ -374,8 +456,76 @@ sealed class Interpreter
                     return;
                 }
                 break;
+            default:
+                // a batch may begin with a procedure's name and its arguments, without EXEC
+                if (from == 0 && t[from].Kind is TokKind.Word or TokKind.Ident && !Script.Starters.Contains(w) && Find(Engine.BareName(t[from].Text), "P") != null)
+                {
+                    CallProcedure(from, to);
+                    return;
+                }
+                break;
         }
         Emit(text);
+    }
+
+    readonly Dictionary<string, (Script Sc, int From, int To, Queue<object[]> Rows)> cursors = new(StringComparer.OrdinalIgnoreCase);
+
+    /// <summary>OPEN runs the cursor's query; FETCH [NEXT] FROM c INTO @a, ... takes its next row; CLOSE, DEALLOCATE.</summary>
+    void Cursor(string verb, int from, int to)
+    {
+        var t = sc.Toks;
+        int at = verb == "FETCH" ? sc.FindWord(from + 1, to, "FROM") + 1 : sc.Up(from + 1) == "GLOBAL" ? from + 2 : from + 1;
+        string name = t[at].Text;
+        if (!cursors.TryGetValue(name, out var c)) throw new StandInError($"A cursor with the name '{name}' does not exist.", 16916);
+        switch (verb)
+        {
+            case "OPEN":
+                var saved = sc;
+                sc = c.Sc;
+                try { cursors[name] = c with { Rows = new Queue<object[]>(Sql(sc.Text(c.From, c.To))[0].Rows) }; }
+                finally { sc = saved; }
+                break;
+            case "FETCH":
+                if (c.Rows == null) throw new StandInError($"The cursor is not open.", 16917);
+                session.FetchStatus = c.Rows.TryDequeue(out var row) ? 0 : -1;
+                if (row == null) return;
+                var names = sc.SplitCommas(sc.FindWord(at, to, "INTO") + 1, to);
+                for (int i = 0; i < names.Count && i < row.Length; i++)
+                {
+                    string v = t[names[i].From].Text[1..];
+                    vars[v] = row[i];
+                    if (types.ContainsKey(v)) Assign(v, "@" + v);
+                }
+                break;
+            case "CLOSE": cursors[name] = c with { Rows = null }; break;
+            default: cursors.Remove(name); break;
+        }
+    }
+
+    /// <summary>INSERT [INTO] target [(cols)] EXEC ...: the rows of the procedure's result sets go into the target.</summary>
+    void InsertExec(string target, int exec, int to)
+    {
+        int first = Outcome.Results.Count;
+        Statement(exec, to);
+        var produced = Outcome.Results.Skip(first).Where(r => r.Names != null).ToList();
+        Outcome.Results.RemoveRange(first, Outcome.Results.Count - first);
+        long count = 0;
+        foreach (var row in produced.SelectMany(r => r.Rows))
+        {
+            for (int i = 0; i < row.Length; i++) vars["__insert" + i] = row[i];
+            Sql($"INSERT INTO {target} VALUES ({string.Join(", ", row.Select((_, i) => "@__insert" + i))})");
+            count++;
+        }
+        rowcount = count;
+    }
+
+    static int tableSerial;
+    readonly Dictionary<string, string> tableVars = new(StringComparer.OrdinalIgnoreCase);
+
+    public void DropTableVariables()
+    {
+        foreach (var tv in tableVars.Values) Engine.Exec($"DROP TABLE IF EXISTS temp.[{tv}]");
+        tableVars.Clear();
     }
 
     void Assign(string name, string expr)
@@ -394,8 +544,16 @@ sealed class Interpreter
             int eq = typeFrom;
             while (eq < e && sc.Toks[eq].Text != "=") eq++;
             string type = sc.Text(typeFrom, eq);
-            if (sc.Up(typeFrom) is "TABLE" or "CURSOR")
-                throw new StandInError($"DECLARE ... {sc.Up(typeFrom)} is not supported by the SQL Server stand-in");
+            if (sc.Up(typeFrom) == "TABLE")
+            {
+                // declared once per scope, even inside a loop, as SQL Server does
+                if (!tableVars.ContainsKey(name))
+                {
+                    tableVars[name] = $"standin_tv{Interlocked.Increment(ref tableSerial)}_{name}";
+                    Sql($"CREATE TABLE temp.[{tableVars[name]}] {sc.Text(typeFrom + 1, e)}");
+                }
+                continue;
+            }
             types[name] = type;
             vars[name] = null;
             if (eq < e) Assign(name, sc.Text(eq + 1, e));
@@ -403,22 +561,26 @@ sealed class Interpreter
     }
 
     /// <summary>SELECT @a = expr, @b = expr FROM ...: the last row's values go to the variables.</summary>
-    void SelectAssign(int from, int to)
+    void SelectAssign(int from, int to, bool distinct = false)
     {
         int fromKw = sc.FindWord(from + 1, to, "FROM");
         int listEnd = fromKw < 0 ? to : fromKw;
         var names = new List<string>();
         var exprs = new List<string>();
+        var adds = new List<bool>();
         foreach (var (f, e) in sc.SplitCommas(from + 1, listEnd))
         {
-            if (e - f < 3 || sc.Toks[f].Kind != TokKind.Var || sc.Toks[f + 1].Text != "=")
+            if (e - f < 3 || sc.Toks[f].Kind != TokKind.Var || sc.Toks[f + 1].Text is not ("=" or "+="))
                 throw new StandInError("A SELECT statement that assigns a value to a variable must not be combined with data-retrieval operations.");
             names.Add(sc.Toks[f].Text[1..]);
             exprs.Add(sc.Text(f + 2, e));
+            adds.Add(sc.Toks[f + 1].Text == "+=");
         }
-        var rs = Sql("SELECT " + string.Join(", ", exprs) + " " + sc.Text(listEnd, to));
+        var rs = Sql((distinct ? "SELECT DISTINCT " : "SELECT ") + string.Join(", ", exprs) + " " + sc.Text(listEnd, to));
         var rows = rs.Count > 0 ? rs[0].Rows : new List<object[]>();
-        if (rows.Count > 0) for (int i = 0; i < names.Count; i++) vars[names[i]] = rows[^1][i];
+        foreach (var row in rows) // SELECT @s += expr FROM ...: each row adds to the variable
+            for (int i = 0; i < names.Count; i++)
+                vars[names[i]] = !adds[i] ? row[i] : vars[names[i]] is string text ? text + Values.ToText(row[i]) : Values.ToDouble(vars[names[i]]) + Values.ToDouble(row[i]);
         rowcount = rows.Count;
     }
 
@@ -605,9 +767,10 @@ sealed class Interpreter
             proc = sc.Unmask(sc.Text(k, e));
         }
         string name = Engine.BareName(proc);
-        var r = Find(name, "P") ?? throw new StandInError($"Could not find stored procedure '{proc.Replace("[", "").Replace("]", "")}'.");
-        var given = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         var pieces = e < to ? sc.SplitCommas(e, to) : new();
+        if (name.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase)) { ExecuteSql(pieces); return; }
+        var r = Find(name, "P") ?? throw new StandInError($"Could not find stored procedure '{proc.Replace("[", "").Replace("]", "")}'.", 2812);
+        var given = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         for (int i = 0; i < pieces.Count; i++)
         {
             var (f, pe) = pieces[i];
@@ -623,8 +786,50 @@ sealed class Interpreter
             given[pname] = Scalar("SELECT " + sc.Text(f, pe));
         }
         var callee = new Interpreter(session, null);
+        var before = TempTables();
         try { callee.RunRoutine(name, r, given); }
-        finally { foreach (var res in callee.Outcome.Results) { Outcome.Results.Add(res); rowcount = res.Count; } }
+        finally
+        {
+            foreach (var res in callee.Outcome.Results) { Outcome.Results.Add(res); rowcount = res.Count; }
+            // the procedure's table variables and its #tables end with it
+            callee.DropTableVariables();
+            foreach (var tmp in TempTables().Except(before)) Engine.Exec($"DROP TABLE IF EXISTS temp.\"{tmp}\"");
+        }
+    }
+
+    static List<string> TempTables() => Engine.Query("SELECT name FROM temp.sqlite_master WHERE type = 'table' AND name LIKE '#%' AND name NOT LIKE '##%'", new())[0].Rows.Select(r => (string)r[0]).ToList();
+
+    /// <summary>EXEC sp_executesql @sql, N'@p type [OUTPUT], ...', @p = value [OUT], ...: the text runs in its own scope; OUTPUT values come back.</summary>
+    void ExecuteSql(List<(int From, int To)> pieces)
+    {
+        var t = sc.Toks;
+        string sql = Values.ToText(Scalar("SELECT " + sc.Text(pieces[0].From, pieces[0].To))) ?? "";
+        var decl = new Script(pieces.Count > 1 ? Values.ToText(Scalar("SELECT " + sc.Text(pieces[1].From, pieces[1].To))) ?? "" : "");
+        var callee = new Interpreter(session, null);
+        var declared = decl.Toks.Count == 0 ? new() : decl.SplitCommas(0, decl.Toks.Count);
+        foreach (var (f, pe) in declared)
+        {
+            int end = decl.Up(pe - 1) is "OUT" or "OUTPUT" ? pe - 1 : pe;
+            callee.types[decl.Toks[f].Text[1..]] = decl.Text(f + 1, end);
+            callee.vars[decl.Toks[f].Text[1..]] = null;
+        }
+        var outputs = new List<(string Inner, string Outer)>();
+        for (int i = 2; i < pieces.Count; i++)
+        {
+            var (f, pe) = pieces[i];
+            string pname = i - 2 < declared.Count ? decl.Toks[declared[i - 2].From].Text[1..] : throw new StandInError("Procedure or function sp_executesql has too many arguments specified.", 8144);
+            if (pe - f >= 3 && t[f].Kind == TokKind.Var && t[f + 1].Text == "=") { pname = t[f].Text[1..]; f += 2; }
+            if (sc.Up(pe - 1) is "OUT" or "OUTPUT") { pe--; outputs.Add((pname, t[f].Text[1..])); }
+            callee.vars[pname] = Scalar("SELECT " + sc.Text(f, pe));
+        }
+        try { callee.Run(new Script(sql)); }
+        catch (ReturnSignal) { }
+        finally
+        {
+            foreach (var res in callee.Outcome.Results) { Outcome.Results.Add(res); rowcount = res.Count; }
+            callee.DropTableVariables();
+        }
+        foreach (var (inner, outer) in outputs) vars[outer] = callee.vars[inner];
     }
 
     /// <summary>A call of a recorded scalar function from SQLite: the value of its RETURN.</summary>
@@ -648,10 +853,15 @@ sealed class Interpreter
             types[p.Name] = p.Type;
             if (given.TryGetValue(p.Name, out var v)) { vars[p.Name] = v; Assign(p.Name, "@" + p.Name); }
             else if (p.Default != null) Run(new Script($"SET @{p.Name} = {p.Default}"));
-            else throw new StandInError($"Procedure or function '{name}' expects parameter '@{p.Name}', which was not supplied.");
+            else throw new StandInError($"Procedure or function '{name}' expects parameter '@{p.Name}', which was not supplied.", 201) { Procedure = name };
         }
         try { Run(sc); }
         catch (ReturnSignal) { }
+        catch (StandInError e) when (e.Procedure == null)
+        {
+            e.Procedure = name;
+            throw;
+        }
         return returned;
     }
 

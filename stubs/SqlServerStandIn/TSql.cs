@@ -16,20 +16,22 @@ sealed record Tok(TokKind Kind, string Text, int Start, int End)
 abstract class Node { }
 sealed class StmtNode : Node { public int From, To; }
 sealed class IfNode : Node { public int CondFrom, CondTo; public Node Then, Else; }
-sealed class BlockNode : Node { public List<Node> Items = new(); public bool IsCatch; }
+sealed class BlockNode : Node { public List<Node> Items = new(); public bool IsTry, IsCatch; }
+sealed class WhileNode : Node { public int CondFrom, CondTo; public Node Body; }
 
 /// <summary>One batch (between GO lines): its tokens and its statement tree.</summary>
 sealed class Script
 {
+    public readonly string Source;
     public readonly List<Tok> Toks;
     public readonly List<Node> Nodes;
     int i;
 
-    static readonly HashSet<string> Starters = new()
+    public static readonly HashSet<string> Starters = new()
     {
         "SELECT", "INSERT", "UPDATE", "DELETE", "IF", "ELSE", "BEGIN", "END", "DECLARE", "SET", "CREATE", "ALTER",
         "DROP", "EXEC", "EXECUTE", "WITH", "PRINT", "RETURN", "TRUNCATE", "COMMIT", "ROLLBACK", "WHILE", "GRANT",
-        "DENY", "REVOKE", "MERGE", "USE", "RAISERROR", "THROW",
+        "DENY", "REVOKE", "MERGE", "USE", "RAISERROR", "THROW", "OPEN", "FETCH", "CLOSE", "DEALLOCATE", "BREAK", "CONTINUE",
     };
 
     public static IEnumerable<string> SplitGo(string sql) =>
@@ -37,6 +39,7 @@ sealed class Script
 
     public Script(string sql)
     {
+        Source = sql;
         Toks = Tokenize(sql);
         Nodes = ParseList(untilEnd: false);
     }
@@ -187,12 +190,20 @@ sealed class Script
             else i = save;
             return node;
         }
+        if (w == "WHILE")
+        {
+            var node = new WhileNode { CondFrom = ++i };
+            Collect(condition: true);
+            node.CondTo = i;
+            node.Body = ParseOne();
+            return node;
+        }
         if (w == "BEGIN" && Up(i + 1) is not ("TRAN" or "TRANSACTION" or "DISTRIBUTED"))
         {
-            bool isCatch = Up(i + 1) == "CATCH";
+            bool isTry = Up(i + 1) == "TRY", isCatch = Up(i + 1) == "CATCH";
             i++;
             if (Up(i) is "TRY" or "CATCH") i++;
-            return new BlockNode { Items = ParseList(untilEnd: true), IsCatch = isCatch };
+            return new BlockNode { Items = ParseList(untilEnd: true), IsTry = isTry, IsCatch = isCatch };
         }
         int from = i;
         if (w is "ELSE" or "END") i++; // stray keyword: let SQLite report it
@@ -234,7 +245,7 @@ sealed class Script
         switch (w)
         {
             case "SELECT":
-                if (prev is "UNION" or "ALL" or "EXCEPT" or "INTERSECT") return false;
+                if (prev is "UNION" or "ALL" or "EXCEPT" or "INTERSECT" or "FOR") return false; // FOR: a cursor's query
                 return !(first is "INSERT" or "WITH" && !sawBody);
             case "INSERT": case "UPDATE": case "DELETE":
                 if ((prev == "ON" && first != "SET") || prev == "THEN" || first is "GRANT" or "DENY" or "REVOKE") return false; // THEN INSERT: MERGE's
@@ -248,6 +259,7 @@ sealed class Script
             case "WITH":
                 return i + 2 < Toks.Count && Toks[i + 1].Kind is TokKind.Word or TokKind.Ident && (Up(i + 2) == "AS" || IsPunct(i + 2, "("));
             case "EXEC": case "EXECUTE": return !(first == "INSERT" && !sawBody);
+            case "FETCH": return prev is not ("ROW" or "ROWS"); // OFFSET .. ROWS FETCH NEXT
             default: return Starters.Contains(w);
         }
     }
@@ -281,6 +293,8 @@ static class Rewriter
         (R(@"@@ERROR\b"), "0"),
         (R(@"@@VERSION\b"), "@__version"),
         (R(@"@@SPID\b"), "@__spid"),
+        (R(@"@@FETCH_STATUS\b"), "@__fetchstatus"),
+        (R(@"\bERROR_(NUMBER|MESSAGE|SEVERITY|STATE|PROCEDURE|LINE)\s*\(\s*\)"), "@__error_$1"), // inside a CATCH block, else NULL
         (R(@"\bSCOPE_IDENTITY\s*\(\s*\)"), "@__scopeid"), // the batch's last inserted id: NULL until it inserts a row
         (R(@"\b(?:GETDATE|SYSDATETIME)\s*\(\s*\)|\bCURRENT_TIMESTAMP\b"), Now),
         (R(@"\b(?:GETUTCDATE|SYSUTCDATETIME)\s*\(\s*\)"), "strftime('%Y-%m-%d %H:%M:%f','now')"),
@@ -315,7 +329,7 @@ static class Rewriter
     static readonly Regex TablePk = R($@",\s*(?:CONSTRAINT\s*{Name}\s*)?PRIMARY\s+KEY\s*\(([^)]*)\)");
     // T-SQL lets a table's PRIMARY KEY (...) follow the last column without a comma; SQLite does not.
     static readonly Regex PkComma = R($@"(?<![,(]\s*)(?<!\bCONSTRAINT\s*{Name}\s*)(\s*)((?:\bCONSTRAINT\s*{Name}\s*)?\bPRIMARY\s+KEY\s*\()");
-    static readonly Regex TempTable = R(@"(?<![\w\]""'.])#(\w+)");
+    static readonly Regex TempTable = R(@"(?<![\w\]""'.#])(##?\w+)");
     static readonly Regex SelectWord = R(@"\bSELECT\b");
     static readonly Regex TextColumn = R($@"((?:[(,]|\bCOLUMN)\s*{Name}\s+\[?\b(?:n?varchar|n?char|n?text|sysname)\b\]?(?:\s*\(\s*\d+\s*\))?)");
     static readonly Regex Top = R(@"\bTOP\s*(?:\(\s*([^()]+?)\s*\)|(\d+))(\s+PERCENT)?(\s+WITH\s+TIES)?");
@@ -342,7 +356,7 @@ static class Rewriter
             s = TablePk.Replace(s, m => Regex.Replace(m.Groups[1].Value, @"[\[\]\s]|\b(ASC|DESC)\b", "", Opt).Equals(idName, StringComparison.OrdinalIgnoreCase)
                 ? "" : $", UNIQUE ({m.Groups[1].Value})");
         }
-        s = TempTable.Replace(s, "temp.\"#$1\"");
+        s = TempTable.Replace(s, "temp.\"$1\"");
         s = Regex.Replace(s, @"^\s*INSERT\s+(?!INTO\b)", "INSERT INTO ", Opt);
         s = DerivedValues(s);
         s = SelectAliases(s);
@@ -359,7 +373,8 @@ static class Rewriter
         s = Calls(s, "OBJECTPROPERTY", a => a.Count < 2 ? null : $"(SELECT CASE lower({a[1]}) WHEN 'isprimarykey' THEN type = 'PK' WHEN 'isuniquecnst' THEN type = 'UQ' "
             + $"WHEN 'isusertable' THEN type = 'U' WHEN 'istable' THEN type = 'U' WHEN 'isview' THEN type = 'V' WHEN 'isprocedure' THEN type = 'P' END FROM sys_objects WHERE object_id = {a[0]})");
         s = Calls(s, "COL_LENGTH", a => a.Count < 2 ? null :
-            $"(SELECT coalesce(CHARACTER_MAXIMUM_LENGTH, 8) FROM INFORMATION_SCHEMA_COLUMNS WHERE TABLE_NAME = standin_objname({a[0]}) AND COLUMN_NAME = {a[1]})");
+            $"coalesce((SELECT coalesce(CHARACTER_MAXIMUM_LENGTH, 8) FROM INFORMATION_SCHEMA_COLUMNS WHERE TABLE_NAME = standin_objname({a[0]}) AND COLUMN_NAME = {a[1]}), "
+            + $"(SELECT 8 FROM pragma_table_info(standin_objname({a[0]}), 'temp') WHERE name = {a[1]} COLLATE NOCASE))"); // tempdb..#t: a temp table
         s = Calls(s, "IDENT_CURRENT", a => $"(SELECT seq FROM sqlite_sequence WHERE name = standin_objname({a[0]}))");
         return RewriteTop(s);
     }

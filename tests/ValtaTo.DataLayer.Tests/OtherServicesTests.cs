@@ -133,6 +133,11 @@ namespace ValtaTo.DataLayer.Tests
             Assert.True(Convert.ToBoolean(run.Tables[0].Rows[0]["InvalidationSuccess"]));
             Assert.Equal("Invalidation Succesfull", run.Tables[1].Rows[0]["Success"]);
             Assert.Equal(0, BaseDAL.Query<int>("SELECT COUNT(*) FROM UserAuthTokens WHERE Available = 1").Single());
+
+            // The integrity check (0 = validate) gives one result set a check.
+            DataSet integrity = tools.RunAdminProcedure("AdminTools_ReferentialIntegrity", new List<DTO_AdminToolParam> { new DTO_AdminToolParam { Value = "0", _DataType = "int" } });
+            Assert.Equal(7, integrity.Tables.Count);
+            Assert.Equal("All fk_columns are present and no Discrepancies Found", integrity.Tables[0].Rows[0]["Message"]);
         }
 
         [Fact]

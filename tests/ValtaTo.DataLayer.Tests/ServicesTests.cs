@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using Microsoft.Data.SqlClient;
 using Newtonsoft.Json.Linq;
@@ -183,7 +184,10 @@ namespace ValtaTo.DataLayer.Tests
             var patients = new PatientDAL();
             var ex = Assert.Throws<SqlException>(() => patients.PatientLookup("MRN40001", null, 40001, 0));
             Assert.Contains("LookupPatientAndFillerOrder", ex.Message);
-            Assert.Throws<SqlException>(() => patients.PatientTimeline(40001, null, null));
+            // Without the reporting database's tables, the timeline says what it did not find.
+            DataSet timeline = patients.PatientTimeline(40001, null, null);
+            Assert.Equal("No VitalNames", timeline.Tables[0].Rows[0][0]);
+            Assert.Equal("No Vital Data", timeline.Tables[1].Rows[0][0]);
         }
 
         [Fact]
