@@ -361,6 +361,7 @@ static class Rewriter
         s = Calls(s, "COL_LENGTH", a => a.Count < 2 ? null :
             $"(SELECT coalesce(CHARACTER_MAXIMUM_LENGTH, 8) FROM INFORMATION_SCHEMA_COLUMNS WHERE TABLE_NAME = standin_objname({a[0]}) AND COLUMN_NAME = {a[1]})");
         s = Calls(s, "IDENT_CURRENT", a => $"(SELECT seq FROM sqlite_sequence WHERE name = standin_objname({a[0]}))");
+        s = OpenJsonWith(s);
         return RewriteTop(s);
     }
 
@@ -418,6 +419,64 @@ static class Rewriter
             if (to != null) s = s[..m.Index] + to + s[(close + 1)..];
         }
         return s;
+    }
+
+    static readonly Regex OpenJsonCall = R(@"\bOPENJSON\s*\(");
+    static readonly Regex JsonWith = R(@"\G\s*WITH\s*\(");
+    static readonly Regex OuterApply = R(@"\G\s*OUTER\s+APPLY\s+OPENJSON\s*\(");
+    static readonly Regex JsonAlias = R($@"\G\s*(?:AS\s+)?(?!(?:WHERE|ON|JOIN|LEFT|INNER|CROSS|OUTER|FULL|UNION|EXCEPT|INTERSECT|ORDER|GROUP|HAVING|FOR|OPTION)\b)({Name})");
+    static readonly Regex JsonColumn = R($"^({Name})\\s+(.+?)\\s*(\u0001\\d+\u0001)\\s*(AS\\s+JSON)?$");
+
+    /// <summary>OPENJSON(x) WITH (col type 'path' [AS JSON], ...) [OUTER APPLY OPENJSON(col) WITH (...)]... [AS t] becomes a derived
+    /// table over SQLite's json_each: one row for an object x, one per element of an array x; its columns are the WITH columns in order.</summary>
+    static string OpenJsonWith(string s)
+    {
+        int n = 0;
+        for (Match m = OpenJsonCall.Match(s); m.Success; m = OpenJsonCall.Match(s, m.Index + 1))
+        {
+            var cols = new List<(string Name, string Expr)>();
+            string from = "";
+            int k = m.Index;
+            for (Match call = m; call.Success; call = OuterApply.Match(s, k))
+            {
+                var (args, close) = Parens(s, call.Index + call.Length - 1);
+                var with = close < 0 ? Match.Empty : JsonWith.Match(s, close + 1);
+                var (defs, end) = with.Success ? Parens(s, with.Index + with.Length - 1) : (null, -1);
+                var parsed = defs?.Select(d => JsonColumn.Match(d)).ToList();
+                if (end < 0 || parsed.Any(c => !c.Success)) { k = -1; break; } // no WITH: the default key/value/type schema is not supported
+                // OPENJSON(col) of an earlier WITH column reads that column's value
+                string x = cols.FirstOrDefault(c => c.Name.Trim('[', ']').Equals(args[0].Trim('[', ']'), StringComparison.OrdinalIgnoreCase)).Expr ?? args[0];
+                string j = $"standin_json{++n}";
+                from += (from == "" ? "" : " LEFT JOIN ") + $"json_each(json_array(json({x})), CASE json_type({x}) WHEN 'array' THEN '$[0]' WHEN 'object' THEN '$' END) AS {j}"
+                    + (from == "" ? "" : " ON 1");
+                foreach (var c in parsed)
+                {
+                    string path = $"{j}.fullkey || substr({c.Groups[3].Value}, 2)", nested = $"json_type({j}.json, {path}) IN ('object', 'array')";
+                    cols.Add((c.Groups[1].Value, c.Groups[4].Success ? $"IIF({nested}, json_extract({j}.json, {path}), NULL)"
+                        : Cast($"IIF({nested}, NULL, json_extract({j}.json, {path}))", c.Groups[2].Value)));
+                }
+                k = end + 1;
+            }
+            if (k < 0) continue;
+            var alias = JsonAlias.Match(s, k);
+            string table = $"(SELECT {string.Join(", ", cols.Select(c => $"{c.Expr} AS {c.Name}"))} FROM {from})";
+            s = s[..m.Index] + table + (alias.Success ? $" AS {alias.Groups[1].Value}" : "") + s[(alias.Success ? alias.Index + alias.Length : k)..];
+        }
+        return s;
+    }
+
+    /// <summary>The top-level comma-separated pieces inside the parentheses opened at s[open], and where they close (-1: never).</summary>
+    static (List<string> Parts, int Close) Parens(string s, int open)
+    {
+        var parts = new List<string>();
+        int depth = 0, start = open + 1;
+        for (int j = open; j < s.Length; j++)
+        {
+            if (s[j] == '(') depth++;
+            else if (s[j] == ')' && --depth == 0) { parts.Add(s[start..j].Trim()); return (parts, j); }
+            else if (s[j] == ',' && depth == 1) { parts.Add(s[start..j].Trim()); start = j + 1; }
+        }
+        return (parts, -1);
     }
 
     static readonly Regex ValuesOpen = R(@"\(\s*VALUES\b");
