@@ -126,6 +126,44 @@ static class Functions
         c.CreateFunction("standin_typeid", (object t) => Array.IndexOf(TypeIds, Values.ToText(Null(t))) is int i && i >= 0 ? i + 1 : (int?)null, isDeterministic: true);
         c.CreateFunction("standin_precision", (object t, long scale) => Precision(Values.ToText(Null(t)), scale == 1), isDeterministic: true);
         c.CreateFunction("quotename", (object s) => Null(s) == null ? null : "[" + Values.ToText(s).Replace("]", "]]") + "]", isDeterministic: true);
+        c.CreateFunction("stuff", (object s, object start, object length, object insert) => Stuff(Null(s), Null(start), Null(length), Null(insert)), isDeterministic: true);
+        c.CreateFunction("standin_format", (object v, object format) => Format(Null(v), Values.ToText(Null(format))), isDeterministic: true);
+        c.CreateFunction("standin_datestyle", (object v, object style) => DateStyle(Null(v), Values.ToLong(Null(style) ?? 0L)), isDeterministic: true);
+    }
+
+    /// <summary>STUFF(s, start, length, insert): NULL when start is outside s or length is negative.</summary>
+    static string Stuff(object s, object start, object length, object insert)
+    {
+        if (s == null || start == null || length == null) return null;
+        string t = Values.ToText(s);
+        long at = Values.ToLong(start), n = Values.ToLong(length);
+        if (at < 1 || at > t.Length || n < 0) return null;
+        return t[..(int)(at - 1)] + Values.ToText(insert) + t[(int)Math.Min(t.Length, at - 1 + n)..];
+    }
+
+    /// <summary>FORMAT(value, format): the .NET format string applied to a number or a date; NULL for a format .NET refuses.</summary>
+    static string Format(object v, string format)
+    {
+        if (v == null || format == null) return null;
+        try
+        {
+            if (v is long l) return l.ToString(format, CultureInfo.InvariantCulture);
+            if (v is double d) return d.ToString(format, CultureInfo.InvariantCulture);
+            return Values.ParseDate(v) is DateTime dt ? dt.ToString(format, CultureInfo.InvariantCulture) : null;
+        }
+        catch (FormatException) { return null; }
+    }
+
+    /// <summary>CONVERT(char type, date, style) for the styles 101 (mm/dd/yyyy) and 126 (yyyy-mm-ddThh:mi:ss.mmm); other values pass unchanged.</summary>
+    static object DateStyle(object v, long style)
+    {
+        if (v is not string s || !Regex.IsMatch(s, @"^\s*\d{4}-\d{2}-\d{2}") || Values.ParseDate(s) is not DateTime dt) return v;
+        return style switch
+        {
+            101 => dt.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture),
+            126 => dt.ToString(dt.Millisecond == 0 ? "yyyy-MM-dd'T'HH:mm:ss" : "yyyy-MM-dd'T'HH:mm:ss.fff", CultureInfo.InvariantCulture), // no .mmm when it is 0
+            _ => v,
+        };
     }
 
     static long? CharIndex(object needle, object hay, long start)

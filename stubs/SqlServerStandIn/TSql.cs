@@ -50,7 +50,7 @@ sealed class Script
         var sb = new StringBuilder();
         for (int k = from; k < to && k < Toks.Count; k++)
         {
-            if (k > from && Toks[k].Start > Toks[k - 1].End) sb.Append(' ');
+            if (k > from && (Toks[k].Start > Toks[k - 1].End || Toks[k - 1].Kind == TokKind.Num && Toks[k].Kind == TokKind.Word)) sb.Append(' '); // 5And: SQLite wants a space
             if (Toks[k].Kind == TokKind.Str) sb.Append('\u0001').Append(k).Append('\u0001');
             else sb.Append(Toks[k].Text);
         }
@@ -289,6 +289,7 @@ static class Rewriter
         (R(@"\bISNULL\s*\("), "ifnull("),
         (R(@"\bLEFT\s*\("), "standin_left("),
         (R(@"\bRIGHT\s*\("), "standin_right("),
+        (R(@"(?<![\w.@$])FORMAT\s*\("), "standin_format("),                          // SQLite's own format() is printf
         (R(@"\b(DATEADD|DATEDIFF|DATEPART|DATENAME)\s*\(\s*(\w+)\s*,"), "$1('$2',"),
         (R(@"(\[?\b(?:n?varchar|varbinary)\]?)\s*\(\s*max\s*\)"), "$1"),                  // nvarchar(max) -> nvarchar
         (R(@"\bCOLLATE\s+(?:SQL_|Latin1_)\w+"), ""),
@@ -345,12 +346,17 @@ static class Rewriter
         s = TempTable.Replace(s, "temp.\"#$1\"");
         s = Regex.Replace(s, @"^\s*INSERT\s+(?!INTO\b)", "INSERT INTO ", Opt);
         s = DerivedValues(s);
+        s = ForXmlPath(s);
+        s = CrossApply(s);
+        s = WithinGroup(s);
+        s = Pivot(s);
         s = SelectAliases(s);
         if (createTable || Regex.IsMatch(s, @"^\s*ALTER\s+TABLE\b.*\bADD\s+COLUMN\b", Opt | RegexOptions.Singleline))
             s = TextColumn.Replace(s, "$1 COLLATE NOCASE"); // SQL Server's default collation is case-insensitive
         s = Calls(s, "CAST", a => CastArgs(a[0]));
         s = Calls(s, "TRY_CAST", a => CastArgs(a[0]));
-        s = Calls(s, "CONVERT", a => a.Count >= 2 ? Cast(a[1], a[0]) : null);
+        s = Calls(s, "PARSE", a => CastArgs(a[0]));
+        s = Calls(s, "CONVERT", a => a.Count >= 2 ? Cast(a.Count > 2 && Regex.IsMatch(a[0], @"^\[?n?(?:var)?char\b", Opt) ? $"standin_datestyle({a[1]}, {a[2]})" : a[1], a[0]) : null);
         s = Calls(s, "TRY_CONVERT", a => a.Count >= 2 ? Cast(a[1], a[0]) : null);
         s = Calls(s, "OBJECT_ID", a => $"(SELECT id FROM sysobjects WHERE name = standin_objname({a[0]})" + (a.Count > 1 ? $" AND xtype = trim({a[1]}))" : ")"));
         s = Calls(s, "OBJECT_NAME", a => $"(SELECT name FROM sysobjects WHERE id = {a[0]})");
@@ -471,6 +477,108 @@ static class Rewriter
         }
         return s;
     }
+
+    /// <summary>The index of the ')' that closes the '(' at open, or -1.</summary>
+    static int Close(string s, int open)
+    {
+        for (int j = open, depth = 0; j < s.Length; j++)
+            if (s[j] == '(') depth++;
+            else if (s[j] == ')' && --depth == 0) return j;
+        return -1;
+    }
+
+    /// <summary>The index of the first match of word (a \G pattern) outside parentheses in s[from..], or -1.</summary>
+    static int TopLevel(string s, int from, Regex word)
+    {
+        for (int j = from, depth = 0; j < s.Length; j++)
+            if (s[j] == '(') depth++;
+            else if (s[j] == ')') depth--;
+            else if (depth == 0 && (j == 0 || !char.IsLetterOrDigit(s[j - 1]) && s[j - 1] != '_') && word.IsMatch(s, j)) return j;
+        return -1;
+    }
+
+    static readonly Regex ForXml = R("\\bFOR\\s+XML\\s+PATH\\s*\\(\\s*\u0001\\d+\u0001\\s*\\)(\\s*,\\s*TYPE\\b)?\\s*\\)(\\s*\\.\\s*value\\s*\\(\\s*\u0001\\d+\u0001\\s*,\\s*\u0001\\d+\u0001\\s*\\))?");
+    static readonly Regex SelectHead = R(@"^\s*SELECT\s+(DISTINCT\s+)?");
+    static readonly Regex FromWord = R(@"\GFROM\b");
+
+    /// <summary>
+    /// (SELECT [DISTINCT] expr FROM ... FOR XML PATH('') [, TYPE])[.value('.', type)] becomes the rows' text joined in
+    /// their order; without .value the text is escaped as XML text is. The path's element name is dropped: only
+    /// .value('.') of it is used, which is the same joined text.
+    /// </summary>
+    static string ForXmlPath(string s)
+    {
+        for (Match m = ForXml.Match(s); m.Success; m = ForXml.Match(s))
+        {
+            int open = m.Index - 1; // the '(' before the SELECT
+            for (int depth = 0; open >= 0; open--)
+                if (s[open] == ')') depth++;
+                else if (s[open] == '(' && depth-- == 0) break;
+            var head = SelectHead.Match(s[(open + 1)..m.Index]);
+            if (open < 0 || !head.Success) throw new StandInError("FOR XML other than (SELECT expr FROM ... FOR XML PATH('')) is not supported by the SQL Server stand-in");
+            int start = open + 1 + head.Length, from = TopLevel(s[..m.Index], start, FromWord);
+            if (from < 0) from = m.Index;
+            string x = m.Groups[2].Success ? "standin_x" : "replace(replace(replace(standin_x, '&', '&amp;'), '<', '&lt;'), '>', '&gt;')";
+            s = s[..open] + $"(SELECT group_concat({x}, '') FROM (SELECT {head.Groups[1].Value}{s[start..from].Trim()} AS standin_x {s[from..m.Index]}))" + s[(m.Index + m.Length)..];
+        }
+        return s;
+    }
+
+    static readonly Regex CrossApplyOpen = R(@"\bCROSS\s+APPLY\s*\(");
+    static readonly Regex ApplyAlias = R($@"\G\s*(?:AS\s+)?({Name})\s*\(\s*({Name})\s*\)");
+    static readonly Regex OneValue = R($@"(?s)^\s*SELECT\s+(.*?)(?:\s+AS\s+{Name})?\s*$");
+
+    /// <summary>CROSS APPLY (SELECT expr [AS x]) [AS] a(col) gives one row: the clause goes, and a.col becomes (expr).</summary>
+    static string CrossApply(string s)
+    {
+        for (Match m = CrossApplyOpen.Match(s); m.Success;)
+        {
+            int open = m.Index + m.Length - 1, close = Close(s, open);
+            var alias = close < 0 ? Match.Empty : ApplyAlias.Match(s, close + 1);
+            var one = alias.Success ? OneValue.Match(s[(open + 1)..close]) : Match.Empty;
+            if (!one.Success || TopLevel(s[(open + 1)..close], 0, FromWord) >= 0) { m = CrossApplyOpen.Match(s, m.Index + 1); continue; }
+            s = s[..m.Index] + s[(alias.Index + alias.Length)..];
+            string a = Regex.Escape(alias.Groups[1].Value.Trim('[', ']')), col = Regex.Escape(alias.Groups[2].Value.Trim('[', ']'));
+            s = Regex.Replace(s, $@"(?<![\w.\]])\[?{a}\]?\s*\.\s*\[?{col}\]?(?![\w\]])", _ => $"({one.Groups[1].Value})", Opt);
+            m = CrossApplyOpen.Match(s);
+        }
+        return s;
+    }
+
+    static readonly Regex StringAgg = R(@"\bSTRING_AGG\s*\(");
+    static readonly Regex WithinGroupOpen = R(@"\G\s*WITHIN\s+GROUP\s*\(");
+
+    /// <summary>STRING_AGG(x, sep) WITHIN GROUP (ORDER BY ...) becomes SQLite's STRING_AGG(x, sep ORDER BY ...).</summary>
+    static string WithinGroup(string s)
+    {
+        for (Match m = StringAgg.Match(s); m.Success; m = StringAgg.Match(s, m.Index + 1))
+        {
+            int close = Close(s, m.Index + m.Length - 1);
+            var within = close < 0 ? Match.Empty : WithinGroupOpen.Match(s, close + 1);
+            if (!within.Success) continue;
+            int end = Close(s, within.Index + within.Length - 1);
+            s = s[..close] + " " + s[(within.Index + within.Length)..end].Trim() + ")" + s[(end + 1)..];
+        }
+        return s;
+    }
+
+    static readonly Regex PivotClause = R($@"\bFROM\s+({Name})\s+PIVOT\s*\(\s*(\w+)\s*\(\s*({Name})\s*\)\s+FOR\s+({Name})\s+IN\s*\(([^()]*)\)\s*\)\s*(?:AS\s+)?({Name})");
+
+    /// <summary>
+    /// FROM t PIVOT (agg(v) FOR c IN ([x], [y])) [AS] p becomes FROM (SELECT others, agg(CASE WHEN c = 'x' THEN v END) AS [x], ...
+    /// FROM t GROUP BY others) AS p, where others are t's columns other than v and c.
+    /// </summary>
+    static string Pivot(string s) => PivotClause.Replace(s, m =>
+    {
+        string table = m.Groups[1].Value, agg = m.Groups[2].Value, value = Engine.BareName(m.Groups[3].Value), by = Engine.BareName(m.Groups[4].Value);
+        var others = Engine.Query("SELECT name FROM pragma_table_info(@t)", new() { ["t"] = Engine.BareName(table) })[0].Rows
+            .Select(r => (string)r[0]).Where(c => !c.Equals(value, StringComparison.OrdinalIgnoreCase) && !c.Equals(by, StringComparison.OrdinalIgnoreCase))
+            .Select(c => $"[{c}]").ToList();
+        var columns = m.Groups[5].Value.Split(',').Select(v => Engine.BareName(v.Trim()))
+            .Select(v => $"{agg}(CASE WHEN [{by}] = '{v.Replace("'", "''")}' THEN [{value}] END) AS [{v}]");
+        return $"FROM (SELECT {string.Join(", ", others.Concat(columns))} FROM {table}"
+            + (others.Count > 0 ? $" GROUP BY {string.Join(", ", others)}" : "") + $") AS {m.Groups[6].Value}";
+    });
 
     /// <summary>SELECT TOP n ... becomes SELECT ... LIMIT n, at the end of the SELECT's own parentheses.</summary>
     static string RewriteTop(string s)
