@@ -73,6 +73,9 @@ namespace ValtaTo.DataLayer
             SchemaInitDAL.check_create_table("z_availweekly10hrshifts",
                 createaz_availweekly10hrshifts
                 );
+            // The slots procedures read each week's spare capacity from WeeklySpareCapacity.
+            SchemaInitDAL.check_add_column("z_availweekly10hrshifts", "WeeklySpareCapacity",
+                "ALTER TABLE [dbo].[z_availweekly10hrshifts] ADD [WeeklySpareCapacity] [float] NULL");
 
             //z_dim_holiday_LUT
             string createz_dim_holiday_LUT = @"

@@ -136,6 +136,9 @@ namespace ValtaTo.DataLayer
                              WITH (FILLFACTOR = 90) ON [PRIMARY]
                              ) ON [PRIMARY]";
             check_create_table("MetaDataFormsFields", sql);
+            // DataMapperTools_PostFormsData saves only the fields that are not read-only.
+            sql = @"ALTER TABLE [dbo].[MetaDataFormsFields] ADD [readonly] [BIT] DEFAULT ((0)) NOT NULL";
+            check_add_column("MetaDataFormsFields", "readonly", sql);
 
             sql = @"CREATE TABLE [dbo].[MetaDataFormsLayout](
 	                         [_FormLayoutId] [int] IDENTITY(1,1) NOT NULL,

@@ -186,7 +186,8 @@ static class Engine
                     r.Names = new(); r.DeclTypes = new();
                     for (int c = 0; c < cols; c++)
                     {
-                        r.Names.Add(raw.sqlite3_column_name(stmt, c).utf8_to_string());
+                        string name = raw.sqlite3_column_name(stmt, c).utf8_to_string();
+                        r.Names.Add(name.StartsWith("standin_noname") ? "" : name);
                         r.DeclTypes.Add(raw.sqlite3_column_decltype(stmt, c).utf8_to_string());
                     }
                 }
@@ -336,7 +337,9 @@ sealed class Interpreter
         // a table variable is a temp table of this scope; + next to a text variable joins text
         masked = Regex.Replace(masked, @"(?<![@\w])@(\w+)\b(\s*\+(?!=))?", m => tableVars.TryGetValue(m.Groups[1].Value, out var tv) ? $"temp.[{tv}]{m.Groups[2].Value}"
             : m.Groups[2].Success && IsText(m.Groups[1].Value) ? $"@{m.Groups[1].Value} ||" : m.Value);
-        masked = Regex.Replace(masked, @"(?<![+=|])\+\s*@(\w+)\b", m => IsText(m.Groups[1].Value) ? $"|| @{m.Groups[1].Value}" : m.Value);
+        masked = Regex.Replace(masked, @"(?<![+=|]\s*)\+\s*@(\w+)\b", m => IsText(m.Groups[1].Value) ? $"|| @{m.Groups[1].Value}" : m.Value);
+        // text compared with a text variable: SQL Server's default collation ignores case
+        masked = Regex.Replace(masked, @"(?<=(?:[=<>]|!=)\s*)@(\w+)\b|(?<![@\w])@(\w+)\b(?=\s*(?:[=<>]|!=))", m => IsText(m.Groups[1].Value + m.Groups[2].Value) ? m.Value + " COLLATE NOCASE" : m.Value);
         var rs = Engine.Query(sc.Unmask(Rewriter.Rewrite(masked)), vars);
         var into = Regex.Match(masked, @"^\s*INSERT\s+(?:INTO\s+)?([^\s(]+)", Opt); // a table with an identity: its INTEGER PRIMARY KEY
         if (into.Success && rs.Count > 0 && rs[^1].Count > 0 && Engine.Query("SELECT 1 FROM pragma_table_info(@t) WHERE pk = 1 AND upper(type) = 'INTEGER'",

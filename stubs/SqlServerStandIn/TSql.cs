@@ -521,6 +521,10 @@ static class Rewriter
     }
 
     /// <summary>T-SQL's select-list alias form "Name = expr" becomes "expr AS Name".</summary>
+    // a select item that has a name: a column (t.c, t.*, *), or an expression with an alias
+    static readonly Regex NamedItem = R(@"^\s*(?:(?:[\w\]""]+\s*\.\s*)*(?:\*|\[[^\]]+\]|""[^""]+""|(?!\d)\w+)|[\s\S]*[\w\]""'\u0001)]\s+(?:AS\s+)?(?:\[[^\]]+\]|""[^""]+""|\u0001\d+\u0001|(?!END\b|\d)\w+))\s*$");
+    static readonly Regex Unnamed = R(@"^\s*$|AS \[standin_noname\]\s*$");
+
     static string SelectAliases(string s)
     {
         var selects = SelectWord.Matches(s);
@@ -547,6 +551,9 @@ static class Rewriter
                 var m = Regex.Match(item, $@"^(\s*)((?:\[[^\]]+\]|[A-Za-z_]\w*))\s*=(?![=<>])\s*(.*?)(\s*)$", Opt | RegexOptions.Singleline);
                 if (m.Success && !Regex.IsMatch(m.Groups[2].Value, @"^(DISTINCT|ALL|TOP)$", Opt))
                     s = s[..from] + m.Groups[1].Value + m.Groups[3].Value + " AS " + m.Groups[2].Value + m.Groups[4].Value + s[to..];
+                else if (!Unnamed.IsMatch(item) && Regex.Replace(item, @"^\s*(?:(?:DISTINCT|ALL)\b)?\s*(?:TOP\s*(?:\([^()]*\)|\d+)(?:\s+PERCENT)?(?:\s+WITH\s+TIES)?)?", "", Opt) is var bare && !NamedItem.IsMatch(bare) && !Unnamed.IsMatch(bare))
+                    s = s[..to] + " AS [standin_noname]" + s[to..]; // SQL Server gives an expression without an alias no column name
+
             }
         }
         return s;

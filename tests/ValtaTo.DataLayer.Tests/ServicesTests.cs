@@ -7,6 +7,7 @@ using Newtonsoft.Json.Linq;
 using ValtaTo.DataLayer;
 using ValtaTo.DataTransferObjects;
 using Xunit;
+using static ValtaTo.Utilities.Helper;
 
 namespace ValtaTo.DataLayer.Tests
 {
@@ -61,6 +62,24 @@ namespace ValtaTo.DataLayer.Tests
             int comment = BaseDAL.Query<int>("SELECT _key FROM z_dim_comments WHERE FriendlyName = 'it`s ok'").Single();
             Assert.Equal(comment, BaseDAL.Query<int>("SELECT fk_latest_comment FROM z_form40001 WHERE formId = 40002 AND fk_status = 5 AND fk_lastupdatedby = 40003").Single());
             Assert.Equal(5, BaseDAL.Query<int>("SELECT fk_workflow FROM z_wf40001 WHERE fk_form = 40002 AND fk_user = 40003 AND fk_comment = @c", new Dictionary<string, object> { { "c", comment } }).Single());
+
+            // The seeded test form: its widgets with their domains, its section groups, and its field values stored and read back.
+            DTO_FormsEngineForm testForm = forms.Single(f => f.FormConfigId == 1);
+            Assert.Contains("Radio Button 2", FormsGen2DAL.getWidgets(testForm).Single(w => w.id == "50124").domain);
+            BaseDAL.Execute("INSERT INTO MetaDataFormsSections (_sectionId, ParentFieldKey, fk_FormConfigId, DisplayOrder, Default_section) VALUES (40041, 50129, 1, 1, 0), (40042, 50129, 1, 2, 0), (40043, 50129, 1, 3, 1)");
+            Assert.Contains("s40041,s40042\"\"}", FormsGen2DAL.GetFormSectionGroups(testForm));
+            var tools = new AppDimensionDAL();
+            tools.AppDataMapperToolAction("DataMapperTools_PostFormsData", "{'key':1,'action':'post','data':{'formId':1,'userId':1,'formMetadata':{'FormConfigId':1,'FieldMapTable':'z_fact_formfieldMap','TableName':'z_sys_bootstrap_tester','FieldAuditsTable':'z_fact_formfieldMapAudits'},"
+                + "'formFields':[{'FieldId':'50129','FieldName':['Single'],'FieldValue':['B']},{'FieldId':'50130','FieldName':['Multi'],'FieldValue':['AA','CC']}]}}".Replace('\'', '"'));
+            var read = (List<Dictionary<string, object>>)((Dictionary<string, object>)tools.AppDataMapperToolAction("DataMapperTools_GetFormsData", "{\"key\":1,\"action\":\"read\",\"data\":{\"FormConfigId\":1,\"FieldMapTable\":\"z_fact_formfieldMap\",\"FilterOn\":\"1\"}}"))["Data"];
+            Assert.Equal("AA|CC", read.Single(r => (string)r["FieldId"] == "50130")["FieldValue"]);
+
+            // The test form's object view: its result sets, the last one GetErrorInfo's row for the protocol call that lacks arguments.
+            BaseDAL.Execute("INSERT INTO MetaDataFormsOCVMap (fk_FormConfigId, fk_ocvId) VALUES (40001, @o)", new Dictionary<string, object> { { "o", OCVSettingsDAL.InsertOCV("Forms_OCV_Test_Forms", "") } });
+            StoredProcResults ocv = FormsGen2DAL.GetFormOCV(JObject.Parse("{'key':1,'formName':'form40001','userId':1}"), new DTO_User { Id = 1 });
+            Assert.Equal(6, ocv["item0"].Count);
+            Assert.Equal("Forms_SubProc_Protocol", ocv["item4"].Single()["ErrorProcedure"]);
+            Assert.Equal(201, ocv["item4"].Single()["ErrorNumber"]);
         }
 
         [Fact]
@@ -83,6 +102,24 @@ namespace ValtaTo.DataLayer.Tests
             int help = HelpRequestDAL.AddHelpRequest(new DTO_HelpRequest { CreatorId = 40011, Subject = "s40011", Description = "d", CurrTime = DateTime.Now, status = 1, functionalArea = 3, helpRequestGuid = Guid.NewGuid().ToString(), priority = 2, typeOfRequest = 1 }, new DTO_User { Id = 40011 });
             var history = GenericObjectViewerDAL.getObject(columnId, help + "|str")["Ticket History"];
             Assert.StartsWith(" created a help Request on ", Assert.Single(history.Item2)[0].ToString());
+
+            // The report search finds a report by part of its name, or says that none matched.
+            VisualUnitDAL.Create(new DTO_VisualUnit { Name = "J40 revenue report", Description = "d40", ViewerType = VisualUnitViewerType.Chart, UserId = 1, UpdatedByUserId = 1, RefreshInterval = 5, AppGUID = Guid.NewGuid().ToString() });
+            int search = Column("f40040", OCVSettingsDAL.InsertOCV("ReportDetailsObjectFetcher", ""));
+            var found = GenericObjectViewerDAL.getSmartObjectData(search, JObject.Parse("{'name':'40 reven','baseurl':'http://host','userId':1}"))["Search Details for Report"];
+            Assert.Equal(new object[] { "J40 revenue report", "d40" }, Assert.Single(found.Item2).Take(2));
+            Assert.Equal("No Report Found", GenericObjectViewerDAL.getSmartObjectData(search, JObject.Parse("{'name':'zz40','baseurl':'','userId':1}"))["Search Details for Report"].Item2.Single()[0]);
+
+            // FindForm gives the test form's sections, each from its own procedure.
+            var sections = GenericObjectViewerDAL.getObject(Column("f40041", OCVSettingsDAL.InsertOCV("FindForm", "")), "1");
+            Assert.Contains("WidgetName", sections["TestForm Details"].Item1);
+        }
+
+        private static int Column(string name, int ocvId)
+        {
+            BaseDAL.Execute("INSERT INTO MetaDataDrillThruSetColumn (MetaDataDrillThruSetId, FieldName, DisplayOrder, fk_ocvId) VALUES (40001, @name, 1, @ocv)",
+                new Dictionary<string, object> { { "name", name }, { "ocv", ocvId } });
+            return BaseDAL.Query<int>("SELECT Id FROM MetaDataDrillThruSetColumn WHERE FieldName = @name", new Dictionary<string, object> { { "name", name } }).Single();
         }
 
         [Fact]
@@ -146,6 +183,16 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal(3, updated.fk_VacationType);
             Assert.Equal(2, updated.Comments.Count);
             Assert.Null(LeaveManagerDAL.GetLeaveDetails(44999));
+
+            // The slots tool: the days in the range, one column a slot, with the week's spare capacity.
+            BaseDAL.Execute("INSERT INTO z_availableslots VALUES ('2031-01-07', '800-1800', 3), ('2031-01-07', '1000-2000', 1), ('2031-01-08', '800-1800', 2), ('2031-02-01', '800-1800', 9)");
+            BaseDAL.Execute("INSERT INTO z_availweekly10hrshifts (nyear, nWeekno, WeeklySpareCapacity) VALUES (2031, 2, 4)");
+            var slots = (Dictionary<string, object>)new AppDimensionDAL().AppDataMapperToolAction("DataMapperTools_AvailableSlots",
+                "{\"key\":1,\"action\":\"read\",\"userId\":1,\"data\":{\"requesterId\":\"1\",\"startDateTime\":\"2031-01-01\",\"endDateTime\":\"2031-01-31\"}}");
+            var days = (List<Dictionary<string, object>>)slots["Data"];
+            Assert.Equal(new[] { "Shiftdt", "800-1800", "1000-2000", "weekly delta capacity" }, days[0].Keys);
+            Assert.Equal(new object[] { "2031-01-07", 3.0, 1.0, 4.0 }, days[0].Values);
+            Assert.Equal(2, days.Count);
         }
 
         [Fact]

@@ -163,16 +163,31 @@ namespace EntityFrameworkCore.RawSQLExtensions.SqlQuery
 
         public ValtaTo.DataLayer.StoredProcResults toStoredProcResults()
         {
-            var results = new ValtaTo.DataLayer.StoredProcResults();
-            DataSet dataSet = toDataSet();
-            for (int i = 0; i < dataSet.Tables.Count; i++)
+            // Read from the reader itself: a column without a name keeps its empty name, as the
+            // data mapper tools expect; a repeated name gets a number, as in a DataTable.
+            return Run(reader =>
             {
-                results["item" + i] = dataSet.Tables[i].Rows.Cast<DataRow>()
-                    .Select(row => dataSet.Tables[i].Columns.Cast<DataColumn>()
-                        .ToDictionary(column => column.ColumnName, column => row.IsNull(column) ? null : row[column]))
-                    .ToList();
-            }
-            return results;
+                var results = new ValtaTo.DataLayer.StoredProcResults();
+                int index = 0;
+                do
+                {
+                    var rows = new List<Dictionary<string, object>>();
+                    while (reader.Read())
+                    {
+                        var row = new Dictionary<string, object>();
+                        for (int c = 0; c < reader.FieldCount; c++)
+                        {
+                            string name = reader.GetName(c), key = name;
+                            for (int n = 1; row.ContainsKey(key); n++) key = name + n;
+                            row[key] = reader.IsDBNull(c) ? null : reader.GetValue(c);
+                        }
+                        rows.Add(row);
+                    }
+                    results["item" + index++] = rows;
+                }
+                while (reader.NextResult());
+                return results;
+            });
         }
 
         public DataTable ToDataTable()
