@@ -372,7 +372,8 @@ static class Rewriter
         s = Calls(s, "PARSE", a => CastArgs(a[0]));
         s = Calls(s, "CONVERT", a => a.Count >= 2 ? Cast(a.Count > 2 && Regex.IsMatch(a[0], @"^\[?n?(?:var)?char\b", Opt) ? $"standin_datestyle({a[1]}, {a[2]})" : a[1], a[0]) : null);
         s = Calls(s, "TRY_CONVERT", a => a.Count >= 2 ? Cast(a[1], a[0]) : null);
-        s = Calls(s, "OBJECT_ID", a => $"(SELECT id FROM sysobjects WHERE name = standin_objname({a[0]})" + (a.Count > 1 ? $" AND xtype = trim({a[1]}))" : ")"));
+        s = Calls(s, "OBJECT_ID", a => $"coalesce((SELECT id FROM sysobjects WHERE name = standin_objname({a[0]})" + (a.Count > 1 ? $" AND xtype = trim({a[1]}))" : ")")
+            + $", (SELECT -rowid FROM temp.sqlite_master WHERE type = 'table' AND name = standin_objname({a[0]})))"); // tempdb..#t: a temp table, with a negative id
         s = Calls(s, "OBJECT_NAME", a => $"(SELECT name FROM sysobjects WHERE id = {a[0]})");
         s = Calls(s, "OBJECT_SCHEMA_NAME", a => $"(SELECT 'dbo' FROM sys_objects WHERE object_id = {a[0]})");
         s = Calls(s, "DB_ID", a => $"(SELECT database_id FROM sys_databases WHERE name = {(a[0] == "" ? "standin_dbname()" : a[0])})");

@@ -78,6 +78,7 @@ namespace ValtaTo.DataLayer.Tests
             BaseDAL.Execute("INSERT INTO MetaDataFormsOCVMap (fk_FormConfigId, fk_ocvId) VALUES (40001, @o)", new Dictionary<string, object> { { "o", OCVSettingsDAL.InsertOCV("Forms_OCV_Test_Forms", "") } });
             StoredProcResults ocv = FormsGen2DAL.GetFormOCV(JObject.Parse("{'key':1,'formName':'form40001','userId':1}"), new DTO_User { Id = 1 });
             Assert.Equal(6, ocv["item0"].Count);
+            Assert.Equal(5, ocv.Count);
             Assert.Equal("Forms_SubProc_Protocol", ocv["item4"].Single()["ErrorProcedure"]);
             Assert.Equal(201, ocv["item4"].Single()["ErrorNumber"]);
         }
@@ -193,6 +194,10 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal(new[] { "Shiftdt", "800-1800", "1000-2000", "weekly delta capacity" }, days[0].Keys);
             Assert.Equal(new object[] { "2031-01-07", 3.0, 1.0, 4.0 }, days[0].Values);
             Assert.Equal(2, days.Count);
+            // A second call drops the first call's ##returntable before it makes its own; a day of a week without capacity is left out.
+            slots = (Dictionary<string, object>)new AppDimensionDAL().AppDataMapperToolAction("DataMapperTools_AvailableSlots",
+                "{\"key\":1,\"action\":\"read\",\"userId\":1,\"data\":{\"requesterId\":\"1\",\"startDateTime\":\"2031-01-08\",\"endDateTime\":\"2031-03-01\"}}");
+            Assert.Equal("2031-01-08", ((List<Dictionary<string, object>>)slots["Data"]).Single()["Shiftdt"]);
         }
 
         [Fact]
