@@ -351,9 +351,18 @@ sealed class Interpreter
     bool IsText(string name) => types.TryGetValue(name, out var type) ? Regex.IsMatch(type, "char|text|sysname", Opt) : vars.TryGetValue(name, out var v) && v is string;
 
     /// <summary>Runs SQL whose results go to the client; @@ROWCOUNT follows the last statement.</summary>
-    void Emit(string masked)
+    void Emit(string masked) => Forward(Sql(masked));
+
+    void Forward(IEnumerable<Result> results)
     {
-        foreach (var r in Sql(masked)) { Outcome.Results.Add(r); rowcount = r.Count; }
+        foreach (var r in results) { Outcome.Results.Add(r); rowcount = r.Count; }
+    }
+
+    /// <summary>After a called scope ends: its results go to the client, its table variables are dropped.</summary>
+    void EndScope(Interpreter callee)
+    {
+        Forward(callee.Outcome.Results);
+        callee.DropTableVariables();
     }
 
     object Scalar(string masked)
@@ -793,9 +802,8 @@ sealed class Interpreter
         try { callee.RunRoutine(name, r, given); }
         finally
         {
-            foreach (var res in callee.Outcome.Results) { Outcome.Results.Add(res); rowcount = res.Count; }
-            // the procedure's table variables and its #tables end with it
-            callee.DropTableVariables();
+            EndScope(callee);
+            // the procedure's #tables end with it too
             foreach (var tmp in TempTables().Except(before)) Engine.Exec($"DROP TABLE IF EXISTS temp.\"{tmp}\"");
         }
     }
@@ -827,11 +835,7 @@ sealed class Interpreter
         }
         try { callee.Run(new Script(sql)); }
         catch (ReturnSignal) { }
-        finally
-        {
-            foreach (var res in callee.Outcome.Results) { Outcome.Results.Add(res); rowcount = res.Count; }
-            callee.DropTableVariables();
-        }
+        finally { EndScope(callee); }
         foreach (var (inner, outer) in outputs) vars[outer] = callee.vars[inner];
     }
 

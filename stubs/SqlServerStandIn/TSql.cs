@@ -509,10 +509,7 @@ static class Rewriter
     {
         for (Match m = ValuesOpen.Match(s); m.Success; m = ValuesOpen.Match(s, m.Index + 1))
         {
-            int depth = 0, close = -1;
-            for (int j = m.Index; j < s.Length && close < 0; j++)
-                if (s[j] == '(') depth++;
-                else if (s[j] == ')' && --depth == 0) close = j;
+            int close = Close(s, m.Index);
             var named = close < 0 ? Match.Empty : ColumnList.Match(s[(close + 1)..]);
             if (!named.Success) continue;
             var cols = named.Groups[2].Value.Split(',').Select((c, i) => $"column{i + 1} AS {c.Trim()}");
@@ -561,13 +558,7 @@ static class Rewriter
     }
 
     /// <summary>The index of the ')' that closes the '(' at open, or -1.</summary>
-    static int Close(string s, int open)
-    {
-        for (int j = open, depth = 0; j < s.Length; j++)
-            if (s[j] == '(') depth++;
-            else if (s[j] == ')' && --depth == 0) return j;
-        return -1;
-    }
+    static int Close(string s, int open) => Parens(s, open).Close;
 
     /// <summary>The index of the first match of word (a \G pattern) outside parentheses in s[from..], or -1.</summary>
     static int TopLevel(string s, int from, Regex word)
