@@ -456,6 +456,9 @@ sealed class Interpreter
             case "UPDATE":
                 if (UpdateFrom(from, to) is string update) { Emit(update); return; }
                 break;
+            case "DELETE":
+                if (DeleteFrom(from, to) is string delete) { Emit(delete); return; }
+                break;
             case "SELECT":
                 int first = sc.Up(from + 1) == "DISTINCT" ? from + 2 : from + 1;
                 if (to - first > 1 && t[first].Kind == TokKind.Var && t[first + 1].Text is "=" or "+=") { SelectAssign(first - 1, to, first > from + 1); return; }
@@ -936,14 +939,39 @@ sealed class Interpreter
             });
             return $"UPDATE {table} AS [{alias}] SET {string.Join(", ", values)} WHERE EXISTS (SELECT 1 FROM {src}{(where > 0 ? " WHERE " + sc.Text(where + 1, to) : "")})";
         }
-        int join = sc.Up(srcEnd) == "INNER" ? srcEnd + 1 : srcEnd;
-        int on = sc.FindWord(join, to, "ON");
-        if (on < 0) return null;
-        int condEnd = on + 1;
-        while (condEnd < to && sc.Up(condEnd) is not ("JOIN" or "INNER" or "LEFT" or "WHERE" or "CROSS")) condEnd++;
-        string cond = sc.Text(on + 1, condEnd);
-        string tail = where > 0 ? sc.Text(condEnd, where) + $" WHERE ({cond}) AND ({sc.Text(where + 1, to)})" : sc.Text(condEnd, to) + $" WHERE {cond}";
-        return $"{head} FROM {sc.Text(join + 1, on)} {tail}";
+        // SQLite's FROM cannot name the target: each inner join's ON goes to the WHERE
+        int end = where > 0 ? where : to, at = srcEnd;
+        var tables = new List<string>();
+        var conds = new List<string>();
+        while (sc.Up(at) is "JOIN" or "INNER")
+        {
+            int join = sc.Up(at) == "INNER" ? at + 1 : at, on = sc.FindWord(join, end, "ON");
+            if (on < 0) return null;
+            for (at = on + 1; at < end && sc.Up(at) is not ("JOIN" or "INNER" or "LEFT" or "CROSS"); at++) { }
+            tables.Add(sc.Text(join + 1, on));
+            conds.Add($"({sc.Text(on + 1, at)})");
+        }
+        if (where > 0) conds.Add($"({sc.Text(where + 1, to)})");
+        return $"{head} FROM {string.Join(", ", tables)} {sc.Text(at, end)} WHERE {string.Join(" AND ", conds)}";
+    }
+
+    /// <summary>
+    /// DELETE [TOP (n)] FROM T FROM T a JOIN ... [WHERE ...] becomes SQLite's
+    /// DELETE FROM T WHERE rowid IN (SELECT [TOP (n)] a.rowid FROM T a JOIN ... [WHERE ...]).
+    /// </summary>
+    string DeleteFrom(int from, int to)
+    {
+        int first = sc.FindWord(from + 1, to, "FROM"), second = first < 0 ? -1 : sc.FindWord(first + 1, to, "FROM");
+        if (second < 0) return null;
+        string target = sc.Text(first + 1, second), alias = target;
+        for (int k = second + 1; k < to - 1; k++)
+            if (Engine.BareName(sc.Toks[k].Text).Equals(Engine.BareName(target), StringComparison.OrdinalIgnoreCase))
+            {
+                int a = sc.Up(k + 1) == "AS" ? k + 2 : k + 1;
+                if (a < to && sc.Toks[a].Kind is TokKind.Word or TokKind.Ident && sc.Up(a) is not ("JOIN" or "INNER" or "LEFT" or "CROSS" or "WHERE")) alias = sc.Toks[a].Text;
+                break;
+            }
+        return $"DELETE FROM {target} WHERE rowid IN (SELECT {sc.Text(from + 1, first)} {alias}.rowid FROM {sc.Text(second + 1, to)})";
     }
 
     /// <summary>

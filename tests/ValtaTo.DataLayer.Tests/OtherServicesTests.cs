@@ -138,6 +138,15 @@ namespace ValtaTo.DataLayer.Tests
             DataSet integrity = tools.RunAdminProcedure("AdminTools_ReferentialIntegrity", new List<DTO_AdminToolParam> { new DTO_AdminToolParam { Value = "0", _DataType = "int" } });
             Assert.Equal(7, integrity.Tables.Count);
             Assert.Equal("All fk_columns are present and no Discrepancies Found", integrity.Tables[0].Rows[0]["Message"]);
+
+            // Fix mode (1) deletes a table entered twice down to one entry and ends with its message.
+            BaseDAL.Execute("INSERT INTO MetaDataTable (TableName, PrimaryKeyName, AliasName, TableType) VALUES ('z_d_pick', '_key', 'dpk', 'Dimension'), ('z_d_pick', '_key', 'dpk', 'Dimension')");
+            DataSet fix = tools.RunAdminProcedure("AdminTools_ReferentialIntegrity", new List<DTO_AdminToolParam> { new DTO_AdminToolParam { Value = "1", _DataType = "int" } });
+            Assert.Equal("z_d_pick", fix.Tables[1].Rows[0]["TableName"]);
+            Assert.Equal("MetaData Fks have been Updated Successfully", fix.Tables[fix.Tables.Count - 1].Rows[0]["Message"]);
+            Assert.Equal(1, BaseDAL.Query<int>("SELECT COUNT(*) FROM MetaDataTable WHERE TableName = 'z_d_pick'").Single());
+            integrity = tools.RunAdminProcedure("AdminTools_ReferentialIntegrity", new List<DTO_AdminToolParam> { new DTO_AdminToolParam { Value = "0", _DataType = "int" } });
+            Assert.Equal("No Duplicate table entries Found in MetadataTable", integrity.Tables[2].Rows[0]["Message"]);
         }
 
         [Fact]
