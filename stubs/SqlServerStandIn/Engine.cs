@@ -947,12 +947,20 @@ sealed class Interpreter
         {
             int join = sc.Up(at) == "INNER" ? at + 1 : at, on = sc.FindWord(join, end, "ON");
             if (on < 0) return null;
-            for (at = on + 1; at < end && sc.Up(at) is not ("JOIN" or "INNER" or "LEFT" or "CROSS"); at++) { }
+            at = OnEnd(on, end);
             tables.Add(sc.Text(join + 1, on));
             conds.Add($"({sc.Text(on + 1, at)})");
         }
         if (where > 0) conds.Add($"({sc.Text(where + 1, to)})");
         return $"{head} FROM {string.Join(", ", tables)} {sc.Text(at, end)} WHERE {string.Join(" AND ", conds)}";
+    }
+
+    /// <summary>Where a join's ON condition, begun at token on, ends: at the next join or at end.</summary>
+    int OnEnd(int on, int end)
+    {
+        int k = on + 1;
+        while (k < end && sc.Up(k) is not ("JOIN" or "INNER" or "LEFT" or "CROSS")) k++;
+        return k;
     }
 
     /// <summary>
@@ -986,8 +994,7 @@ sealed class Interpreter
         {
             int on = sc.Up(j) == "JOIN" ? sc.FindWord(j, end, "ON") : -1;
             if (on < 0 || !Engine.BareName(sc.Toks[on - 1].Text).Equals(target, StringComparison.OrdinalIgnoreCase)) continue;
-            int condEnd = on + 1, start = sc.Up(j - 1) == "INNER" ? j - 1 : j;
-            while (condEnd < end && sc.Up(condEnd) is not ("JOIN" or "INNER" or "LEFT" or "CROSS")) condEnd++;
+            int condEnd = OnEnd(on, end), start = sc.Up(j - 1) == "INNER" ? j - 1 : j;
             bool aliased = on - j > 2 && sc.Toks[on - 2].Text != ".";
             string table = sc.Text(j + 1, aliased ? (sc.Up(on - 2) == "AS" ? on - 2 : on - 1) : on);
             return $"UPDATE {table} AS [{target}] SET {sets} FROM {sc.Text(fromKw + 1, start)} {sc.Text(condEnd, end)} WHERE ({sc.Text(on + 1, condEnd)})"
