@@ -42,8 +42,8 @@ namespace ValtaTo.DataLayer
         }
 
         /// <summary>
-        /// Writes all entries in a single multi-row INSERT, so one failing row fails the whole
-        /// batch.
+        /// Writes entries in multi-row INSERTs of up to maxRowsPerInsert rows each, so one failing
+        /// row fails its whole batch.
         /// </summary>
         public static async Task AddActivity(List<DTO_ActivityAudit> activity, string deploymentversion)
         {
@@ -52,6 +52,8 @@ namespace ValtaTo.DataLayer
             var sql = @"INSERT INTO Activity (UserId, SessionId, IPAddress, AuditedOn, fk_Activity, ActivityMessage, Dur_millis, DeploymentVersion) 
                                         VALUES  ";
 
+            // The server accepts at most 2100 parameters per command: seven per row plus one shared.
+            const int maxRowsPerInsert = (2100 - 1) / 7;
             int i = 0;
             foreach (var x in activity)
             {
@@ -73,14 +75,24 @@ namespace ValtaTo.DataLayer
                 sqlParams[$"ActivityMessage{i}"] = x.ActivityMessage ?? string.Empty;
                 sqlParams[$"Dur_millis{i}"] = x.ApiActiveTime;
                 i++;
+                if (i == maxRowsPerInsert)
+                {
+                    sqlParams["DeploymentVersion"] = deploymentversion ?? string.Empty;
+                    var batchSql = sql + paramsStr;
+                    var batchParams = sqlParams;
+                    await Task<int>.Run(() => ExecuteAndReturnIdentity(batchSql, batchParams));
+                    paramsStr = string.Empty;
+                    sqlParams = new Dictionary<string, object?>();
+                    i = 0;
+                }
             }
             sqlParams["DeploymentVersion"] = deploymentversion ?? string.Empty;
 
             sql += paramsStr;
 
-            // An empty list leaves "VALUES" with no rows, which is invalid SQL, so nothing is
+            // No remaining rows leaves "VALUES" with no rows, which is invalid SQL, so nothing is
             // sent.
-            if (activity.Count > 0)
+            if (!string.IsNullOrEmpty(paramsStr))
             {
                 // The synchronous call runs on the thread pool. No SELECT follows the insert, so
                 // the returned value carries no identity.
