@@ -310,6 +310,7 @@ FROM
            Id
     FROM BusinessParameters
     WHERE ValidUntil IS NOT NULL
+    AND Available = 'Y'
 ) t;";
 
             // Rows are copied into new DTOs field by field. An empty or null result gives an empty
