@@ -45,7 +45,7 @@ namespace ValtaTo.DataLayer
 		{
 			try
 			{
-				string SQLString = @"UPDATE Device SET RegisteredTo=@RegisteredTo WHERE DeviceId=@DeviceId
+				string SQLString = @"UPDATE Device SET RegisteredTo=@RegisteredTo, GcmId=@GcmId, AppVersion=@AppVersion WHERE DeviceId=@DeviceId
 
                             IF @@ROWCOUNT = 0
                             INSERT INTO Device (DeviceId, DeviceType, RegisteredTo, GcmId, AppVersion) VALUES (@DeviceId, @DeviceType, @RegisteredTo, @GcmId, @AppVersion)";

@@ -190,10 +190,12 @@ namespace ValtaTo.DataLayer.Tests
             var device = new DTO_Device { DeviceId = "j5device-10070", DeviceType = 2, RegisteredTo = 10070, GcmId = "gcm", AppVersion = "1.0" };
             Assert.True(DeviceDAL.RegisterDevice(device));
             device.RegisteredTo = 10071;
+            device.GcmId = "gcm2";
+            device.AppVersion = "1.1";
             Assert.True(DeviceDAL.RegisterDevice(device));
 
             DTO_Device stored = DeviceDAL.GetDeviceByDeviceId("j5device-10070");
-            Assert.Equal((10071, 2, "gcm", "1.0"), (stored.RegisteredTo, stored.DeviceType, stored.GcmId, stored.AppVersion));
+            Assert.Equal((10071, 2, "gcm2", "1.1"), (stored.RegisteredTo, stored.DeviceType, stored.GcmId, stored.AppVersion));
             Assert.Empty(DeviceDAL.getDevicesForUser(10070));
             Assert.True(DeviceDAL.IsDeviceRegisteredToUser("j5device-10070", 10071));
             Assert.False(DeviceDAL.IsDeviceRegisteredToUser("j5device-10070", 10070));
