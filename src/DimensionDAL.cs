@@ -12,6 +12,7 @@ namespace ValtaTo.DataLayer
 	public class DimensionDAL : BaseDAL
 	{
 		protected static Dictionary<String, DataTable> dimensionlist;
+		private static readonly object dimensionlistLock = new object();
 
 		public static Boolean Initialize(string initcontext)
 		{
@@ -23,7 +24,11 @@ namespace ValtaTo.DataLayer
 		protected static DataTable GetCacheDimensions(string dimName)
 		{
 			DataTable dt = null;
-			bool found = dimensionlist.TryGetValue(dimName.ToUpper(), out dt);
+			bool found;
+			lock (dimensionlistLock)
+			{
+				found = dimensionlist.TryGetValue(dimName.ToUpper(), out dt);
+			}
 			if (found)
 			{
 				return dt;
@@ -49,8 +54,11 @@ namespace ValtaTo.DataLayer
 							SelectStatmentLabel += tablename;
 							SelectStatmentLabel += FilterSQL != "" ? " where " + FilterSQL : "";
 							DataSet dimds = BaseDAL.Query(SelectStatmentLabel);
-							dimensionlist[name.ToUpper()] = dimds.Tables[0];
-							return dimensionlist[name.ToUpper()];
+							lock (dimensionlistLock)
+							{
+								dimensionlist[name.ToUpper()] = dimds.Tables[0];
+								return dimensionlist[name.ToUpper()];
+							}
 						}
 						catch (Exception ex)
 						{
