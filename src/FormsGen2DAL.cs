@@ -790,7 +790,7 @@ where not exists(select * from dbo.z_sys_bootstrap_tester where data.FormName=db
 		                DECLARE @FactTableJoinKey varchar(48);
 		                DECLARE @PrimaryKeyName varchar(48);
 
-		                DECLARE @SqlFilter varchar(48);
+		                DECLARE @SqlFilter nvarchar(1024);
 		                DECLARE @FactTableName_PK varchar(48);
 
 		                Declare @sql nvarchar(max)
@@ -798,7 +798,7 @@ where not exists(select * from dbo.z_sys_bootstrap_tester where data.FormName=db
 						Declare @FilterOnNew int = (Select max(_bigkey) from z_sys_bootstrap_tester)
 
 		                declare @and varchar(8)
-		                DECLARE load_cursor CURSOR FOR 
+		                DECLARE load_cursor CURSOR LOCAL FOR 
 		                select FieldKey, DataType, FieldName, TableType, AliasName, ColumnName, TableName, FactTableName, FactTableJoinKey, PrimaryKeyName, SQLFilter,FactTableName_PK from #tmp_Metadata tpm
 
 		                OPEN load_cursor 
@@ -815,8 +815,8 @@ where not exists(select * from dbo.z_sys_bootstrap_tester where data.FormName=db
 		                declare @FieldValue1 table(FieldValue nvarchar(MAX))
 
 
-						set @FactColumnName = case when @DataType='HLDate' then ('CONVERT(varchar,FORMAT ('+@AliasName+'.'+@ColumnName+',''yyyy-MM-dd hh:mm:ss tt''))' ) 
-													when @ColumnName = 'val1_timeonly' and @DataType='HLDate' then ('CONVERT(varchar(5),'+@AliasName+'.'+@ColumnName+',127)')	
+						set @FactColumnName = case when @ColumnName = 'val1_timeonly' and @DataType='HLDate' then ('CONVERT(varchar(5),'+@AliasName+'.'+@ColumnName+',127)')	
+													when @DataType='HLDate' then ('CONVERT(varchar,FORMAT ('+@AliasName+'.'+@ColumnName+',''yyyy-MM-dd hh:mm:ss tt''))' ) 
 													else 'CONVERT(varchar,'+@AliasName+'.'+@ColumnName+')' end
 	--					set @FactColumnName = case when @DataType='HLNumber' then ('CONVERT(varchar,FORMAT ('+@AliasName+'.'+@ColumnName+',''hh:mm''))' ) else 'CONVERT(varchar,'+@AliasName+'.'+@ColumnName+')' end
 						
@@ -829,7 +829,7 @@ where not exists(select * from dbo.z_sys_bootstrap_tester where data.FormName=db
 
 
 						--select @sql   FOR XML PATH(''), TYPE).value('.', 'VARCHAR(MAX)'),1,1,'')
-		                set @dimsql = N'SELECT @FieldValue=STUFF(('+'SELECT distinct ''|''+'+@AliasName+'.'+@ColumnName+' FROM '+@TableName+' '+@AliasName+' WHERE '+ISNULL(@SqlFilter,'') +@and + @AliasName + '.'+'Available = 1' +' And ' +@AliasName  + '.' +@PrimaryKeyName+' IN (SELECT keyValue from  '+@FieldMapTable+'  MDFFM where MDFFM.fk_ObjectLocator='+@FilterOn+'And MDFFM.metaDataId='+@FieldKey+')FOR XML PATH(''''), TYPE).value(''.'', ''VARCHAR(MAX)''),1,1,'''')'
+		                set @dimsql = N'SELECT @FieldValue=STUFF(('+'SELECT distinct ''|''+'+@AliasName+'.'+@ColumnName+' FROM '+@TableName+' '+@AliasName+' WHERE '+ISNULL(@SqlFilter,'') +@and + @AliasName + '.'+'Available = 1' +' And ' +@AliasName  + '.' +@PrimaryKeyName+' IN (SELECT keyValue from  '+QUOTENAME(@FieldMapTable)+'  MDFFM where MDFFM.fk_ObjectLocator=@FilterOn And MDFFM.metaDataId='+@FieldKey+')FOR XML PATH(''''), TYPE).value(''.'', ''VARCHAR(MAX)''),1,1,'''')'
 		
 
 		                set @sql = case when @TableType != 'dimension' OR @FactTableName != @TableName then @sql else @dimsql END;
@@ -838,7 +838,7 @@ where not exists(select * from dbo.z_sys_bootstrap_tester where data.FormName=db
 
 						--select @sql,@tableType
 
-		                EXEC sp_executesql @sql,N'@FieldValue nvarchar(MAX) OUTPUT',@FieldValue=@FieldValue OUT
+		                EXEC sp_executesql @sql,N'@FieldValue nvarchar(MAX) OUTPUT, @FilterOn varchar(48)',@FieldValue=@FieldValue OUT, @FilterOn=@FilterOn
 		                --print @sql;
 		
 		                --exec (@sql)
@@ -932,8 +932,8 @@ where not exists(select * from dbo.z_sys_bootstrap_tester where data.FormName=db
 	                            if LOWER(@action) = 'post'
 	
 		                            BEGIN	
-			                            SET @deletesql= N'Delete from '+@FieldMapTable+' where fk_ObjectLocator='+@FilterOn+' AND deleted=0'	
-			                            exec(@deletesql)
+			                            SET @deletesql= N'Delete from '+QUOTENAME(@FieldMapTable)+' where fk_ObjectLocator=@FilterOn AND deleted=0'	
+			                            exec sp_executesql @deletesql, N'@FilterOn varchar(48)', @FilterOn=@FilterOn
 	                            --		print @deletesql --vvv
 
                             /* To update the z_sys_bootstrap_tester in SCD Type 2 for QA forms testing */
@@ -997,7 +997,7 @@ where not exists(select * from dbo.z_sys_bootstrap_tester where data.FormName=db
 	                                    DECLARE @FactTableName varchar(48);
 	                                    DECLARE @FactTableJoinKey varchar(48);
 	                                    DECLARE @PrimaryKeyName varchar(48);
-	                                    DECLARE @SqlFilter varchar(48);
+	                                    DECLARE @SqlFilter nvarchar(1024);
 	                                    DECLARE @FactTableName_PK varchar(48);
 	                                    Declare @dimsql nvarchar(max)
 	                                    Declare @selectsql nvarchar(max)
@@ -1005,7 +1005,7 @@ where not exists(select * from dbo.z_sys_bootstrap_tester where data.FormName=db
 	                                    Declare @returnedId int
 	                                    declare @and varchar(8)
 	                                    declare @val  int
-	                                    DECLARE load_cursor CURSOR FOR 
+	                                    DECLARE load_cursor CURSOR LOCAL FOR 
 	
 	                                    select FieldKey,DataType, FieldName, TableType, AliasName, ColumnName, TableName, FactTableName, FactTableJoinKey, PrimaryKeyName, SQLFilter,FactTableName_PK,Fval,UserId from #tmp_Metadata tpm
 	
@@ -1023,11 +1023,11 @@ where not exists(select * from dbo.z_sys_bootstrap_tester where data.FormName=db
 	                                                    ' WHERE '+@AliasName+ '.' + @ColumnName +'='''+@fieldValue+''' '+
                                                           ' And filteralias.' + @FactTableName_PK+'='''+@FilterOn+''
 	
-	                                    set @dimsql = N'SELECT @FieldValues='+@AliasName+'.'+@PrimaryKeyName+' FROM '+@TableName+' '+@AliasName+' WHERE '+ISNULL(@SqlFilter,'') +@and + +@AliasName+ '.' + @ColumnName +'='''+@FVal+''' AND '+@AliasName + '.'+'Available = 1 '
+	                                    set @dimsql = N'SELECT @FieldValues='+@AliasName+'.'+@PrimaryKeyName+' FROM '+@TableName+' '+@AliasName+' WHERE '+ISNULL(@SqlFilter,'') +@and + +@AliasName+ '.' + @ColumnName +'=@FVal AND '+@AliasName + '.'+'Available = 1 '
 	
 	                                    set @selectsql = case when @TableType != 'dimension' OR @FactTableName != @TableName then @sql else @dimsql END;
 	
-	                                    EXEC sp_executesql @selectsql ,N'@FieldValues NVARCHAR(MAX) OUTPUT',@FieldValue out
+	                                    EXEC sp_executesql @selectsql ,N'@FieldValues NVARCHAR(MAX) OUTPUT, @FVal NVARCHAR(MAX)',@FieldValue out, @FVal
 	                            --		print @selectsql --vvv
 	
 	                                    if @TableType != 'dimension' OR @FactTableName != @TableName
@@ -1062,7 +1062,7 @@ where not exists(select * from dbo.z_sys_bootstrap_tester where data.FormName=db
 		                                        VALUES
 		                                             (@FVal, Hashbytes('MD5',@FVal), @FVal, null, null, 1, -1)
 				                                        SET @fieldValue= SCOPE_IDENTITY()
-				                                Update z_dim_Forms_Text set ETLOutputKey=@fieldValue where _key=@returnedId
+				                                Update z_dim_Forms_Text set ETLOutputKey=@fieldValue where _key=@fieldValue
 				                            END
 	
 		                             END
@@ -1387,7 +1387,7 @@ where not exists(select * from dbo.z_sys_bootstrap_tester where data.FormName=db
                                 ---------------------------------------------------------------------------------
                                 -- Protocol As Status
                                 ---------------------------------------------------------------------------------
-                                EXEC [dbo].[Forms_SubProc_Protocol] @key, 'Test_Form', 1
+                                EXEC [dbo].[Forms_SubProc_Protocol] @patientkey = NULL, @key = @key, @formName = 'Test_Form', @formId = 1
 
                                 ---------------------------------------------------------------------------------
                                 -- WorkFlow Table Section Layout - Table - center

@@ -74,13 +74,12 @@ namespace ValtaTo.DataLayer.Tests
             var read = (List<Dictionary<string, object>>)((Dictionary<string, object>)tools.AppDataMapperToolAction("DataMapperTools_GetFormsData", "{\"key\":1,\"action\":\"read\",\"data\":{\"FormConfigId\":1,\"FieldMapTable\":\"z_fact_formfieldMap\",\"FilterOn\":\"1\"}}"))["Data"];
             Assert.Equal("AA|CC", read.Single(r => (string)r["FieldId"] == "50130")["FieldValue"]);
 
-            // The test form's object view: its result sets, the last one GetErrorInfo's row for the protocol call that lacks arguments.
+            // The test form's object view: its result sets; the protocol call runs to its own error row (no start makes z_dim_PatientFlowList), then the workflow and buttons sets follow.
             BaseDAL.Execute("INSERT INTO MetaDataFormsOCVMap (fk_FormConfigId, fk_ocvId) VALUES (40001, @o)", new Dictionary<string, object> { { "o", OCVSettingsDAL.InsertOCV("Forms_OCV_Test_Forms", "") } });
             StoredProcResults ocv = FormsGen2DAL.GetFormOCV(JObject.Parse("{'key':1,'formName':'form40001','userId':1}"), new DTO_User { Id = 1 });
             Assert.Equal(6, ocv["item0"].Count);
-            Assert.Equal(5, ocv.Count);
-            Assert.Equal("Forms_SubProc_Protocol", ocv["item4"].Single()["ErrorProcedure"]);
-            Assert.Equal(201, ocv["item4"].Single()["ErrorNumber"]);
+            Assert.Equal(7, ocv.Count);
+            Assert.Contains("z_dim_PatientFlowList", (string)ocv["item4"].Single()["ErrorMessage"]);
         }
 
         [Fact]
