@@ -26,8 +26,11 @@ public class FoundationsContext : DbContext
 
     protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
     {
-        // Runs on every configuration, so options passed to the other constructor are configured
-        // again with this field's value.
-        optionsBuilder.UseSqlServer(connectionString);
+        // Runs on every configuration; options already configured through the other constructor
+        // are left as they are.
+        if (!optionsBuilder.IsConfigured)
+        {
+            optionsBuilder.UseSqlServer(connectionString);
+        }
     }
 }
