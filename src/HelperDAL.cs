@@ -113,9 +113,9 @@ namespace ValtaTo.DataLayer
         {
             int pos = original.IndexOf(findString);
 
-            if (pos > 0 && pos + 1 < original.Length)
+            if (pos >= 0 && pos + findString.Length < original.Length)
             {
-                return original.Substring(pos + 1);
+                return original.Substring(pos + findString.Length);
             }
 
             return original;

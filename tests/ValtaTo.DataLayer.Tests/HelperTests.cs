@@ -19,7 +19,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal("", HelperDAL.SuffixComma(""));
             Assert.Equal(",", HelperDAL.SuffixComma("a"));
             Assert.Equal("b.c", HelperDAL.RightOf("a.b.c", "."));
-            Assert.Equal(".abc", HelperDAL.RightOf(".abc", "."));
+            Assert.Equal("abc", HelperDAL.RightOf(".abc", "."));
         }
 
         [Fact]
