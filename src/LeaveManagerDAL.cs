@@ -436,7 +436,7 @@ namespace ValtaTo.DataLayer
             {
                 // The update procedure adds a vacationhold column to providerdutyschedule when it
                 // is missing. It then sets vacationhold on the provider's non-holiday shifts in
-                // the range, to 1 when lmsaction is 1 and to 7 otherwise. Last, it reruns
+                // the range, to 1 when lmsaction is 1 and to 0 otherwise. Last, it reruns
                 // lms_calculateAvailableSlots so the slot figures reflect the change.
                 string p5 = @"CREATE PROCEDURE [dbo].[DataMapperTools_LMSShiftsupdate] 
 	                @payLoad nvarchar(MAX)
@@ -488,7 +488,7 @@ namespace ValtaTo.DataLayer
 					end
 
 					update pds
-					set vacationhold = case when @lmsaction = 1 then 1 else 7 end
+					set vacationhold = case when @lmsaction = 1 then 1 else 0 end
 						from hl_va_data..providerdutyschedule pds 
 						where ProviderKey = @providerId
 										and DutyStartDateTime between CONVERT(datetime, @startDateTime) and CONVERT(datetime, @endDateTime) and holiday = 0
