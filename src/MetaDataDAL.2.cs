@@ -40,14 +40,14 @@ namespace ValtaTo.DataLayer
                 SchemaInitDAL.check_create_table("MetaDataTimeline", sql);
 
                 sql = @"INSERT [dbo].[MetaDataTimeline] ([_id], [timeline_column], [timeline_table], [FriendlyName], [join_table], [join_key], [timestamp_column], [join_table_friendlyName], [timeline_chart_type])";
-                sql += @" VALUES (1, N'val_maxHR', N'Exam_CQI', N'HR', NULL, NULL, N'ts_start', NULL, N'Series');";
-                sql += @" VALUES (2, N'val_maxRR', N'Exam_CQI', N'RR', NULL, NULL, N'ts_start', NULL, N'Series');";
-                sql += @" VALUES (3, N'val_maxSpO2', N'Exam_CQI', N'SPO2', NULL, NULL, N'ts_start', NULL, N'Series');";
-                sql += @" VALUES (4, N'fk_procedurename', N'fact_performedprocedures', N'Procedure', N'dim_procedurename', N'_key', N'_ts_when', N'FriendlyName', N'Label');";
-                sql += @" VALUES (5, N'fk_med_name', N'fact_meds', N'Meds', N'dim_medication', N'_key', N'ts_when', N'FriendlyName', N'Label')";
-                sql += @" VALUES (6, N'val_maxsystolic', N'Exam_CQI', N'BP Systolic', NULL, NULL, N'ts_start', NULL, N'Series');";
-                sql += @" VALUES (7, N'val_maxsystolic_maxdiastolic', N'Exam_CQI', N'BP Diastolic', NULL, NULL, N'ts_start', NULL, N'Series');";
-                sql += @" VALUES (8, N'fk_case', N'fact_workflow', N'Patient Workflow', N'Exam_CQI', N'ExamKey', N'ts_when', N'anumber', N'Scatter')";
+                sql += @" VALUES (1, N'val_maxHR', N'Exam_CQI', N'HR', NULL, NULL, N'ts_start', NULL, N'Series'),";
+                sql += @" (2, N'val_maxRR', N'Exam_CQI', N'RR', NULL, NULL, N'ts_start', NULL, N'Series'),";
+                sql += @" (3, N'val_maxSpO2', N'Exam_CQI', N'SPO2', NULL, NULL, N'ts_start', NULL, N'Series'),";
+                sql += @" (4, N'fk_procedurename', N'fact_performedprocedures', N'Procedure', N'dim_procedurename', N'_key', N'_ts_when', N'FriendlyName', N'Label'),";
+                sql += @" (5, N'fk_med_name', N'fact_meds', N'Meds', N'dim_medication', N'_key', N'ts_when', N'FriendlyName', N'Label'),";
+                sql += @" (6, N'val_maxsystolic', N'Exam_CQI', N'BP Systolic', NULL, NULL, N'ts_start', NULL, N'Series'),";
+                sql += @" (7, N'val_maxsystolic_maxdiastolic', N'Exam_CQI', N'BP Diastolic', NULL, NULL, N'ts_start', NULL, N'Series'),";
+                sql += @" (8, N'fk_case', N'fact_workflow', N'Patient Workflow', N'Exam_CQI', N'ExamKey', N'ts_when', N'anumber', N'Scatter')";
 
                 // The seed rows are keyed on the val_maxHR row. If that row is present, no seed
                 // row is inserted, so adding a new VALUES line here does not reach databases that
@@ -175,7 +175,7 @@ namespace ValtaTo.DataLayer
 	                        SELECT @table=z.timeline_table from MetaDataTimeline z where z.timeline_chart_type='Scatter'
 
 	
-	                        select @join_table = z.join_table,@timeline_key = z.timeline_column, @join_key = z.join_key,@friendlyName = z.join_key
+	                        select @join_table = z.join_table,@timeline_key = z.timeline_column, @join_key = z.join_key,@friendlyName = z.join_table_friendlyName
 		                        ,@timestamp = timestamp_column from MetaDataTimeline z where timeline_table = @table
 							
 							IF (OBJECT_ID('dbo.'+@join_table) & OBJECT_ID('dbo.'+@table))  IS NOT NULL
