@@ -108,7 +108,7 @@ namespace ValtaTo.DataLayer
             // label is "7+ to 14 days". Null reads 'Unknown', matching the '-99999' group below.
             dto.SqlColumnName = @"case
                        when ([AliasName1].[[ColumnName1]] is null) then 'Unknown'
-			           when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR(([AliasName1].[[ColumnName1]] / -1 * (60 * 60 * 24)))) / 7 ) * 7)+7 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]]/  (60 * 60 * 24)))) / 7 ) *7   as varchar(12)) + ' days'
+			           when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR(([AliasName1].[[ColumnName1]] / (-1 * (60 * 60 * 24))))) / 7 ) * 7)+7 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]]/  (60 * 60 * 24)))) / 7 ) *7   as varchar(12)) + ' days'
                        else cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 7 ) * 7  as varchar(12)) + '+ to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 7 ) *7 +7 as varchar(12)) + ' days' end ";
             // Null and the far ranges map to the fixed strings '-99999' and '99999'. Other values
             // give the start day of the 7-day step, e.g. 1,000,000 seconds gives "7".
@@ -126,7 +126,7 @@ namespace ValtaTo.DataLayer
             dto.FieldNameSuffix = "";
             dto.SqlColumnName = @"case
                        when ([AliasName1].[[ColumnName1]] is null) then 'Unknown'
-			           when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR(([AliasName1].[[ColumnName1]] / -1 * (60 * 60 * 24)))) / 14 ) * 14)+14 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]]/  (60 * 60 * 24)))) / 14 ) *14   as varchar(12)) + ' days'
+			           when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR(([AliasName1].[[ColumnName1]] / (-1 * (60 * 60 * 24))))) / 14 ) * 14)+14 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]]/  (60 * 60 * 24)))) / 14 ) *14   as varchar(12)) + ' days'
                        else cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 14 ) * 14  as varchar(12)) + '+ to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 14 ) *14 +14 as varchar(12)) + ' days' end ";
             dto.SqlGroupNumber = @" case
                                         when([AliasName1].[[ColumnName1]] is null) then '-99999'
@@ -142,7 +142,7 @@ namespace ValtaTo.DataLayer
             dto.FieldNameSuffix = "";
             dto.SqlColumnName = @"case
                     when ([AliasName1].[[ColumnName1]] is null) then 'Unknown'
-			        when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR([AliasName1].[[ColumnName1]]/ -1 * (60 * 60 * 24)))) / 30 ) *30 +30 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 30 ) * 30  as varchar(12)) + ' days'
+			        when [AliasName1].[[ColumnName1]] < 0 then '-'+ cast ((((FLOOR([AliasName1].[[ColumnName1]]/ (-1 * (60 * 60 * 24))))) / 30 ) *30 +30 as varchar(12)) + ' to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 30 ) * 30  as varchar(12)) + ' days'
                     else cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 30 ) * 30  as varchar(12)) + '+ to ' + cast ((((FLOOR([AliasName1].[[ColumnName1]] / (60 * 60 * 24)))) / 30 ) *30 +30 as varchar(12)) + ' days' end ";
             dto.SqlGroupNumber = @" case
                                         when([AliasName1].[[ColumnName1]] is null) then '-99999'
@@ -288,9 +288,9 @@ namespace ValtaTo.DataLayer
             dto.SqlColumnName = "'GQ' + " +
                 /* Govt quarters start at Q4 of previous year */
                 "cast((DATEPART(qq,[AliasName1].[[ColumnName1]]) % 4) + 1  as varchar)";
-            // The label repeats every year, but the group counts quarters since 1900, so Q1 of two
-            // different years stays in two groups under the same text.
-            dto.SqlGroupNumber = "cast(DATEDIFF(quarter,0,[AliasName1].[[ColumnName1]]) as varchar)";
+            // The label repeats every year, and the group follows it, so Q1 of two different years
+            // falls in one group under the same text.
+            dto.SqlGroupNumber = "cast((DATEPART(qq,[AliasName1].[[ColumnName1]]) % 4) + 1 as varchar)";
             _internaldefaultmatchbinlist.Add((DTO_MetaDataBin)dto.Clone());
 
             dto.Id = 40060;
