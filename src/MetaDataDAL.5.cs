@@ -101,7 +101,7 @@ namespace ValtaTo.DataLayer
             string sql = @"SELECT DISTINCT
                               LTRIM(RTRIM(m.datatype)),
                               LTRIM(RTRIM(mt_t.TableName)),
-                              LTRIM(RTRIM(mt.PrimaryKeyName)),
+                              LTRIM(RTRIM(mt_t.PrimaryKeyName)),
                               LTRIM(RTRIM(mdf.ColumnName)),
                               LTRIM(RTRIM(mdf.SqlFilter)),
                               mdf.Get_filterfromFact,
@@ -109,8 +109,8 @@ namespace ValtaTo.DataLayer
                               LTRIM(RTRIM(mt_f.TableName)) as Facttablename,
                               LTRIM(RTRIM(mdf.FactTableJoinKey))
                        FROM metadatatable mdf
-                            INNER JOIN MetadataTable mt_t mdf ON LTRIM(RTRIM(mdf.fk_TableName)) = LTRIM(RTRIM(mt_t.Id))
-                            INNER JOIN MetadataTable mt_f mdf ON LTRIM(RTRIM(mdf.fk_FactTable)) = LTRIM(RTRIM(mt_f.Id))
+                            INNER JOIN MetadataTable mt_t ON LTRIM(RTRIM(mdf.fk_TableName)) = LTRIM(RTRIM(mt_t.Id))
+                            INNER JOIN MetadataTable mt_f ON LTRIM(RTRIM(mdf.fk_FactTable)) = LTRIM(RTRIM(mt_f.Id))
                             LEFT JOIN MetaDataPaletteConfiguration m ON m.fieldkey = mdf.Fieldkey
                        WHERE 
                             mdf.DeletedOn is null  AND m.DeletedOn is null AND
