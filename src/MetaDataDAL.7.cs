@@ -63,7 +63,7 @@ public partial class MetaDataDAL : BaseDAL
             SqlTableNameFinal = "Id";
 
             tablenameSql = " select  dm.DataType as DataType, dm." + colname + " as DisplayText , dm.DisplayOrder as DisplayOrder, dm." + SqlTableNameFinal + " as KeyValue " +
-                " from " + tablename + " dm where dm.Available = 1 and dm.DataType = '" + hlDataType + "' and HideInPalette=0  order by dm.DisplayOrder ";
+                " from " + tablename + " dm where dm.Available = 1 and dm.DataType = '" + hlDataType + "' and HideInPalette=0 ";
         }
         var orderArgs = new Dictionary<string, object>();
         if (!string.IsNullOrWhiteSpace(filterValueList))
@@ -117,17 +117,17 @@ public partial class MetaDataDAL : BaseDAL
             if (wordFilterCondition.Count > 0)
             {
                 wordFilterCondition = wordFilterCondition.Contains(",") ? filterValueList.Trim().Split(',').ToList() : wordFilterCondition;
-                tablenameSql += " ORDER BY CASE";
+                tablenameSql = "select * from ( " + tablenameSql + " ) fl ORDER BY CASE";
                 orderArgs["orderAll"] = string.Join(", ", wordFilterCondition);
-                tablenameSql += $" WHEN {colname} = @orderAll THEN 1";
+                tablenameSql += " WHEN DisplayText = @orderAll THEN 1";
                 if (wordFilterCondition.Count > 1)
                 {
                     orderArgs["orderFirst"] = "%" + wordFilterCondition[0] + "%";
                     orderArgs["orderSecond"] = "%" + wordFilterCondition[1] + "%";
-                    tablenameSql += $" WHEN {colname} LIKE @orderFirst AND {colname} LIKE @orderSecond THEN 2";
+                    tablenameSql += " WHEN DisplayText LIKE @orderFirst AND DisplayText LIKE @orderSecond THEN 2";
                 }
                 if (wordFilterCondition.Count > 1)
-                    tablenameSql += $" WHEN {colname} LIKE @orderFirst OR {colname} LIKE @orderSecond THEN 3";
+                    tablenameSql += " WHEN DisplayText LIKE @orderFirst OR DisplayText LIKE @orderSecond THEN 3";
                 tablenameSql += " ELSE 4 END, DisplayText";
 
             }
@@ -135,6 +135,10 @@ public partial class MetaDataDAL : BaseDAL
             {
                 tablenameSql += " ORDER BY DisplayText ";
             }
+        }
+        else
+        {
+            tablenameSql += " order by dm.DisplayOrder ";
         }
 
 
@@ -204,11 +208,10 @@ public partial class MetaDataDAL : BaseDAL
         {
             if (hlDataType == HLDataType.HLUnicodeStringValue.ToString() || hlDataType == HLDataType.HLStringValue.ToString())
             {
-                tablenameSql += @" UNION 
-                        SELECT M.Datatype, '- personalized via user setting -' as DisplayText, 
-                        0 as DisplayOrder, '900001' as KeyValue 
+                tablenameSql = "select sum(listcount) as listcount from ( " + tablenameSql + @" UNION ALL 
+                        SELECT count(*) as listcount 
                         FROM MetaDataPaletteConfiguration M
-	                        WHERE FieldKey = " + metaDataId.ToString() + " AND ShowUserSettingsFilter = 'Y'";
+	                        WHERE FieldKey = " + metaDataId.ToString() + " AND ShowUserSettingsFilter = 'Y' ) lc";
             }
         }
 
@@ -286,9 +289,10 @@ public partial class MetaDataDAL : BaseDAL
 
             tablenameSql = "select distinct dname." + colname + " as FriendlyName, dname." + pkname + "  as KeyValue, '''' as SqlFilter " +
                " from " + tablename + " dname\r\n" +
-               "where dname.Available = 1 " + (sqlrestrictfilter != string.Empty ? "AND " + sqlrestrictfilter : "") +
+               "where dname.Available = 1 AND dname." + pkname + " = @_id " + (sqlrestrictfilter != string.Empty ? "AND " + sqlrestrictfilter : "") +
                " order by FriendlyName";
-            tablenameList = Query<DTO_MetaDataValue>(tablenameSql, null);
+            var lookupArgs = new Dictionary<string, object> { { "_id", adetail._internal_types_filterlookup } };
+            tablenameList = Query<DTO_MetaDataValue>(tablenameSql, lookupArgs);
         }
         else
         {

@@ -85,6 +85,10 @@ namespace ValtaTo.DataLayer.Tests
             var found = new List<DTO_FilterValue>();
             new MetaDataDAL().GetFilterSearchListMetaDataValue(20015, "ee,R", new List<string>(), -1, ref found);
             Assert.Equal(new[] { "Red", "Green" }, found.Select(f => f.DisplayText)); // nearest match first
+
+            // A text field's values, filtered and ordered, and their count beside the user-setting row.
+            Assert.Equal(new[] { "Green" }, MetaDataDAL.GetMetaDataValueList(20010, Helper.HLMetaDataValueType.UserFilter, "Gr", "").Select(v => v.DisplayText));
+            Assert.Equal(2, MetaDataDAL.GetMetaDataValueListCount(20010, Helper.HLMetaDataValueType.UserFilter, ""));
         }
 
         [Fact]
