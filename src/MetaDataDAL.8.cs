@@ -237,7 +237,7 @@ namespace ValtaTo.DataLayer
                         --WITH RECOMPILE  
                         AS  
                         BEGIN        
-                        Set NoCount on;declare @expres  VARCHAR(50) = '%[-~`@#$^_""'' +/\|?/{ }&*().!:<> -]% '
+                        Set NoCount on;declare @expres  VARCHAR(50) = '%[-~`@#$^_""''+/\|?/{}&*().!:<>-]%'
                             WHILE PATINDEX(@expres, @SearchString ) > 0 begin
                                SET @SearchString = REPLACE(@SearchString, SUBSTRING(@SearchString, PATINDEX(@expres, @SearchString), 1), ' ')
                             end
@@ -300,8 +300,8 @@ namespace ValtaTo.DataLayer
                                         end;
                                         close currnk2;
                                         deallocate currnk2;
-                                        set @sql = stuff(@sql, charindex(' or ', @sql), len(' or '), ' where');
-                                        set @sql = @sql+@SQLFilter + ' and Available = 1 UNION
+                                        set @sql = stuff(@sql, charindex(' or ', @sql), len(' or '), ' where (');
+                                        set @sql = @sql+ ')' +@SQLFilter + ' and Available = 1 UNION
 										SELECT  ''- personalized via user setting -'' as DisplayText 
 										FROM MetaDataPaletteConfiguration M WHERE M.DeletedOn is null and FieldKey = ' + @metadataId + ' AND ShowUserSettingsFilter = ''Y'''
                                         --print(@sql)
