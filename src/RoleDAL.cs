@@ -445,7 +445,9 @@ namespace ValtaTo.DataLayer
                 note += string.Format("{0},", val);
             }
             // This removes the trailing comma, so "3,7," becomes "3,7". With an empty list the
-            // string is empty here and Remove(-1) throws.
+            // string is empty here and nothing is updated.
+            if (note.Length == 0)
+                return 0;
             note = note.Remove(note.Length - 1);
             sqlQuery = sqlQuery + note + ")";
             Dictionary<string, object> col = new Dictionary<string, object>

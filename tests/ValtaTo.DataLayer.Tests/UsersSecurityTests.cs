@@ -131,7 +131,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal("Role not found for RoleId: 19998", ex.Message);
             Assert.Equal(-1, RoleDAL.GetRoleInfo("J5NoRole10040"));
             Assert.Equal(string.Empty, RoleDAL.GetRoleName(19998));
-            Assert.Throws<ArgumentOutOfRangeException>(() => RoleDAL.UpdateImplicitFilterAttribute_Role(new List<int>(), 19998, true));
+            Assert.Equal(0, RoleDAL.UpdateImplicitFilterAttribute_Role(new List<int>(), 19998, true));
         }
 
         [Fact]
