@@ -81,7 +81,7 @@ namespace ValtaTo.DataLayer
                                     MAX(VU.CreatedOn) AS CreatedOn,
                                     d.Description AS DashboardDescription,
                                     u.FirstName,
-                                    MAX(ISNULL(vup.ViewDate, GETDATE())) AS ViewDate
+                                    MAX(vup.ViewDate) AS ViewDate
                                 FROM VisualUnit VU
                                 LEFT JOIN DashBoardDetail DBD ON VU.Id = DBD.VisualUnitId
                                 LEFT JOIN (
@@ -112,7 +112,7 @@ namespace ValtaTo.DataLayer
                                 CONVERT(VARCHAR(10), CreatedOn, 101) AS 'Created On',
                                 CONVERT(VARCHAR(10), ViewDate, 101) AS 'Last Viewed Date Time',
                                 ISNULL(STUFF((
-                                    SELECT '<a href=""' + @baseurl + '/ux/index.html#workspace/' + r1.DashBoardGuid + '"" target=""_blank"">' + COALESCE(NULLIF(r1.DashBoardName,''), 'No Workspace Found') + '  </a>'
+                                    SELECT '<a href=""' + REPLACE(REPLACE(REPLACE(REPLACE(@baseurl + '/ux/index.html#workspace/' + r1.DashBoardGuid, '&', '&amp;'), '<', '&lt;'), '>', '&gt;'), '""', '&quot;') + '"" target=""_blank"">' + REPLACE(REPLACE(REPLACE(COALESCE(NULLIF(r1.DashBoardName,''), 'No Workspace Found'), '&', '&amp;'), '<', '&lt;'), '>', '&gt;') + '  </a>'
                                     FROM @viusaltable r1
                                     WHERE r1.vuid = r2.vuid
                                     FOR XML PATH('div'), TYPE
