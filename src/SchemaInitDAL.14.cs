@@ -259,7 +259,7 @@ namespace ValtaTo.DataLayer
                             'AuditedOn', NULL, NULL),
                       (504, 'AuditMessage', 'ContentGuideAudit', NULL, NULL, 
                             'ContentGuideAudit', 'Id', 'ContentGuideAudit', 'N', 'ContentGuideAudit', 
-                            'AuditedOn', NULL, NULL),
+                            'AuditMessage', NULL, NULL),
                       (505, 'UserId', 'ContentGuideAudit', NULL, NULL, 
                             'ContentGuideAudit', 'Id', 'ContentGuideAudit', 'N', 'ContentGuideAudit', 
                             'UserId', NULL, NULL)";
@@ -318,7 +318,7 @@ namespace ValtaTo.DataLayer
                             [DimensionTableJoinKey], [Get_filterfromFact], [Fact_Filter]   )
                         Values
                       (6001, 'Id', 'ContentGuide', NULL, NULL, 
-                            'ContentGuide', 'Id', 'ContentGuide', 'N', 'ContentGuideAudit', 
+                            'ContentGuide', 'Id', 'ContentGuide', 'N', 'ContentGuide', 
                             NULL, NULL, NULL),
                       (6002, 'name', 'ContentGuide', NULL, NULL, 
                             'ContentGuide', 'name', 'ContentGuide', 'N', 'ContentGuide', 
