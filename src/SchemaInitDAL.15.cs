@@ -410,7 +410,7 @@ namespace ValtaTo.DataLayer
             // filled.
             string mergesql = @"MERGE INTO UserVisualUnit AS target
                     USING (
-                        SELECT UVD.UserId, UVD.VisualUnitId
+                        SELECT DISTINCT UVD.UserId, UVD.VisualUnitId
                         FROM UserVisualUnitDetail AS UVD
                         INNER JOIN Rubric  RD ON RD.Id = UVD.RubricId 
                     ) AS source
