@@ -300,11 +300,11 @@ public partial class SchemaInitDAL : BaseDAL
                     Add [Available1] [bit] NOT NULL DEFAULT 1";
             paramsDict.Clear();
             BaseDAL.Execute(sqlQuery, paramsDict);
-            // 'Y' maps to 1 and every other value maps to 0, so 'N', blanks and any other letters
+            // 'Y' and '1' map to 1 and every other value maps to 0, so 'N', blanks and any other letters
             // all become unavailable. NOT NULL DEFAULT 1 on Available1 fills existing rows before
             // this update overwrites them.
             sqlQuery = @"update App_DimensionList
-                        set Available1 = case when Available = 'Y' 
+                        set Available1 = case when Available in ('Y', '1') 
                     then 1 
                     else 0
                 end
