@@ -508,14 +508,14 @@ end;";
 		                DECLARE @FactTableJoinKey varchar(48);
 		                DECLARE @PrimaryKeyName varchar(48);
 
-		                DECLARE @SqlFilter varchar(48);
+		                DECLARE @SqlFilter nvarchar(1024);
 		                DECLARE @FactTableName_PK varchar(48);
 
 		                Declare @sql nvarchar(max)
 		                Declare @dimsql nvarchar(max)
 
 		                declare @and varchar(8)
-		                DECLARE load_cursor CURSOR FOR 
+		                DECLARE load_cursor CURSOR LOCAL FOR 
 		                select FieldKey, DataType, FieldName, TableType, AliasName, ColumnName, TableName, FactTableName, FactTableJoinKey, PrimaryKeyName, SQLFilter,FactTableName_PK from #tmp_Metadata tpm
 
 		                OPEN load_cursor 
@@ -828,7 +828,7 @@ end;";
 
 		                    DECLARE @PrimaryKeyName varchar(48);
 
-		                    DECLARE @SqlFilter varchar(48);
+		                    DECLARE @SqlFilter nvarchar(1024);
 
 		                    DECLARE @FactTableName_PK varchar(48);
 
@@ -844,7 +844,7 @@ end;";
 
 		                    declare @val  int
 
-		                    DECLARE load_cursor CURSOR FOR 
+		                    DECLARE load_cursor CURSOR LOCAL FOR 
 
 		                    select FieldKey,DataType, FieldName, TableType, AliasName, ColumnName, TableName, FactTableName, FactTableJoinKey, PrimaryKeyName, SQLFilter,FactTableName_PK,Fval,UserId from #tmp_Metadata tpm
 
@@ -913,7 +913,7 @@ end;";
 
 								--select @FactTableName,'inside'
 
-                                SET @Fval = replace(@Fval,'''','')
+                                --SET @Fval = replace(@Fval,'''','')
 
 								set @Fval = case when @Fval IN('','NULL') then 'NULL'  when @Fval is NULL then 'NULL' else CONCAT('''',@Fval,'''') end
 
@@ -970,7 +970,7 @@ end;";
 
 									SET @fieldValue= SCOPE_IDENTITY()
 
-									Update z_dim_Forms_Text set ETLOutputKey=@fieldValue where _key=@returnedId
+									Update z_dim_Forms_Text set ETLOutputKey=@fieldValue where _key=@fieldValue
 
 								END
 
