@@ -300,7 +300,7 @@ namespace ValtaTo.DataLayer
             BEGIN 
             insert into dbo.MetaDataPaletteConfiguration([FieldKey], [CategoryName], [FieldName], [FieldDesc], [DataType], [DisplayInPalette], [Filterable], [Measurable], [FunctionNameText], [CategoryDisplayOrder], [FieldDisplayOrder], [ShowInUserSettings], [ShowUserSettingsFilter], [AddNewVUDefault], [ScaleId], [RankOrganizer], [FunctionName], [Cardinality], [DisplayRows], [Available], [IsPii], [DeletedOn], [fk_CategoryId], [ShowInManagerUserSettings], [isClosureSetParent])
             values 
-            (50016, 'Platform', 'User Status', 'Approved,Registered', 'HLList', 'N', 'Y', 'N', '999', 1, null, 'N', 'Y', 'N', 0, 0, 'N', -1, 50, 1, 0, null, 38, 'N', 0)
+            (50016, 'Platform', 'User Status', 'Approved,Registered', 'HLList', 'N', 'Y', 'N', null, 999, 1, 'N', 'Y', 'N', 0, 0, null, -1, 50, 1, 0, null, 38, 'N', 0)
             END
             IF NOT EXISTS (SELECT * FROM MetaDataPaletteConfiguration WHERE FieldKey = 50050) 
             BEGIN 
