@@ -95,7 +95,7 @@ namespace ValtaTo.DataLayer
 								    set @query = 'SELECT ' + @vitalcols + ',ec.ts_start as timestamp from '+@vitalTable+' AS ec where ec.fk_patient='+CAST(@patientkey as nvarchar(20))
 								    +case when @startTime is not null AND @endTime is not null then +' AND ec.ts_start BETWEEN @startTime AND @endTime'
 	
-								    else ' Order by ts_start ASC' end
+								    else '' end + ' Order by ts_start ASC'
 										
 								    exec (@friendlyNames)
 	
