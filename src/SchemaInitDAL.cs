@@ -16,7 +16,7 @@ namespace ValtaTo.DataLayer
                                         Begin
 
 	                                        declare @retVal int
-	                                        declare @curdt datetime = cast(@nowdatetime as datetime)
+	                                        declare @curdt datetime = cast(cast(cast(@nowdatetime as datetime) as date) as datetime)
 	                                        set @dt = cast(cast(@dt as date) as datetime)
 	
 	                                        set @retVal = case when @dateperiod = 'today' and @dt =  @curdt then 1
@@ -181,7 +181,7 @@ namespace ValtaTo.DataLayer
 							                                                    when @typecompute like 'minute%'  then dateadd(MI,(DATEDIFF(MI, 0, @curdatetime)) - @span,0)
 							                                                    when @typecompute like 'hour%'	  then dateadd(HH,(DATEDIFF(HH, 0, @curdatetime)) - @span,0)						
 							                                                    when @typecompute like 'day%'	  then dateadd(DD,(DATEDIFF(DD, 0, @curdatetime)) - @span,0)  
-							                                                    when @typecompute like 'week%'	  then DATEADD(WK, (DATEDIFF(WK, 0, @curdatetime)) - @span, 0) -- Monday - 1
+							                                                    when @typecompute like 'week%' and @typecompute not like 'weekend%' and @typecompute not like 'weeks - weekday%'	  then DATEADD(WK, (DATEDIFF(WK, 0, @curdatetime)) - @span, 0) -- Monday - 1
 							                                                    when @typecompute like 'weekend%' then DateAdd(WW, -1 * @span, (DateAdd(dd, 7-(DATEPART(dw, @curdt)),@curdt))) 
 							                                                    when @typecompute like 'weeks - weekday%' then DATEADD(WK, (DATEDIFF(WK, 0, @curdatetime)) - @span, 0) - 1  -- Monday - 1			
 							                                                    when @typecompute like 'month%'	  then dateadd(MM,(DATEDIFF(MM, 0, @curdatetime)) - @span,0) 
@@ -217,7 +217,7 @@ namespace ValtaTo.DataLayer
 								                                                        when @typecompute like 'minute%'  then DATEADD(ms,-1,DATEADD(MI, (DATEDIFF(MI, 0, @curdatetime)) + @span + 1,0))  -- current min + 1 - 1 sec
 								                                                        when @typecompute like 'hour%'	then DATEADD(ms,-1,DATEADD(HH, (DATEDIFF(HH, 0, @curdatetime)) + @span + 1,0))  -- next hour		
 								                                                        when @typecompute like  'day%'		then DATEADD(MS,-1,DATEADD(DD, (DATEDIFF(DD, 0, @curdatetime)) + @span + 1,0))  -- current day + 1 - 1 sec
-								                                                        when @typecompute like  'week%'	then DATEADD(ms, -1,DATEADD(WK, (DATEDIFF(WK, 0, @curdatetime)) + @span, 6))+1
+								                                                        when @typecompute like  'week%' and @typecompute not like 'weekend%' and @typecompute not like 'weeks - weekday%'	then DATEADD(ms, -1,DATEADD(WK, (DATEDIFF(WK, 0, @curdatetime)) + @span, 6))+1
 								                                                        when @typecompute like  'weekend%' then DATEADD(ms, -1,DateAdd(WW, @span, (DateAdd(dd, 7-(DATEPART(dw, @curdt)),@curdt)) ) + 2)
 								                                                        when @typecompute like  'weeks - weekday%'	then DATEADD(ms, -1,DATEADD(wk, (DATEDIFF(WK, 0, @curdatetime)) + @span, 5))
 								                                                        when @typecompute like  'month%'	then DATEADD(ms,-1,DATEADD(MM, (DATEDIFF(MM, 0, @curdatetime)) + @span + 1,0))
