@@ -193,7 +193,7 @@ namespace ValtaTo.DataLayer
 
 				// A trailing backslash is added to a non-empty base path, for example "D:\\Load"
 				// becomes "D:\\Load\\".
-				if (dataLoadResult[0].LoadFileBasePath != "" && !dataLoadResult[0].LoadFileBasePath.EndsWith("\\"))
+				if (!string.IsNullOrEmpty(dataLoadResult[0].LoadFileBasePath) && !dataLoadResult[0].LoadFileBasePath.EndsWith("\\"))
 					dataLoadResult[0].LoadFileBasePath += "\\";
 
 				// The base path is kept only when it is non-empty and rooted; otherwise it becomes
