@@ -24,9 +24,10 @@ namespace ValtaTo.DataLayer
                 {"lookupContext", lookupContext}
             };
 
-            // FirstOrDefault returns null when no row matches, and the following assignments then
-            // throw a NullReferenceException.
+            // FirstOrDefault returns null when no row matches, and null is then returned as is.
             DTO_URLLookupSetting urlLookupSetting = Query<DTO_URLLookupSetting>(sql, parameters).FirstOrDefault();
+            if (urlLookupSetting == null)
+                return null;
             urlLookupSetting.lookupKey = lookupKey;
             urlLookupSetting.lookupContext = lookupContext;
             return urlLookupSetting;
