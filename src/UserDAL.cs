@@ -363,6 +363,8 @@ namespace ValtaTo.DataLayer
             {
                 DTO_User junk;
                 auth_cache.TryRemove(authkey, out junk);
+                foreach (string key in auth_cache.Where(item => item.Value != null && item.Value.Id == userId).Select(item => item.Key).ToList())
+                    auth_cache.TryRemove(key, out junk);
             }
         }
 
@@ -1009,6 +1011,15 @@ namespace ValtaTo.DataLayer
                     inuseruser.SetUserAttributes(UserAttributes);
                 }
             }
+            else
+            {
+                DTO_User inuseruser = null;
+                if (user_cache.TryGetValue(userid, out inuseruser))
+                {
+                    inuseruser.SetUserAttributes(null);
+                    inuseruser.SetFeatureSecurity(null);
+                }
+            }
 
 
             return true;
@@ -1238,13 +1249,13 @@ namespace ValtaTo.DataLayer
             int recs = Execute(sql, Args);
 
             DTO_User userContext = new DTO_User();
-            if(user_cache != null & IsAdminChangePassword)
+            if(user_cache != null)
             {
                 user_cache.TryGetValue(userid, out userContext);
 
                 if(userContext != null)
                 {
-                    userContext.ForceUserToChangePassword = true;
+                    userContext.ForceUserToChangePassword = IsAdminChangePassword;
                 }
             }
           

@@ -42,12 +42,18 @@ namespace ValtaTo.DataLayer.Tests
             Assert.True(UserDAL.AddAuthToken("j5token-10010", userId));
             Assert.Equal(userId, UserDAL.GetUserInfoByAuthToken("j5token-10010").Id);
             Assert.Equal(new List<string> { "j5token-10010" }, UserDAL.GetUserTokensById(userId));
+            // Removing a token removes all the user's tokens, from the cache too.
+            Assert.True(UserDAL.AddAuthToken("j5token-10010b", userId));
+            UserDAL.RemoveAuthToken("j5token-10010", userId);
+            Assert.Null(UserDAL.GetUserInfoByAuthToken("j5token-10010b"));
 
             Assert.Equal(1, UserDAL.UpdateUserEmailAddress(userId, "j5user10010b@example.org"));
             Assert.Equal(1, UserDAL.UserSetNewPassword(userId, DateTime.Now, "pw10010b", IsAdminChangePassword: true));
             DTO_User signedIn = UserDAL.ValidateUserSignInCredentials("Approved", "j5user10010b@example.org", "pw10010b");
             Assert.Equal(userId, signedIn.Id);
             Assert.True(signedIn.ForceUserToChangePassword);
+            Assert.Equal(1, UserDAL.UserSetNewPassword(userId, DateTime.Now, "pw10010c"));
+            Assert.False(UserDAL.GetUserInfo(userId).ForceUserToChangePassword);
             Assert.Equal(new List<int> { userId }, UserDAL.GetUsers_RoleList(roleId));
             Assert.Contains(UserDAL.GetSimpleFilteredUserList("Jay10010 Five"), u => u.Id == userId);
 
