@@ -182,6 +182,14 @@ namespace ValtaTo.DataLayer
             selectStatement += @"   inner join UserVisualUnit UV on UV.VisualUnitID = V.Id AND UV.UserId = @UserId ";
 
 
+            // A real dashboard, or the authoring one, joins its detail rows before the WHERE. The
+            // display order is selected too, since DISTINCT needs every ORDER BY column listed.
+            if (dashBoardId != (int)DashBoards.MY_STUFF && dashBoardId != (int)DashBoards.SHARED_WITH_ME)
+            {
+                selectStatement = selectStatement.Replace("as vuId", "as vuId, DD.DisplayOrder");
+                selectStatement += " inner join DashBoardDetail DD on DD.VisualUnitId = V.Id AND DD.DashBoardId = @DashBoardId ";
+            }
+
             selectStatement += @"   WHERE V.Deleted = 'N' ";
 
             // Any dashboard id that is not My Stuff or Shared with me is treated as a real
@@ -213,8 +221,6 @@ namespace ValtaTo.DataLayer
                 case (int)DashBoards.MY_AUTHORED_DASHBOARD:
                 default:
                     {
-                        selectStatement += " inner join DashBoardDetail DD on DD.VisualUnitId = V.Id ";
-                        selectStatement += " AND DD.DashBoardId = @DashBoardId";
                         selectStatement += " ORDER BY DD.DisplayOrder, UV.VisualUnitId ";
                         break;
                     }

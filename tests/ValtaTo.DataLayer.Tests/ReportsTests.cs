@@ -193,6 +193,9 @@ namespace ValtaTo.DataLayer.Tests
             Assert.DoesNotContain(vu, UserVisualUnitDAL.GetBriefUVUIdList(30004, (int)DashBoards.MY_STUFF));
             Assert.Contains(vu, UserVisualUnitDAL.GetBriefUVUIdList(30004, (int)DashBoards.SHARED_WITH_ME));
             Assert.Equal(new List<int> { 30004 }, UserVisualUnitDAL.GetAllUsersUsingVU(vu));
+            int workspace = DashBoardDAL.CreateNewDashBoard(new DTO_DashBoard { Name = "J7A workspace", Description = "", DashBoardGuid = string.Empty, CreatedByUserId = 30004, LastUpdatedByUserId = 30004, CreatedOn = DateTime.Now, LastUpdatedOn = DateTime.Now });
+            DashBoardDAL.AddVisualUnitToDashBoard(workspace, vu, 1);
+            Assert.Equal(new List<int> { vu }, UserVisualUnitDAL.GetBriefUVUIdList(30004, workspace));
         }
 
         [Fact]
