@@ -16,7 +16,7 @@ namespace ValtaTo.DataLayer
             Dictionary<string, string> result = new Dictionary<string, string>();
             string sql = "";
 
-            string w = orderBy == column ? column : orderBy + " " + column;
+            string w = column;
             sql = "SELECT _key, " + w + " as column" + " FROM " + dimension
                 + " where _key > 0" + " And " + "available = 1"
                 + " order by " + (Helper.IsNullOrEmpty(orderBy) ? "_key" : orderBy) + " ASC";
