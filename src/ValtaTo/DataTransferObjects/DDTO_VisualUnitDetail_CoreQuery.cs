@@ -206,7 +206,7 @@ namespace ValtaTo.DataTransferObjects
                 ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableAliasName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1;
             }
 
-            if (!string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregationType))
+            if (((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate != null && !string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregationType))
                 QryInnerTmpName = ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregationType + "_tmp_" + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactGroupName;
             else
                 QryInnerTmpName = "inner__tmp_" + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactGroupName;
@@ -788,7 +788,7 @@ namespace ValtaTo.DataTransferObjects
 
             MatchCollection m = new Regex(pattern).Matches(input);
 
-            if (m.Count > 0)
+            if (m.Count > 1)
             {
                 string tmp1 = m[0].Value + " " + m[1].Value;
 
@@ -855,8 +855,13 @@ namespace ValtaTo.DataTransferObjects
                         var m = System.Text.RegularExpressions.Regex.Match(businessParameter.BPValue, @"(\d{1,2}):(\d{1,2}):(\d{1,2})", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                         if (m.Success)
                         {
-                            Value = (ConvertToInt32(m.Groups[1].Value) * 60 * 60 * 24 + ConvertToInt32(m.Groups[2].Value) * 60 * 60 + ConvertToInt32(m.Groups[3].Value) * 60).ToString();
+                            Value = (ConvertToInt32(m.Groups[1].Value) * 60 * 60 + ConvertToInt32(m.Groups[2].Value) * 60 + ConvertToInt32(m.Groups[3].Value)).ToString();
                         }
+                        break;
+                    }
+                default:
+                    {
+                        Value = businessParameter.BPValue;
                         break;
                     }
             }
