@@ -752,9 +752,8 @@ namespace ValtaTo.DataLayer
                         Regex businessParameterRegexRaw = new Regex(@"<bp>[0-9]+</bp>");
                         if (businessParameterRegexRaw.IsMatch(sqlMessageRaw))
                         {
-                            String businessvalue = GetBusinessParameterValue(businessParameterRegexRaw.Match(sqlMessageRaw));
-                            sqlMessageRaw = businessParameterRegexRaw.Replace(sqlMessageRaw, businessvalue);
-                            sqlTextRaw = businessParameterRegexRaw.Replace(sqlTextRaw, businessvalue);
+                            sqlMessageRaw = businessParameterRegexRaw.Replace(sqlMessageRaw, new MatchEvaluator(GetBusinessParameterValue));
+                            sqlTextRaw = businessParameterRegexRaw.Replace(sqlTextRaw, new MatchEvaluator(GetBusinessParameterValue));
                         }
 
                         item.QryInnerCTEFieldName = sqlTextRaw;
