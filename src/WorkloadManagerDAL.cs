@@ -168,7 +168,7 @@ namespace ValtaTo.DataLayer
             }
             // The {0} placeholder is filled with the comma-joined site ids, so [4,7] becomes "IN
             // (4,7)".
-            sql = string.Format(sql, string.Join(",", sIds));
+            sql = string.Format(sql, sIds.Count > 0 ? string.Join(",", sIds) : "NULL");
             DataSet requestListDS = Query(sql, null, 0);
             DataTable dataTable = requestListDS.Tables[0];
             List<DTO_WorkloadRequest> wlmlist = dataTable.AsEnumerable().Select(row => GetDTOFromDataSet(row)).ToList();
