@@ -243,7 +243,7 @@ namespace ValtaTo.DataLayer
             // row back on.
             var securityCodesToBeUpdated = new List<string>() {
 
-                //Blocked as a part of DM 921 change
+                //Blocked export, lock, notes and refine options
                 "AllowExportPDF",
                 "AllowExportExcel",
                 "Workspace_LockAllReports",
@@ -256,7 +256,7 @@ namespace ValtaTo.DataLayer
                 "HelpRequestCreate",
                 "HelpRequestRead",
                 "HelpRequestDelete",
-                //  Blcoked this permission
+                //  Blocked this permission
                 "AllowVisualUnitLockedFilterExplore",
                 // Block the set a global preset measure target in the KMI page
                 "UpdatePresetTarget",

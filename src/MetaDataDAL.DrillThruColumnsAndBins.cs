@@ -226,7 +226,6 @@ namespace ValtaTo.DataLayer
                 }
                 else
                 {
-                    //added for NTP-32307
                     DTO_MetaDataBin tempcolumnno = new DTO_MetaDataBin();
                     if (jasonMetaDataBin.Id < 0)
                     {
@@ -284,14 +283,12 @@ namespace ValtaTo.DataLayer
                             tempcolumnno.CanDrillThru = "Y";
                         metaDataBinReturn.Add(tempcolumnno);
                     }
-                    //NTP-32307 ENDS
                     
                 }
 
             }
             
 
-            //NTP-32307
             DTO_MetaData metaData = MetaDataDAL.GetMetaData(metadataId);
             // If GetMetaData returns null, no internal bins are added and no date default is
             // chosen. Only the database bins are returned.
@@ -303,7 +300,7 @@ namespace ValtaTo.DataLayer
                 // equals the field's DataType are added.
                 metaDataBinReturn.AddRange(binsList);
 
-                //NTP-32310 start : This will add default bin if nothing else is set
+                // This will add default bin if nothing else is set
                 if (metaData.DataType == Helper.HLDataType.Date && metaDataBinReturn.Where(e => e.Default).Count() == 0)
                 {
                     // For date fields where no bin is marked default, bin 40905 becomes the

@@ -65,7 +65,7 @@ namespace ValtaTo.DataLayer
 
         #endregion
 
-        #region R4U3_Task5
+        #region Form section lookup
 
         public static string getPrimaryFormTable(string section)
         {

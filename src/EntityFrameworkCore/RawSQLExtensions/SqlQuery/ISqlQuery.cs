@@ -65,12 +65,12 @@ namespace EntityFrameworkCore.RawSQLExtensions.SqlQuery
     /// <summary>
     /// Get the result returned by DbDataReader in DataTable Format
     /// </summary>
-    /// <returns>DataTable object containing data returned by DbDatReader</returns>
+    /// <returns>DataTable object containing data returned by DbDataReader</returns>
     DataTable ToDataTable();
     /// <summary>
     /// Get the result returned by DbDataReader in DataTable Format
     /// </summary>
-    /// <returns>DataTable object containing data returned by DbDatReader</returns>
+    /// <returns>DataTable object containing data returned by DbDataReader</returns>
     Task<DataTable> ToDataTableAsync();
     /// <summary>
     /// These expose the same result as stored procedure output or as a DataSet with one table per
