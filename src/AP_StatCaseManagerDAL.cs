@@ -139,17 +139,17 @@ namespace ValtaTo.DataLayer
             Stopwatch sw = new Stopwatch();
             sw.Start();
             string locfieldname = AppSettingDAL.AppSettingValue("LocationFieldName", "Locations", false);
-            string loctableame = AppSettingDAL.AppSettingValue("LocationTableName", "dim_SiteCode", false);
+            string loctablename = AppSettingDAL.AppSettingValue("LocationTableName", "dim_SiteCode", false);
             string locPKname = AppSettingDAL.AppSettingValue("LocationPKName", "_key", false);
             if (string.IsNullOrEmpty(locPKname))
                 locPKname = "Id";// legacy.id is now _key;
             // Site flags are loaded once, when the thread starts. Changing the nexgen_stat or
             // nexgen_routine settings on a site only takes effect after the process restarts.
-            List<DTO_Dimension> stasite_stat = DimensionDAL.GetDimension(locfieldname, loctableame, "nexgen_stat");
-            List<DTO_Dimension> stasite_routine = DimensionDAL.GetDimension(locfieldname, loctableame, "nexgen_routine");
+            List<DTO_Dimension> stasite_stat = DimensionDAL.GetDimension(locfieldname, loctablename, "nexgen_stat");
+            List<DTO_Dimension> stasite_routine = DimensionDAL.GetDimension(locfieldname, loctablename, "nexgen_routine");
             bool proceedprocessing = false;
 
-            bool queuthreadenable = Helper.ConvertToBool(
+            bool queuethreadenable = Helper.ConvertToBool(
                     AppSettingDAL.AppSettingValue("OutboundQueueThread_ENABLE", "OutboundQueueThread_ENABLE", false)
                 );
 
@@ -188,17 +188,17 @@ namespace ValtaTo.DataLayer
                             // The switch is read again for every item, so turning it off stops
                             // sending at the next case. Here a missing setting defaults to
                             // "false".
-                            queuthreadenable = Helper.ConvertToBool(
+                            queuethreadenable = Helper.ConvertToBool(
                                    AppSettingDAL.AppSettingValue("OutboundQueueThread_ENABLE", "false", false)
                                 );
-                            if (queuthreadenable)
+                            if (queuethreadenable)
                             {
                                 // The site is matched on submittingsite_key. A site that is not in
                                 // the loaded list gives false for both flags.
                                 var site_stat = stasite_stat.Where(x => x.KeyValue == thiscasetotransmit.submittingsite_key).FirstOrDefault();
                                 thiscasetotransmit.Nexgen_stat = (site_stat != null && site_stat.Nexgen_stat == true) ? true : false;
-                                var site_sroutine = stasite_routine.Where(x => x.KeyValue == thiscasetotransmit.submittingsite_key).FirstOrDefault();
-                                thiscasetotransmit.Nexgen_routine = (site_sroutine != null && site_sroutine.Nexgen_routine == true) ? true : false;
+                                var site_routine = stasite_routine.Where(x => x.KeyValue == thiscasetotransmit.submittingsite_key).FirstOrDefault();
+                                thiscasetotransmit.Nexgen_routine = (site_routine != null && site_routine.Nexgen_routine == true) ? true : false;
 
                                 Dictionary<string, object> sqlParams = new Dictionary<string, object>();
                                 SetValues(sqlParams, thiscasetotransmit);
@@ -487,7 +487,7 @@ namespace ValtaTo.DataLayer
         public static int GetSiteCodeConfiguration(DTO_AP_StatCase acase, ref string fromaddress, ref string fromlabel, ref string toaddress,
                                                                                         ref string tolabel)
         {
-            string fcility;
+            string facility;
             string locationtablename = AppSettingDAL.AppSettingValue("LocationTableName", "dim_location", false);
 
             // An empty location table name stops the lookup before any query is run.
@@ -506,12 +506,12 @@ namespace ValtaTo.DataLayer
             // the ref values are left unchanged.
             if (ds.Count() > 0)
             {
-                fcility = ds[0].FriendlyName;
+                facility = ds[0].FriendlyName;
                 toaddress = ds[0].ToAddress;
                 tolabel = ds[0].ToLabel;
                 // Missing mail settings are filled with defaults. The default recipient label is
                 // the site's friendly name followed by " NTP TEAM".
-                if (string.IsNullOrEmpty(tolabel)) tolabel = fcility + " NTP TEAM";
+                if (string.IsNullOrEmpty(tolabel)) tolabel = facility + " NTP TEAM";
                 fromaddress = ds[0].FromAddress;
                 if (string.IsNullOrEmpty(fromaddress)) fromaddress = "statsupport@portal.example";
                 fromlabel = ds[0].FromLabel;

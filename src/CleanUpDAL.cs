@@ -17,8 +17,8 @@ namespace ValtaTo.DataLayer
         {
             // The placeholder procedure is created only when none exists yet, so a procedure
             // already in the database is never overwritten.
-            bool hasData = (SchemaInitDAL.check_sub_procedure_exist("SP_HLMaintenance"));
-            if (hasData == false)
+            bool procedureExists = (SchemaInitDAL.check_sub_procedure_exist("SP_HLMaintenance"));
+            if (procedureExists == false)
             {
                 string query = @"CREATE PROCEDURE [dbo].[SP_HLMaintenance] 
                         AS

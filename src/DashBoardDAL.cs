@@ -364,8 +364,8 @@ namespace ValtaTo.DataLayer
         /// </summary>
         public static void DeleteDashBoardDetailList(List<int> vuIDsToBeDeleted)
         {
-            string deviceInitialsString = String.Join(",", vuIDsToBeDeleted);
-            var sqlString = "Delete from DashBoardDetail where VisualUnitId in (" + deviceInitialsString + ");";
+            string vuIdList = String.Join(",", vuIDsToBeDeleted);
+            var sqlString = "Delete from DashBoardDetail where VisualUnitId in (" + vuIdList + ");";
             var res = Execute(sqlString);
         }
 

@@ -49,11 +49,11 @@ namespace ValtaTo.DataLayer
 							string tablename = Helper.ConvertToString(Helper.GetDataRowFieldValue(rowd, "TableName"));
 							string FilterSQL = Helper.ConvertToString(Helper.GetDataRowFieldValue(rowd, "FilterSQL"));
 							string name = Helper.ConvertToString(Helper.GetDataRowFieldValue(rowd, "Name"));
-							string SelectStatmentLabel = "select * from ";
+							string selectStatement = "select * from ";
 
-							SelectStatmentLabel += tablename;
-							SelectStatmentLabel += FilterSQL != "" ? " where " + FilterSQL : "";
-							DataSet dimds = BaseDAL.Query(SelectStatmentLabel);
+							selectStatement += tablename;
+							selectStatement += FilterSQL != "" ? " where " + FilterSQL : "";
+							DataSet dimds = BaseDAL.Query(selectStatement);
 							lock (dimensionlistLock)
 							{
 								dimensionlist[name.ToUpper()] = dimds.Tables[0];

@@ -28,9 +28,9 @@ namespace ValtaTo.DataLayer
 
 		public List<DTO_VUNotification> getVUsForNotification(DTO_User userObject, string notificationType, string includeinemailtypes)
 		{
-			List<int> temp = new List<int>();
-			temp.Add((int)HLViewerType.SurgeonReport);
-			String excludedvu = String.Join(",", temp);
+			List<int> viewerTypes = new List<int>();
+			viewerTypes.Add((int)HLViewerType.SurgeonReport);
+			String includedViewerTypes = String.Join(",", viewerTypes);
 
 			List<string> includeTypeParams = new List<string>();
 			Dictionary<string, object> includeTypeValues = new Dictionary<string, object>();
@@ -90,7 +90,7 @@ namespace ValtaTo.DataLayer
 
 				var map = new Dictionary<string, object>();
 				map["UserId"] = userObject.Id;
-				map["viewerIncludeTypes"] = excludedvu;
+				map["viewerIncludeTypes"] = includedViewerTypes;
 				if (notificationType != NotificationType_AUTOQA)
 				{
 					foreach (var includeTypeValue in includeTypeValues)

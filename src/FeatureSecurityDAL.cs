@@ -188,7 +188,7 @@ namespace ValtaTo.DataLayer
         {
             // Counts enum names, not distinct values, so two names sharing one value still count
             // as two.
-            int appSecapCount = Enum.GetNames(typeof(HLOperation)).Count();
+            int operationCount = Enum.GetNames(typeof(HLOperation)).Count();
             // The join is on the code text, so a row that was renamed but kept its enum value
             // still pairs with its built-in entry. The enum comparison then catches any numbering
             // drift.
@@ -196,7 +196,7 @@ namespace ValtaTo.DataLayer
                                                     resultSelector: (security, runSecurity) => new { dbvalue = runSecurity.SecEnum, incodevalue = security.SecEnum });
             // A built-in entry missing for any enum member fails the check before the rows are
             // compared.
-            if (appSecapCount != FactorySettingSecurityList.Count())
+            if (operationCount != FactorySettingSecurityList.Count())
             {
                 return false;
             }

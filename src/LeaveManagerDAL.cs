@@ -62,7 +62,7 @@ namespace ValtaTo.DataLayer
                 );
 
             //z_availweekly10hrshifts
-            string createaz_availweekly10hrshifts = @"
+            string createz_availweekly10hrshifts = @"
                                   CREATE TABLE [dbo].[z_availweekly10hrshifts](
 	                                [nyear] [int] NULL,
 	                                [nWeekno] [int] NULL,
@@ -71,7 +71,7 @@ namespace ValtaTo.DataLayer
                                 ) ON [PRIMARY]";
 
             SchemaInitDAL.check_create_table("z_availweekly10hrshifts",
-                createaz_availweekly10hrshifts
+                createz_availweekly10hrshifts
                 );
             // The slots procedures read each week's spare capacity from WeeklySpareCapacity.
             SchemaInitDAL.check_add_column("z_availweekly10hrshifts", "WeeklySpareCapacity",
@@ -89,7 +89,7 @@ namespace ValtaTo.DataLayer
                 );
 
             // z_dim_slots
-            string ccreatez_dim_slots = @"
+            string createz_dim_slots = @"
                                CREATE TABLE [dbo].[z_dim_slots](
 	                            [_key] [int] IDENTITY(1,1) NOT NULL,
 	                            [slotname] [varchar](25) NOT NULL,
@@ -99,7 +99,7 @@ namespace ValtaTo.DataLayer
                             ) ON [PRIMARY]";
 
             SchemaInitDAL.check_create_table("z_dim_slots",
-                ccreatez_dim_slots
+                createz_dim_slots
                 );
 
             // z_LMSLUT

@@ -203,31 +203,31 @@ namespace ValtaTo.DataLayer
 
             foreach (DTO_MetaDataBin newMetaDataBin in metaDataBin)
             {
-                DTO_MetaDataBin jasonMetaDataBin = new DTO_MetaDataBin();
-                jasonMetaDataBin.Id = newMetaDataBin.Id;
-                jasonMetaDataBin.Name = newMetaDataBin.Name;
+                DTO_MetaDataBin metaDataBinCopy = new DTO_MetaDataBin();
+                metaDataBinCopy.Id = newMetaDataBin.Id;
+                metaDataBinCopy.Name = newMetaDataBin.Name;
                 // Only positive Ids are copied through as regular bins. Zero and negative Ids fall
                 // to the synthetic Top/Bottom branch.
-                if (jasonMetaDataBin.Id > 0)
+                if (metaDataBinCopy.Id > 0)
                 
                 {
-                    jasonMetaDataBin.Description = newMetaDataBin.Description;
-                    jasonMetaDataBin.Default = newMetaDataBin.Default;
-                    jasonMetaDataBin.BinType = newMetaDataBin.BinType;                    
-                    jasonMetaDataBin.SqlDataType = newMetaDataBin.SqlDataType;                    
-                    jasonMetaDataBin.FieldNameSuffix = newMetaDataBin.FieldNameSuffix;
-                    jasonMetaDataBin.SortOrder = newMetaDataBin.SortOrder;
-                    jasonMetaDataBin.CanDrillThru = newMetaDataBin.CanDrillThru;
+                    metaDataBinCopy.Description = newMetaDataBin.Description;
+                    metaDataBinCopy.Default = newMetaDataBin.Default;
+                    metaDataBinCopy.BinType = newMetaDataBin.BinType;                    
+                    metaDataBinCopy.SqlDataType = newMetaDataBin.SqlDataType;                    
+                    metaDataBinCopy.FieldNameSuffix = newMetaDataBin.FieldNameSuffix;
+                    metaDataBinCopy.SortOrder = newMetaDataBin.SortOrder;
+                    metaDataBinCopy.CanDrillThru = newMetaDataBin.CanDrillThru;
                     // An empty CanDrillThru means drill-through is allowed. The same "Y" default
                     // is applied wherever bins or bin details are built.
-                    if (jasonMetaDataBin.CanDrillThru == "")
-                        jasonMetaDataBin.CanDrillThru = "Y";
-                    metaDataBinReturn.Add(jasonMetaDataBin);
+                    if (metaDataBinCopy.CanDrillThru == "")
+                        metaDataBinCopy.CanDrillThru = "Y";
+                    metaDataBinReturn.Add(metaDataBinCopy);
                 }
                 else
                 {
                     DTO_MetaDataBin tempcolumnno = new DTO_MetaDataBin();
-                    if (jasonMetaDataBin.Id < 0)
+                    if (metaDataBinCopy.Id < 0)
                     {
                         tempcolumnno = null;
                     }

@@ -19,7 +19,7 @@ public partial class MetaDataDAL : BaseDAL
         string aliasname = null;
 
 
-        string SqlTableNameFinal = null;
+        string keyColumn = null;
 
         string tablename_dimensiontablejoinkey = @"select distinct top 1 
                                         LTRIM(RTRIM(mdf.ColumnName)) as columnname, 
@@ -45,7 +45,7 @@ public partial class MetaDataDAL : BaseDAL
             hlDataType = Helper.ConvertToString(tablenameList[0].datatype).Trim();
             colname = Helper.ConvertToString(tablenameList[0].columnname).Trim();
             sqlfilter = Helper.ConvertToString(tablenameList[0].SqlControlFilter).Trim();
-            SqlTableNameFinal = Helper.ConvertToString(tablenameList[0].dimensiontablejoinkey).Trim();
+            keyColumn = Helper.ConvertToString(tablenameList[0].dimensiontablejoinkey).Trim();
 
 
         }
@@ -53,23 +53,23 @@ public partial class MetaDataDAL : BaseDAL
 
         if (hlDataType == HLDataType.HLUnicodeStringValue.ToString() || hlDataType == HLDataType.HLStringValue.ToString())
         {
-            tablenameSql = "select  '" + hlDataType + "' as DataType ," + colname + " as DisplayText , 0 as DisplayOrder ," + SqlTableNameFinal + " as KeyValue" +
+            tablenameSql = "select  '" + hlDataType + "' as DataType ," + colname + " as DisplayText , 0 as DisplayOrder ," + keyColumn + " as KeyValue" +
                 " " + " from " + tablename + " " + (IsNullOrEmpty(aliasname) ? "dm" : aliasname) + "  where Available=1 " + (sqlfilter != string.Empty ? "AND " + sqlfilter : "") + AdditionalCondition;
         }
         else
         {
             colname = "DisplayText";
             tablename = "vwMetaDataFilter";
-            SqlTableNameFinal = "Id";
+            keyColumn = "Id";
 
-            tablenameSql = " select  dm.DataType as DataType, dm." + colname + " as DisplayText , dm.DisplayOrder as DisplayOrder, dm." + SqlTableNameFinal + " as KeyValue " +
+            tablenameSql = " select  dm.DataType as DataType, dm." + colname + " as DisplayText , dm.DisplayOrder as DisplayOrder, dm." + keyColumn + " as KeyValue " +
                 " from " + tablename + " dm where dm.Available = 1 and dm.DataType = '" + hlDataType + "' and HideInPalette=0 ";
         }
         var orderArgs = new Dictionary<string, object>();
         if (!string.IsNullOrWhiteSpace(filterValueList))
         {
             tablenameSql += " AND ( ";
-            var tufiltercon = string.Empty;
+            var likeConditions = string.Empty;
             var filterIndex = 0;
             var wordFilterConditionList = filterValueList.Trim().Split(',').ToList();
             if (wordFilterConditionList.Count > 1)
@@ -78,10 +78,10 @@ public partial class MetaDataDAL : BaseDAL
                 {
                     var filterParam = "filterValue" + filterIndex++;
                     orderArgs[filterParam] = "%" + filterValue.Trim() + "%";
-                    tufiltercon += HelperDAL.SuffixString(tufiltercon, " OR ");
-                    tufiltercon += " ( " + (IsNullOrEmpty(aliasname) ? "dm." : (aliasname + ".")) + colname;
-                    tufiltercon += " LIKE @" + filterParam + " ";
-                    tufiltercon += " ) ";
+                    likeConditions += HelperDAL.SuffixString(likeConditions, " OR ");
+                    likeConditions += " ( " + (IsNullOrEmpty(aliasname) ? "dm." : (aliasname + ".")) + colname;
+                    likeConditions += " LIKE @" + filterParam + " ";
+                    likeConditions += " ) ";
                 };
             }
             else
@@ -91,13 +91,13 @@ public partial class MetaDataDAL : BaseDAL
                 {
                     var filterParam = "filterValue" + filterIndex++;
                     orderArgs[filterParam] = "%" + filterValue.Trim() + "%";
-                    tufiltercon += HelperDAL.SuffixString(tufiltercon, " OR ");
-                    tufiltercon += " ( " + (IsNullOrEmpty(aliasname) ? "dm." : (aliasname + ".")) + colname;
-                    tufiltercon += " LIKE @" + filterParam + " ";
-                    tufiltercon += " ) ";
+                    likeConditions += HelperDAL.SuffixString(likeConditions, " OR ");
+                    likeConditions += " ( " + (IsNullOrEmpty(aliasname) ? "dm." : (aliasname + ".")) + colname;
+                    likeConditions += " LIKE @" + filterParam + " ";
+                    likeConditions += " ) ";
                 };
             }
-            tablenameSql += tufiltercon + " ) ";
+            tablenameSql += likeConditions + " ) ";
         }
 
         if (metaDataValueType == HLMetaDataValueType.UserFilter)

@@ -237,7 +237,7 @@ namespace ValtaTo.DataLayer
         {
           
 
-            string scriptDropView = @"SET ANSI_NULLS ON
+            string tableScript = @"SET ANSI_NULLS ON
                                             SET QUOTED_IDENTIFIER ON
                                             SET ANSI_PADDING ON
                                             CREATE TABLE [dbo].[BusinessParameters](
@@ -263,7 +263,7 @@ namespace ValtaTo.DataLayer
 
             // New tables already include IsSecured and ScopeName; the ALTERs below add them to
             // tables created before those columns existed.
-            check_create_table("BusinessParameters", scriptDropView);
+            check_create_table("BusinessParameters", tableScript);
 
 
 
@@ -279,7 +279,7 @@ namespace ValtaTo.DataLayer
             check_add_column("BusinessParameters", "ScopeName", scriptAlterTable);
 
 
-            scriptDropView = @"SET ANSI_NULLS ON
+            tableScript = @"SET ANSI_NULLS ON
                                 SET QUOTED_IDENTIFIER ON
                                 CREATE TABLE [dbo].[dim_BPSource](
 	                                [Id] [int] IDENTITY(1,1) NOT NULL,
@@ -300,11 +300,11 @@ namespace ValtaTo.DataLayer
                                 ";
             // Seed rows are part of the create script, so they are inserted only when the table is
             // created and never restored if deleted later.
-            check_create_table("dim_BPSource", scriptDropView);
+            check_create_table("dim_BPSource", tableScript);
 
             // The identity starts at -1 so the seeded rows get keys -1, 0, 1 and 2 in insert
             // order, matching their ETLOutputKey values: Unknown is -1, Reserved is 0.
-            scriptDropView = @" CREATE TABLE [dbo].[dim_department](
+            tableScript = @" CREATE TABLE [dbo].[dim_department](
 	                                [_key] [int] IDENTITY(-1,1) NOT NULL,
 	                                [FriendlyName] [nvarchar](128) NULL,
 	                                [ETLMatchValue] [nvarchar](128) NULL,
@@ -317,7 +317,7 @@ namespace ValtaTo.DataLayer
 	                                   ('Reserved', 'Reserved', 0, 0),
 	                                   ('Cardiology', 'Cardiology', 1, 1),
 	                                   ('Radiology', 'Radiology', 2, 1) ";
-            check_create_table("dim_department", scriptDropView);
+            check_create_table("dim_department", tableScript);
 
 
 
@@ -330,23 +330,23 @@ namespace ValtaTo.DataLayer
                 "SVRComputed", 900, 1, "N", "N", "N", 0, 0, null, "Y", "Y");
             MetaDataDAL.create_metadataEntry(mdpConfig);
 
-            scriptDropView = "";
-            scriptDropView = @"INSERT INTO [dbo].[MetaDataField](
+            tableScript = "";
+            tableScript = @"INSERT INTO [dbo].[MetaDataField](
                              [FieldKey], [ColumnName], [TableName], [AliasName], [SqlFilter], [FactTableName], [FactTableJoinKey], [DrillThruDefault], [FactGroupName], [DrillThruType], [DimensionTableJoinKey], [Get_filterfromFact], [Fact_Filter])
                       SELECT 1, N'Business Parameter', N'BPComputed', N'BP', NULL,  N'BPComputed', NULL, N'N', N'IGNORE', NULL, NULL, NULL, NULL UNION ALL
                       SELECT 2, N'HLSingleValueReport', N'SingleValueReport', N'SVU', NULL, N'BPComputed', NULL, N'N', N'IGNORE', NULL, NULL, NULL, NULL";
 
             // Both field rows are inserted in one statement, but only FieldKey 1 is checked; if
             // key 1 exists, key 2 is never added.
-            check_insert_row_exist("MetaDataField", "FieldKey", "1", scriptDropView);
+            check_insert_row_exist("MetaDataField", "FieldKey", "1", tableScript);
 
-            scriptDropView = @"INSERT INTO[dbo].[MetaDataTable]( [TableName], [PrimaryKeyName], [AliasName], [TableType])
+            tableScript = @"INSERT INTO[dbo].[MetaDataTable]( [TableName], [PrimaryKeyName], [AliasName], [TableType])
             VALUES( 'BPComputed', 'ignore', 'BP', 'Fact' ),
                   ('SingleValueReport','ignore', 'SVU', 'Fact'),
                   ('computed',	'ignore',	'XC',	'Fact')";
             // The same applies here: the three fact tables are inserted together, and only
             // BPComputed decides whether they are inserted.
-            check_insert_row_exist("MetaDataTable", "TableName", "BPComputed", scriptDropView); 
+            check_insert_row_exist("MetaDataTable", "TableName", "BPComputed", tableScript); 
 
         }
     /// <summary>
@@ -356,7 +356,7 @@ namespace ValtaTo.DataLayer
     {
             string scriptDirector = null;
 
-            string scriptDropView = @"SET ANSI_NULLS ON
+            string tableScript = @"SET ANSI_NULLS ON
                             SET QUOTED_IDENTIFIER ON
                             CREATE TABLE [dbo].[Rubric](
 	                            [Id] [int] IDENTITY(1,1) NOT NULL,
@@ -380,34 +380,34 @@ namespace ValtaTo.DataLayer
                             ALTER TABLE [dbo].[Rubric] ADD  CONSTRAINT [DF_Rubric_LastUpdatedOn]  DEFAULT (getdate()) FOR [LastUpdatedOn]
                             ";
 
-            check_create_table("Rubric", scriptDropView);
+            check_create_table("Rubric", tableScript);
             // This runs on every start, unguarded; it fails if any existing row has a NULL
             // AggregateFunction.
             scriptDirector = "alter table Rubric ALTER COLUMN AggregateFunction nvarchar(24) NOT NULL";
             runsql(scriptDirector);
 
-            scriptDropView = @"ALTER TABLE [dbo].[Rubric]
+            tableScript = @"ALTER TABLE [dbo].[Rubric]
                                       ADD  LastNotifiedOn datetime NULL;";
 
-            check_add_column("Rubric", "LastNotifiedOn", scriptDropView);
+            check_add_column("Rubric", "LastNotifiedOn", tableScript);
 
-            scriptDropView = @"ALTER TABLE [dbo].[Rubric]
+            tableScript = @"ALTER TABLE [dbo].[Rubric]
                                         ADD EmailNotify bit NOT NULL DEFAULT 0;";
 
-            check_add_column("Rubric", "EmailNotify", scriptDropView);
+            check_add_column("Rubric", "EmailNotify", tableScript);
 
             // The default -1 fills existing rows, so those rubrics get TargetId -1.
-            scriptDropView = @"ALTER TABLE [dbo].[Rubric]
+            tableScript = @"ALTER TABLE [dbo].[Rubric]
                                         ADD TargetId int NOT NULL DEFAULT -1;";
 
-            check_add_column("Rubric", "TargetId", scriptDropView);
+            check_add_column("Rubric", "TargetId", tableScript);
         }
     /// <summary>
     /// Creates the Target table; older copies get TargetInputType with default 0.
     /// </summary>
     public static void Initialize_TargetsSchema()
     {
-            string scriptDropView = @"SET ANSI_NULLS ON
+            string tableScript = @"SET ANSI_NULLS ON
                             SET QUOTED_IDENTIFIER ON
                             CREATE TABLE [dbo].[Target](
 	                            [Id] [int] IDENTITY(1,1) NOT NULL,
@@ -424,7 +424,7 @@ namespace ValtaTo.DataLayer
                             ALTER TABLE [dbo].[Target] ADD  CONSTRAINT [DF_Target_CreatedOn]  DEFAULT (getdate()) FOR [CreatedOn]
                             ALTER TABLE [dbo].[Target] ADD  CONSTRAINT [DF_Target_LastUpdatedOn]  DEFAULT (getdate()) FOR [LastUpdatedOn]";
 
-            check_create_table("Target", scriptDropView);
+            check_create_table("Target", tableScript);
 
             check_add_column("Target", "TargetInputType", " alter table Target add TargetInputType int NOT NULL DEFAULT (0) ");
         }
@@ -432,13 +432,13 @@ namespace ValtaTo.DataLayer
     {
             // SnapshotGuid defaults to newid(), so inserts that leave it out still satisfy NOT
             // NULL.
-            string scriptDropView = " SET ANSI_NULLS ON\r\n                            SET QUOTED_IDENTIFIER ON\r\n                            SET ANSI_PADDING ON\r\n                            CREATE TABLE [dbo].[Snapshots](\r\n\t                            [Id] [int] IDENTITY(1,1) NOT NULL,\r\n\t                            [VisualUnitId] [int] NOT NULL,\r\n\t                            [UserId] [int] NOT NULL,\r\n\t                            [Deleted] [char](1) NOT NULL,\r\n\t                            [CreatedOn] [datetime] NOT NULL,\r\n\t                            [LastUpdatedOn] [datetime] NOT NULL,\r\n\t                            [SnapshotGuid] [varchar](256) NOT NULL,\r\n                             CONSTRAINT [PK_Snapshots] PRIMARY KEY CLUSTERED \r\n                            (\r\n\t                            [Id] ASC\r\n                            )WITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]\r\n                            ) ON [PRIMARY]\r\n                            SET ANSI_PADDING OFF\r\n                            ALTER TABLE [dbo].[Snapshots] ADD  CONSTRAINT [DF_Snapshots_SnapshotGuid_]  DEFAULT (newid()) FOR [SnapshotGuid]\r\n                            ";
+            string tableScript = " SET ANSI_NULLS ON\r\n                            SET QUOTED_IDENTIFIER ON\r\n                            SET ANSI_PADDING ON\r\n                            CREATE TABLE [dbo].[Snapshots](\r\n\t                            [Id] [int] IDENTITY(1,1) NOT NULL,\r\n\t                            [VisualUnitId] [int] NOT NULL,\r\n\t                            [UserId] [int] NOT NULL,\r\n\t                            [Deleted] [char](1) NOT NULL,\r\n\t                            [CreatedOn] [datetime] NOT NULL,\r\n\t                            [LastUpdatedOn] [datetime] NOT NULL,\r\n\t                            [SnapshotGuid] [varchar](256) NOT NULL,\r\n                             CONSTRAINT [PK_Snapshots] PRIMARY KEY CLUSTERED \r\n                            (\r\n\t                            [Id] ASC\r\n                            )WITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]\r\n                            ) ON [PRIMARY]\r\n                            SET ANSI_PADDING OFF\r\n                            ALTER TABLE [dbo].[Snapshots] ADD  CONSTRAINT [DF_Snapshots_SnapshotGuid_]  DEFAULT (newid()) FOR [SnapshotGuid]\r\n                            ";
 
-            check_create_table("Snapshots", scriptDropView);
+            check_create_table("Snapshots", tableScript);
 
-            scriptDropView = "SET ANSI_NULLS ON\r\n                    SET QUOTED_IDENTIFIER ON\r\n                    SET ANSI_PADDING ON\r\n                    CREATE TABLE [dbo].[SnapshotNotes](\r\n\t                    [Id] [int] IDENTITY(1,1) NOT NULL,\r\n\t                    [SnapshotId] [int] NOT NULL,\r\n\t                    [UserId] [int] NOT NULL,\r\n\t                    [Note] [text] NOT NULL,\r\n\t                    [Deleted] [char](1) NOT NULL,\r\n\t                    [CreatedOn] [datetime] NOT NULL,\r\n\t                    [LastUpdatedOn] [datetime] NOT NULL,\r\n\t                    [NoteGuid] [varchar](256) NOT NULL,\r\n                     CONSTRAINT [PK_SnapshotNotes] PRIMARY KEY CLUSTERED \r\n                    (\r\n\t                    [Id] ASC\r\n                    )WITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]\r\n                    ) ON [PRIMARY] TEXTIMAGE_ON [PRIMARY]\r\n                    SET ANSI_PADDING OFF\r\n                    ALTER TABLE [dbo].[SnapshotNotes] ADD  CONSTRAINT [DF_SnapshotNotes_NoteGuid__]  DEFAULT (newid()) FOR [NoteGuid]\r\n                    ";
+            tableScript = "SET ANSI_NULLS ON\r\n                    SET QUOTED_IDENTIFIER ON\r\n                    SET ANSI_PADDING ON\r\n                    CREATE TABLE [dbo].[SnapshotNotes](\r\n\t                    [Id] [int] IDENTITY(1,1) NOT NULL,\r\n\t                    [SnapshotId] [int] NOT NULL,\r\n\t                    [UserId] [int] NOT NULL,\r\n\t                    [Note] [text] NOT NULL,\r\n\t                    [Deleted] [char](1) NOT NULL,\r\n\t                    [CreatedOn] [datetime] NOT NULL,\r\n\t                    [LastUpdatedOn] [datetime] NOT NULL,\r\n\t                    [NoteGuid] [varchar](256) NOT NULL,\r\n                     CONSTRAINT [PK_SnapshotNotes] PRIMARY KEY CLUSTERED \r\n                    (\r\n\t                    [Id] ASC\r\n                    )WITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]\r\n                    ) ON [PRIMARY] TEXTIMAGE_ON [PRIMARY]\r\n                    SET ANSI_PADDING OFF\r\n                    ALTER TABLE [dbo].[SnapshotNotes] ADD  CONSTRAINT [DF_SnapshotNotes_NoteGuid__]  DEFAULT (newid()) FOR [NoteGuid]\r\n                    ";
 
-            check_create_table("SnapshotNotes", scriptDropView);
+            check_create_table("SnapshotNotes", tableScript);
         }
 
     /// <summary>
@@ -448,7 +448,7 @@ namespace ValtaTo.DataLayer
     {
             // Id has no IDENTITY, so every insert into ContactRequest must supply a unique Id or
             // it violates the primary key.
-            string scriptDropView = @"SET ANSI_NULLS ON
+            string tableScript = @"SET ANSI_NULLS ON
                                             SET QUOTED_IDENTIFIER ON
                                             CREATE TABLE [dbo].[ContactRequest](
 	                                            [Id] [int] NOT NULL,
@@ -464,11 +464,11 @@ namespace ValtaTo.DataLayer
                                             )WITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]
                                             ) ON [PRIMARY] TEXTIMAGE_ON [PRIMARY] ";
 
-            check_create_table("ContactRequest", scriptDropView);
+            check_create_table("ContactRequest", tableScript);
 
 
             // ContactSupport generates Id itself, unlike ContactRequest.
-            scriptDropView = @" CREATE TABLE [dbo].[ContactSupport](
+            tableScript = @" CREATE TABLE [dbo].[ContactSupport](
 	                                            [Id] [int] IDENTITY(1,1) NOT NULL,
 	                                            [CreatedOn] [datetime] NOT NULL,
 	                                            [FullName] [nvarchar](100) NOT NULL,
@@ -482,7 +482,7 @@ namespace ValtaTo.DataLayer
                                             )WITH (PAD_INDEX = OFF, STATISTICS_NORECOMPUTE = OFF, IGNORE_DUP_KEY = OFF, ALLOW_ROW_LOCKS = ON, ALLOW_PAGE_LOCKS = ON) ON [PRIMARY]
                                             ) ON [PRIMARY] TEXTIMAGE_ON [PRIMARY] ";
 
-            check_create_table("ContactSupport", scriptDropView);
+            check_create_table("ContactSupport", tableScript);
        
         }
     }

@@ -240,11 +240,11 @@ namespace ValtaTo.DataLayer
 
             Dictionary<string, object> sqlParams = new Dictionary<string, object>();
             sqlParams.Add("DashBoardId", dashBoardId);
-            Stopwatch lwt2 = new Stopwatch();
-            lwt2.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             List<DTO_ShareUserInfo> user = Query<DTO_ShareUserInfo>(sql, sqlParams);
-            lwt2.Stop();
-            TracerHelper.DBPerf(string.Format("Method {0} | DAL {1} | {2} | {3}", Helper.GetCurrentMethod(), Helper.GetLineNumber(), lwt2.Elapsed.ToString(), ""), "Platform", "GetUsers_Share");
+            stopwatch.Stop();
+            TracerHelper.DBPerf(string.Format("Method {0} | DAL {1} | {2} | {3}", Helper.GetCurrentMethod(), Helper.GetLineNumber(), stopwatch.Elapsed.ToString(), ""), "Platform", "GetUsers_Share");
             return user;
         }
 
@@ -270,11 +270,11 @@ namespace ValtaTo.DataLayer
                                                         + " WHERE UserStatus = 'Approved' ORDER BY LastName, FirstName ";
             }
 
-            Stopwatch lwt2 = new Stopwatch();
-            lwt2.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             List<DTO_ShareUserInfo> user = Query<DTO_ShareUserInfo>(sql, sqlParams);
-            lwt2.Stop();
-            TracerHelper.DBPerf(string.Format("Method {0} | DAL {1} | {2} | {3}", Helper.GetCurrentMethod(), Helper.GetLineNumber(), lwt2.Elapsed.ToString(), ""), "Platform", "GetFilteredUsers_Share");
+            stopwatch.Stop();
+            TracerHelper.DBPerf(string.Format("Method {0} | DAL {1} | {2} | {3}", Helper.GetCurrentMethod(), Helper.GetLineNumber(), stopwatch.Elapsed.ToString(), ""), "Platform", "GetFilteredUsers_Share");
             return user;
         }
 
@@ -297,11 +297,11 @@ namespace ValtaTo.DataLayer
             // A null search becomes an empty string, which matches every approved user.
             sqlParams.Add("search", searchstring ?? "");
 
-            Stopwatch lwt2 = new Stopwatch();
-            lwt2.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             List<DTO_ProxyUser> user = Query<DTO_ProxyUser>(sql, sqlParams);
-            lwt2.Stop();
-            TracerHelper.DBPerf(string.Format("Method {0} | DAL {1} | {2} | {3}", Helper.GetCurrentMethod(), Helper.GetLineNumber(), lwt2.Elapsed.ToString(), ""), "Platform", "GetFilteredUsers_Proxy");
+            stopwatch.Stop();
+            TracerHelper.DBPerf(string.Format("Method {0} | DAL {1} | {2} | {3}", Helper.GetCurrentMethod(), Helper.GetLineNumber(), stopwatch.Elapsed.ToString(), ""), "Platform", "GetFilteredUsers_Proxy");
             return user;
         }
         #endregion
@@ -399,11 +399,11 @@ namespace ValtaTo.DataLayer
             sqlParams.Add("UserId", userContext.Id);
             sqlParams.Add("search", searchstring ?? "");
 
-            Stopwatch lwt2 = new Stopwatch();
-            lwt2.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             List<DTO_UserDashBoard> ud = Query<DTO_UserDashBoard>(sql, sqlParams);
-            lwt2.Stop();
-            TracerHelper.DBPerf(string.Format("Method GetFilteredUserDashBoards| {0}", lwt2.Elapsed.ToString()), "Platform", "GetFilteredDashBoards");
+            stopwatch.Stop();
+            TracerHelper.DBPerf(string.Format("Method GetFilteredUserDashBoards| {0}", stopwatch.Elapsed.ToString()), "Platform", "GetFilteredDashBoards");
             TracerHelper.Info("Select sql statement:" + sql, "Platform", "GetFilteredDashBoards");
 
             foreach (DTO_UserDashBoard item in ud)
@@ -433,11 +433,11 @@ namespace ValtaTo.DataLayer
             // Both parameters are always sent even when the SQL only references one of them.
             sqlParams.Add("dashid", dashBoardId);
             sqlParams.Add("dashguid", dashguid);
-            Stopwatch lwt2 = new Stopwatch();
-            lwt2.Start();
+            Stopwatch stopwatch = new Stopwatch();
+            stopwatch.Start();
             List<DTO_UserDashBoard> ud = Query<DTO_UserDashBoard>(sql, sqlParams);
-            lwt2.Stop();
-            TracerHelper.DBPerf(string.Format("Method GetUserDashBoard| {0} ", lwt2.Elapsed.ToString()), "Platform", "GetUserDashBoard");
+            stopwatch.Stop();
+            TracerHelper.DBPerf(string.Format("Method GetUserDashBoard| {0} ", stopwatch.Elapsed.ToString()), "Platform", "GetUserDashBoard");
             DTO_UserDashBoard ud2 = null;
             // Returns null when the user has no matching row; only the first row is kept.
             if (ud.Count > 0)
@@ -574,11 +574,11 @@ namespace ValtaTo.DataLayer
                         // receiving the dashboards.
                         sqlParams.Add("SharedBy", userContext.Id);
                         sqlParams.Add("roleId", roleid);
-                        Stopwatch lwt2 = new Stopwatch();
-                        lwt2.Start();
+                        Stopwatch stopwatch = new Stopwatch();
+                        stopwatch.Start();
                         Execute(sql, sqlParams, 0);
-                        lwt2.Stop();
-                        TracerHelper.DBPerf(string.Format("Method UpdateDashboardsByAdditionalRoles| {0}", lwt2.Elapsed.ToString()), "Platform", "UpdateDashboardsByAdditionalRoles");
+                        stopwatch.Stop();
+                        TracerHelper.DBPerf(string.Format("Method UpdateDashboardsByAdditionalRoles| {0}", stopwatch.Elapsed.ToString()), "Platform", "UpdateDashboardsByAdditionalRoles");
                     }
                 }
                 // Null or empty role lists count as success with nothing inserted.

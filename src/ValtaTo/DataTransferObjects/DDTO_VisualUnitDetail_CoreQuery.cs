@@ -811,7 +811,7 @@ namespace ValtaTo.DataTransferObjects
         private static DTO_BusinessParameter GetBusinessParamaterFilterValue(string businessParameterId)
         {
             string filterValue = "0";
-            string partss_q = @"SELECT
+            string businessParameterSql = @"SELECT
                             [Scope] AS [_Scope], 
                             [Name] AS [Name], 
                             [CreatedBy] AS [_CreatedBy], 
@@ -832,7 +832,7 @@ namespace ValtaTo.DataTransferObjects
 							AND Id = @Id ";
             Dictionary<string, object> dctparams = new Dictionary<string, object>() { { "Id", ConvertToInt32(businessParameterId) } };
 
-            DTO_BusinessParameter dto = Query<DTO_BusinessParameter>(partss_q, dctparams).FirstOrDefault();
+            DTO_BusinessParameter dto = Query<DTO_BusinessParameter>(businessParameterSql, dctparams).FirstOrDefault();
             return dto;
         }
 

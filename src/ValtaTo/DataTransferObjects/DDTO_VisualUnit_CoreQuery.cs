@@ -84,7 +84,7 @@ namespace ValtaTo.DataTransferObjects
         {
 
             // lets check that we have a date range in the filters
-            bool hasDateRangeFilter = true;
+            bool noDateRangeFilter = true;
 
             foreach (DDTO_VisualUnitDetail_CoreQuery id in
                        lstOrganizeBy)
@@ -97,15 +97,14 @@ namespace ValtaTo.DataTransferObjects
                      !String.IsNullOrEmpty(((DTO_VisualUnitDetail)(id.vudetaildef))
                                             .MetaData.SqlFactTableName));
                 if (IsDateFilter) {
-                    // Despite its name, the flag here means "no date filter found yet"; one match
-                    // clears it and ends the search.
-                    hasDateRangeFilter = false;
+                    // One match clears the flag and ends the search.
+                    noDateRangeFilter = false;
                     break;
                 }
             }
             // Preparation stops before any detail is initialized when no detail in the combined
             // list qualifies, so an unfiltered chart never reaches the query steps.
-            if (hasDateRangeFilter)
+            if (noDateRangeFilter)
             throw new Exception("Must have at least one filter with a date range as an example");
 
             // Measures ("M") are initialized first, so the other fields, initialized in the next
