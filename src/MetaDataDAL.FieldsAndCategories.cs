@@ -342,7 +342,7 @@ public partial class MetaDataDAL : BaseDAL
         {
             DTO_MetaDataPaletteConfiguration metaData = new DTO_MetaDataPaletteConfiguration();
             metaData.FieldKey = fieldKey; metaData.CategoryName = categoryName; metaData.FieldName = FieldName;
-            metaData.FieldDesc = fieldDesc; metaData.DataType = (Helper.HLDataType)Helper.EnumParse<Helper.HLDataType>(dataType);
+            metaData.FieldDesc = fieldDesc; metaData.DataType = Helper.EnumParse<Helper.HLDataType>(dataType);
             metaData.Available = available; metaData.Filterable = (filterable == "Y") ? true : false; metaData.FunctionNameText = functionNameText;
             metaData.CategoryDisplayOrder = CategoryDisplayOrder; metaData.FieldDisplayOrder = FieldDisplayOrder; metaData.ShowInUserSettings = (showInUserSettings == "Y") ? true : false;
             metaData.ShowUserSettingsFilter = (ShowUserSettingsFilter == "Y") ? true : false; metaData.AddNewVUDefault = (addNewVUDefault == "Y") ? true : false; metaData.ScaleId = scaleId;

@@ -120,8 +120,8 @@ namespace ValtaTo.DataLayer
                 var args = new Dictionary<string, object>() {
                     { "tableName", table.TableName },
                     { "primaryKeyName", table.PrimaryKeyName },
-                    { "aliasName", table.AliasName  != null ? (SqlString) table.AliasName : (SqlString) System.Data.SqlTypes.SqlString.Null  },
-                    { "tableType", table.TableType  != null ? (SqlString) table.TableType : (SqlString) System.Data.SqlTypes.SqlString.Null  }
+                    { "aliasName", table.AliasName  != null ? (SqlString) table.AliasName : SqlString.Null  },
+                    { "tableType", table.TableType  != null ? (SqlString) table.TableType : SqlString.Null  }
                 };
 
                 int tableId = ExecuteAndReturnIdentity(sql, args);
@@ -182,8 +182,8 @@ namespace ValtaTo.DataLayer
                     { "id", table.Id },
                     { "tableName", table.TableName },
                     { "primaryKeyName", table.PrimaryKeyName },
-                    { "aliasName", table.AliasName  != null ? (SqlString) table.AliasName : (SqlString) System.Data.SqlTypes.SqlString.Null  },
-                    { "tableType", table.TableType  != null ? (SqlString) table.TableType : (SqlString) System.Data.SqlTypes.SqlString.Null  }
+                    { "aliasName", table.AliasName  != null ? (SqlString) table.AliasName : SqlString.Null  },
+                    { "tableType", table.TableType  != null ? (SqlString) table.TableType : SqlString.Null  }
                 };
 
                 int rowAffected = Execute(sql, args);

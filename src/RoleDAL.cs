@@ -463,7 +463,7 @@ namespace ValtaTo.DataLayer
             String sqlQuery = @"SELECT FieldName from Metadata 
                             WHERE FieldKey=@FieldKey; SELECT CAST(scope_identity() AS INT)";
             Dictionary<string, object> col = new Dictionary<string, object> { { "FieldKey", mdId } };
-            string attr = BaseDAL.Query<string>(sqlQuery, col).FirstOrDefault() as string;
+            string attr = BaseDAL.Query<string>(sqlQuery, col).FirstOrDefault();
 
             return (attr != null) ? attr : string.Empty;
         }
@@ -481,7 +481,7 @@ namespace ValtaTo.DataLayer
         {
             String sqlQuery = @"SELECT Name FROM Roles where Id=@Id";
             Dictionary<string, object> col = new Dictionary<string, object> { { "Id", roleId } };
-            string rolename = BaseDAL.Query<string>(sqlQuery, col).FirstOrDefault() as string;
+            string rolename = BaseDAL.Query<string>(sqlQuery, col).FirstOrDefault();
 
             return (rolename != null) ? rolename : string.Empty;
         }

@@ -139,7 +139,7 @@ namespace ValtaTo.DataLayer
             {
                 foreach (var item in ids)
                 {
-                    var rubricId = (int)item;
+                    var rubricId = item;
                     // Only positive ids go into the delete list, so zero or negative values
                     // returned by the query are skipped.
                     if (rubricId > 0)

@@ -39,7 +39,7 @@ namespace ValtaTo.DataLayer
             // The batch ends with SELECT CAST(scope_identity() AS INT), so the identity comes back
             // as an int and is stored on Id before returning, letting a caller attach notes to the
             // new row.
-            Id = (int)ExecuteAndReturnIdentity(sql, parms);
+            Id = ExecuteAndReturnIdentity(sql, parms);
 
             return Id;
         }

@@ -33,7 +33,7 @@ namespace ValtaTo.DataLayer
 
             // The id comes from scope_identity in the same batch and is copied onto Id as well as
             // returned.
-            noteId = (int)ExecuteAndReturnIdentity(sql, parms);
+            noteId = ExecuteAndReturnIdentity(sql, parms);
 
             this.Id = noteId;
 

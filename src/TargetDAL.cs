@@ -103,7 +103,7 @@ namespace ValtaTo.DataLayer
             };
 
             // The returned value is the new target's identity, not a row count.
-            int resultCount = (int)ExecuteAndReturnIdentity(sql, parms);
+            int resultCount = ExecuteAndReturnIdentity(sql, parms);
 
             return resultCount;
         }
@@ -221,7 +221,7 @@ namespace ValtaTo.DataLayer
                 { "SubVisualUnitId", dtoUserVUTarget.SubVisualUnitId}
             };
 
-            int resultCount = (int)ExecuteAndReturnIdentity(sql, parms);
+            int resultCount = ExecuteAndReturnIdentity(sql, parms);
 
             return resultCount;
         }

@@ -51,7 +51,7 @@ namespace ValtaTo.DataLayer
 							{ "AxisSubType", (int)dtoVUDetail.AxisSubType },
 							{ "BusinessParameterId", dtoVUDetail.BusinessParameterId },
 							{ "SingleValueReportId", dtoVUDetail.SingleValueReportId },
-							{ "MeasureSetId", dtoVUDetail.MeasureSet != null ? (int)dtoVUDetail.MeasureSet.Id : -1 },
+							{ "MeasureSetId", dtoVUDetail.MeasureSet != null ? dtoVUDetail.MeasureSet.Id : -1 },
 							{"InputFilterType",dtoVUDetail.InputFilterType },
 							{"SortColumns",string.IsNullOrEmpty(dtoVUDetail.SortColumns) ? DBNull.Value : (object)dtoVUDetail.SortColumns}
 							};

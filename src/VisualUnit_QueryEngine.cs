@@ -96,7 +96,7 @@ namespace ValtaTo.DataLayer
 
             foreach (var item in lstOrganizeBy)
             {
-                if (((DTO_VisualUnitDetail)item.vudetaildef).MetaData.FieldKey == metadataId && ((DTO_VisualUnitDetail)item.vudetaildef).AxisType == "M")
+                if (item.vudetaildef.MetaData.FieldKey == metadataId && item.vudetaildef.AxisType == "M")
                 {
                     return item.QryInnerCTEFieldName;
                 }
@@ -111,7 +111,7 @@ namespace ValtaTo.DataLayer
 
             foreach (var item in lstOrganizeBy)
             {
-                if (((DTO_VisualUnitDetail)item.vudetaildef).MetaData.FieldKey == metadataId && ((DTO_VisualUnitDetail)item.vudetaildef).AxisType == "M")
+                if (item.vudetaildef.MetaData.FieldKey == metadataId && item.vudetaildef.AxisType == "M")
                 {
                     return item.QryInnerCTEFieldName;
                 }
@@ -170,7 +170,7 @@ namespace ValtaTo.DataLayer
         protected double GetSingleValueReportValue(List<DDTO_VisualUnitDetail_CoreQuery> lstOrganize, int singleValueReportId)
         {
             double value = 0;
-            var singleValueMeasure = lstOrganizeBy.Where(m => ((DTO_VisualUnitDetail)m.vudetaildef).AxisType == "M" && ((DTO_VisualUnitDetail)m.vudetaildef).AxisSubType == Helper.AxisSubType.SingleValueReport && ((DTO_VisualUnitDetail)m.vudetaildef).SingleValueReportId == singleValueReportId).FirstOrDefault();
+            var singleValueMeasure = lstOrganizeBy.Where(m => m.vudetaildef.AxisType == "M" && m.vudetaildef.AxisSubType == Helper.AxisSubType.SingleValueReport && m.vudetaildef.SingleValueReportId == singleValueReportId).FirstOrDefault();
             if (singleValueMeasure != null)
             {
                 DataSet dataSet = singleValueMeasure.vudetaildef.SVUResult.VisualUnitData;
@@ -736,11 +736,11 @@ namespace ValtaTo.DataLayer
                 {
                     // if measure is computed, resolve and appened back  metadataid by respective cte table name
 
-                    if (((DTO_VisualUnitDetail)item.vudetaildef).AxisType == "M" && Helper.IsComputed(((DTO_VisualUnitDetail)item.vudetaildef).MetaData.SqlColumnFunctionText))
+                    if (item.vudetaildef.AxisType == "M" && Helper.IsComputed(item.vudetaildef.MetaData.SqlColumnFunctionText))
                     {
-                        string formulaTextRaw = ((DTO_VisualUnitDetail)item.vudetaildef).MetaData.SqlColumnFunction;
+                        string formulaTextRaw = item.vudetaildef.MetaData.SqlColumnFunction;
                         string sqlMessageRaw = formulaTextRaw;
-                        string sqlTextRaw = ((DTO_VisualUnitDetail)item.vudetaildef).MetaData.SqlColumnFunction;
+                        string sqlTextRaw = item.vudetaildef.MetaData.SqlColumnFunction;
 
                         Regex metadataRegexRaw = new Regex(@"<m>[0-9]+</m>");
                         if (metadataRegexRaw.IsMatch(formulaTextRaw))
@@ -1348,7 +1348,7 @@ namespace ValtaTo.DataLayer
                     string topBottomCondition = "";
                     string orderString = "";
                     string measureAlias = "[" + corequeryObj.NewQ_MeasureList[0].QryDisplayText + "]";
-                    Helper.HLDataType measureDataType = ((DTO_VisualUnitDetail)corequeryObj.NewQ_MeasureList[0].vudetaildef).MetaData.DataType;
+                    Helper.HLDataType measureDataType = corequeryObj.NewQ_MeasureList[0].vudetaildef.MetaData.DataType;
                     string descSortOrder = " desc ";
                     string ascSortOrder = " ";
 

@@ -47,44 +47,44 @@ namespace ValtaTo.DataTransferObjects
         /// <param name="lstOrganizeBy"></param>
         public void Initialize(ref List<DDTO_VisualUnitDetail_CoreQuery> lstOrganizeBy, DDTO_VisualUnit_CoreQuery vu_def_forcontext)
         {
-            string SqlIColumnName = "_" + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldKey.ToString() + (((DTO_VisualUnitDetail)vudetaildef).AxisType == "M" ? "_m" : "_d");
+            string SqlIColumnName = "_" + vudetaildef.MetaData.FieldKey.ToString() + (vudetaildef.AxisType == "M" ? "_m" : "_d");
             string SqlColumn = "", SqlDisplayColumn = "", SqlCaseStmt = "", SqlSubCaseStmt = "", newcolname = "";
-            switch (((DTO_VisualUnitDetail)vudetaildef).AxisType)
+            switch (vudetaildef.AxisType)
             {
                 case "X":case "Y":case "F":
                     {
-                        if (((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Id > 0)
+                        if (vudetaildef.MetaDataBin != null && vudetaildef.MetaDataBin.Id > 0)
                         {
-                            SqlCaseStmt = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.BinCaseFilter;
-                            SqlSubCaseStmt = SqlCaseStmt.Replace("[ColumnName1]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1);
-                            SqlColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFieldName + "bin" + ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Id.ToString() + SqlIColumnName;
-                            SqlColumn = SqlColumn.Replace("[FieldName]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFieldName).Replace(" ", "").Replace("-", "__");
-                            SqlDisplayColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName + " " + (((DTO_VisualUnitDetail)vudetaildef).MetaDataBin == null ? "" : ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.BinFieldName.Replace("[FieldName]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName));
+                            SqlCaseStmt = vudetaildef.MetaDataBin.BinCaseFilter;
+                            SqlSubCaseStmt = SqlCaseStmt.Replace("[ColumnName1]", vudetaildef.MetaData.SqlColumnName1);
+                            SqlColumn = vudetaildef.MetaData.SqlFieldName + "bin" + vudetaildef.MetaDataBin.Id.ToString() + SqlIColumnName;
+                            SqlColumn = SqlColumn.Replace("[FieldName]", vudetaildef.MetaData.SqlFieldName).Replace(" ", "").Replace("-", "__");
+                            SqlDisplayColumn = vudetaildef.MetaData.FieldName + " " + (vudetaildef.MetaDataBin == null ? "" : vudetaildef.MetaDataBin.BinFieldName.Replace("[FieldName]", vudetaildef.MetaData.FieldName));
                         }
                         else
                         {
-                            SqlSubCaseStmt = "[AliasName1]." + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1;
-                            SqlColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFieldName + (((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null ? "bin" + ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Id.ToString() : "") + SqlIColumnName;
+                            SqlSubCaseStmt = "[AliasName1]." + vudetaildef.MetaData.SqlColumnName1;
+                            SqlColumn = vudetaildef.MetaData.SqlFieldName + (vudetaildef.MetaDataBin != null ? "bin" + vudetaildef.MetaDataBin.Id.ToString() : "") + SqlIColumnName;
                             SqlColumn = SqlColumn.Replace(" ", "").Replace("-", "__");
 
-                            if (((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Id < 0)
+                            if (vudetaildef.MetaDataBin != null && vudetaildef.MetaDataBin.Id < 0)
                             {
-                                SqlDisplayColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Name + " " + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName;
+                                SqlDisplayColumn = vudetaildef.MetaDataBin.Name + " " + vudetaildef.MetaData.FieldName;
                             }
                             else
                             {
-                                if (((DTO_VisualUnitDetail)vudetaildef).MetaData.DrillThruDefault == "X")
+                                if (vudetaildef.MetaData.DrillThruDefault == "X")
                                 {
-                                    SqlDisplayColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1;
+                                    SqlDisplayColumn = vudetaildef.MetaData.SqlColumnName1;
                                 }
                                 else
-                                    SqlDisplayColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName;
+                                    SqlDisplayColumn = vudetaildef.MetaData.FieldName;
                             }
 
                             if (IsElasticMetadata(vudetaildef))
                             {
-                                newcolname = string.Format("{0} as  \"{1}\"", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, SqlDisplayColumn);
-                                SqlSubCaseStmt = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1;
+                                newcolname = string.Format("{0} as  \"{1}\"", vudetaildef.MetaData.SqlColumnName1, SqlDisplayColumn);
+                                SqlSubCaseStmt = vudetaildef.MetaData.SqlColumnName1;
                                 if (!string.IsNullOrEmpty(newcolname))
                                 {
                                     SqlSubCaseStmt = newcolname;
@@ -96,14 +96,14 @@ namespace ValtaTo.DataTransferObjects
                     }
                 case "M":
                     {
-                        SqlColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFieldName + SqlIColumnName;
+                        SqlColumn = vudetaildef.MetaData.SqlFieldName + SqlIColumnName;
                         SqlColumn = SqlColumn.Replace(" ", "").Replace("-", "__");
-                        string SqlFilter = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter;
+                        string SqlFilter = vudetaildef.MetaData.SqlFilter;
                         if (IsElasticMetadata(vudetaildef))
                         {
-                            string IComputedFn = ValtaTo.DataLayer.ElasticSearchDAL.ComputeElasticFunction(EnumParse<HLAggregateFunction>(((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction));
+                            string IComputedFn = ValtaTo.DataLayer.ElasticSearchDAL.ComputeElasticFunction(EnumParse<HLAggregateFunction>(vudetaildef.MetaDataAggregate.AggregateFunction));
 
-                            SqlDisplayColumn = (((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction == null ? "" : ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction + " ") + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName;
+                            SqlDisplayColumn = (vudetaildef.MetaDataAggregate.AggregateFunction == null ? "" : vudetaildef.MetaDataAggregate.AggregateFunction + " ") + vudetaildef.MetaData.FieldName;
 
                             newcolname = string.Format("{0} as  \"{1}\"", IComputedFn, SqlDisplayColumn);
                             if (!string.IsNullOrEmpty(newcolname))
@@ -113,33 +113,33 @@ namespace ValtaTo.DataTransferObjects
                         }
                         else
                         {
-                            if (((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate != null)
+                            if (vudetaildef.MetaDataAggregate != null)
                             {
                                 if (!string.IsNullOrEmpty(SqlFilter))
                                 {
                                     newcolname = string.Format("{0}({4} case when ({3}) then {1}.{2} else NULL end )"
-                                    , ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction
-                                    , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1
-                                    , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1
+                                    , vudetaildef.MetaDataAggregate.SqlAggregateFunction
+                                    , vudetaildef.MetaData.SqlAliasName1
+                                    , vudetaildef.MetaData.SqlColumnName1
                                     , SqlFilter
-                                    , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1_distinct
+                                    , vudetaildef.MetaData.SqlColumnName1_distinct
                                     );
                                 }
                                 else
                                 {
-                                    if (string.Equals(((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregationType, "window", StringComparison.OrdinalIgnoreCase) //has potential to change parked aggregation to wtavg
-                                        || ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction.IndexOf("__MEASURENAME__") > 0
+                                    if (string.Equals(vudetaildef.MetaDataAggregate.AggregationType, "window", StringComparison.OrdinalIgnoreCase) //has potential to change parked aggregation to wtavg
+                                        || vudetaildef.MetaDataAggregate.SqlAggregateFunction != null && vudetaildef.MetaDataAggregate.SqlAggregateFunction.IndexOf("__MEASURENAME__") > 0
                                         )//has potential to change parked aggregation to wtavg
                                     {
-                                        newcolname = ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction.Replace("__MEASURENAME__", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1);
+                                        newcolname = vudetaildef.MetaDataAggregate.SqlAggregateFunction.Replace("__MEASURENAME__", vudetaildef.MetaData.SqlColumnName1);
                                         //further change in grammar for WTAVG
                                         if (newcolname.IndexOf("__WTMEASURENAME__") > 0)
                                         {
                                             foreach (DDTO_VisualUnitDetail_CoreQuery qfq in lstOrganizeBy)
                                             {
-                                                if (((DTO_VisualUnitDetail)qfq.vudetaildef).AxisType == "M")
+                                                if (qfq.vudetaildef.AxisType == "M")
                                                 {
-                                                    newcolname = newcolname.Replace("__WTMEASURENAME__", ((DTO_VisualUnitDetail)qfq.vudetaildef).MetaData.SqlColumnName1);
+                                                    newcolname = newcolname.Replace("__WTMEASURENAME__", qfq.vudetaildef.MetaData.SqlColumnName1);
                                                     break;
                                                 }
                                             }
@@ -147,40 +147,40 @@ namespace ValtaTo.DataTransferObjects
                                     }
                                     else
                                     {//default, most of the stuff happens here
-                                        if (!((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1.ToLowerInvariant().Contains('('))
+                                        if (!vudetaildef.MetaData.SqlColumnName1.ToLowerInvariant().Contains('('))
                                         {
                                             newcolname = string.Format("{0}( {3} {1}.{2} )"
-                                        , ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction
-                                        , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1
-                                        , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1_distinct);
+                                        , vudetaildef.MetaDataAggregate.SqlAggregateFunction
+                                        , vudetaildef.MetaData.SqlAliasName1
+                                        , vudetaildef.MetaData.SqlColumnName1, vudetaildef.MetaData.SqlColumnName1_distinct);
                                         }
                                         else
                                         {
                                             newcolname = string.Format("{0}( {3} {1}{2} )"
-                                            , ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.SqlAggregateFunction
+                                            , vudetaildef.MetaDataAggregate.SqlAggregateFunction
                                             , ""
-                                            , ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1_distinct
-                                            ).Replace("[AliasName1]",((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1);
+                                            , vudetaildef.MetaData.SqlColumnName1, vudetaildef.MetaData.SqlColumnName1_distinct
+                                            ).Replace("[AliasName1]",vudetaildef.MetaData.SqlAliasName1);
                                         }
                                     }
                                 }
-                                SqlColumn = string.Format("{0}_{1}", ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction, (((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFieldName + SqlIColumnName));
+                                SqlColumn = string.Format("{0}_{1}", vudetaildef.MetaDataAggregate.AggregateFunction, (vudetaildef.MetaData.SqlFieldName + SqlIColumnName));
                                 SqlColumn = SqlColumn.Replace(" ", "").Replace("-", "__");
-                                switch (((DTO_VisualUnitDetail)vudetaildef).AxisSubType)
+                                switch (vudetaildef.AxisSubType)
                                 {
                                     case AxisSubType.BusinessParameter:
                                         {
-                                            SqlDisplayColumn = string.Format("{0}_{1}", ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName, ((DTO_VisualUnitDetail)vudetaildef).BusinessParameterId);
+                                            SqlDisplayColumn = string.Format("{0}_{1}", vudetaildef.MetaData.FieldName, vudetaildef.BusinessParameterId);
                                             break;
                                         }
                                     case AxisSubType.SingleValueReport:
                                         {
-                                            SqlDisplayColumn = string.Format("{0}_{1}", vudetaildef.SVUName.Name, ((DTO_VisualUnitDetail)vudetaildef).SingleValueReportId);
+                                            SqlDisplayColumn = string.Format("{0}_{1}", vudetaildef.SVUName.Name, vudetaildef.SingleValueReportId);
                                             break;
                                         }
                                     default:
                                         {
-                                            SqlDisplayColumn = (((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction == null ? "" : ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregateFunction + " ") + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FieldName;
+                                            SqlDisplayColumn = (vudetaildef.MetaDataAggregate.AggregateFunction == null ? "" : vudetaildef.MetaDataAggregate.AggregateFunction + " ") + vudetaildef.MetaData.FieldName;
                                             break;
                                         }
                                 }
@@ -199,26 +199,26 @@ namespace ValtaTo.DataTransferObjects
                         break;
                     }
             }
-            if (string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName))
+            if (string.IsNullOrEmpty(vudetaildef.MetaData.SqlFactTableName))
             {
-                ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1;
-                ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName_PK = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1_PK;
-                ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableAliasName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1;
+                vudetaildef.MetaData.SqlFactTableName = vudetaildef.MetaData.SqlTableName1;
+                vudetaildef.MetaData.SqlFactTableName_PK = vudetaildef.MetaData.SqlTableName1_PK;
+                vudetaildef.MetaData.SqlFactTableAliasName = vudetaildef.MetaData.SqlAliasName1;
             }
 
-            if (((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate != null && !string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregationType))
-                QryInnerTmpName = ((DTO_VisualUnitDetail)vudetaildef).MetaDataAggregate.AggregationType + "_tmp_" + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactGroupName;
+            if (vudetaildef.MetaDataAggregate != null && !string.IsNullOrEmpty(vudetaildef.MetaDataAggregate.AggregationType))
+                QryInnerTmpName = vudetaildef.MetaDataAggregate.AggregationType + "_tmp_" + vudetaildef.MetaData.SqlFactGroupName;
             else
-                QryInnerTmpName = "inner__tmp_" + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactGroupName;
+                QryInnerTmpName = "inner__tmp_" + vudetaildef.MetaData.SqlFactGroupName;
 
-            QryInnerCTEJoinType = ((DTO_VisualUnitDetail)vudetaildef).MetaData.IsFactColNonNullable ? "inner" : "left";
+            QryInnerCTEJoinType = vudetaildef.MetaData.IsFactColNonNullable ? "inner" : "left";
 
             QrySqlCaseStmt = SqlCaseStmt;
             QryInnerCTEColName = SqlSubCaseStmt
-                .Replace("[AliasName]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1)
-                .Replace("[AliasName1]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1);
-            QryInnerCTEColName = QryInnerCTEColName.Replace("[ColumnName]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1)
-                .Replace("[ColumnName1]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1);
+                .Replace("[AliasName]", vudetaildef.MetaData.SqlAliasName1)
+                .Replace("[AliasName1]", vudetaildef.MetaData.SqlAliasName1);
+            QryInnerCTEColName = QryInnerCTEColName.Replace("[ColumnName]", vudetaildef.MetaData.SqlColumnName1)
+                .Replace("[ColumnName1]", vudetaildef.MetaData.SqlColumnName1);
             //For User Settings
             if (QryInnerCTEColName.Contains("[asPerUserSetting]") && vudetaildef.MetaDataUserAttribute.Count > 0)
 
@@ -233,9 +233,9 @@ namespace ValtaTo.DataTransferObjects
 
             QryDisplayText = SqlDisplayColumn;
 
-            if (((DTO_VisualUnitDetail)vudetaildef).AxisType != "M" && !string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter))
+            if (vudetaildef.AxisType != "M" && !string.IsNullOrEmpty(vudetaildef.MetaData.SqlFilter))
             {
-                QrySqlFilterCaseStmt = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter;
+                QrySqlFilterCaseStmt = vudetaildef.MetaData.SqlFilter;
                 QryInnerCTEColName = string.Format("{0}(case when {1} then {2} else NULL end)"
                 , ""
                 , QrySqlFilterCaseStmt
@@ -243,34 +243,34 @@ namespace ValtaTo.DataTransferObjects
                 );
             }
 
-            if ((((DTO_VisualUnitDetail)vudetaildef).AxisType == "X" || ((DTO_VisualUnitDetail)vudetaildef).AxisType == "Y") || ((DTO_VisualUnitDetail)vudetaildef).AxisType == "M")
+            if ((vudetaildef.AxisType == "X" || vudetaildef.AxisType == "Y") || vudetaildef.AxisType == "M")
             {
-                QrySqlFilter += string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter) ? "" : ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter;
+                QrySqlFilter += string.IsNullOrEmpty(vudetaildef.MetaData.SqlFilter) ? "" : vudetaildef.MetaData.SqlFilter;
             }
 
             //build var from
-            if (((DTO_VisualUnitDetail)vudetaildef).AxisType == "F" && ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType == HLDataType.Measure)
+            if (vudetaildef.AxisType == "F" && vudetaildef.MetaData.DataType == HLDataType.Measure)
             {
                 string zsql = "";
                 string var1ssql = string.Empty;
                 string cte2ndhavingclause = string.Empty;
-                InputFilterType = ((DTO_VisualUnitDetail)vudetaildef).InputFilterType;
-                GetFilter(((DTO_VisualUnitDetail)vudetaildef).FilterValue, ref var1ssql, ref zsql, vu_def_forcontext,ref cte2ndhavingclause);
+                InputFilterType = vudetaildef.InputFilterType;
+                GetFilter(vudetaildef.FilterValue, ref var1ssql, ref zsql, vu_def_forcontext,ref cte2ndhavingclause);
                 QrySqlFilter_havingclause = QryInnerCTEColName + " " + var1ssql;
             }
 
 
             //build other related scripts for filter
-            if (((DTO_VisualUnitDetail)vudetaildef).AxisType == "F")
+            if (vudetaildef.AxisType == "F")
             {
                 string sqlIntersectStmt = "";
                 string ssql_var1 = string.Empty;
 
-                InputFilterType = ((DTO_VisualUnitDetail)vudetaildef).InputFilterType;
+                InputFilterType = vudetaildef.InputFilterType;
 
                 string cte2ndhavingclause = string.Empty;
-                QrySqlFilter = GetFilter(((DTO_VisualUnitDetail)vudetaildef).FilterValue, ref ssql_var1, ref sqlIntersectStmt, vu_def_forcontext, ref cte2ndhavingclause);
-                QrySqlFilter += string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter) ? "" : " AND " + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFilter;
+                QrySqlFilter = GetFilter(vudetaildef.FilterValue, ref ssql_var1, ref sqlIntersectStmt, vu_def_forcontext, ref cte2ndhavingclause);
+                QrySqlFilter += string.IsNullOrEmpty(vudetaildef.MetaData.SqlFilter) ? "" : " AND " + vudetaildef.MetaData.SqlFilter;
 
                 //For User Settings
                 if (QrySqlFilter.Contains("[asPerUserSetting]") && vudetaildef.MetaDataUserAttribute != null)
@@ -284,12 +284,12 @@ namespace ValtaTo.DataTransferObjects
             }
 
             //other conditions for filter
-            QrySqlFilter += string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaData.FactFilter) ? "" : string.IsNullOrEmpty(QrySqlFilter) ? " " + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FactFilter : " AND " + ((DTO_VisualUnitDetail)vudetaildef).MetaData.FactFilter;
+            QrySqlFilter += string.IsNullOrEmpty(vudetaildef.MetaData.FactFilter) ? "" : string.IsNullOrEmpty(QrySqlFilter) ? " " + vudetaildef.MetaData.FactFilter : " AND " + vudetaildef.MetaData.FactFilter;
         }
 
         public static bool IsElasticMetadata(DDTO_VisualUnitDetail metadata)
         {
-            return (metadata != null && ((DTO_VisualUnitDetail)metadata).MetaData.SqlFactGroupName.ToLower().Equals("elastic")) ? true : false;
+            return (metadata != null && metadata.MetaData.SqlFactGroupName.ToLower().Equals("elastic")) ? true : false;
         }
 
         /// <summary>
@@ -314,7 +314,7 @@ namespace ValtaTo.DataTransferObjects
         {
             filterValue = filterValue.Trim();
 
-            string SqlColumn = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnFunctionText;
+            string SqlColumn = vudetaildef.MetaData.SqlColumnFunctionText;
             string SqlFilterValue = "";
             string CTEAlias = "";
 
@@ -364,7 +364,7 @@ namespace ValtaTo.DataTransferObjects
                 filterValue = filterValue.Replace("- personalized via user setting -", userFilter);
                 filterValue = filterValue.Replace("-k36a963-", userFilter);
             }
-            if (filterValue.Contains("'") && ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType != HLDataType.Date)
+            if (filterValue.Contains("'") && vudetaildef.MetaData.DataType != HLDataType.Date)
             {
                 //system avoids single quote in IN Operator
                 filterValue = filterValue.Replace("'", "''");
@@ -376,24 +376,24 @@ namespace ValtaTo.DataTransferObjects
             }
             else
             {
-                CTEAlias = drillThruAliasName == "" ? ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1 : drillThruAliasName;
+                CTEAlias = drillThruAliasName == "" ? vudetaildef.MetaData.SqlAliasName1 : drillThruAliasName;
             }
 
-            column_datatype = ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType;
+            column_datatype = vudetaildef.MetaData.DataType;
 
             string columnFilter = (vudetaildef.MetaDataValue != null && vudetaildef.MetaDataValue.SqlFilter != null) ? vudetaildef.MetaDataValue.SqlFilter : "";
 
             if (IsElasticMetadata(vudetaildef))
             {
 
-                columnFilter = ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType == HLDataType.String ? columnFilter.Replace("[AliasName1].[[ColumnName1]]", "LCase([ColumnName1])") : columnFilter.Replace("[AliasName1].[[ColumnName1]]", "[ColumnName1]");
+                columnFilter = vudetaildef.MetaData.DataType == HLDataType.String ? columnFilter.Replace("[AliasName1].[[ColumnName1]]", "LCase([ColumnName1])") : columnFilter.Replace("[AliasName1].[[ColumnName1]]", "[ColumnName1]");
             }
 
             //asume not a bin by default
             bool isbin = false;
-            if (((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.Id != 0)
+            if (vudetaildef.MetaDataBin != null && vudetaildef.MetaDataBin.Id != 0)
             {
-                column_datatype = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.DataType;
+                column_datatype = vudetaildef.MetaDataBin.DataType;
                 isbin = true;
             }
             bool isQuotedText = false;
@@ -407,7 +407,7 @@ namespace ValtaTo.DataTransferObjects
                     isQuotedText = true;
                     break;
                 default:
-                    isQuotedText = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin != null && ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.SqlDataType == HelperDAL.SqlDataType.SQLDateTime;
+                    isQuotedText = vudetaildef.MetaDataBin != null && vudetaildef.MetaDataBin.SqlDataType == HelperDAL.SqlDataType.SQLDateTime;
                     break;
             }
             bool quotedValue;
@@ -424,16 +424,16 @@ namespace ValtaTo.DataTransferObjects
             //see if custom filter is available from meta, if so use it before the default app generated will be used
             if (isbin)
             {
-                columnFilter = ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.GetSqlFilterForBin(filterValue);
-                if (string.IsNullOrEmpty(columnFilter) && !string.IsNullOrEmpty(((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.SqlColumnName))
+                columnFilter = vudetaildef.MetaDataBin.GetSqlFilterForBin(filterValue);
+                if (string.IsNullOrEmpty(columnFilter) && !string.IsNullOrEmpty(vudetaildef.MetaDataBin.SqlColumnName))
                 {
                     if (quotedValue)
                     {
-                        columnFilter = string.Format("{0} = '[val1]'", ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.SqlColumnName);
+                        columnFilter = string.Format("{0} = '[val1]'", vudetaildef.MetaDataBin.SqlColumnName);
                     }
                     else
                     {
-                        columnFilter = string.Format("{0} = [val1]", ((DTO_VisualUnitDetail)vudetaildef).MetaDataBin.SqlColumnName);
+                        columnFilter = string.Format("{0} = [val1]", vudetaildef.MetaDataBin.SqlColumnName);
                     }
                     filterValue = "[" + filterValue + "]";
                 }
@@ -481,7 +481,7 @@ namespace ValtaTo.DataTransferObjects
                     foreach (var val in filter_value3ex)
                     {
                         filter_qualification += (string.IsNullOrEmpty(filter_qualification) ? "" : " OR ")
-                            + string.Format("{2}[{0}] {3} like '%{1}%'", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, val, CTEAlias != "" ? (CTEAlias + ".") : "", isNotIn ? "NOT" : "");
+                            + string.Format("{2}[{0}] {3} like '%{1}%'", vudetaildef.MetaData.SqlColumnName1, val, CTEAlias != "" ? (CTEAlias + ".") : "", isNotIn ? "NOT" : "");
                     }
 
                     filter_qualification = "(" + filter_qualification + ")";
@@ -501,7 +501,7 @@ namespace ValtaTo.DataTransferObjects
                     if (!isAll)
                     {
                         //Normal In/not in clause
-                        filter_qualification = string.Format("{2}[{0}] {3} IN ({1})", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, filterValue, CTEAlias != "" ? (CTEAlias + ".") : "", isNotIn ? "NOT" : "") + ((filterValue2 != "") ? (" OR "+filterValue2) : "");
+                        filter_qualification = string.Format("{2}[{0}] {3} IN ({1})", vudetaildef.MetaData.SqlColumnName1, filterValue, CTEAlias != "" ? (CTEAlias + ".") : "", isNotIn ? "NOT" : "") + ((filterValue2 != "") ? (" OR "+filterValue2) : "");
                     }
                     else
                     {
@@ -514,7 +514,7 @@ namespace ValtaTo.DataTransferObjects
                             if (!m.Success)
                             {
                                 if (filterValue2 != "") filterValue2 += " AND ";
-                                filterValue2 += string.Format("{2}[{0}] {3} like ({1})", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, aFilter, CTEAlias != "" ? CTEAlias + "." : "", isNotIn ? "NOT" : "");
+                                filterValue2 += string.Format("{2}[{0}] {3} like ({1})", vudetaildef.MetaData.SqlColumnName1, aFilter, CTEAlias != "" ? CTEAlias + "." : "", isNotIn ? "NOT" : "");
 
                                 filterValue = filterValue.Replace(aFilter + ",", "");
                                 filterValue = filterValue.Replace(aFilter, "");
@@ -522,7 +522,7 @@ namespace ValtaTo.DataTransferObjects
                         }
                         if (filterValue != "")
                         {
-                            filter_qualification = string.Format("{2}[{0}] {3} IN ({1})", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, filterValue, CTEAlias != "" ? (CTEAlias + ".") : "", isNotIn ? "NOT" : "") + ((filterValue2 != "") ? (" AND " + filterValue2) : "");
+                            filter_qualification = string.Format("{2}[{0}] {3} IN ({1})", vudetaildef.MetaData.SqlColumnName1, filterValue, CTEAlias != "" ? (CTEAlias + ".") : "", isNotIn ? "NOT" : "") + ((filterValue2 != "") ? (" AND " + filterValue2) : "");
                         }
                         else
                             filter_qualification = filterValue2;
@@ -534,7 +534,7 @@ namespace ValtaTo.DataTransferObjects
             {
                 if (filterValue.ToLower().Contains(nullValueFilterkeyValue))
                 {
-                    filter_qualification = string.Format("{1}[{0}] is NULL", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, CTEAlias != "" ? CTEAlias + "." : "");
+                    filter_qualification = string.Format("{1}[{0}] is NULL", vudetaildef.MetaData.SqlColumnName1, CTEAlias != "" ? CTEAlias + "." : "");
                 }
                 else if (!string.IsNullOrEmpty(columnFilter) && (filterValue.Contains('[') || columnFilter.Contains('[')))
                 {
@@ -614,7 +614,7 @@ namespace ValtaTo.DataTransferObjects
                                 //no space to continue
                             }
                         }
-                        filter_qualification = (((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType == HLDataType.String && filter_qualification.Contains("LCase")) ? filter_qualification.Replace(placeholder, val1.ToLower()) : filter_qualification.Replace(placeholder, val1);
+                        filter_qualification = (vudetaildef.MetaData.DataType == HLDataType.String && filter_qualification.Contains("LCase")) ? filter_qualification.Replace(placeholder, val1.ToLower()) : filter_qualification.Replace(placeholder, val1);
                         itr++;
                         placeholder = string.Format("[val{0}]", itr.ToString());
 
@@ -681,7 +681,7 @@ namespace ValtaTo.DataTransferObjects
                         }
                     }
 
-                    filter_qualification = string.Format("{0}[{1}] {2} {3}", CTEAlias != "" ? CTEAlias + "." : "", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, match_operator, filterValue);
+                    filter_qualification = string.Format("{0}[{1}] {2} {3}", CTEAlias != "" ? CTEAlias + "." : "", vudetaildef.MetaData.SqlColumnName1, match_operator, filterValue);
                 }
             }
 
@@ -689,7 +689,7 @@ namespace ValtaTo.DataTransferObjects
 
             //prepare filter|having clause in cte qualification
             string having_cte_qual = filter_qualification;            
-            filter_qualification = filter_qualification.Replace("[ColumnName1]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1);
+            filter_qualification = filter_qualification.Replace("[ColumnName1]", vudetaildef.MetaData.SqlColumnName1);
             filter_qualification = filter_qualification.Replace("[AliasName1]", CTEAlias);
             having_cte_qual = having_cte_qual.Replace("[AliasName1].[[ColumnName1]]", "CTEColName");
             having_cte_qual = having_cte_qual.Replace("[AliasName1].[ColumnName1]", "CTEColName");
@@ -699,14 +699,14 @@ namespace ValtaTo.DataTransferObjects
             filter_qualificationCase = !string.IsNullOrEmpty(QrySqlFilterCaseStmt) ? " and " + QrySqlFilterCaseStmt : "";
 
                 //build customized joins for fact tables having cube reference
-            string SqlFactTableJoinKey = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableJoinKey;
-            string mSqlTableName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1;
-            string mSqlAliasName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlAliasName1;
-            string SqlFactTableName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName;
-            string SqlFactTableName_PK = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName_PK;
-            string SqlFactTableAliasName = ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableAliasName;
+            string SqlFactTableJoinKey = vudetaildef.MetaData.SqlFactTableJoinKey;
+            string mSqlTableName = vudetaildef.MetaData.SqlTableName1;
+            string mSqlAliasName = vudetaildef.MetaData.SqlAliasName1;
+            string SqlFactTableName = vudetaildef.MetaData.SqlFactTableName;
+            string SqlFactTableName_PK = vudetaildef.MetaData.SqlFactTableName_PK;
+            string SqlFactTableAliasName = vudetaildef.MetaData.SqlFactTableAliasName;
 
-            string SqlTableColumn = mSqlAliasName + "." + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1;
+            string SqlTableColumn = mSqlAliasName + "." + vudetaildef.MetaData.SqlColumnName1;
 
             if (!string.IsNullOrEmpty(filter_qualification))
             {
@@ -724,23 +724,23 @@ namespace ValtaTo.DataTransferObjects
 
                         string aggregationmeasurekeyvalue = string.Empty;
 
-                        var fkrel = MetaDataDAL.GetMetadataTableRelation(((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName, ((DTO_VisualUnitDetail)vu_def_forcontext.NewQ_MeasureList[0].vudetaildef).MetaData.SqlTableName1);
+                        var fkrel = MetaDataDAL.GetMetadataTableRelation(vudetaildef.MetaData.SqlFactTableName, vu_def_forcontext.NewQ_MeasureList[0].vudetaildef.MetaData.SqlTableName1);
                         string aggregationkeyname2 = fkrel == null ? "" : fkrel.FK_Name;
-                        if (string.IsNullOrEmpty(aggregationkeyname2)) throw new System.Exception("Internal configuration error, tables unrelated " + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableName + " " + ((DTO_VisualUnitDetail)vu_def_forcontext.NewQ_MeasureList[0].vudetaildef).MetaData.SqlFactTableName);
+                        if (string.IsNullOrEmpty(aggregationkeyname2)) throw new System.Exception("Internal configuration error, tables unrelated " + vudetaildef.MetaData.SqlFactTableName + " " + vu_def_forcontext.NewQ_MeasureList[0].vudetaildef.MetaData.SqlFactTableName);
                         string aggregationkeyname = aggregationkeyname2;
                         filter_qualification = SqlFactTableAliasName + "." + aggregationkeyname + " in (" + ie_all_innerprepare(aggregationkeyname, loopcount, SqlFactTableName, SqlFactTableJoinKey, filList[loopcount], filList.Count(), isNotIn, match_operator, columnFilter, ref filList) + " ) ";
 
                         newfilter = filter_qualification;
                     }
                     else
-                        newfilter = "(" + CTEAlias + "." + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableJoinKey + " is " + (isNotIn ? " NOT " : "") + " null ";
+                        newfilter = "(" + CTEAlias + "." + vudetaildef.MetaData.SqlFactTableJoinKey + " is " + (isNotIn ? " NOT " : "") + " null ";
                 }
             }
 
             if (isDrillThru)
             {
-                var zdatetype = ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType;
-                var singlevaluedatatype = ((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType;
+                var zdatetype = vudetaildef.MetaData.DataType;
+                var singlevaluedatatype = vudetaildef.MetaData.DataType;
                 switch (singlevaluedatatype)
                 {
                     case (HLDataType.CHAR):case (HLDataType.NCHAR):
@@ -753,20 +753,20 @@ namespace ValtaTo.DataTransferObjects
                             {
                                 if (columnFilter != "")
                                 {
-                                    columnFilter = columnFilter.Replace("AliasName1", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1).Replace("[ColumnName1]", ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1);
+                                    columnFilter = columnFilter.Replace("AliasName1", vudetaildef.MetaData.SqlTableName1).Replace("[ColumnName1]", vudetaildef.MetaData.SqlColumnName1);
                                 }
 
                                 if (!filterValue.ToLower().Contains(nullValueFilterkeyValue))
                                 {
                                     
-                                    var mfilterValue = MetaDataDAL.GetDimension_KeySet(((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1,
-                                        ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1_PK, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, match_operator, filterValue, columnFilter);
+                                    var mfilterValue = MetaDataDAL.GetDimension_KeySet(vudetaildef.MetaData.DataType, vudetaildef.MetaData.SqlTableName1,
+                                        vudetaildef.MetaData.SqlTableName1_PK, vudetaildef.MetaData.SqlColumnName1, match_operator, filterValue, columnFilter);
                                     
                                     var newFilterList = string.Join(",", mfilterValue.ToArray().Select(n => n.ToString()));
-                                    newfilter = "(" + CTEAlias + "." + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableJoinKey + (isNotIn ? " NOT " : "") + " in (" + (newFilterList) + ") )";
+                                    newfilter = "(" + CTEAlias + "." + vudetaildef.MetaData.SqlFactTableJoinKey + (isNotIn ? " NOT " : "") + " in (" + (newFilterList) + ") )";
                                 }
                                 else
-                                    newfilter = "(" + CTEAlias + "." + ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlFactTableJoinKey + " is " + (isNotIn ? " NOT " : "") + " null  )";
+                                    newfilter = "(" + CTEAlias + "." + vudetaildef.MetaData.SqlFactTableJoinKey + " is " + (isNotIn ? " NOT " : "") + " null  )";
                             }
                             break;
                         }
@@ -878,8 +878,8 @@ namespace ValtaTo.DataTransferObjects
         {
             string looptableName = "loop" + loopcount.ToString();
             string is_query = "";
-            var filterValue = MetaDataDAL.GetDimension_KeySet(((DTO_VisualUnitDetail)vudetaildef).MetaData.DataType, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1,
-                           ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlTableName1_PK, ((DTO_VisualUnitDetail)vudetaildef).MetaData.SqlColumnName1, matchOperator, keyvalue, filterCondition);
+            var filterValue = MetaDataDAL.GetDimension_KeySet(vudetaildef.MetaData.DataType, vudetaildef.MetaData.SqlTableName1,
+                           vudetaildef.MetaData.SqlTableName1_PK, vudetaildef.MetaData.SqlColumnName1, matchOperator, keyvalue, filterCondition);
             var newFilterList = string.Join(",", filterValue.ToArray().Select(n => n.ToString()));
 
             if (loopcount < numberofitems)

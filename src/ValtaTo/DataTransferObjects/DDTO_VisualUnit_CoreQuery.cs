@@ -36,34 +36,34 @@ namespace ValtaTo.DataTransferObjects
             // definition lists are not modified.
             foreach (ValtaTo.DataTransferObjects.DDTO_VisualUnitDetail f in invu.XAxisList)
             {
-                var i = new DDTO_VisualUnitDetail_CoreQuery((DDTO_VisualUnitDetail)f);
+                var i = new DDTO_VisualUnitDetail_CoreQuery(f);
                 NewQ_XAxisList.Add(i);
 
             }
             this.NewQ_YAxisList = new List<DDTO_VisualUnitDetail_CoreQuery>();
             foreach (ValtaTo.DataTransferObjects.DDTO_VisualUnitDetail m in invu.YAxisList)
             {
-                var i = new DDTO_VisualUnitDetail_CoreQuery((DDTO_VisualUnitDetail)m);
+                var i = new DDTO_VisualUnitDetail_CoreQuery(m);
                 NewQ_YAxisList.Add(i);
             }
             NewQ_FilterableList = new List<DDTO_VisualUnitDetail_CoreQuery>();
             foreach (ValtaTo.DataTransferObjects.DDTO_VisualUnitDetail r in invu.FilterableList)
             {
-                var i = new DDTO_VisualUnitDetail_CoreQuery((DDTO_VisualUnitDetail)r);
+                var i = new DDTO_VisualUnitDetail_CoreQuery(r);
                 NewQ_FilterableList.Add(i);
 
             }
             NewQ_ANDORFilterableList = new List<DDTO_VisualUnitDetail_CoreQuery>();
             foreach (ValtaTo.DataTransferObjects.DDTO_VisualUnitDetail r in invu.__ANDORFilterableList)
             {
-                var i = new DDTO_VisualUnitDetail_CoreQuery((DDTO_VisualUnitDetail)r);
+                var i = new DDTO_VisualUnitDetail_CoreQuery(r);
                 NewQ_ANDORFilterableList.Add(i);
 
             }
             NewQ_MeasureList = new List<DDTO_VisualUnitDetail_CoreQuery>();
             foreach (ValtaTo.DataTransferObjects.DDTO_VisualUnitDetail m in invu.MeasureList)
             {
-                var i = new DDTO_VisualUnitDetail_CoreQuery((DDTO_VisualUnitDetail)m);
+                var i = new DDTO_VisualUnitDetail_CoreQuery(m);
                 NewQ_MeasureList.Add(i);
 
             }
@@ -92,9 +92,9 @@ namespace ValtaTo.DataTransferObjects
                 // A detail counts as a date filter when its axis type is "F" and its metadata
                 // names a fact table; no other check on the column is made here.
                 bool IsDateFilter =
-                    (((DTO_VisualUnitDetail)(id.vudetaildef))
+                    (id.vudetaildef
                       .AxisType == "F" &&
-                     !String.IsNullOrEmpty(((DTO_VisualUnitDetail)(id.vudetaildef))
+                     !String.IsNullOrEmpty(id.vudetaildef
                                             .MetaData.SqlFactTableName));
                 if (IsDateFilter) {
                     // One match clears the flag and ends the search.
@@ -111,27 +111,27 @@ namespace ValtaTo.DataTransferObjects
             // pass over the same combined list, run after every measure is set up.
             foreach (DDTO_VisualUnitDetail_CoreQuery id in lstOrganizeBy)
             {
-                if (((DTO_VisualUnitDetail)(id.vudetaildef)).AxisType == "M")
+                if (id.vudetaildef.AxisType == "M")
                     id.Initialize(ref this.lstOrganizeBy, this);
 
             }
             foreach (DDTO_VisualUnitDetail_CoreQuery id in lstOrganizeBy)
             {
-                if (((DTO_VisualUnitDetail)(id.vudetaildef)).AxisType != "M")
+                if (id.vudetaildef.AxisType != "M")
                     id.Initialize(ref this.lstOrganizeBy, this);
             }
             // Alternative filters get their own list by reference, so their initialization sees
             // only each other, not the axes or measures.
             foreach (DDTO_VisualUnitDetail_CoreQuery id in ANDORlstOrganizeBy)
             {
-                if (((DTO_VisualUnitDetail)(id.vudetaildef)).AxisType != "M")
+                if (id.vudetaildef.AxisType != "M")
                     id.Initialize(ref this.ANDORlstOrganizeBy, this);
             }
             // Computed ratio measures are resolved last, once every plain detail in the combined
             // list has been initialized.
             foreach (DDTO_VisualUnitDetail_CoreQuery id in lstOrganizeBy)
             {
-                if (Helper.IsComputed(((DTO_VisualUnitDetail)(id.vudetaildef)).MetaData.SqlColumnFunctionText))
+                if (Helper.IsComputed(id.vudetaildef.MetaData.SqlColumnFunctionText))
                 {
                     id.InitializeComputedMeasures(this.lstOrganizeBy);
                 }

@@ -47,7 +47,7 @@ namespace EntityFrameworkCore.RawSQLExtensions.SqlQuery
                 using DbCommand command = connection.CreateCommand();
                 command.CommandText = sql;
                 command.CommandTimeout = commandTimeout;
-                command.Parameters.AddRange(parameters.Select(p => (object)((ICloneable)p).Clone()).ToArray());
+                command.Parameters.AddRange(parameters.Select(p => ((ICloneable)p).Clone()).ToArray());
                 using DbDataReader reader = command.ExecuteReader();
                 return read(reader);
             }
