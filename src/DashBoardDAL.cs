@@ -482,7 +482,7 @@ namespace ValtaTo.DataLayer
             List<int> reportIds = listOfReports.Select(e => e.VisualUnitId).ToList();
             string vUnits = string.Join(",", reportIds);
             string sql = @"UPDATE VisualUnit SET
-							PrivacyLock = " + 2.ToString() + " WHERE Deleted = 'N' AND Id in (" + vUnits + ")";
+							PrivacyLock = " + ((int)Helper.PrivacyLock.Locked).ToString() + " WHERE Deleted = 'N' AND Id in (" + vUnits + ")";
             int result = Execute(sql);
             foreach (var vu in reportIds)
             {

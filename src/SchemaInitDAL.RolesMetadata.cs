@@ -16,12 +16,12 @@ namespace ValtaTo.DataLayer
         public static void CreateRolesMetadata()
         {
             ValtaTo.DataTransferObjects.DTO_MetaDataPaletteConfiguration metaDataRolesConfig = new ValtaTo.DataTransferObjects.DTO_MetaDataPaletteConfiguration();
-            metaDataRolesConfig = MetaDataDAL.load_MetaDataPaletteConfiguration(71, "System", "Additional Role", "Role assigned to user", "HLList", true, "N", null, 999, 1, "Y", "Y", "N", 0, 0, null, "N", "N");
+            metaDataRolesConfig = MetaDataDAL.load_MetaDataPaletteConfiguration((int)Helper.MetaData.RoleMetadata, "System", "Additional Role", "Role assigned to user", "HLList", true, "N", null, 999, 1, "Y", "Y", "N", 0, 0, null, "N", "N");
             MetaDataDAL.create_metadataEntry(metaDataRolesConfig);
             // Field 71 maps to Roles.Name and joins on Id, which must match the PrimaryKeyName
             // registered for Roles below.
             string insert_row = "INSERT INTO [dbo].[MetaDataField]\r\n                    ([FieldKey],[ColumnName],[TableName],[AliasName],[SqlFilter],[FactTableName],[FactTableJoinKey],[FactGroupName],[DrillThruDefault],[DrillThruType],[DimensionTableJoinKey],[Get_filterfromFact],[Fact_Filter])\r\n                VALUES ('71',  'Name', 'Roles', NULL,NULL,Null,Null,'User','N','User','Id',NULL,NULL)";
-            check_insert_row_exist("MetaDataField", "FieldKey", 71.ToString(), insert_row, null);
+            check_insert_row_exist("MetaDataField", "FieldKey", ((int)Helper.MetaData.RoleMetadata).ToString(), insert_row, null);
             insert_row = "";
             metaDataRolesConfig = MetaDataDAL.load_MetaDataPaletteConfiguration(73, "System", "Additional Security Codes", "Additional Security Codes assigned to User", "HLList", true, "N", null, 999, 1, "Y", "Y", "N", 0, 0, null, "N", "N");
             MetaDataDAL.create_metadataEntry(metaDataRolesConfig);

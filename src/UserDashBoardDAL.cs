@@ -283,7 +283,7 @@ namespace ValtaTo.DataLayer
             string whereUserType = "";
             // User type 1 sees all user types; any other caller is restricted to users whose type
             // id is above 1.
-            if (userType != 1)
+            if (userType != (int)Helper.UserType.ValtaTo)
             {
                 whereUserType = " AND  U.UserTypeId > 1 ";
             }

@@ -246,12 +246,12 @@ namespace ValtaTo.DataLayer
 			int metaDataBinId = detail.MetaDataBinId;
 			// On the X axis, a Date field with no bin stored (0) is given bin 40905 and marked as
 			// the default. Any other row with bin 0 keeps MetaDataBin null.
-			if (vuDetailItem.AxisType == "X" && vuDetailItem.MetaData.DataType == HLDataType.Date && metaDataBinId == 0)
+			if (vuDetailItem.AxisType == "X" && vuDetailItem.MetaData.DataType == HLDataType.Date && metaDataBinId == (int)BinsByName.None)
 			{
 				vuDetailItem.MetaDataBin = MetaDataDAL.GetMetaDataBin(40905, vuDetailItem.MetaData.FieldKey);
 				vuDetailItem.MetaDataBin.Default = true;
 			}
-			else if (metaDataBinId != 0)
+			else if (metaDataBinId != (int)BinsByName.None)
 			{
 				vuDetailItem.MetaDataBin = MetaDataDAL.GetMetaDataBin(metaDataBinId, vuDetailItem.MetaData.FieldKey);
 			}

@@ -407,7 +407,7 @@ static class TypeReader
             default: // DATETIME / SMALLDATETIME (DATETIMN)
                 DateTime dt = len == 4
                     ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(p, at)).AddMinutes(BitConverter.ToUInt16(p, at + 2))
-                    : new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(p, at)).AddTicks((long)Math.Round(BitConverter.ToUInt32(p, at + 4) * (10_000_000 / 300.0)));
+                    : new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(p, at)).AddTicks((long)Math.Round(BitConverter.ToUInt32(p, at + 4) * (TimeSpan.TicksPerSecond / 300.0)));
                 return Values.FormatDate(dt);
         }
     }
@@ -475,7 +475,7 @@ static class ResultWriter
             case Kind.DateTime:
                 var dt = Values.ParseDate(v).Value;
                 int days = (dt.Date - new DateTime(1900, 1, 1)).Days;
-                uint ticks = (uint)Math.Round(dt.TimeOfDay.Ticks * 300.0 / 10_000_000);
+                uint ticks = (uint)Math.Round(dt.TimeOfDay.Ticks * 300.0 / TimeSpan.TicksPerSecond);
                 w.U8(8).I32(days).U32(ticks);
                 break;
             case Kind.NVarChar:

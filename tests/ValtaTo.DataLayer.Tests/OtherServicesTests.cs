@@ -56,7 +56,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal("run45002", AutoTestDAL.GetRunDetailById(runId).RunName);
             Assert.Equal(runId, AutoTestDAL.GetRunDetailByName("run45002")._key);
 
-            int key = AutoTestDAL.InsertRunReportMapping(new DTO_RunReportMapping { fk_runId = runId, fk_reportId = 45003, fk_statusId = 1, fk_userId = 45002, fk_drillThruId = -1, fk_runtypeId = 2, ts_start = DateTime.Now });
+            int key = AutoTestDAL.InsertRunReportMapping(new DTO_RunReportMapping { fk_runId = runId, fk_reportId = 45003, fk_statusId = (int)AutoTestStatus.InProgress, fk_userId = 45002, fk_drillThruId = -1, fk_runtypeId = 2, ts_start = DateTime.Now });
             Assert.Equal(1, AutoTestDAL.UpdateRunReportMapping(new DTO_RunReportMapping { _key = key, fk_statusId = (int)AutoTestStatus.Failure, errormessage = "no rows" }));
             DTO_RunReportMapping mapping = Assert.Single(AutoTestDAL.GetRunReportMappings(runId));
             Assert.Equal(45003, mapping.fk_reportId);
