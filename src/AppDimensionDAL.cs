@@ -697,9 +697,9 @@ namespace ValtaTo.DataLayer
                     return oldValue;
                 }
             }
-            catch (Exception exit)
+            catch (Exception ex)
             {
-                throw exit;
+                throw ex;
             }
             return "";
         }

@@ -339,13 +339,13 @@ namespace ValtaTo.DataLayer
         private static int _getMaxMetaDataFieldKeyInTable(string tableName = null)
         {
             string sqlSelectFieldKey = "SELECT MAX(FieldKey) FROM "+ (!string.IsNullOrEmpty(tableName) ? tableName : "MetaDataField");
-            int tempVal = SchemaInitDAL.runsql_returnValue(sqlSelectFieldKey);
+            int maxFieldKey = SchemaInitDAL.runsql_returnValue(sqlSelectFieldKey);
 
             // A new fieldkey needs to start from 50000
             // If the max FieldKey value from table is in 50000-range
             // We'll increment it by 1
             // Otherwise, we will return 50000
-            int maxVal = tempVal >= 50000 ? tempVal + 1 : 50000;
+            int maxVal = maxFieldKey >= 50000 ? maxFieldKey + 1 : 50000;
 
            return maxVal;
             
@@ -364,9 +364,9 @@ namespace ValtaTo.DataLayer
         {
             try
             {
-                SqlConnectionStringBuilder strBulder = new SqlConnectionStringBuilder();
-                strBulder.ConnectionString = connectionString;
-                return strBulder.InitialCatalog;
+                SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
+                builder.ConnectionString = connectionString;
+                return builder.InitialCatalog;
             }
             catch (SqlException sqlEx)
             {

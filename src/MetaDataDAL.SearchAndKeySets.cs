@@ -324,11 +324,11 @@ namespace ValtaTo.DataLayer
 
 
 
-        private string filter_GetEncodedHash(string password, string salt)
+        private string filter_GetEncodedHash(string text, string salt)
         {
 
             MD5 md5Hasher = new MD5CryptoServiceProvider();
-            var data = md5Hasher.ComputeHash(Encoding.UTF8.GetBytes(password + salt));
+            var data = md5Hasher.ComputeHash(Encoding.UTF8.GetBytes(text + salt));
             var Md5 = Convert.ToBase64String(data, 0, data.Length);
             return Md5.Substring(0, Md5.Length - 2);
         }

@@ -752,8 +752,8 @@ namespace ValtaTo.DataLayer
                 { "id", id },
             };
 
-            int drillthruId = BaseDAL.Execute(sqlTxt, parms2);
-            return drillthruId;
+            int rowsAffected = BaseDAL.Execute(sqlTxt, parms2);
+            return rowsAffected;
         }
 
         public static int DeleteMetadataDrillThruSet(int id)
@@ -769,15 +769,15 @@ namespace ValtaTo.DataLayer
                 { "id", id },
             };
 
-            int drillthruid = BaseDAL.Execute(sqlTxt, parms2);
+            int rowsAffected = BaseDAL.Execute(sqlTxt, parms2);
             
             //remove the drillthrusetid in visualunitdetail table if the drillthru deleted
-            if (drillthruid > 0 )
+            if (rowsAffected > 0 )
             {
                 UpdateDrillThruSetIdForVU(id );
             }
             
-            return drillthruid;
+            return rowsAffected;
         }
 
         public static int UpdateDrillThruSetIdForVU(int id)
@@ -807,8 +807,8 @@ namespace ValtaTo.DataLayer
                 { "id", id },
             };
 
-            int drillthruId = BaseDAL.Execute(sqlTxt, parms2);
-            return drillthruId;
+            int rowsAffected = BaseDAL.Execute(sqlTxt, parms2);
+            return rowsAffected;
         }
 
         public static System.Data.DataSet GetNextRow(string drillthruSQL, string searchText)

@@ -99,10 +99,10 @@ namespace ValtaTo.DataLayer
                             fn.metadataId =" + uploadFilemetaid + ";";
 
             Dictionary<string, Object> parms = new Dictionary<string, Object>() { { "ObjectId", objid } };
-            var objs1 = Query<string>(query1, parms);
+            var friendlyNames = Query<string>(query1, parms);
 
             // Returns null when nothing matches, otherwise the first row.
-            return objs1.Count()==0?null:objs1[0];
+            return friendlyNames.Count()==0?null:friendlyNames[0];
         }
 
         /// <summary>

@@ -128,13 +128,13 @@ namespace ValtaTo.DataLayer
             List<int> deletedIds = new List<int>();
             // The right join keeps every rubric, but the IN filter on uvu.VisualUnitId drops rows
             // with no detail, so only rubrics linked to the given visual units are returned.
-            string queryDelete = @"select distinct ru.Id as Id from UserVisualUnitDetail uvu  right join 
+            string selectRubricIdsSql = @"select distinct ru.Id as Id from UserVisualUnitDetail uvu  right join 
                                         Rubric ru on uvu.RubricId=ru.Id
                                         where uvu.VisualUnitId in  (" + vuIds + ")";
             var sw = new System.Diagnostics.Stopwatch();
 
             sw.Start();
-            var ids = Query<int>(queryDelete);
+            var ids = Query<int>(selectRubricIdsSql);
             if (ids.Count() > 0)
             {
                 foreach (var item in ids)

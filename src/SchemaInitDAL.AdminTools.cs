@@ -35,7 +35,7 @@ namespace ValtaTo.DataLayer
             check_insert_row_exist("AdminTools", "ToolSPName", "AdminTools_GeneratePatientRecord", sql);
 
             // Build App_DataMapperTools tbale
-            string proc_body = @"SET ANSI_NULLS ON
+            string tableSql = @"SET ANSI_NULLS ON
                    SET QUOTED_IDENTIFIER ON
                    SET ANSI_PADDING ON
                    CREATE TABLE [dbo].[App_DataMapperTools](
@@ -55,16 +55,16 @@ namespace ValtaTo.DataLayer
                 ) ON [PRIMARY]
                 SET ANSI_PADDING OFF";
             // Create the table
-            check_create_table("App_DataMapperTools", proc_body);
+            check_create_table("App_DataMapperTools", tableSql);
             //Add HelpText Column
 
-            proc_body = @"ALTER TABLE [dbo].[App_DataMapperTools]
+            tableSql = @"ALTER TABLE [dbo].[App_DataMapperTools]
                                   Add  HelpText [nvarchar](max) NULL;";
-            check_add_column("App_DataMapperTools", "HelpText", proc_body);
+            check_add_column("App_DataMapperTools", "HelpText", tableSql);
 
-            proc_body = @"ALTER TABLE App_DataMapperTools
+            tableSql = @"ALTER TABLE App_DataMapperTools
                                   ADD isHidden BIT NOT NULL DEFAULT 0;";
-            check_add_column("App_DataMapperTools", "isHidden", proc_body);
+            check_add_column("App_DataMapperTools", "isHidden", tableSql);
 
             bool sp_exists = check_sub_procedure_exist("AdminTools_InvalidateAllLoggedInSession");
             if (!sp_exists)

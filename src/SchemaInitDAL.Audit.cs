@@ -167,13 +167,13 @@ namespace ValtaTo.DataLayer
 
 
             //Change metadata for ActivityType
-            string ins_comman = @"Update metadatafield set FactTableJoinKey = 'fk_activity' where FactTableJoinKey = 'ActivityType'";
+            string updateSql = @"Update metadatafield set FactTableJoinKey = 'fk_activity' where FactTableJoinKey = 'ActivityType'";
             // Metadata joins on the fact table by column name, so it must point at fk_activity now
             // that ActivityType no longer exists.
-            check_update_row_exist("metadatafield", "FactTableJoinKey", "ActivityType", ins_comman);
+            check_update_row_exist("metadatafield", "FactTableJoinKey", "ActivityType", updateSql);
 
-            ins_comman = @"update MetaDataPaletteConfiguration set FieldName = 'Activity Timestamp' where FieldName = 'Activity Audited On'";
-            check_update_row_exist("MetaDataPaletteConfiguration", "FieldName", "Activity Audited On", ins_comman);
+            updateSql = @"update MetaDataPaletteConfiguration set FieldName = 'Activity Timestamp' where FieldName = 'Activity Audited On'";
+            check_update_row_exist("MetaDataPaletteConfiguration", "FieldName", "Activity Audited On", updateSql);
         }
         #endregion // Audit Creation
     }

@@ -329,8 +329,8 @@ namespace ValtaTo.DataLayer
             // exists in the 'AutoTest' category. Entries marked DeletedOn do not count, so a
             // deleted one is added again.
             sql = "SELECT FieldKey FROM MetaDataPaletteConfiguration where  DeletedOn is null and FieldName='Run Name' and CategoryName='AutoTest';";
-            int fndRun = runsql_returnValue(sql);
-            if (fndRun <= 0)
+            int runNameFieldKey = runsql_returnValue(sql);
+            if (runNameFieldKey <= 0)
             { 
             // The palette entry and the MetaDataField row share the same FieldKey. Together they
             // tie the 'Run Name' palette item to vwAutoTestTool.AutoTestName.
@@ -387,13 +387,13 @@ namespace ValtaTo.DataLayer
         {
             //table in MetadataTable
             string str = "insert into dbo.MetaDataTable([TableName], [PrimaryKeyName], [AliasName], [TableType], [fk_FactGroup]) values \r\n                            ('RunReportMapping', '_key', 'rem', 'Fact', null)";
-            int fndAT = check_insert_row_exist_return_rowid("MetaDataTable", "[TableName]", "RunReportMapping", str);
+            int runReportMappingTableId = check_insert_row_exist_return_rowid("MetaDataTable", "[TableName]", "RunReportMapping", str);
 
 
             //update metadataField
 
-            str = "update MetaDataField set fk_tablename = "+fndAT.ToString()+",fk_facttable = "+fndAT.ToString()+" where FieldKey = " + fieldkey.ToString();
-            // fndAT is used whether the row was just inserted or was already there. The update
+            str = "update MetaDataField set fk_tablename = "+runReportMappingTableId.ToString()+",fk_facttable = "+runReportMappingTableId.ToString()+" where FieldKey = " + fieldkey.ToString();
+            // runReportMappingTableId is used whether the row was just inserted or was already there. The update
             // then sets fk_tablename and fk_facttable to the same table.
             runsql(str);
         }

@@ -38,9 +38,9 @@ namespace ValtaTo.DataLayer
 
                 // The query always returns one row of 0 or 1; FirstOrDefault gives 0, and so
                 // false, if no row comes back.
-                var p_exit = Convert.ToBoolean(ltable_exist.FirstOrDefault());
+                var p_exist = Convert.ToBoolean(ltable_exist.FirstOrDefault());
 
-                return (p_exit);
+                return (p_exist);
             }
             catch (SqlException sqlEx)
             {
@@ -76,9 +76,9 @@ namespace ValtaTo.DataLayer
 
                 var ltable_exist = BaseDAL.Query<int>(strSQL, parms);
 
-                var p_exit = Convert.ToBoolean(ltable_exist.FirstOrDefault());
+                var p_exist = Convert.ToBoolean(ltable_exist.FirstOrDefault());
 
-                return (p_exit);
+                return (p_exist);
             }
             catch (SqlException sqlEx)
             {
@@ -131,9 +131,9 @@ namespace ValtaTo.DataLayer
                 };
 
                 var ltabletype_exist = BaseDAL.Query<int>(strSQL, parms);
-                var p_exit = Convert.ToBoolean(ltabletype_exist.FirstOrDefault());
+                var p_exist = Convert.ToBoolean(ltabletype_exist.FirstOrDefault());
 
-                return (p_exit);
+                return (p_exist);
             }
             catch (Exception ex)
             {
@@ -170,10 +170,10 @@ namespace ValtaTo.DataLayer
                     { "column", cname }
                 };
 
-                var leanwithcolumn = BaseDAL.Query<int>(strSQL, parms);
-                var p_exit = Convert.ToBoolean(leanwithcolumn.FirstOrDefault());
+                var lcolumn_exist = BaseDAL.Query<int>(strSQL, parms);
+                var p_exist = Convert.ToBoolean(lcolumn_exist.FirstOrDefault());
 
-                return (p_exit);
+                return (p_exist);
             }
             catch (Exception ex)
             {
@@ -203,10 +203,10 @@ namespace ValtaTo.DataLayer
                     { "column", cname }
                 };
 
-                var leanwithcolumn = BaseDAL.Query<int>(strSQL, parms);
-                var p_exit = Convert.ToBoolean(leanwithcolumn.FirstOrDefault());
+                var lcolumn_exist = BaseDAL.Query<int>(strSQL, parms);
+                var p_exist = Convert.ToBoolean(lcolumn_exist.FirstOrDefault());
 
-                return (p_exit);
+                return (p_exist);
             }
             catch (Exception ex)
             {
@@ -247,10 +247,10 @@ namespace ValtaTo.DataLayer
                     { "colname", colname },
                     { "constraint", constraint }
                 };
-                var leanwithconstraint = BaseDAL.Query<int>(strSQL, parms);
-                var p_exit = Convert.ToBoolean(leanwithconstraint.FirstOrDefault());
+                var lconstraint_exist = BaseDAL.Query<int>(strSQL, parms);
+                var p_exist = Convert.ToBoolean(lconstraint_exist.FirstOrDefault());
 
-                return (p_exit);
+                return (p_exist);
             }
             catch (Exception ex)
             {
@@ -280,10 +280,10 @@ namespace ValtaTo.DataLayer
                     { "tname", tname },
                     { "colname", colname }
                 };
-                var leanwithconstraint = new List<string>();
-                leanwithconstraint = BaseDAL.Query<string>(strSQL, parms);
+                var lconstraint_exist = new List<string>();
+                lconstraint_exist = BaseDAL.Query<string>(strSQL, parms);
 
-                return (leanwithconstraint);
+                return (lconstraint_exist);
             }
             catch (Exception ex)
             {
@@ -416,9 +416,9 @@ namespace ValtaTo.DataLayer
                 };
 
                 var lexist = BaseDAL.Query<int>(strSQL, parms);
-                var p_exit = Convert.ToBoolean(lexist.FirstOrDefault());
+                var p_exist = Convert.ToBoolean(lexist.FirstOrDefault());
 
-                return (p_exit);
+                return (p_exist);
             }
             catch (Exception ex)
             {
@@ -447,8 +447,8 @@ namespace ValtaTo.DataLayer
                     { "value2", value2 ?? string.Empty }
                 };
                 var lexist = BaseDAL.Query<int>(strSQL, parms);
-                var p_exit = Convert.ToBoolean(lexist.FirstOrDefault());
-                return (p_exit);
+                var p_exist = Convert.ToBoolean(lexist.FirstOrDefault());
+                return (p_exist);
             }
             catch (Exception ex)
             {
@@ -477,9 +477,9 @@ namespace ValtaTo.DataLayer
 
                 var lsp_exist = BaseDAL.Query<int>(strSQL, parms);
 
-                var p_exit = Convert.ToBoolean(lsp_exist.FirstOrDefault());
+                var p_exist = Convert.ToBoolean(lsp_exist.FirstOrDefault());
 
-                return (p_exit);
+                return (p_exist);
             }
             catch (Exception ex)
             {
@@ -524,9 +524,9 @@ namespace ValtaTo.DataLayer
 
                 var lsp_exist = BaseDAL.Query<int>(strSQL, parms);
 
-                var p_exit = Convert.ToBoolean(lsp_exist.FirstOrDefault());
+                var p_exist = Convert.ToBoolean(lsp_exist.FirstOrDefault());
 
-                return (p_exit);
+                return (p_exist);
             }
             catch (Exception ex)
             {

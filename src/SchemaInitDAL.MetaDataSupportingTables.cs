@@ -149,10 +149,10 @@ namespace ValtaTo.DataLayer
             // Existence here is decided by DataType plus DisplayText, because the same condition
             // text is shared between types.
             string sSQL2 = @"select Id from MetaDataFilter where DataType='HLDate' and DisplayText='Smaller Than or Equal To'";
-            Int64 iCnt = runsql_returnValue(sSQL2);
+            Int64 filterId = runsql_returnValue(sSQL2);
             // runsql_returnValue returns an Id, so any positive value means the row is already
             // present. The insert is attempted only when it is not.
-            if (!(iCnt > 0))
+            if (!(filterId > 0))
             {
                 // This second guard is keyed on SqlFilterCondition alone. For the HLDate and
                 // HLNumber conditions the text differs only in the quotes, so each is distinct.
@@ -163,24 +163,24 @@ namespace ValtaTo.DataLayer
      VALUES ('HLDate','IGNORE','Greater Than or Equal To',1,-1,1,'([AliasName1].[[ColumnName1]] >= ''[val1]'')',1)";
 
             sSQL2 = @"select Id from MetaDataFilter where DataType='HLDate' and DisplayText='Greater Than or Equal To'";
-            iCnt = runsql_returnValue(sSQL2);
-            if (!(iCnt > 0))
+            filterId = runsql_returnValue(sSQL2);
+            if (!(filterId > 0))
             {
                 check_insert_row_exist("MetaDataFilter", "SqlFilterCondition", "([AliasName1].[[ColumnName1]] >= ''[val1]'')", sSQL);
             }
                 sSQL = @"INSERT INTO [dbo].[MetaDataFilter]([DataType],[FilterCondition] ,[DisplayText],[Available],[KeyValue],[DisplayOrder],[SqlFilterCondition],[HideInPalette])
      VALUES ('HLDate','IGNORE','Smaller Than',1,-1,1,'([AliasName1].[[ColumnName1]] < ''[val1]'')',1)";
             sSQL2 = @"select Id from MetaDataFilter where DataType='HLDate' and DisplayText='Smaller Than'";
-            iCnt = runsql_returnValue(sSQL2);
-            if (!(iCnt > 0))
+            filterId = runsql_returnValue(sSQL2);
+            if (!(filterId > 0))
             {
                 check_insert_row_exist("MetaDataFilter", "SqlFilterCondition", "([AliasName1].[[ColumnName1]] < ''[val1]'')", sSQL);
             }
                 sSQL = @"INSERT INTO [dbo].[MetaDataFilter]([DataType],[FilterCondition],[DisplayText],[Available],[KeyValue],[DisplayOrder],[SqlFilterCondition],[HideInPalette])
      VALUES ('HLDate','IGNORE','Greater Than',1,-1,1,'([AliasName1].[[ColumnName1]] > ''[val1]'')',1)";
             sSQL2 = @"select Id from MetaDataFilter where DataType='HLDate' and DisplayText='Greater Than'";
-            iCnt = runsql_returnValue(sSQL2);
-            if (!(iCnt > 0))
+            filterId = runsql_returnValue(sSQL2);
+            if (!(filterId > 0))
             {
                 check_insert_row_exist("MetaDataFilter", "SqlFilterCondition", "([AliasName1].[[ColumnName1]] > ''[val1]'')", sSQL);
             }
@@ -188,8 +188,8 @@ namespace ValtaTo.DataLayer
             sSQL = @"INSERT INTO [dbo].[MetaDataFilter]([DataType],[FilterCondition] ,[DisplayText],[Available],[KeyValue],[DisplayOrder],[SqlFilterCondition],[HideInPalette])
             VALUES ('HLNumber','IGNORE','Greater Than',1,-1,1,'([AliasName1].[[ColumnName1]] > [val1])',1)";
             sSQL2 = @"select Id from MetaDataFilter where DataType='HLNumber' and DisplayText='Greater Than'";
-            iCnt = runsql_returnValue(sSQL2);
-            if (!(iCnt > 0))
+            filterId = runsql_returnValue(sSQL2);
+            if (!(filterId > 0))
             {
                 check_insert_row_exist("MetaDataFilter", "SqlFilterCondition", "([AliasName1].[[ColumnName1]] > [val1])", sSQL);
             }
@@ -197,24 +197,24 @@ namespace ValtaTo.DataLayer
                 sSQL = @"INSERT INTO [dbo].[MetaDataFilter]([DataType],[FilterCondition] ,[DisplayText],[Available],[KeyValue],[DisplayOrder],[SqlFilterCondition],[HideInPalette])
         VALUES ('HLNumber','IGNORE','Smaller Than',1,-1,1,'([AliasName1].[[ColumnName1]] < [val1])',1)";
             sSQL2 = @"select Id from MetaDataFilter where DataType='HLNumber' and DisplayText='Smaller Than'";
-            iCnt = runsql_returnValue(sSQL2);
-            if (!(iCnt > 0))
+            filterId = runsql_returnValue(sSQL2);
+            if (!(filterId > 0))
             {
                 check_insert_row_exist("MetaDataFilter", "SqlFilterCondition", "([AliasName1].[[ColumnName1]] < [val1])", sSQL);
             }
                 sSQL = @"INSERT INTO [dbo].[MetaDataFilter]([DataType],[FilterCondition] ,[DisplayText],[Available],[KeyValue],[DisplayOrder],[SqlFilterCondition],[HideInPalette])
      VALUES ('HLNumber','IGNORE','Greater Than or Equal To',1,-1,1,'([AliasName1].[[ColumnName1]] >= [val1])',1)";
             sSQL2 = @"select Id from MetaDataFilter where DataType='HLNumber' and DisplayText='Greater Than or Equal To'";
-            iCnt = runsql_returnValue(sSQL2);
-            if (!(iCnt > 0))
+            filterId = runsql_returnValue(sSQL2);
+            if (!(filterId > 0))
             {
                 check_insert_row_exist("MetaDataFilter", "SqlFilterCondition", "([AliasName1].[[ColumnName1]] >= [val1])", sSQL);
             }
                 sSQL = @"INSERT INTO [dbo].[MetaDataFilter]([DataType],[FilterCondition] ,[DisplayText],[Available],[KeyValue],[DisplayOrder],[SqlFilterCondition],[HideInPalette])
      VALUES ('HLNumber','IGNORE','Smaller Than or Equal To',1,-1,1,'([AliasName1].[[ColumnName1]] <= [val1])',1)";
             sSQL2 = @"select Id from MetaDataFilter where DataType='HLNumber' and DisplayText='Smaller Than or Equal To'";
-            iCnt = runsql_returnValue(sSQL2);
-            if (!(iCnt > 0))
+            filterId = runsql_returnValue(sSQL2);
+            if (!(filterId > 0))
             {
                 check_insert_row_exist("MetaDataFilter", "SqlFilterCondition", "([AliasName1].[[ColumnName1]] <= [val1])", sSQL);
             }

@@ -166,12 +166,12 @@ namespace ValtaTo.DataLayer
 
                     query = "SELECT MAX(FieldKey) FROM [dbo].[MetaDataField]";
 
-                    int metadataFieldKt = runsql_returnValue(query);
+                    int maxMetadataFieldKey = runsql_returnValue(query);
 
                     // This uses the same floor-of-50000 rule as the palette keys, but it reads
                     // MetaDataField's own maximum, so the two key ranges are worked out
                     // separately.
-                    int metadatafieldKeyBase = metadataFieldKt > 50000 ? metadataFieldKt + 1 : 50000;
+                    int metadatafieldKeyBase = maxMetadataFieldKey > 50000 ? maxMetadataFieldKey + 1 : 50000;
 
                     // This keeps the first MetaDataField key so that the drill-through columns
                     // below can refer to it, and to +1 and +2, after metadatafieldKeyBase has
@@ -412,11 +412,11 @@ namespace ValtaTo.DataLayer
 
 
             query = "SELECT MAX(FieldKey) FROM [dbo].[MetaDataField]";
-            int metadataFieldKt = runsql_returnValue(query);
+            int maxMetadataFieldKey = runsql_returnValue(query);
 
             // User fields start at 50500, not 50000, presumably so that they stay clear of the
             // 50000-based metadata field keys on a fresh table.
-            int metadatafieldKeyBase = metadataFieldKt > 50500 ? metadataFieldKt + 1 : 50500;
+            int metadatafieldKeyBase = maxMetadataFieldKey > 50500 ? maxMetadataFieldKey + 1 : 50500;
 
             query = @"INSERT INTO [dbo].[MetaDataField](
                             [FieldKey], [ColumnName], [TableName], [AliasName], [SqlFilter], 

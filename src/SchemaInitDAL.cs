@@ -389,7 +389,7 @@ namespace ValtaTo.DataLayer
 
                 DataSet result = Query(query, parameters);
 
-                StringBuilder createTableScript = new StringBuilder();
+                StringBuilder columnList = new StringBuilder();
 
                 if (result != null && result.Tables.Count > 0 && result.Tables[0].Rows.Count > 0)
                 {
@@ -401,12 +401,12 @@ namespace ValtaTo.DataLayer
 
                         if (!string.IsNullOrEmpty(columnName) && !string.IsNullOrEmpty(dataType))
                         {
-                            createTableScript.AppendLine($"{columnName} {dataType}");
+                            columnList.AppendLine($"{columnName} {dataType}");
                         }
                     }
                 }
 
-                return createTableScript.ToString();
+                return columnList.ToString();
             }
             catch (SqlException ex)
             {

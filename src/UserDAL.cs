@@ -906,17 +906,17 @@ namespace ValtaTo.DataLayer
             Dictionary<string, object> Args = new Dictionary<string, object>();
             Args["securityenum"] = (int)operation;
             Args["userStatus"] = userStatus;
-            List<int> userInfoTable = Query<int>(sql, Args);
+            List<int> userIds = Query<int>(sql, Args);
             List<DTO_User> listOfUsers = new List<DTO_User>();
-            foreach (int row in userInfoTable)
+            foreach (int userId in userIds)
             {
                 if (skipUserDetails)
                 {
                     DTO_User user = new DTO_User();
-                    user.Id = row;
+                    user.Id = userId;
                     listOfUsers.Add(user);
                 }
-                else listOfUsers.Add(GetUserInfo(row));
+                else listOfUsers.Add(GetUserInfo(userId));
             }
             return listOfUsers;
         }

@@ -409,7 +409,7 @@ namespace ValtaTo.DataLayer
             // Both deletes run in one transaction; query rows are removed only after their vu_perf
             // rows are gone, so any query text no longer referenced by a perf row is pruned in the
             // same pass.
-            string vbschString = @"Begin Transaction
+            string cleanupSql = @"Begin Transaction
                             delete from vu_perf where ts_start < DateAdd(day, " + daystokeep.ToString() + @" , getdate())
                             delete from query where _key in (
 	                            select q._key 
@@ -419,7 +419,7 @@ namespace ValtaTo.DataLayer
                             )
                             Commit
                             ";
-            BaseDAL.Execute(vbschString, null,0);
+            BaseDAL.Execute(cleanupSql, null,0);
         }
         
 

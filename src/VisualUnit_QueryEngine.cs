@@ -1116,20 +1116,20 @@ namespace ValtaTo.DataLayer
                                                     .OrderBy(grp => grp.Key.SqlFactGroupName)
                                                     .Select(grp => new { SqlFactGroupName = grp.Key.SqlFactGroupName, JoinQryCTEName = grp.Key.JoinQryCTEName, QryJoinFields = grp.Select(x => x.QryJoinFields).Aggregate((current, next) => current + " and " + next) });
 
-                        List<string> cteDrone = new List<string>();
+                        List<string> joinedCteNames = new List<string>();
                         foreach (var strItem in lstFinalCTEJoinGroup)
                         {
-                            if (cteDrone.ConvertAll(x => x.ToLower()).Contains(strItem.SqlFactGroupName.ToLower()) && cteDrone.ConvertAll(x => x.ToLower()).Contains(strItem.JoinQryCTEName.ToLower()))
+                            if (joinedCteNames.ConvertAll(x => x.ToLower()).Contains(strItem.SqlFactGroupName.ToLower()) && joinedCteNames.ConvertAll(x => x.ToLower()).Contains(strItem.JoinQryCTEName.ToLower()))
                             {
                                 continue;
                             }
                             if (String.IsNullOrEmpty(queryForMeasures))
                             {
                                 queryForMeasures += String.Format("{0}  ", "cte" + strItem.SqlFactGroupName, strItem);
-                                cteDrone.Add(strItem.SqlFactGroupName);
+                                joinedCteNames.Add(strItem.SqlFactGroupName);
                             }
                             queryForMeasures += String.Format("full outer join {0} on {1}", "cte" + strItem.JoinQryCTEName, strItem.QryJoinFields);
-                            cteDrone.Add(strItem.JoinQryCTEName);
+                            joinedCteNames.Add(strItem.JoinQryCTEName);
                         }
 
                         //Attach dimensions to One measure cte
@@ -1421,9 +1421,9 @@ namespace ValtaTo.DataLayer
                             sqlCTE = sqlCTE.Replace("@holderSearchString", "N'" + searchText.Replace("'", "''") + "'");
                         }
 
-                        string mineusername = string.Format(" --username : {0} reportname : {1} vuId : {2} DrillthruId : {3}", userContext != null ? userContext.FullName : "User context not found", invu.Name, invu.Id, drillThruSetId);
-                        mineusername = mineusername.Replace("\r", " ").Replace("\n", " ");
-                        sqlCTE = string.Format("{0} \n {1} ", sqlCTE, mineusername);
+                        string traceComment = string.Format(" --username : {0} reportname : {1} vuId : {2} DrillthruId : {3}", userContext != null ? userContext.FullName : "User context not found", invu.Name, invu.Id, drillThruSetId);
+                        traceComment = traceComment.Replace("\r", " ").Replace("\n", " ");
+                        sqlCTE = string.Format("{0} \n {1} ", sqlCTE, traceComment);
                         TracerHelper.Info("In VuQueryEngine query execution:" + sqlCTE, "Platform", "RunVU_Query_WindowingSubQuery");
 
                         Stopwatch stopWatchMS = new Stopwatch();

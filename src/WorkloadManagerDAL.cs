@@ -38,7 +38,7 @@ namespace ValtaTo.DataLayer
             // Both parameters are passed even for the workload manager query, which uses neither.
             var param = new Dictionary<string, object>() { { "metaData", locationMetadata }, { "userId", userObj.Id } };
 
-            List<DTO_PermittedSite> modalityList = new List<DTO_PermittedSite>();
+            List<DTO_PermittedSite> siteList = new List<DTO_PermittedSite>();
             DTO_PermittedSite item = new DTO_PermittedSite();
             item.Id = 0;
             item.SiteName = "Select Site";
@@ -46,10 +46,10 @@ namespace ValtaTo.DataLayer
             // The query result replaces the empty list, and the placeholder is inserted at index
             // 0, so it is always first, even when no sites match. Id 0 and TzCode "NoSite" mean no
             // site chosen.
-            modalityList = Query<DTO_PermittedSite>(sql, param);
-            modalityList.Insert(0, item);
+            siteList = Query<DTO_PermittedSite>(sql, param);
+            siteList.Insert(0, item);
 
-            return modalityList;
+            return siteList;
         }
         /// <summary>
         /// These ids are fixed and must match the requestStatus codes stored in wlm_List;

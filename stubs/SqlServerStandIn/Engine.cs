@@ -667,8 +667,8 @@ sealed class Interpreter
         {
             // IDENTITY(seed, 1): SQLite numbers from past sqlite_sequence, and never below 1 (see SeededInsert)
             Emit(text);
-            var names = new Dictionary<string, object> { ["n"] = Engine.BareName(seed.Groups[1].Value), ["c"] = Engine.BareName(seed.Groups[2].Value), ["s"] = first };
-            Engine.Query(first > 1 ? "INSERT INTO sqlite_sequence(name, seq) VALUES (@n, @s - 1)" : "INSERT OR REPLACE INTO standin_identity VALUES (@n, @c, @s)", names);
+            var parameters = new Dictionary<string, object> { ["n"] = Engine.BareName(seed.Groups[1].Value), ["c"] = Engine.BareName(seed.Groups[2].Value), ["s"] = first };
+            Engine.Query(first > 1 ? "INSERT INTO sqlite_sequence(name, seq) VALUES (@n, @s - 1)" : "INSERT OR REPLACE INTO standin_identity VALUES (@n, @c, @s)", parameters);
             return true;
         }
         m = AlterTable.Match(text);
@@ -1013,16 +1013,16 @@ sealed class Interpreter
         while (open < to && sc.Toks[open].Text == ".") open += 2;
         if (open >= to || sc.Toks[open].Text != "(") return false;
         int close = open;
-        var id = Engine.Query("SELECT col, next FROM standin_identity WHERE name = @n AND next <= 0", new() { ["n"] = Engine.BareName(sc.Text(k, open)) })[0].Rows;
+        var identityRows = Engine.Query("SELECT col, next FROM standin_identity WHERE name = @n AND next <= 0", new() { ["n"] = Engine.BareName(sc.Text(k, open)) })[0].Rows;
         for (int depth = 0; close < to && (depth += sc.Toks[close].Text == "(" ? 1 : sc.Toks[close].Text == ")" ? -1 : 0) > 0; close++) { }
-        if (id.Count == 0 || close >= to || sc.Up(close + 1) is "OUTPUT" or "DEFAULT"
-            || sc.SplitCommas(open + 1, close).Any(c => Engine.BareName(sc.Text(c.From, c.To)).Equals((string)id[0][0], StringComparison.OrdinalIgnoreCase)))
+        if (identityRows.Count == 0 || close >= to || sc.Up(close + 1) is "OUTPUT" or "DEFAULT"
+            || sc.SplitCommas(open + 1, close).Any(c => Engine.BareName(sc.Text(c.From, c.To)).Equals((string)identityRows[0][0], StringComparison.OrdinalIgnoreCase)))
             return false;
-        string table = sc.Text(k, open), col = $"[{id[0][0]}]";
-        vars["__idseed"] = Engine.Query($"SELECT max(@s, coalesce(max({col}) + 1, @s)) FROM {Rewriter.Rewrite(table)}", new() { ["s"] = id[0][1] })[0].Rows[0][0];
+        string table = sc.Text(k, open), col = $"[{identityRows[0][0]}]";
+        vars["__idseed"] = Engine.Query($"SELECT max(@s, coalesce(max({col}) + 1, @s)) FROM {Rewriter.Rewrite(table)}", new() { ["s"] = identityRows[0][1] })[0].Rows[0][0];
         Emit($"INSERT INTO {table} ({col}, {sc.Text(open + 1, close)}) SELECT @__idseed + row_number() OVER () - 1, * FROM ({sc.Text(close + 1, to)})");
         Engine.Query("UPDATE standin_identity SET next = @s + @r WHERE col = @c AND name = @n",
-            new() { ["s"] = vars["__idseed"], ["r"] = rowcount, ["c"] = id[0][0], ["n"] = Engine.BareName(table) });
+            new() { ["s"] = vars["__idseed"], ["r"] = rowcount, ["c"] = identityRows[0][0], ["n"] = Engine.BareName(table) });
         return true;
     }
 

@@ -76,9 +76,9 @@ namespace ValtaTo.DataLayer.Tests
             Assert.DoesNotContain("DFXDAL", fixture.Failures.Keys);
             DFXDAL.insertDFXLogEntry(new DTO_User { Id = 45004 }, new DTO_DFXLogContext { Subjectcontextstring = "patient", Subjectcontextkey = "45004" }, "old", "new");
 
-            DataTable row = BaseDAL.Query("SELECT Subjectcontextkey, oldvalue, newvalue FROM z_DFX_ChangeLog WHERE fk_user = 45004").Tables[0];
-            Assert.Equal("45004", row.Rows.Cast<DataRow>().Single()["Subjectcontextkey"]);
-            Assert.Equal("new", row.Rows[0]["newvalue"]);
+            DataTable table = BaseDAL.Query("SELECT Subjectcontextkey, oldvalue, newvalue FROM z_DFX_ChangeLog WHERE fk_user = 45004").Tables[0];
+            Assert.Equal("45004", table.Rows.Cast<DataRow>().Single()["Subjectcontextkey"]);
+            Assert.Equal("new", table.Rows[0]["newvalue"]);
         }
 
         [Fact]

@@ -45,11 +45,11 @@ namespace ValtaTo.DataLayer.Tests
         public void MetadataDrillThruSeedFetchesMetadataThroughItsProcedure()
         {
             Assert.DoesNotContain("SchemaInitDAL metadata drill-through", fixture.Failures.Keys);
-            int metadataList = SchemaInitDAL.check_Id_DrillThruSet("DTMetadata");
-            Assert.True(metadataList >= 50000);
+            int drillThruSetId = SchemaInitDAL.check_Id_DrillThruSet("DTMetadata");
+            Assert.True(drillThruSetId >= 50000);
             Assert.Equal(new[] { "MetadataKey", "Metadata FieldKey", "Metadata FieldName" }, BaseDAL.Query<string>(
-                "SELECT FieldName FROM MetaDataDrillThruSetColumn WHERE MetaDataDrillThruSetId = @id ORDER BY Id", new Dictionary<string, object> { { "id", metadataList } }));
-            Assert.Contains(MetadataDrillThruDAL.GetMetadataDrillThruColumns(metadataList), c => c.storedProcedureToFetchTargetObject == "MetaDataObjectFetcher");
+                "SELECT FieldName FROM MetaDataDrillThruSetColumn WHERE MetaDataDrillThruSetId = @id ORDER BY Id", new Dictionary<string, object> { { "id", drillThruSetId } }));
+            Assert.Contains(MetadataDrillThruDAL.GetMetadataDrillThruColumns(drillThruSetId), c => c.storedProcedureToFetchTargetObject == "MetaDataObjectFetcher");
 
             Assert.True(SchemaInitDAL.check_procedure_exist("MetaDataObjectFetcher"));
         }

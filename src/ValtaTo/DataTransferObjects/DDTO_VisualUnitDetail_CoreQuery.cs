@@ -759,10 +759,10 @@ namespace ValtaTo.DataTransferObjects
                                 if (!filterValue.ToLower().Contains(nullValueFilterkeyValue))
                                 {
                                     
-                                    var mfilterValue = MetaDataDAL.GetDimension_KeySet(vudetaildef.MetaData.DataType, vudetaildef.MetaData.SqlTableName1,
+                                    var keySet = MetaDataDAL.GetDimension_KeySet(vudetaildef.MetaData.DataType, vudetaildef.MetaData.SqlTableName1,
                                         vudetaildef.MetaData.SqlTableName1_PK, vudetaildef.MetaData.SqlColumnName1, match_operator, filterValue, columnFilter);
                                     
-                                    var newFilterList = string.Join(",", mfilterValue.ToArray().Select(n => n.ToString()));
+                                    var newFilterList = string.Join(",", keySet.ToArray().Select(n => n.ToString()));
                                     newfilter = "(" + CTEAlias + "." + vudetaildef.MetaData.SqlFactTableJoinKey + (isNotIn ? " NOT " : "") + " in (" + (newFilterList) + ") )";
                                 }
                                 else

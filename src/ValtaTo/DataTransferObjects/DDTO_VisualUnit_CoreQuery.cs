@@ -86,15 +86,15 @@ namespace ValtaTo.DataTransferObjects
             // lets check that we have a date range in the filters
             bool noDateRangeFilter = true;
 
-            foreach (DDTO_VisualUnitDetail_CoreQuery id in
+            foreach (DDTO_VisualUnitDetail_CoreQuery detail in
                        lstOrganizeBy)
             {
                 // A detail counts as a date filter when its axis type is "F" and its metadata
                 // names a fact table; no other check on the column is made here.
                 bool IsDateFilter =
-                    (id.vudetaildef
+                    (detail.vudetaildef
                       .AxisType == "F" &&
-                     !String.IsNullOrEmpty(id.vudetaildef
+                     !String.IsNullOrEmpty(detail.vudetaildef
                                             .MetaData.SqlFactTableName));
                 if (IsDateFilter) {
                     // One match clears the flag and ends the search.
@@ -109,31 +109,31 @@ namespace ValtaTo.DataTransferObjects
 
             // Measures ("M") are initialized first, so the other fields, initialized in the next
             // pass over the same combined list, run after every measure is set up.
-            foreach (DDTO_VisualUnitDetail_CoreQuery id in lstOrganizeBy)
+            foreach (DDTO_VisualUnitDetail_CoreQuery detail in lstOrganizeBy)
             {
-                if (id.vudetaildef.AxisType == "M")
-                    id.Initialize(ref this.lstOrganizeBy, this);
+                if (detail.vudetaildef.AxisType == "M")
+                    detail.Initialize(ref this.lstOrganizeBy, this);
 
             }
-            foreach (DDTO_VisualUnitDetail_CoreQuery id in lstOrganizeBy)
+            foreach (DDTO_VisualUnitDetail_CoreQuery detail in lstOrganizeBy)
             {
-                if (id.vudetaildef.AxisType != "M")
-                    id.Initialize(ref this.lstOrganizeBy, this);
+                if (detail.vudetaildef.AxisType != "M")
+                    detail.Initialize(ref this.lstOrganizeBy, this);
             }
             // Alternative filters get their own list by reference, so their initialization sees
             // only each other, not the axes or measures.
-            foreach (DDTO_VisualUnitDetail_CoreQuery id in ANDORlstOrganizeBy)
+            foreach (DDTO_VisualUnitDetail_CoreQuery detail in ANDORlstOrganizeBy)
             {
-                if (id.vudetaildef.AxisType != "M")
-                    id.Initialize(ref this.ANDORlstOrganizeBy, this);
+                if (detail.vudetaildef.AxisType != "M")
+                    detail.Initialize(ref this.ANDORlstOrganizeBy, this);
             }
             // Computed ratio measures are resolved last, once every plain detail in the combined
             // list has been initialized.
-            foreach (DDTO_VisualUnitDetail_CoreQuery id in lstOrganizeBy)
+            foreach (DDTO_VisualUnitDetail_CoreQuery detail in lstOrganizeBy)
             {
-                if (Helper.IsComputed(id.vudetaildef.MetaData.SqlColumnFunctionText))
+                if (Helper.IsComputed(detail.vudetaildef.MetaData.SqlColumnFunctionText))
                 {
-                    id.InitializeComputedMeasures(this.lstOrganizeBy);
+                    detail.InitializeComputedMeasures(this.lstOrganizeBy);
                 }
             }
 
