@@ -180,9 +180,7 @@ namespace ValtaTo.DataLayer
             // This is a substring match, so it returns the first row whose Filename contains the
             // text anywhere; it is null when nothing matches.
             var param = new Dictionary<string, object> { { "filename", "%" + filename + "%" } };
-            DTO_ObjectStorageAbstraction res = new DTO_ObjectStorageAbstraction();
-            res = Query<DTO_ObjectStorageAbstraction>(sql, param).FirstOrDefault();
-            return res;
+            return Query<DTO_ObjectStorageAbstraction>(sql, param).FirstOrDefault();
         }
 
         public static int UpdateOnCloudStatus(string filename, string status)

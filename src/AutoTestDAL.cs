@@ -27,8 +27,7 @@ namespace ValtaTo.DataLayer
                                { "runId", runId }
 
                            };
-            var opr = Execute(query, sqlParams, 0);
-            return opr;
+            return Execute(query, sqlParams, 0);
         }
 
         /// <summary>
@@ -137,8 +136,7 @@ namespace ValtaTo.DataLayer
                                { "errormessage", (string.IsNullOrEmpty(runReportMapping.errormessage) ? System.Data.SqlTypes.SqlString.Null : runReportMapping.errormessage) }
 
                            };
-            var opr = Execute(query, sqlParams, 0);
-            return opr;
+            return Execute(query, sqlParams, 0);
         }
 
         /// <summary>

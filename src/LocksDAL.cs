@@ -98,7 +98,7 @@ namespace ValtaTo.DataLayer
             string sql = "  Delete from z_Form_Locks where  DATEADD(mi, @configuredMinutes,  LockedAt)<GETDATE()";
             Dictionary<string, object> sqlParams = new Dictionary<string, object>();
             sqlParams.Add("configuredMinutes" , configuredMinutes);
-            var y = Execute(sql, sqlParams, 0);
+            Execute(sql, sqlParams, 0);
         }
 
         public static void DeleteLocksByformLockGuid(string formLockGuid)
@@ -106,7 +106,7 @@ namespace ValtaTo.DataLayer
             string sql = "Delete from z_Form_Locks where LockGuid=@lockGuid";
             Dictionary<string, object> sqlParams = new Dictionary<string, object>();
             sqlParams.Add("lockGuid", formLockGuid);
-            var y = Execute(sql, sqlParams, 0);
+            Execute(sql, sqlParams, 0);
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace ValtaTo.DataLayer
             sqlParams.Add("LockedById", formLockObj.LockedById);
             sqlParams.Add("LockedAt", formLockObj.LockedAt);
 
-            var y = Execute(sql, sqlParams, 0);
+            Execute(sql, sqlParams, 0);
         }
 
         public static void UpdateLockDetails(DTO_Locks dTO_Locks)
@@ -147,7 +147,7 @@ namespace ValtaTo.DataLayer
             Dictionary<string, object> sqlParams = new Dictionary<string, object>();
             sqlParams.Add("lockedAt", dTO_Locks.LockedAt);
             sqlParams.Add("lockGuid", dTO_Locks.LockGuid);
-            var y = Execute(sql, sqlParams, 0);
+            Execute(sql, sqlParams, 0);
 
         }
     }

@@ -16,8 +16,7 @@ namespace ValtaTo.DataLayer
             Dictionary<string, string> result = new Dictionary<string, string>();
             string sql = "";
 
-            string w = column;
-            sql = "SELECT _key, " + w + " as column" + " FROM " + dimension
+            sql = "SELECT _key, " + column + " as column" + " FROM " + dimension
                 + " where _key > 0" + " And " + "available = 1"
                 + " order by " + (Helper.IsNullOrEmpty(orderBy) ? "_key" : orderBy) + " ASC";
 

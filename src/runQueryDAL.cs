@@ -19,12 +19,9 @@ namespace ValtaTo.DataLayer
         /// </summary>
         public static DataSet GetQuery(String command)
         {
-            var defn = command;
-
             try
             {
-                var dataSetRes = BaseDAL.Query(defn);
-                return dataSetRes;
+                return BaseDAL.Query(command);
             }
             catch (Exception e)
             {

@@ -410,15 +410,7 @@ namespace ValtaTo.DataTransferObjects
                     isQuotedText = vudetaildef.MetaDataBin != null && vudetaildef.MetaDataBin.SqlDataType == HelperDAL.SqlDataType.SQLDateTime;
                     break;
             }
-            bool quotedValue;
-            if (isQuotedText)
-            {
-                quotedValue = true;
-            }
-            else
-            {
-                quotedValue = false;
-            }
+            bool quotedValue = isQuotedText;
 
 
             //see if custom filter is available from meta, if so use it before the default app generated will be used
@@ -832,8 +824,7 @@ namespace ValtaTo.DataTransferObjects
 							AND Id = @Id ";
             Dictionary<string, object> dctparams = new Dictionary<string, object>() { { "Id", ConvertToInt32(businessParameterId) } };
 
-            DTO_BusinessParameter dto = Query<DTO_BusinessParameter>(businessParameterSql, dctparams).FirstOrDefault();
-            return dto;
+            return Query<DTO_BusinessParameter>(businessParameterSql, dctparams).FirstOrDefault();
         }
 
         /// <summary>
