@@ -361,10 +361,9 @@ namespace ValtaTo.DataLayer
             Execute(sql, Args);
             if (auth_cache != null)
             {
-                DTO_User junk;
-                auth_cache.TryRemove(authkey, out junk);
+                auth_cache.TryRemove(authkey, out _);
                 foreach (string key in auth_cache.Where(item => item.Value != null && item.Value.Id == userId).Select(item => item.Key).ToList())
-                    auth_cache.TryRemove(key, out junk);
+                    auth_cache.TryRemove(key, out _);
             }
         }
 
@@ -377,8 +376,7 @@ namespace ValtaTo.DataLayer
              };
             if (forceSignOut && auth_cache != null)
             {
-                DTO_User junk;
-                auth_cache.TryRemove(authkey, out junk);
+                auth_cache.TryRemove(authkey, out _);
                 sql = @" Delete from UserAuthTokens where AuthToken = @authtoken";
 
             }
@@ -396,8 +394,7 @@ namespace ValtaTo.DataLayer
             {
                 tokensToRemove.ForEach(authkey =>
                 {
-                    DTO_User junk;
-                    auth_cache.TryRemove(authkey, out junk);
+                    auth_cache.TryRemove(authkey, out _);
                 });
             }
             if (!string.IsNullOrEmpty(strtokensToRemove))
@@ -1318,11 +1315,10 @@ namespace ValtaTo.DataLayer
             SessionId = null 
             WHERE Id = @Id ", Args);
 
-            DTO_User junk = null;
             UserDAL.RemoveToken(authToken, true);
             if (user_cache.ContainsKey(userid) && string.IsNullOrEmpty(user_cache[userid].proxyMasterUserName))
             {
-                user_cache.TryRemove(userid, out junk);
+                user_cache.TryRemove(userid, out _);
             }
             return recs;
         }
@@ -1636,7 +1632,6 @@ namespace ValtaTo.DataLayer
         {
             string sql = "update Users set  ";
             Dictionary<string, object> Args = null;
-            DTO_User junk = new DTO_User();
             if (userId > 0)
             {
                 Args = new Dictionary<string, object>()
@@ -1645,8 +1640,8 @@ namespace ValtaTo.DataLayer
                 };
                 sql += " ReleasePopupShown= 1 WHERE Id = @Id ";
                 if (authToken != null)
-                    auth_cache.TryRemove(authToken, out junk);
-                user_cache.TryRemove(userId, out junk);
+                    auth_cache.TryRemove(authToken, out _);
+                user_cache.TryRemove(userId, out _);
             }
             else
                 sql += " ReleasePopupShown= 0 ";
@@ -1658,10 +1653,9 @@ namespace ValtaTo.DataLayer
         {
             loggedonUser.SetProxyUser(proxyUser);
             proxyUser.proxyMasterUserName = loggedonUser.FullName;
-            DTO_User junk;
-            user_cache.TryRemove(proxyUser.Id, out junk);
+            user_cache.TryRemove(proxyUser.Id, out _);
             user_cache.TryAdd(proxyUser.Id, proxyUser);
-            user_cache.TryRemove(loggedonUser.Id, out junk);
+            user_cache.TryRemove(loggedonUser.Id, out _);
             user_cache.TryAdd(loggedonUser.Id, loggedonUser);
         }
 
@@ -1671,10 +1665,9 @@ namespace ValtaTo.DataLayer
             {
                 TracerHelper.Info($"Leaving proxy ({masterUser.FullName}) for {proxyUser.FullName}");
                 proxyUser.proxyMasterUserName = "";
-                DTO_User junk;
-                user_cache.TryRemove(proxyUser.Id, out junk);
+                user_cache.TryRemove(proxyUser.Id, out _);
                 user_cache.TryAdd(proxyUser.Id, proxyUser);
-                user_cache.TryRemove(masterUser.Id, out junk);
+                user_cache.TryRemove(masterUser.Id, out _);
                 user_cache.TryAdd(masterUser.Id, masterUser);
                 return true;
             }
