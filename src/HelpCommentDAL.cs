@@ -51,7 +51,6 @@ namespace ValtaTo.DataLayer
             }
                
             hc.Id = helpCommentId;
-            hc.NoteGuid = hc.NoteGuid;
 
             // Stamps the parent request as updated so its last-activity time reflects the new
             // note.

@@ -48,7 +48,6 @@ namespace ValtaTo.DataLayer
                 // Read from targetInfo, like the other fields.
                 dtoTarget.LastUpdatedOn = Helper.ConvertToDateTime(targetInfo.LastUpdatedOn);
                 dtoTarget.TargetInputType = Helper.ConvertToInt32(targetInfo.TargetInputType);
-                dtoTarget.TargetValue = dtoTarget.TargetValue;
 
 
 

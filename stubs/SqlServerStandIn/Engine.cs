@@ -156,9 +156,9 @@ static class Engine
 
     public static void Exec(string sql) => Query(sql, new());
 
-    /// <summary>Runs every statement in sql; a statement returning columns gives a result set.</summary>
     static readonly bool trace = Environment.GetEnvironmentVariable("STANDIN_TRACE") == "1";
 
+    /// <summary>Runs every statement in sql; a statement returning columns gives a result set.</summary>
     public static List<Result> Query(string sql, Dictionary<string, object> vars)
     {
         if (trace) Console.Error.WriteLine("[standin] " + sql);

@@ -518,11 +518,11 @@ static class Rewriter
         return s;
     }
 
-    /// <summary>T-SQL's select-list alias form "Name = expr" becomes "expr AS Name".</summary>
     // a select item that has a name: a column (t.c, t.*, *), or an expression with an alias
     static readonly Regex NamedItem = R(@"^\s*(?:(?:[\w\]""]+\s*\.\s*)*(?:\*|\[[^\]]+\]|""[^""]+""|(?!\d)\w+)|[\s\S]*[\w\]""'\u0001)]\s+(?:AS\s+)?(?:\[[^\]]+\]|""[^""]+""|\u0001\d+\u0001|(?!END\b|\d)\w+))\s*$");
     static readonly Regex Unnamed = R(@"^\s*$|AS \[standin_noname\]\s*$");
 
+    /// <summary>T-SQL's select-list alias form "Name = expr" becomes "expr AS Name".</summary>
     static string SelectAliases(string s)
     {
         var selects = SelectWord.Matches(s);

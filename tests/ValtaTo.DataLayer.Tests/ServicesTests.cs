@@ -350,7 +350,8 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal("a.csv", uploaded.OriginalFileName);
             Assert.Null(uploaded.ProcessId);
         }
-            [Fact]
+
+        [Fact]
         public void WorkloadListKeepsRecentApprovedRequestsOrdersSubmittedOnesAndKeepsAnUnsentComment()
         {
             DTO_WorkloadRequest Make(int site, int status, DateTime start, DateTime end) => new DTO_WorkloadRequest
