@@ -204,7 +204,7 @@ namespace ValtaTo.DataLayer
 
         public static int getTotalCount(string param1,string param2)
         {
-            int getTotalCount = -1;
+            int totalCount = -1;
             string strSql = "select count(distinct " + param1 + ") as TotalCount from "+ param2 +";";
 
             try
@@ -222,9 +222,9 @@ namespace ValtaTo.DataLayer
 
                 if (columnExists == 1)
                 {
-                    List<int> sqlOperationtype = Query<int>(strSql, strargs);
+                    List<int> counts = Query<int>(strSql, strargs);
 
-                    getTotalCount = sqlOperationtype.Sum();
+                    totalCount = counts.Sum();
                 }
             }
             catch (Exception ex)
@@ -232,7 +232,7 @@ namespace ValtaTo.DataLayer
                 ErrorHandler.AppHandleError(ex, "Exception in MetaDataDAL getTotalCount method: " + strSql);
             }
 
-            return getTotalCount;
+            return totalCount;
 
         }
 
@@ -256,13 +256,13 @@ namespace ValtaTo.DataLayer
                        { "roleid", role },
                     };
 
-            List<DTO_ImplicitFilter> sqlOperationtype = Query<DTO_ImplicitFilter>(strSql, strargs)
+            List<DTO_ImplicitFilter> implicitFilters = Query<DTO_ImplicitFilter>(strSql, strargs)
                           .GroupBy(item => item.metadataid)
                           .Select(grp => grp.Last())
                           .ToList();
             
 
-            return sqlOperationtype;
+            return implicitFilters;
         }
 
         public List<DTO_ImplicitFilter> GetImplicitfilterbyTblName(string tablename = "", int role = -1)
@@ -277,13 +277,13 @@ namespace ValtaTo.DataLayer
             strargs.Add("tablename", !string.IsNullOrEmpty(tablename) ? tablename : (object)DBNull.Value);
             strargs.Add("roleid", role );
 
-            List<DTO_ImplicitFilter> sqlOperationtype = Query<DTO_ImplicitFilter>(strSql, strargs)
+            List<DTO_ImplicitFilter> implicitFilters = Query<DTO_ImplicitFilter>(strSql, strargs)
                          .GroupBy(item => item.metadataid)
                          .Select(grp => grp.Last())
                          .ToList();
             
 
-            return sqlOperationtype;
+            return implicitFilters;
         }
         #endregion
 

@@ -72,11 +72,11 @@ namespace ValtaTo.DataLayer
 
 
             Dictionary<string, Object> parms = new Dictionary<string, Object>() { { "snapshotId", snapshotId.ToString() } };
-            var users = Query<string>(query, parms);
+            var reportNames = Query<string>(query, parms);
 
 
             // Returns the first row, or null when the query returns none.
-            return users.Count()>0? users[0]:null;
+            return reportNames.Count()>0? reportNames[0]:null;
         }
 
 

@@ -25,8 +25,8 @@ namespace ValtaTo.DataLayer
         //Method returning the drill-through columns that target the object viewers and have no OCV assigned
         public static List<DTO_DataMetadataDrillThruColumn> GetMDSColumns()
         {
-            var dd = new System.Diagnostics.Stopwatch();
-            dd.Start();
+            var stopwatch = new System.Diagnostics.Stopwatch();
+            stopwatch.Start();
             var mdsColumnsnext = new List<DTO_DataMetadataDrillThruColumn>();
             // Matches columns that target either object viewer. fk_ocvid = -1 marks a column with
             // no OCV assigned.
@@ -37,7 +37,7 @@ namespace ValtaTo.DataLayer
             { "ocvid",-1}
             };
             mdsColumnsnext = Query<DTO_DataMetadataDrillThruColumn>(query, parms);
-            dd.Stop();
+            stopwatch.Stop();
             return mdsColumnsnext;
         }
 
@@ -74,7 +74,7 @@ namespace ValtaTo.DataLayer
         //Finds and returns OCVSetting id for given stored procedure     
         public static int GetOCVSetting(string storedProcedureName)
         {
-           int settings = -1;
+           int ocvSettingId = -1;
 
             string query =
                                    @"select Id from OCVSettings where StoredProcedure=
@@ -86,8 +86,8 @@ namespace ValtaTo.DataLayer
             {
                 // FirstOrDefault yields 0 when no row matches, so callers treat only values above
                 // 0 as found.
-                settings = Query<int>(query, parms).FirstOrDefault();
-                return settings;
+                ocvSettingId = Query<int>(query, parms).FirstOrDefault();
+                return ocvSettingId;
             }
             catch(Exception ex)
             {

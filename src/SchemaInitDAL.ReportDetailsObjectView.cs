@@ -19,7 +19,7 @@ namespace ValtaTo.DataLayer
                 // rows or a single 'No Report Found' row, so callers must read two result sets.
                 // @name is passed to sp_executesql as a parameter rather than pasted into @cte,
                 // and only the fixed privacy clause in @sql is concatenated.
-                string updateSql = @"CREATE  PROCEDURE [dbo].[ReportDetailsObjectFetcher]
+                string createProcedureSql = @"CREATE  PROCEDURE [dbo].[ReportDetailsObjectFetcher]
                             @name NVARCHAR(50),
                             @baseurl NVARCHAR(50),
                             @userId INT
@@ -128,7 +128,7 @@ namespace ValtaTo.DataLayer
                         ";
                 // Runs the whole CREATE PROCEDURE text as one batch, since CREATE PROCEDURE must
                 // be the only statement in its batch.
-                runsql(updateSql);
+                runsql(createProcedureSql);
             }
         }
 

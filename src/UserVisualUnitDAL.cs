@@ -429,8 +429,8 @@ left join UserVisualUnit uvu
                 }
 
                 // ShowChartSummation acts as the marker for the chart settings group.
-                string ChartSortOrder_flag = Helper.ConvertToString(userVUInfo.ShowChartSummation);
-                if (ChartSortOrder_flag != "")
+                string ShowChartSummation_flag = Helper.ConvertToString(userVUInfo.ShowChartSummation);
+                if (ShowChartSummation_flag != "")
                 {
                     DTO_ChartSettings ddtoChartSettings = new DTO_ChartSettings();
                     // Only an exact "Y" counts as true here. NULL, "N" or any other value gives

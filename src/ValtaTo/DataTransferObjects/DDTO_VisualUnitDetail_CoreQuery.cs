@@ -135,11 +135,11 @@ namespace ValtaTo.DataTransferObjects
                                         //further change in grammar for WTAVG
                                         if (newcolname.IndexOf("__WTMEASURENAME__") > 0)
                                         {
-                                            foreach (DDTO_VisualUnitDetail_CoreQuery qfq in lstOrganizeBy)
+                                            foreach (DDTO_VisualUnitDetail_CoreQuery detail in lstOrganizeBy)
                                             {
-                                                if (qfq.vudetaildef.AxisType == "M")
+                                                if (detail.vudetaildef.AxisType == "M")
                                                 {
-                                                    newcolname = newcolname.Replace("__WTMEASURENAME__", qfq.vudetaildef.MetaData.SqlColumnName1);
+                                                    newcolname = newcolname.Replace("__WTMEASURENAME__", detail.vudetaildef.MetaData.SqlColumnName1);
                                                     break;
                                                 }
                                             }
@@ -251,12 +251,12 @@ namespace ValtaTo.DataTransferObjects
             //build var from
             if (vudetaildef.AxisType == "F" && vudetaildef.MetaData.DataType == HLDataType.Measure)
             {
-                string zsql = "";
-                string var1ssql = string.Empty;
+                string sqlIntersectStmt = "";
+                string filterRhs = string.Empty;
                 string cte2ndhavingclause = string.Empty;
                 InputFilterType = vudetaildef.InputFilterType;
-                GetFilter(vudetaildef.FilterValue, ref var1ssql, ref zsql, vu_def_forcontext,ref cte2ndhavingclause);
-                QrySqlFilter_havingclause = QryInnerCTEColName + " " + var1ssql;
+                GetFilter(vudetaildef.FilterValue, ref filterRhs, ref sqlIntersectStmt, vu_def_forcontext,ref cte2ndhavingclause);
+                QrySqlFilter_havingclause = QryInnerCTEColName + " " + filterRhs;
             }
 
 
@@ -264,12 +264,12 @@ namespace ValtaTo.DataTransferObjects
             if (vudetaildef.AxisType == "F")
             {
                 string sqlIntersectStmt = "";
-                string ssql_var1 = string.Empty;
+                string filterRhs = string.Empty;
 
                 InputFilterType = vudetaildef.InputFilterType;
 
                 string cte2ndhavingclause = string.Empty;
-                QrySqlFilter = GetFilter(vudetaildef.FilterValue, ref ssql_var1, ref sqlIntersectStmt, vu_def_forcontext, ref cte2ndhavingclause);
+                QrySqlFilter = GetFilter(vudetaildef.FilterValue, ref filterRhs, ref sqlIntersectStmt, vu_def_forcontext, ref cte2ndhavingclause);
                 QrySqlFilter += string.IsNullOrEmpty(vudetaildef.MetaData.SqlFilter) ? "" : " AND " + vudetaildef.MetaData.SqlFilter;
 
                 //For User Settings

@@ -50,7 +50,7 @@ namespace ValtaTo.DataTransferObjects
                             // Spaces are put around the key so it stays a separate token, e.g. "x
                             // > dbo.fnGetDateTime()" becomes "x >  result_0 ".
                             filter = string.Format("{0} {1} {2}", stringBeforeIndexOfDbo, functionKey, partialFilter);
-                            scalareFunctionDic.Add("result_" + counter, funcStr);
+                            scalareFunctionDic.Add(functionKey, funcStr);
                             counter++;
                         }
                         else
@@ -93,14 +93,14 @@ namespace ValtaTo.DataTransferObjects
         {
             return Regex.IsMatch(funcStr, @"^dbo\.[A-Za-z_][A-Za-z0-9_]*\s*\(\s*\)$");
         }
-        private static Dictionary<string, string> EvaluateScalarFunctions(Dictionary<string, string> stringToEval)
+        private static Dictionary<string, string> EvaluateScalarFunctions(Dictionary<string, string> callsByKey)
         {
             Dictionary<string, string> processedFunction = new Dictionary<string, string>();
             try
             {
                 string selectQuery = "select ";
                 List<string> functionList = new List<string>();
-                foreach (var item in stringToEval)
+                foreach (var item in callsByKey)
                 {
                     // Each call is aliased by its key, e.g. "select dbo.fnGetDateTime() as
                     // result_0;".
@@ -110,16 +110,15 @@ namespace ValtaTo.DataTransferObjects
                 DataSet ds = BaseDAL.Query(selectQuery);
                 // Columns are read back by rebuilding "result_" + index, which relies on the keys
                 // running from 0 with no gaps.
-                for (int rowCount = 0; rowCount < stringToEval.Count; rowCount++)
+                for (int keyIndex = 0; keyIndex < callsByKey.Count; keyIndex++)
                 {
-                    string FuncKey = "result_" + rowCount;
+                    string FuncKey = "result_" + keyIndex;
                     // The runtime type of the column value decides the quoting; for a NULL result
                     // this is DBNull, which falls into the default case.
                     Type InitialDataType = ds.Tables[0].Rows[0][FuncKey].GetType();
                     string result = Helper.GetDataSetFieldValue(ds, FuncKey);
                     //convert dates/strings back to format mentioned in out DAL Query
-                    bool isQuotationReq = CheckDataType(InitialDataType.FullName, ref result);
-                    if (isQuotationReq)
+                    if (CheckDataType(InitialDataType.FullName, ref result))
                         result = "'" + result + "'";
                     processedFunction[FuncKey] = Helper.ConvertToString(result);
                 }
