@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
@@ -11,24 +12,19 @@ namespace ValtaTo.DataLayer
 {
 	public class DimensionDAL : BaseDAL
 	{
-		protected static Dictionary<String, DataTable> dimensionlist;
-		private static readonly object dimensionlistLock = new object();
+		protected static ConcurrentDictionary<String, DataTable> dimensionlist;
 
 		public static Boolean Initialize(string initcontext)
 		{
 			SchemaInitDAL.Initialize_DimensionSchema();
-			dimensionlist = new Dictionary<String, DataTable>();
+			dimensionlist = new ConcurrentDictionary<String, DataTable>();
 			return true;
 		}
 
 		protected static DataTable GetCacheDimensions(string dimName)
 		{
 			DataTable dt = null;
-			bool found;
-			lock (dimensionlistLock)
-			{
-				found = dimensionlist.TryGetValue(dimName.ToUpper(), out dt);
-			}
+			bool found = dimensionlist.TryGetValue(dimName.ToUpper(), out dt);
 			if (found)
 			{
 				return dt;
@@ -54,11 +50,8 @@ namespace ValtaTo.DataLayer
 							selectStatement += tablename;
 							selectStatement += FilterSQL != "" ? " where " + FilterSQL : "";
 							DataSet dimds = BaseDAL.Query(selectStatement);
-							lock (dimensionlistLock)
-							{
-								dimensionlist[name.ToUpper()] = dimds.Tables[0];
-								return dimensionlist[name.ToUpper()];
-							}
+							dimensionlist[name.ToUpper()] = dimds.Tables[0];
+							return dimensionlist[name.ToUpper()];
 						}
 						catch (Exception ex)
 						{
