@@ -26,7 +26,7 @@ namespace ValtaTo.DataLayer
 
         public List<DTO_AppDimension> GetAllAppDimensions(DTO_User? userContext)
         {
-            if ((userContext != null && userContext.IsFeatureAllowed(HLOperation.ManageDimensions)) || userContext.IsFeatureAllowed(HLOperation.AdminTools_All))
+            if (userContext != null && (userContext.IsFeatureAllowed(HLOperation.ManageDimensions) || userContext.IsFeatureAllowed(HLOperation.AdminTools_All)))
             {
                 string whereClause = string.Empty;
                 if (userContext != null && userContext.IsFeatureAllowed(HLOperation.ManageDimensions) && !userContext.IsFeatureAllowed(HLOperation.AdminTools_All))
@@ -450,7 +450,7 @@ namespace ValtaTo.DataLayer
                             insertQuery = string.Format(@"UPDATE {0} SET {1} = {2} WHERE {3} = {4}", tableName, appDimField.Name, appDimField.ComputedValue, primaryKeyName, newRowId);
                             try
                             {
-                                returnResult = Execute(insertQuery);
+                                Execute(insertQuery);
                             }
                             catch (SqlException exS)
                             {

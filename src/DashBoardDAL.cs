@@ -137,7 +137,8 @@ namespace ValtaTo.DataLayer
         /// <summary>
         /// Returns cached entries first and reads only the missing Ids from the database. Ids that
         /// are deleted or unknown are left out, so the result can be shorter than the input. An
-        /// empty set returns an empty list.
+        /// empty set returns an empty list. Rows read here lack the report and share counts, so
+        /// they are not cached: GetDashBoard caches the full row.
         /// </summary>
         public static List<DTO_DashBoard> GetDashBoardsByIds(HashSet<int> ids)
         {
@@ -165,8 +166,6 @@ namespace ValtaTo.DataLayer
                 var lstRes = Query<DTO_DashBoard>(sql, null);
                 foreach (var res in lstRes)
                 {
-                    // Adds only; an entry another thread cached meanwhile is kept.
-                    dashboard_cache.TryAdd(res.DashBoardId, res);
                     result.Add(res);
                 }
             }
@@ -378,14 +377,11 @@ namespace ValtaTo.DataLayer
                 { "name", dashboardName },
             };
             var ds = Query<DTO_DashBoard>(sql, parms).FirstOrDefault();
-            // Creates the cache lazily, so this lookup also works before Initialize has run.
+            // Creates the cache lazily, before Initialize has run. The row lacks the report and
+            // share counts, so it is not cached: GetDashBoard caches the full row.
             if (dashboard_cache == null)
             {
                 dashboard_cache = new ConcurrentDictionary<int, DTO_DashBoard>();
-            }
-            if (ds != null)
-            {
-                dashboard_cache.TryAdd(ds.DashBoardId, ds);
             }
             return ds;
         }

@@ -168,8 +168,8 @@ namespace ValtaTo.DataLayer
         /// </summary>
         public static List<DTO_MetaDataBin> GetMetaDataBinList(int metadataId)
         {
-            // FieldNameSuffix here strips the token 'ColumnName' from SqlColumnText. For example,
-            // 'ColumnNameX' gives 'X'. GetMetaDataBin strips '[FieldName]' instead.
+            // FieldNameSuffix strips the token '[FieldName]' from SqlColumnText, as GetMetaDataBin
+            // does. For example, '[FieldName] Hour' gives ' Hour'.
             string strsQuery = @"Select 
 						M.FieldKey,
 						M.FieldName,
@@ -181,7 +181,7 @@ namespace ValtaTo.DataLayer
 		                MB.DefaultBin,
 						MB.BinType as BinTypetoEnum,
 						MB.SqlDataType as SqlDataTypetoEnum,
-                        Replace(SqlColumnText,'ColumnName','') as FieldNameSuffix,
+                        Replace(SqlColumnText,'[FieldName]','') as FieldNameSuffix,
                         MB.SortOrder as SortOrdertoEnum,
                         MB.CanDrillThru
                 from 
@@ -294,8 +294,8 @@ namespace ValtaTo.DataLayer
             // chosen. Only the database bins are returned.
             if (metaData != null)
             {
-                //Load internal bins that match for current metadata data type only
-                List<DTO_MetaDataBin> binsList = _internaldefaultmatchbinlist.Cast<DTO_MetaDataBin>().Where(abin => abin.DataType == metaData.DataType).ToList();
+                //Load copies of the internal bins that match for current metadata data type only
+                List<DTO_MetaDataBin> binsList = _internaldefaultmatchbinlist.Cast<DTO_MetaDataBin>().Where(abin => abin.DataType == metaData.DataType).Select(abin => (DTO_MetaDataBin)abin.Clone()).ToList();
                 // Internal bins always come after the database bins, and only those whose DataType
                 // equals the field's DataType are added.
                 metaDataBinReturn.AddRange(binsList);
@@ -304,8 +304,8 @@ namespace ValtaTo.DataLayer
                 if (metaData.DataType == Helper.HLDataType.Date && metaDataBinReturn.Where(e => e.Default).Count() == 0)
                 {
                     // For date fields where no bin is marked default, bin 40905 becomes the
-                    // default if it is in the list. If it came from _internaldefaultmatchbinlist,
-                    // this changes that shared instance, because the list holds references.
+                    // default if it is in the list. Internal bins are copies, so the shared
+                    // _internaldefaultmatchbinlist is left as it is.
                     DTO_MetaDataBin dateBin = metaDataBinReturn.Where(e => e.Id == 40905).FirstOrDefault();
                     if (dateBin != null)
                     {

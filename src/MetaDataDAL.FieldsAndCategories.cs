@@ -428,15 +428,23 @@ public partial class MetaDataDAL : BaseDAL
             if ( datatype == Helper.HLDataType.HLString || datatype == Helper.HLDataType.HLInteger  )
             {
                 string dim_sql = "";
+                Dictionary<string, object> parameters = new Dictionary<string, object>();
                 if (filterCondition != null && filterCondition  != "")
                 {
                     dim_sql = "select ISNULL(" + pkname + ", 0) from " + dim_tablename + " where " + filterCondition;
                 } 
                 else
                 {
-                    dim_sql = "select ISNULL(" + pkname + ", 0) from " + dim_tablename + " where " + columnname + " " + (filterValueList.Contains("(unknown)") ? " is NULL " : " in ( " + filterValueList + " ) ");
+                    // Each value of the list, e.g. 'O''Hara' or 5, goes in as a parameter without its quotes.
+                    string[] filterValues = filterValueList.Split(',');
+                    dim_sql = "select ISNULL(" + pkname + ", 0) from " + dim_tablename + " where " + columnname + " " + (filterValueList.Contains("(unknown)") ? " is NULL " : " in ( " + string.Join(",", filterValues.Select((s, i) => "@Tag" + i.ToString())) + " ) ");
+                    for (int i = 0; i < filterValues.Length; i++)
+                    {
+                        string value = filterValues[i].Trim();
+                        parameters["Tag" + i.ToString()] = value.Length > 1 && value.StartsWith("'") && value.EndsWith("'") ? value.Substring(1, value.Length - 2).Replace("''", "'") : value;
+                    }
                 }
-                keysetlist = Query<int>(dim_sql);
+                keysetlist = Query<int>(dim_sql, parameters);
             }
             return keysetlist;
         }

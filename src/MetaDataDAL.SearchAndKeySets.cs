@@ -417,9 +417,8 @@ namespace ValtaTo.DataLayer
             if (!string.IsNullOrEmpty(filtervalue))
             {
 
-                query = "SELECT distinct " + sqlSourceColumn + " as DisplayText, " + encodeColumn + " as _keyvalue  FROM " + sqlLookupTable + " dm  WHERE " + sqlSourceColumn + " like (" +
-                    filtervalue + ") ";
-                foreach (DataRow dr in BaseDAL.Query(query).GetDataSetRows())
+                query = "SELECT distinct " + sqlSourceColumn + " as DisplayText, " + encodeColumn + " as _keyvalue  FROM " + sqlLookupTable + " dm  WHERE " + sqlSourceColumn + " like (@filtervalue) ";
+                foreach (DataRow dr in BaseDAL.Query(query, new Dictionary<string, object>() { { "filtervalue", filtervalue } }).GetDataSetRows())
                 {
                     DTO_FilterValue newFilterValue = new DTO_FilterValue();
                     newFilterValue.MetaDataId = metaDataId;
@@ -454,9 +453,8 @@ namespace ValtaTo.DataLayer
 
             GetMetaDataLookUp(metaDataId, null, ref sqlLookupTable, ref sqlSourceColumn, ref encodeColumn, ref sqlFilter, ref dataType, ref hasJoin, ref joinSQL, ref joinAlias, ref joinColumn, ref aliasname);
 
-            query = "SELECT distinct " + sqlSourceColumn + " as DisplayText, " + encodeColumn + " as _keyvalue  FROM " + sqlLookupTable + " dm  WHERE ETLOutputKey like (" +
-                outputKey + ") ";
-            foreach (DataRow dr in BaseDAL.Query(query).GetDataSetRows())
+            query = "SELECT distinct " + sqlSourceColumn + " as DisplayText, " + encodeColumn + " as _keyvalue  FROM " + sqlLookupTable + " dm  WHERE ETLOutputKey like (@outputKey) ";
+            foreach (DataRow dr in BaseDAL.Query(query, new Dictionary<string, object>() { { "outputKey", outputKey } }).GetDataSetRows())
             {
                 DTO_FilterValue newFilterValue = new DTO_FilterValue();
                 newFilterValue.MetaDataId = metaDataId;
@@ -490,9 +488,8 @@ namespace ValtaTo.DataLayer
 
             GetMetaDataLookUp(metaDataId, null, ref sqlLookupTable, ref sqlSourceColumn, ref encodeColumn, ref sqlFilter, ref dataType, ref hasJoin, ref joinSQL, ref joinAlias, ref joinColumn, ref aliasname);
 
-            query = "SELECT distinct " + sqlSourceColumn + " as DisplayText, " + encodeColumn + " as _keyvalue  FROM " + sqlLookupTable + " dm  WHERE FriendlyName like (" +
-                outputKey + ") ";
-            foreach (DataRow dr in BaseDAL.Query(query).GetDataSetRows())
+            query = "SELECT distinct " + sqlSourceColumn + " as DisplayText, " + encodeColumn + " as _keyvalue  FROM " + sqlLookupTable + " dm  WHERE FriendlyName like (@outputKey) ";
+            foreach (DataRow dr in BaseDAL.Query(query, new Dictionary<string, object>() { { "outputKey", outputKey } }).GetDataSetRows())
             {
                 DTO_FilterValue newFilterValue = new DTO_FilterValue();
                 newFilterValue.MetaDataId = metaDataId;

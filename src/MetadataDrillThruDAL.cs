@@ -402,7 +402,7 @@ namespace ValtaTo.DataLayer
                     var parms2 = new Dictionary<string, object>
                     {
                     { "Id", metaDataDrillThru.Id},
-                    { "HLSysType", metaDataDrillThru.Name},
+                    { "HLSysType", metaDataDrillThru.HLSysType},
                     { "Name", metaDataDrillThru.Name},
                     { "FactGroupName", metaDataDrillThru.FactGroupName },
                     { "DrillThruType", metaDataDrillThru.DrillThruType},

@@ -358,15 +358,15 @@ namespace ValtaTo.DataLayer
                                                                 "N", "N", "N", 0, 0, null, "Y", "N");
             MetaDataDAL.create_metadataEntry(md);
 
-            md = MetaDataDAL.load_MetaDataPaletteConfiguration(6102, "ContentGuide", "Sections Name", "Number of Sections", "HLCount", true, "N", null, 999, 1,
+            md = MetaDataDAL.load_MetaDataPaletteConfiguration(6102, "ContentGuide", "Sections Name", "Name of section", "HLSearchList", true, "Y", null, 999, 1,
                                                                 "N", "N", "N", 0, 0, null, "N", "N");
             MetaDataDAL.create_metadataEntry(md);
 
-            md = MetaDataDAL.load_MetaDataPaletteConfiguration(6103, "ContentGuide", "Section Created On", "Number of Sections", "HLCount", true, "N", null, 999, 1,
+            md = MetaDataDAL.load_MetaDataPaletteConfiguration(6103, "ContentGuide", "Section Created On", "Date of Creation", "HLDate", true, "Y", null, 999, 1,
                                                                 "N", "N", "N", 0, 0, null, "N", "N");
             MetaDataDAL.create_metadataEntry(md);
 
-            md = MetaDataDAL.load_MetaDataPaletteConfiguration(6104, "ContentGuide", "Section Modified On", "Number of Sections", "HLCount", true, "N", null, 999, 1,
+            md = MetaDataDAL.load_MetaDataPaletteConfiguration(6104, "ContentGuide", "Section Modified On", "Last modification date", "HLDate", true, "Y", null, 999, 1,
                                                                 "N", "N", "N", 0, 0, null, "N", "N");
             MetaDataDAL.create_metadataEntry(md);
 

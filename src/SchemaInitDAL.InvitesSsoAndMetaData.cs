@@ -537,9 +537,9 @@ namespace ValtaTo.DataLayer
                 sql = @"alter table MetaDataPaletteConfiguration add DisplayInPalette char NOT NULL DEFAULT ('N')";
                 check_add_column("MetaDataPaletteConfiguration", "DisplayInPalette", sql);
 
-                // At this point only rows with Available = 1 are shown in the palette; every other
-                // row keeps the default 'N'.
-                sql = @"update MetaDataPaletteConfiguration set DisplayinPalette = 'Y' where Available = 1";
+                // At this point only available rows are shown in the palette; every other row keeps
+                // the default 'N'. Available may still be the legacy char 'Y'/'N' here, or bit.
+                sql = @"update MetaDataPaletteConfiguration set DisplayinPalette = 'Y' where CAST(Available AS varchar(1)) in ('1', 'Y')";
                 runsql(sql);
             }
 
@@ -649,20 +649,21 @@ namespace ValtaTo.DataLayer
                 check_add_column("MetaDataDrillThruSet", "fk_DrillThruType", sql);
 
             }
-            // fk_FactGroupId is backfilled once from the fact group name, ignoring case. Fields
-            // with no matching group, or a NULL name, stay NULL.
+            // fk_FactGroupId is backfilled from the fact group name, ignoring case, on every run
+            // where it is still NULL, as CreateMetadataTables may have added the column without
+            // data. Fields with no matching group, or a NULL name, stay NULL.
             if (!check_column_exist("MetaDataField", "fk_FactGroupId"))
             {
                 sql = "alter table MetaDataField add [fk_FactGroupId] [int] NULL";
                 check_add_column("MetaDataField", "fk_FactGroupId", sql);
-
-                sql = @"UPDATE MetaDataField
-                            SET fk_FactGroupId = MDFT._key 
-                            FROM MetaDataField MDF 
-                            INNER JOIN  MetaDataFactGroup MDFT 
-                                ON  LOWER(MDF.FactGroupName) = LOWER(MDFT.FactGroupName)  ";
-                runsql(sql);
             }
+            sql = @"UPDATE MetaDataField
+                        SET fk_FactGroupId = MDFT._key 
+                        FROM MetaDataField MDF 
+                        INNER JOIN  MetaDataFactGroup MDFT 
+                            ON  LOWER(MDF.FactGroupName) = LOWER(MDFT.FactGroupName)
+                        WHERE MDF.fk_FactGroupId IS NULL ";
+            runsql(sql);
 
         }
 

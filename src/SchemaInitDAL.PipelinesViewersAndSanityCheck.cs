@@ -247,7 +247,7 @@ namespace ValtaTo.DataLayer
                     // value is JSON with single double-quotes. The $MetadataKey$ and $Metadata
                     // FieldName$ tokens match the FieldName values of the two columns inserted
                     // just above.
-                    string javascriptParam = @"{""""key"""": $MetadataKey$, """"title"""": """"$Metadata FieldName$""""}";
+                    string javascriptParam = @"{""key"": $MetadataKey$, ""title"": ""$Metadata FieldName$""}";
 
                     // store json into params dictionary 
                     var @params = new Dictionary<string, object>

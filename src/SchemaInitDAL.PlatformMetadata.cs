@@ -677,7 +677,7 @@ namespace ValtaTo.DataLayer
             BEGIN 
             insert into dbo.MetadataTableRelation(TableName, FK_Name, RelatedTableName)
             values 
-            ('VisualUnitDetail', 'UserId', 'VisualUnit')
+            ('VisualUnitDetail', 'VisualUnitId', 'VisualUnit')
             END
 
             IF NOT EXISTS (SELECT * FROM MetadataTableRelation WHERE TableName = 'vu_perf' And RelatedTableName='Users') 

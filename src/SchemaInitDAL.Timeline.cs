@@ -50,7 +50,7 @@ namespace ValtaTo.DataLayer
                 query = query + insert_query + " VALUES (6, N'val_maxsystolic', N'Exam_CQI', N'BP Systolic', NULL, NULL, N'ts_start', NULL, N'Series');";
                 query = query + insert_query + " VALUES (7, N'val_maxsystolic_maxdiastolic', N'Exam_CQI', N'BP Diastolic', NULL, NULL, N'ts_start', NULL, N'Series');";
                 // The single 'Scatter' row drives the arrival and discharge grouping. Its join_key
-                // is used both as the join column and as the case-number column.
+                // is the join column and its join_table_friendlyName the case-number column.
                 query = query + insert_query + " VALUES (8, N'fk_case', N'fact_workflow', N'Patient Workflow', N'Exam_CQI', N'ExamKey', N'ts_when', N'anumber', N'Scatter')";
                 Execute(query);
             }
@@ -175,7 +175,7 @@ namespace ValtaTo.DataLayer
 	                        SELECT @table=z.timeline_table from MetaDataTimeline z where z.timeline_chart_type='Scatter'
 
 	
-	                        select @join_table = z.join_table,@timeline_key = z.timeline_column, @join_key = z.join_key,@friendlyName = z.join_key
+	                        select @join_table = z.join_table,@timeline_key = z.timeline_column, @join_key = z.join_key,@friendlyName = z.join_table_friendlyName
 		                        ,@timestamp = timestamp_column from MetaDataTimeline z where timeline_table = @table
 							
 							IF (OBJECT_ID('dbo.'+@join_table) & OBJECT_ID('dbo.'+@table))  IS NOT NULL

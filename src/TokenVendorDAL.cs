@@ -258,8 +258,9 @@ namespace ValtaTo.DataLayer
 		}
 
 		/// <summary>
-		/// Marks the row from the last CreateTokenLog as SUCCESS and stores the issued credentials
-		/// and their expiry; it must follow CreateTokenLog.
+		/// Marks the row from the last CreateTokenLog as SUCCESS and stores the issued access key id
+		/// and its expiry; the secret key and session token are not kept. It must follow
+		/// CreateTokenLog.
 		/// </summary>
 		public static void updateTokenLog(Amazon.SecurityToken.Model.Credentials credentials)
         {
@@ -275,8 +276,8 @@ namespace ValtaTo.DataLayer
 			{
 				{"RequestStatus", "SUCCESS"},
 				{"AWSAccessKeyId", credentials.AccessKeyId},
-				{"AWSSecretAccessKey", credentials.SecretAccessKey},
-				{"AWSSessionToken", credentials.SessionToken},
+				{"AWSSecretAccessKey", null},
+				{"AWSSessionToken", null},
 				{"AWSExpiresOn", credentials.Expiration},
 				{"Id", TokenVendorDAL.tokenLogId}
 			};

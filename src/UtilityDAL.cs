@@ -41,7 +41,10 @@ namespace ValtaTo.DataLayer
 
             string sql = "SELECT name FROM sys.procedures";
 
-            resultList = Query<string>(sql);
+            using (FoundationsContext context = new FoundationsContext(connectionString))
+            {
+                resultList = Query<string>(context, sql);
+            }
             return resultList;
         }
 

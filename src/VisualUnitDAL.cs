@@ -15,9 +15,9 @@ namespace ValtaTo.DataLayer
     public class VisualUnitDAL : BaseDAL
     {
         /// <summary>
-        /// Per-process cache keyed by report Id, shared by every instance. Entries from Create,
-        /// Update and UpdateDefaultViewerType hold only the fields those methods copy, so a cached
-        /// report can lack settings that a database read would fill.
+        /// Per-process cache keyed by report Id, shared by every instance. Entries come from
+        /// database reads; Update and UpdateDefaultViewerType change a cached entry in place and
+        /// cache nothing on a miss, so no entry lacks what a database read would fill.
         /// </summary>
         protected static ConcurrentDictionary<int, DTO_VisualUnit> vu_cache = new ConcurrentDictionary<int, DTO_VisualUnit>();
         /// <summary>
@@ -453,27 +453,8 @@ namespace ValtaTo.DataLayer
 
             id = ExecuteAndReturnIdentity(Create_VU_sql, sqlParams);
             dtoVisualUnit.VisualUnitId = id;
-            // cache it
-            DTO_VisualUnit lean = new DTO_VisualUnit();
-            lean.VisualUnitId = id;
-            lean.Name = dtoVisualUnit.Name;
-            lean.Description = dtoVisualUnit.Description;
-            lean.AppGUID = dtoVisualUnit.AppGUID;
-            lean.ViewerType = dtoVisualUnit.ViewerType;
-            lean.UserId = dtoVisualUnit.UserId;
-            lean.Preview = dtoVisualUnit.Preview;
-            lean.RefreshInterval = dtoVisualUnit.RefreshInterval;
-            lean.PrivacyLock = dtoVisualUnit.PrivacyLock;
-            lean.AllowDrillThru = dtoVisualUnit.AllowDrillThru;
-            lean.CreatedOn = dtoVisualUnit.CreatedOn;
-            lean.LastUpdatedOn = dtoVisualUnit.LastUpdatedOn;
-            lean.UpdatedByUserId = dtoVisualUnit.UpdatedByUserId;
-            lean.IsEnabledAutoNavigation = dtoVisualUnit.IsEnabledAutoNavigation;
-            lean.DrillthruPageSize = dtoVisualUnit.DrillthruPageSize;
-            // TryAdd leaves an existing entry untouched if the Id is already cached.
-            vu_cache.TryAdd(lean.VisualUnitId, lean);
-
-
+            // Not cached here: the row gets its settings from the table's defaults, so the first
+            // GetVisualUnit reads and caches it whole.
 
             return id;
         }
@@ -527,14 +508,12 @@ namespace ValtaTo.DataLayer
             int count = Execute(Update_VU_sql, sqlParams,0);
             // update cache
             DTO_VisualUnit lean = null;
-            bool newitem = false;
             // A cached entry is changed in place, so other holders of the same object see the new
-            // values at once.
+            // values at once. On a miss nothing is cached; the next GetVisualUnit reads the row.
             vu_cache.TryGetValue(dtoVisualUnit.VisualUnitId, out lean);
             if(lean == null)
             {
                 lean = new DTO_VisualUnit();
-                newitem = true;
             }
             lean.Name = dtoVisualUnit.Name;
             lean.Description = dtoVisualUnit.Description;
@@ -547,12 +526,8 @@ namespace ValtaTo.DataLayer
             lean.IsEnabledAutoNavigation = dtoVisualUnit.IsEnabledAutoNavigation;
             lean.DrillthruPageSize = dtoVisualUnit.DrillthruPageSize;
             // Also writes the viewer type and display settings, so ChartSettings, TableSettings
-            // and ChartSwitch must not be null. It runs before the TryAdd below, so on a cache
-            // miss it adds its own fresh entry first. The entry built here is then dropped because
-            // TryAdd does not replace it.
+            // and ChartSwitch must not be null.
             UpdateDefaultViewerType(dtoVisualUnit);
-            if(newitem==true)
-                vu_cache.TryAdd(dtoVisualUnit.VisualUnitId, lean);
 
             return count;
 
@@ -623,21 +598,17 @@ namespace ValtaTo.DataLayer
             int count = Execute(UpdateDefaultViewerType_vu_sql, sqlParams, 0);
             // update cache
             DTO_VisualUnit lean = null;
-            bool newitem = false;
             vu_cache.TryGetValue(request.VisualUnitId, out lean);
             if(lean == null)
             {
                 lean = new DTO_VisualUnit();
-                newitem = true;
             }
-            // Only the viewer type and settings are refreshed. An entry created on a cache miss
-            // has no name or other base fields until a database read replaces it.
+            // Only the viewer type and settings are refreshed. On a cache miss nothing is cached;
+            // the next GetVisualUnit reads the row.
             lean.ViewerType = request.ViewerType;
             lean.TableSettings = request.TableSettings;
             lean.ChartSettings = request.ChartSettings;
             lean.ChartSwitch = request.ChartSwitch;
-            if(newitem==true)
-                vu_cache.TryAdd(request.VisualUnitId, lean);
 
             return count;
 

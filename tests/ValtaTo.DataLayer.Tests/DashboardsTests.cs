@@ -75,6 +75,9 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal(1, DashBoardDAL.RemoveVisualUnitFromDashBoard(id, second));
             Assert.Equal("J7B report 35002", UserDashBoardDAL.GetDashBoardVisualUnits(id).Single().Name);
             Assert.Single(DashBoardDAL.GetDashBoardsByIds(new HashSet<int> { id }));
+            DashBoardDAL.ClearDashboardCache(id);
+            Assert.Single(DashBoardDAL.GetDashBoardsByIds(new HashSet<int> { id }));
+            Assert.Equal(1, DashBoardDAL.GetDashBoard(id).numberofVU);
 
             Assert.Equal(1, DashBoardDAL.DeleteDashBoard(id));
             Assert.Null(DashBoardDAL.GetDashBoard(id));

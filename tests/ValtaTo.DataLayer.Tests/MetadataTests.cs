@@ -77,7 +77,7 @@ namespace ValtaTo.DataLayer.Tests
 
             List<DTO_FilterValue> texts = MetaDataDAL.GetDisplayTextFromKeySet(20010, "", new List<int> { 20011, 20012 });
             Assert.Equal(new[] { "Green", "Red" }, texts.Select(t => t.DisplayText));
-            DTO_FilterValue key = Assert.Single(MetaDataDAL.GetKeySetFromDisplayText(20010, "'Gr%'"));
+            DTO_FilterValue key = Assert.Single(MetaDataDAL.GetKeySetFromDisplayText(20010, "Gr%"));
             Assert.Equal("20012", key.KeyValue);
 
             Assert.NotNull(MetaDataDAL.create_metadataEntry(new DTO_MetaDataPaletteConfiguration { FieldKey = 20015, CategoryName = "J6 Colors", FieldName = "J6 Count", DataType = Helper.HLDataType.Integer, Available = true }));
@@ -99,6 +99,18 @@ namespace ValtaTo.DataLayer.Tests
             List<DTO_MetaDataBin> bins = MetaDataDAL.GetMetaDataBinList(20030);
             Assert.Contains(bins, b => b.Id == 90905 && b.Name == "Available/Missing");
             Assert.All(bins, b => Assert.Equal(Helper.HLDataType.Common, b.DataType));
+
+            // A date field with no default bin gets Available/Missing as its default, the shared bin stays as it was.
+            Assert.NotNull(MetaDataDAL.create_metadataEntry(new DTO_MetaDataPaletteConfiguration { FieldKey = 20031, CategoryName = "J6 Bins", FieldName = "J6 Date", DataType = Helper.HLDataType.Date, Available = true }));
+            MetaDataDAL.create_metadataTableEntry(new DTO_MetaDataTable { TableName = "j6_dates20031", PrimaryKeyName = "_key", AliasName = "jd", TableType = "Dimension" });
+            MetaDataDAL.create_metadataField(new DTO_MetaDataField { FieldKey = 20031, ColumnName = "VisitDate", TableName = "j6_dates20031" });
+            Assert.True(MetaDataDAL.GetMetaDataBinList(20031).Single(b => b.Id == 40905).Default);
+            Assert.False(MetaDataDAL.GetMetaDataBin(40905, 20031).Default);
+
+            // A stored bin mapped to an HLDate field: its suffix is the column text less [FieldName].
+            Assert.NotNull(MetaDataDAL.create_metadataEntry(new DTO_MetaDataPaletteConfiguration { FieldKey = 20032, CategoryName = "J6 Bins", FieldName = "J6 Visit Date", DataType = Helper.HLDataType.HLDate, Available = true }));
+            BaseDAL.Execute("INSERT INTO MetaDataBinMap (MetaDataId, MetaDataBinId) SELECT 20032, Id FROM MetaDataBin WHERE Name = 'Day Of Week'");
+            Assert.Equal(" Day Of Week", MetaDataDAL.GetMetaDataBinList(20032).Single(b => b.Name == "Day Of Week").FieldNameSuffix);
         }
 
         [Fact]
@@ -112,6 +124,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal(1, MetadataDrillThruDAL.newInsertMDS(new DTO_MetadataDrillThruSet { Id = 20020, HLSysType = "J6Sys", Name = "J6 set", Visible = true, IsSearchAllowed = true, IsColumnSearchAllowed = false, fk_FactTable = fact.Id }));
             DTO_MetadataDrillThruSet set = MetadataDrillThruDAL.GetMetadataDrillThruSet(20020);
             Assert.Equal("J6 set", set.Name);
+            Assert.Equal("J6Sys", set.HLSysType);
             Assert.Equal("J6Group", set.FactGroupName);
             Assert.Equal("j6_fact20020", set.FromTableQuery);
 
@@ -136,6 +149,13 @@ namespace ValtaTo.DataLayer.Tests
             var row = new List<DDTO_AppDimensionField> { new() { Name = "_key", Value = "20044" }, new() { Name = "FriendlyName", Value = "Pink" }, new() { Name = "Available", Value = "1" } };
             Assert.Equal(0, new AppDimensionDAL().AddAppDimensionRow(table, row, "_key", null)); // no identity column: SCOPE_IDENTITY() is NULL
             Assert.Equal("Pink", BaseDAL.Query<string>("SELECT FriendlyName FROM " + table + " WHERE _key = 20044 AND Available = 1").Single());
+            Assert.Empty(new AppDimensionDAL().GetAllAppDimensions(null));
+
+            // A computed field is set after the insert; the new row's identity is still returned.
+            BaseDAL.Execute("CREATE TABLE j6_sized20045 (_key int IDENTITY(1,1), FriendlyName nvarchar(50), Size int NULL)");
+            int rowId = new AppDimensionDAL().AddAppDimensionRow("j6_sized20045", new List<DDTO_AppDimensionField> { new() { Name = "FriendlyName", Value = "Big" }, new() { Name = "Size", Computed = true, ComputedValue = "LEN(FriendlyName)" } }, "_key", null);
+            Assert.Equal(1, rowId);
+            Assert.Equal(3, BaseDAL.Query<int>("SELECT Size FROM j6_sized20045 WHERE _key = 1").Single());
         }
 
         [Fact]

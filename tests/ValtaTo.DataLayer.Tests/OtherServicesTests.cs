@@ -217,6 +217,9 @@ namespace ValtaTo.DataLayer.Tests
             Assert.DoesNotContain("ContentGuideAuditDAL", fixture.Failures.Keys);
             int auditId = ContentGuideAuditDAL.AddContentGuideAudit(new DTO_ContentGuideAudit { UserId = "45013", Source = "guide", AuditedOn = DateTime.Now, AuditType = "open", AuditMessage = "m" });
             Assert.Equal("null", BaseDAL.Query<string>("SELECT SessionId FROM ContentGuideAudit WHERE Id = " + auditId).Single());
+            DTO_MetaDataPaletteConfiguration sectionName = MetaDataDAL.GetMetaDataPaletteConfiguration(6102);
+            Assert.Equal(HLDataType.HLSearchList, sectionName.DataType);
+            Assert.True(sectionName.Filterable);
 
             int guide = BaseDAL.ExecuteAndReturnIdentity("INSERT INTO ContentGuide (Name) VALUES ('guide45014')");
             int label = BaseDAL.ExecuteAndReturnIdentity("INSERT INTO Translations (en, es) VALUES ('Heart', 'Corazon')");

@@ -89,6 +89,7 @@ namespace ValtaTo.DataLayer.Tests
             var created = new DTO_VisualUnit { Name = "J7A report", Description = "first", ViewerType = VisualUnitViewerType.Chart, UserId = 30001, UpdatedByUserId = 30001, RefreshInterval = 5, AppGUID = guid };
             int id = VisualUnitDAL.Create(created);
             Assert.Equal(id, created.VisualUnitId);
+            Assert.NotNull(VisualUnitDAL.GetVisualUnit(id).ChartSettings);
 
             DTO_VisualUnit read = VisualUnitDAL.GetVisualUnit(id, true);
             Assert.Equal("J7A report", read.Name);
@@ -100,7 +101,9 @@ namespace ValtaTo.DataLayer.Tests
             read.LastUpdatedOn = DateTime.Now;
             read.ChartSettings.ShowStacked = true;
             read.TableSettings.ShowSubTotals = true;
+            VisualUnitDAL.DeCacheVisualUnit(id);
             Assert.Equal(1, new VisualUnitDAL().Update(read));
+            Assert.Equal("J7A report", VisualUnitDAL.GetVisualUnit(id).Name);
             VisualUnitDAL.DeCacheVisualUnit(id);
             DTO_VisualUnit updated = VisualUnitDAL.GetVisualUnitByName("J7A report");
             Assert.Equal("second", updated.Description);

@@ -50,6 +50,8 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Equal(new[] { "MetadataKey", "Metadata FieldKey", "Metadata FieldName" }, BaseDAL.Query<string>(
                 "SELECT FieldName FROM MetaDataDrillThruSetColumn WHERE MetaDataDrillThruSetId = @id ORDER BY Id", new Dictionary<string, object> { { "id", drillThruSetId } }));
             Assert.Contains(MetadataDrillThruDAL.GetMetadataDrillThruColumns(drillThruSetId), c => c.storedProcedureToFetchTargetObject == "MetaDataObjectFetcher");
+            Assert.Equal("{\"key\": $MetadataKey$, \"title\": \"$Metadata FieldName$\"}", BaseDAL.Query<string>(
+                "SELECT JavascriptTargetParams FROM MetaDataDrillThruSetColumn WHERE MetadataDrillThruSetId = @id AND FieldName = 'Metadata FieldName'", new Dictionary<string, object> { { "id", drillThruSetId } }).Single());
 
             Assert.True(SchemaInitDAL.check_procedure_exist("MetaDataObjectFetcher"));
         }
@@ -68,6 +70,11 @@ namespace ValtaTo.DataLayer.Tests
             DTO_MetaDataField field = MetaDataDAL.GetMetaDataFields().Single(f => f.FieldKey == 10010);
             Assert.Equal("j4_visit", field.FactTableName);
             Assert.Equal("J4Visits", field.FactGroupName);
+            Assert.Equal("VisualUnitId", MetaDataDAL.GetMetadataTableRelation("VisualUnitDetail", "VisualUnit").FK_Name);
+
+            // The field was made after its column: the next upgrade fills its fact group id.
+            SchemaInitDAL.UpdateMetadataTables();
+            Assert.Equal(BaseDAL.Query<int>("SELECT _key FROM MetaDataFactGroup WHERE FactGroupName = 'J4Visits'").Single(), MetaDataDAL.GetMetaDataFields().Single(f => f.FieldKey == 10010).Fk_FactGroupId);
         }
 
         [Fact]

@@ -425,6 +425,7 @@ namespace ValtaTo.DataLayer.Tests
             TokenVendorDAL.CreateTokenLog(new DTO_HLClientInfo { CustomerGuid = "cust40009", IPAddress = "10.0.40.9" });
             TokenVendorDAL.updateTokenLog(new Amazon.SecurityToken.Model.Credentials { AccessKeyId = "key40009abcdefghij", SecretAccessKey = "s", SessionToken = "t", Expiration = DateTime.Now.AddHours(1) });
             Assert.Equal("SUCCESS", BaseDAL.Query<string>("SELECT RequestStatus FROM TokenLog WHERE AWSAccessKeyId = 'key40009abcdefghij' AND IPAddress = '10.0.40.9'").Single());
+            Assert.Equal(1, BaseDAL.Query<int>("SELECT COUNT(*) FROM TokenLog WHERE IPAddress = '10.0.40.9' AND AWSSecretAccessKey IS NULL AND AWSSessionToken IS NULL").Single());
 
             BaseDAL.Execute("UPDATE TokenLog SET RequestedOn = DATEADD(day, -21, GETDATE()) WHERE IPAddress = '10.0.40.9'");
             Assert.True(TokenVendorDAL.Cleanup());

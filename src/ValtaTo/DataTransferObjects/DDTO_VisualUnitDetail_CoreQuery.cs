@@ -364,7 +364,7 @@ namespace ValtaTo.DataTransferObjects
                 filterValue = filterValue.Replace("- personalized via user setting -", userFilter);
                 filterValue = filterValue.Replace("-k36a963-", userFilter);
             }
-            if (filterValue.Contains("'") && vudetaildef.MetaData.DataType != HLDataType.Date)
+            if (filterValue.Contains("'"))
             {
                 //system avoids single quote in IN Operator
                 filterValue = filterValue.Replace("'", "''");
