@@ -152,10 +152,10 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Empty(new AppDimensionDAL().GetAllAppDimensions(null));
 
             // A computed field is set after the insert; the new row's identity is still returned.
-            BaseDAL.Execute("CREATE TABLE j6_sized20045 (_key int IDENTITY(1,1), FriendlyName nvarchar(50), Size int NULL)");
+            BaseDAL.Execute("CREATE TABLE j6_sized20045 (_key int IDENTITY(1,1), FriendlyName nvarchar(50), Size int NULL); INSERT INTO j6_sized20045 (FriendlyName) VALUES ('Small')");
             int rowId = new AppDimensionDAL().AddAppDimensionRow("j6_sized20045", new List<DDTO_AppDimensionField> { new() { Name = "FriendlyName", Value = "Big" }, new() { Name = "Size", Computed = true, ComputedValue = "LEN(FriendlyName)" } }, "_key", null);
-            Assert.Equal(1, rowId);
-            Assert.Equal(3, BaseDAL.Query<int>("SELECT Size FROM j6_sized20045 WHERE _key = 1").Single());
+            Assert.Equal(2, rowId);
+            Assert.Equal(3, BaseDAL.Query<int>("SELECT Size FROM j6_sized20045 WHERE _key = 2").Single());
         }
 
         [Fact]
