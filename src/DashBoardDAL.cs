@@ -163,11 +163,7 @@ namespace ValtaTo.DataLayer
                           d.CreatedOn,d.LastUpdatedOn,d.DashBoardGuid,d.PrivacyLock as PrivacyLocktoEnum,d.CreatedByUserId,d.dashboardType as dashboardTypetoEnum,
                           d.additionalData,d.profilePic,d.rgborname_color,d.javascriptprocessor, d.AppGUID 
                             FROM DashBoard d WHERE Deleted = 'N'  AND Id in (" + idStr + ")  ";
-                var lstRes = Query<DTO_DashBoard>(sql, null);
-                foreach (var res in lstRes)
-                {
-                    result.Add(res);
-                }
+                result.AddRange(Query<DTO_DashBoard>(sql, null));
             }
             return result;
         }

@@ -510,21 +510,19 @@ namespace ValtaTo.DataLayer
             DTO_VisualUnit lean = null;
             // A cached entry is changed in place, so other holders of the same object see the new
             // values at once. On a miss nothing is cached; the next GetVisualUnit reads the row.
-            vu_cache.TryGetValue(dtoVisualUnit.VisualUnitId, out lean);
-            if(lean == null)
+            if(vu_cache.TryGetValue(dtoVisualUnit.VisualUnitId, out lean))
             {
-                lean = new DTO_VisualUnit();
+                lean.Name = dtoVisualUnit.Name;
+                lean.Description = dtoVisualUnit.Description;
+                lean.ViewerType = dtoVisualUnit.ViewerType;
+                lean.LastUpdatedOn = dtoVisualUnit.LastUpdatedOn;
+                lean.RefreshInterval = dtoVisualUnit.RefreshInterval;
+                lean.PrivacyLock = dtoVisualUnit.PrivacyLock;
+                lean.AllowDrillThru = dtoVisualUnit.AllowDrillThru;
+                lean.UpdatedByUserId = dtoVisualUnit.UpdatedByUserId;
+                lean.IsEnabledAutoNavigation = dtoVisualUnit.IsEnabledAutoNavigation;
+                lean.DrillthruPageSize = dtoVisualUnit.DrillthruPageSize;
             }
-            lean.Name = dtoVisualUnit.Name;
-            lean.Description = dtoVisualUnit.Description;
-            lean.ViewerType = dtoVisualUnit.ViewerType;
-            lean.LastUpdatedOn = dtoVisualUnit.LastUpdatedOn;
-            lean.RefreshInterval = dtoVisualUnit.RefreshInterval;
-            lean.PrivacyLock = dtoVisualUnit.PrivacyLock;
-            lean.AllowDrillThru = dtoVisualUnit.AllowDrillThru;
-            lean.UpdatedByUserId = dtoVisualUnit.UpdatedByUserId;
-            lean.IsEnabledAutoNavigation = dtoVisualUnit.IsEnabledAutoNavigation;
-            lean.DrillthruPageSize = dtoVisualUnit.DrillthruPageSize;
             // Also writes the viewer type and display settings, so ChartSettings, TableSettings
             // and ChartSwitch must not be null.
             UpdateDefaultViewerType(dtoVisualUnit);
@@ -598,17 +596,15 @@ namespace ValtaTo.DataLayer
             int count = Execute(UpdateDefaultViewerType_vu_sql, sqlParams, 0);
             // update cache
             DTO_VisualUnit lean = null;
-            vu_cache.TryGetValue(request.VisualUnitId, out lean);
-            if(lean == null)
-            {
-                lean = new DTO_VisualUnit();
-            }
             // Only the viewer type and settings are refreshed. On a cache miss nothing is cached;
             // the next GetVisualUnit reads the row.
-            lean.ViewerType = request.ViewerType;
-            lean.TableSettings = request.TableSettings;
-            lean.ChartSettings = request.ChartSettings;
-            lean.ChartSwitch = request.ChartSwitch;
+            if(vu_cache.TryGetValue(request.VisualUnitId, out lean))
+            {
+                lean.ViewerType = request.ViewerType;
+                lean.TableSettings = request.TableSettings;
+                lean.ChartSettings = request.ChartSettings;
+                lean.ChartSwitch = request.ChartSwitch;
+            }
 
             return count;
 
