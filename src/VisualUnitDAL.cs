@@ -885,8 +885,11 @@ namespace ValtaTo.DataLayer
 
             string csvList = String.Join(",", vuIDsToBeDeleted);
 
-            // Permanent delete of the report and its details, perf rows and code rows. Each
-            // statement runs separately, with no transaction across them.
+            // Permanent delete of the report and its details, perf rows and code rows, after the
+            // reports are dropped from the cache. Each statement runs separately, with no
+            // transaction across them.
+            foreach (int vuId in vuIDsToBeDeleted)
+                DeCacheVisualUnit(vuId);
             string vuQuery = "Delete from VisualUnit where id in (" + csvList + ");";
             BaseDAL.Execute(vuQuery,null, 0);
 

@@ -343,7 +343,7 @@ namespace ValtaTo.DataLayer.Tests
             Assert.Empty(BaseDAL.Query<int>("SELECT _key FROM query WHERE querystring = 'select 30014 old'"));
 
             VisualUnitDAL.DeleteVisualUnitList(new List<int> { vu });
-            Assert.Null(VisualUnitDAL.GetVisualUnit(vu, true));
+            Assert.Null(VisualUnitDAL.GetVisualUnit(vu));
             Assert.Empty(new VisualUnitDetailDAL().GetVisualUnitDetails(vu));
             Assert.Equal(0, BaseDAL.Query<int>("SELECT COUNT(*) FROM VU_Perf WHERE fk_vuId = " + vu).Single() + BaseDAL.Query<int>("SELECT COUNT(*) FROM VisualUnitCode WHERE fk_vu = " + vu).Single());
         }
